@@ -1,0 +1,10 @@
+using Xunit;
+
+namespace Norlania.Tests
+{
+    public class StrUtilsTests
+    {
+        [Fact]
+        public void Placeholder() { }
+    }
+}
