@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Xml;
+using Norlania;
 
 /// <summary>
 /// Value type, so copies share the same ListDict instance. Equals, == and != compare only Name,

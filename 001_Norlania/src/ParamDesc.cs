@@ -5,6 +5,7 @@ using System.Text;
 using System.Xml;
 using System.Xml.Linq;
 using System.Globalization;
+using Norlania;
 
 /// <summary>
 /// One parameter description read from a &lt;Param&gt; element. It also converts that parameter's

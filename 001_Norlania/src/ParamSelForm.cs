@@ -24,7 +24,7 @@ class ParamSelForm : Form
     {
         Font = System.Drawing.SystemFonts.MessageBoxFont;
         InitializeComponent();
-        Icon = MainForm.GlobalIcon;
+        Icon = Norlania.MainForm2.GlobalIcon;
         Text = title;
         ParStartList = list;
         ParamLockedPath = pld;

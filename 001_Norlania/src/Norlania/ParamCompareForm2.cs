@@ -53,7 +53,7 @@ namespace Norlania
         {
             InitializeComponent();
 
-            Icon = MainForm.GlobalIcon;
+            Icon = MainForm2.GlobalIcon;
             Root = root;
             TargetN = target_n;
 

@@ -37,7 +37,7 @@ namespace Norlania {
         public ParamNotDefForm2(MainForm2 root, int target_n)
         {
             InitializeComponent();
-            Icon = MainForm.GlobalIcon;
+            Icon = MainForm2.GlobalIcon;
             Root = root;
             TargetN = target_n;
 
