@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 using Norlania.Com;
-using Norlania.Com.HilPackets;
+using static Norlania.Com.HilPackets;
 using System.Windows.Forms;
 
 namespace HilViewer {

@@ -3,7 +3,7 @@ using System.IO;
 using System.Threading;
 using Norlania;
 using Norlania.Com;
-using Norlania.Com.HilPackets;
+using static Norlania.Com.HilPackets;
 using Norlania.Server;
 
 namespace HilViewer

@@ -6,7 +6,7 @@ using System.Text;
 using System.Threading;
 using Norlania;
 using Norlania.Com;
-using Norlania.Com.HilPackets;
+using static Norlania.Com.HilPackets;
 using Norlania.Util;
 using Symbol;
 using Target;
