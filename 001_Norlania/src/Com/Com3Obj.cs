@@ -1,6 +1,6 @@
 using System.Threading;
 
-namespace Com
+namespace Norlania.Com
 {
     public static class Com3Obj
     {
