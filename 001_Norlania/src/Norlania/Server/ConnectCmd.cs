@@ -301,10 +301,10 @@ namespace Norlania.Server
                 string v_btl = "";
                 string v_apl = "";
 
-                if (targetComV3.Settings.VersionFmt == Target.VersionFormat.DEC16bit)
+                if (targetComV3.Settings.VersionFmt == Target.VersionFormat.DEC1000)
                 {
                     v_btl = string.Format("{0}", targetComV3.ConfData.BtlRel);
-                    // DEC16bit splits a decimal release: AplRel 12034 prints as "12.034".
+                    // DEC1000 splits a decimal release: AplRel 12034 prints as "12.034".
                     v_apl = string.Format("{0}.{1:d3}", targetComV3.ConfData.AplRel / 1000, targetComV3.ConfData.AplRel % 1000);
                 }
                 else if (targetComV3.Settings.VersionFmt == Target.VersionFormat.HEX8BIT)
