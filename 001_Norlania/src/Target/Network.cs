@@ -80,7 +80,7 @@ namespace Target
             s.AppendFormat("{0} = [", name);
             for (int i = 0; i < settings.Targets.Length; i++)
             {
-                TargetSettings t = settings.Targets[i];
+                Settings t = settings.Targets[i];
                 s.Append(t.Name);
                 Targets[i] = new Target(settings, i, symtab_debug);
                 if (i < settings.Targets.Length - 1) s.Append(",");

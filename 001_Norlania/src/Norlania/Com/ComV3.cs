@@ -126,6 +126,7 @@ namespace Norlania.Com
 		/// <summary> New local key pair of the crypto channel; returns the public part to send </summary>
 		public byte[] GenerateLocalKeyPair(uint target)
 		{
+			if (Channel is MsgCryptoChannel_AES128_DH) return ((MsgCryptoChannel_AES128_DH)Channel).GenerateLocalKeyPair32(target);
 			if (Channel is MsgCryptoChannel_AES128_EC) return ((MsgCryptoChannel_AES128_EC)Channel).GenerateLocalKeyPair512(target);
 			throw new Exception("Channel has no key exchange");
 		}
@@ -133,6 +134,7 @@ namespace Norlania.Com
 		/// <summary> Shared key from the target's public part; the crypto channel then encrypts </summary>
 		public void ComputeSharedKey(uint target, byte[] remote)
 		{
+			if (Channel is MsgCryptoChannel_AES128_DH) { ((MsgCryptoChannel_AES128_DH)Channel).ComputeSharedKey32(target, remote); return; }
 			if (Channel is MsgCryptoChannel_AES128_EC) { ((MsgCryptoChannel_AES128_EC)Channel).ComputeSharedKey256(target, remote); return; }
 			throw new Exception("Channel has no key exchange");
 		}

@@ -165,6 +165,13 @@ namespace Norlania.Com
             Aes128KeyValid = valid;
         }
 
+        /// <summary>Sets the AES-128 key agreed by a key exchange and enables encryption</summary>
+        protected void SetSharedKey( byte[] key )
+        {
+            Array.Copy( key, Aes128Key, AES_KEY_SIZE );
+            Aes128KeyValid = true;
+        }
+
         private ICryptoTransform AesEcb;
         private byte[] aes_key_cached;
         private byte[] IV = new byte[AES_BLOCK_SIZE];
