@@ -6,9 +6,9 @@ using System.Windows.Forms;
 using System.IO;
 using System.Diagnostics;
 using System.Threading.Tasks;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Tables;
-using MigraDoc.Rendering;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.Tables;
+using MigraDocCore.Rendering;
 using Norlania.Com;
 using Color = System.Drawing.Color;
 using Font = System.Drawing.Font;
@@ -380,7 +380,7 @@ public class ParListViewer2 : Viewer2 {
             col3.Format.Alignment = ParagraphAlignment.Left;
 
             double[] Widths = new double[ParamDGV.ColumnCount];
-            TextMeasurement TM = new TextMeasurement(DOC.Styles["Normal"].Font);
+            TextMeasurement TM = new TextMeasurement(PdfSharpCore.Drawing.XGraphics.CreateMeasureContext(new PdfSharpCore.Drawing.XSize(2000, 2000), PdfSharpCore.Drawing.XGraphicsUnit.Point, PdfSharpCore.Drawing.XPageDirection.Downwards), DOC.Styles["Normal"].Font);
 
             Row row = PNTable.AddRow();
             row.Style = "TableHeader";
@@ -406,7 +406,7 @@ public class ParListViewer2 : Viewer2 {
             }
             // The box spans all 3 columns and the header row plus every data row, hence Rows.Count
             // + 1.
-            PNTable.SetEdge(0, 0, 3, ParamDGV.Rows.Count + 1, Edge.Box, MigraDoc.DocumentObjectModel.BorderStyle.Single, 1.5, Colors.Black);
+            PNTable.SetEdge(0, 0, 3, ParamDGV.Rows.Count + 1, Edge.Box, MigraDocCore.DocumentObjectModel.BorderStyle.Single, 1.5, Colors.Black);
             // The name and default columns are sized to their widest text plus 5 mm, and the value
             // column gets what is left. For example, with widths of 60 and 30 mm the value column
             // is 180 - 65 - 35 = 80 mm.

@@ -4,6 +4,8 @@ using ScottPlot;
 using ScottPlot.Drawing;
 using ScottPlot.Plottable;
 
+namespace Norlania;
+
 /// <summary>
 /// Fixed overlay drawn in pixel coordinates inside the data area.
 /// </summary>
