@@ -203,7 +203,7 @@ namespace ScottPlot
             float top = TitleText.Length > 0 ? 30 : 10;
             float bottom = XLabelText.Length > 0 ? 40 : 25;
             float left = YLabelText.Length > 0 ? 75 : 60;
-            var data = new RectangleF(left, top, Math.Max(1, figure.Width - left - 10), Math.Max(1, figure.Height - top - bottom));
+            var data = new RectangleF(left, top, Math.Max(1, figure.Width - left - 25), Math.Max(1, figure.Height - top - bottom));
             return new PlotDimensions(figure, data, XAxis.Dims.Min, XAxis.Dims.Max, YAxis.Dims.Min, YAxis.Dims.Max);
         }
 
