@@ -102,9 +102,9 @@ namespace Dwarf1
         /// </summary>
         private void HandleGlobalVar(DebugEntry de, Parser info)
         {
-            string name = de.Attribs[ATTRIB_NAME.AT_Name].SData;
+            string name = de.Attribs[ATTRIB_NAME.AT_name].SData;
             // Throws if the entry has no name or location attribute.
-            uint at_loc_addr = AtLocation.ParseGlobalVar(de.Attribs[ATTRIB_NAME.AT_Location], info.ElfFile.Arch.BigEndian);
+            uint at_loc_addr = AtLocation.ParseGlobalVar(de.Attribs[ATTRIB_NAME.AT_location], info.ElfFile.Arch.BigEndian);
             Symbol.TypeNode node = BuildType(de, info, null);
             /// I can't return error in LoadMemory...so I return null and will be up to the user to call
             /// an ErrorCode/Exception.
@@ -125,9 +125,9 @@ namespace Dwarf1
             bool is_be = info.ElfFile.Arch.BigEndian;
             /// Handle Sibling referring base/derived type/format informations.
             /// I'll use a SIMPLE initial representation, then try some futher development.
-            if (de.Attribs.ContainsKey(ATTRIB_NAME.AT_Fund_Type))
+            if (de.Attribs.ContainsKey(ATTRIB_NAME.AT_fund_type))
             {
-                FT_NAME FT = (FT_NAME)de.Attribs[ATTRIB_NAME.AT_Fund_Type].Data;
+                FT_NAME FT = (FT_NAME)de.Attribs[ATTRIB_NAME.AT_fund_type].Data;
                 if (DwarfIsCType(FT))
                 { return new Symbol.TypeNode(parent, ConvertDwarfCType(FT), (ulong)de.Key) { Size = DwarfCTypeSize(FT, info) }; }
                 else
@@ -135,15 +135,15 @@ namespace Dwarf1
                     if (DwarfIsSpeType(FT)) { return BuildSpeType(FT, parent, info.ElfFile.Arch.AllocationUnit, de); }
                     else
                     {
-                        LOG.Add(LOG.Level.D1_LIGHTDBG, LOG.Kind.WARNING, string.Format("Unknown CType {0:x} for symbol {1}", FT, de.Attribs[ATTRIB_NAME.AT_Name].SData));
+                        LOG.Add(LOG.Level.D1_LIGHTDBG, LOG.Kind.WARNING, string.Format("Unknown CType {0:x} for symbol {1}", FT, de.Attribs[ATTRIB_NAME.AT_name].SData));
                         return null;
                     }
                 }
             }
             /// Handle Modified Node data
-            else if (de.Attribs.ContainsKey(ATTRIB_NAME.AT_Mod_Fund_type))
+            else if (de.Attribs.ContainsKey(ATTRIB_NAME.AT_mod_fund_type))
             {
-                byte[] data = de.Attribs[ATTRIB_NAME.AT_Mod_Fund_type].BData;
+                byte[] data = de.Attribs[ATTRIB_NAME.AT_mod_fund_type].BData;
                 /// I have to get last 2 bytes to get data.
                 byte final_byte = (byte)(data.Length - 2);
                 FT_NAME FT = (FT_NAME)Binutils.GetU16(data, final_byte, is_be);
@@ -167,16 +167,16 @@ namespace Dwarf1
                 if (ptr) { return new Symbol.TypeNode(parent, Symbol.CTYPE.FT_POINTER, (ulong)de.Key) { Size = info.ElfFile.Arch.SizeofPtr }; }
                 else { return new Symbol.TypeNode(parent, ConvertDwarfCType(FT), (ulong)de.Key) { Size = DwarfCTypeSize(FT, info) }; }
             }
-            else if (de.Attribs.ContainsKey(ATTRIB_NAME.AT_User_Def_Type))
+            else if (de.Attribs.ContainsKey(ATTRIB_NAME.AT_user_def_type))
             {
-                uint l = (uint)de.Attribs[ATTRIB_NAME.AT_User_Def_Type].Data;
+                uint l = (uint)de.Attribs[ATTRIB_NAME.AT_user_def_type].Data;
                 /// Build recursive and get the node... enumeration type are removed here (returns null and is managed
                 /// in the caller
                 return BuildUserType(info.Entries[l], info, parent);
             }
-            else if (de.Attribs.ContainsKey(ATTRIB_NAME.AT_Sibling_and_FMT))
+            else if (de.Attribs.ContainsKey(ATTRIB_NAME.AT_mod_u_d_type))
             {
-                byte[] data = de.Attribs[ATTRIB_NAME.AT_Sibling_and_FMT].BData;
+                byte[] data = de.Attribs[ATTRIB_NAME.AT_mod_u_d_type].BData;
                 // The referenced entry offset is the last 4 bytes, with modifier bytes before it.
                 byte init_idx = (byte)(data.Length - 4);
                 uint idx = Binutils.GetU32(data, init_idx, is_be);
@@ -262,8 +262,8 @@ namespace Dwarf1
                 /// Seems that Subscriptions are used for AT_Element list...not very clear...just handle this as usual.
                 /// this is very easy to check...if the decoder fails it's not my fault, seems I need to impose DWARF
                 /// specification...if I find any problem I'll remove 2nd and other recursion.
-                ushort idxs = (ushort)ParseArrayLen(de.Attribs[ATTRIB_NAME.AT_Subscr_Data], is_be);
-                byte[] d = de.Attribs[ATTRIB_NAME.AT_Subscr_Data].BData;
+                ushort idxs = (ushort)ParseArrayLen(de.Attribs[ATTRIB_NAME.AT_subscr_data], is_be);
+                byte[] d = de.Attribs[ATTRIB_NAME.AT_subscr_data].BData;
                 // Byte 11 comes right after the 1-byte format, 2-byte index type and two 4-byte
                 // bounds; only a single dimension whose element type follows there is handled.
                 if (d[11] != (byte)FMT_FT.FMT_ET)
@@ -298,7 +298,7 @@ namespace Dwarf1
                 /// a spaces variable rather then bytes but I hope not: if decoding fails at last step (children building) I 'll give up.
                 /// at the present, union is using a fake size of ~0 which doesn't work nor as
                 /// bytes nor as Mach::AllocationUnits... damn.
-                node.Size = (ushort)(de.Attribs[ATTRIB_NAME.AT_Byte_Size].Data / alloc_unit);
+                node.Size = (ushort)(de.Attribs[ATTRIB_NAME.AT_byte_size].Data / alloc_unit);
                 /// The next values in debug entry list are be the sibiling lists of tyhe AT_User_def_type
                 int item_idx = info.ListEntries.IndexOf(de) + 1;
                 // Reading past the last entry throws if the struct is the final entry.
@@ -309,15 +309,15 @@ namespace Dwarf1
                     item = BuildType(sibling, info, parent);
                     // One member that can't be built drops the whole struct.
                     if(item == null) { return null;}
-                    item.Name = sibling.Attribs[ATTRIB_NAME.AT_Name].SData;
+                    item.Name = sibling.Attribs[ATTRIB_NAME.AT_name].SData;
                     // The member offset is in bytes and is stored in allocation units.
-                    item.Offset = (ushort)(AtLocation.ParseMember(sibling.Attribs[ATTRIB_NAME.AT_Location], is_be) / alloc_unit);
+                    item.Offset = (ushort)(AtLocation.ParseMember(sibling.Attribs[ATTRIB_NAME.AT_location], is_be) / alloc_unit);
                     /// Load bit position and reference informations if available
-                    if (sibling.Attribs.ContainsKey(ATTRIB_NAME.AT_Bit_Offset))
+                    if (sibling.Attribs.ContainsKey(ATTRIB_NAME.AT_bit_offset))
                     {
-                        item.BitOffset = (byte) sibling.Attribs[ATTRIB_NAME.AT_Bit_Offset].Data;
+                        item.BitOffset = (byte) sibling.Attribs[ATTRIB_NAME.AT_bit_offset].Data;
                         // Assumes a bit-size attribute is present whenever a bit offset is.
-                        item.BitSize = (byte) sibling.Attribs[ATTRIB_NAME.AT_Bit_Size].Data;
+                        item.BitSize = (byte) sibling.Attribs[ATTRIB_NAME.AT_bit_size].Data;
                     }
                     node.AppendChild(item);
                     item_idx++;
@@ -327,7 +327,7 @@ namespace Dwarf1
             }
             else if (de.Tag == TAG_TYPE.TAG_enumeration_type)
             {
-                ulong size = de.Attribs[ATTRIB_NAME.AT_Byte_Size].Data;
+                ulong size = de.Attribs[ATTRIB_NAME.AT_byte_size].Data;
                 /// Seems enumeration element are stored as unsigned long: I can't find a AT_Byte_Size with real
                 /// long/unsigned long/short...however I'll try decode them as 2/3 types.
                 node = new Symbol.TypeNode(parent, Symbol.CTYPE.FT_ULONG, (uint)de.Key);
@@ -424,7 +424,7 @@ namespace Dwarf1
 
         public string Dump(bool show_data)
         {
-            return Utils.ToString(this, show_data);
+            return Utils.Dump(this, show_data);
         }
         /// <summary>
         /// Get array size from AT_Subscr_Data: how to prove this is an array?(easy...seems 0x08 fails outside an array index specification).

@@ -127,7 +127,7 @@ namespace Elf
         /// run address (ShAddr). addr is a byte address. 0xFFFFFFFF is returned when no section
         /// matches, and a caller cannot tell that apart from stored all-ones data.
         /// </summary>
-        public UInt32 GetU32(UInt32 addr, bool is_bigendian, bool load_address)
+        public UInt32 GetU32(UInt32 addr, bool is_bigendian, bool load_address = false)
         {
             Section s = FindSection(addr, 4, load_address);
             if (s == null)

@@ -434,3 +434,17 @@ namespace Elf
     }
     
 }
+
+namespace Elf
+{
+    /// <summary>
+    /// Decoder a .cinit record names through its handler table index.
+    /// </summary>
+    enum CInitRecordType
+    {
+        ZeroInit,
+        Uncompress,
+        Rle,
+        Lzss
+    }
+}

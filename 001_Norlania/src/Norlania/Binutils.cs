@@ -1,3 +1,4 @@
+global using Binutils = Norlania.Binutils; // the symbol loaders call it from outside namespace Norlania
 using System;
 using System.IO;
 

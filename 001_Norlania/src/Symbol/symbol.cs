@@ -123,11 +123,9 @@ namespace Symbol
                 }
                 else
                 {
-                    // The array is never grown, so levels past the first are counted here but not
-                    // stored in the result.
+                    // Each dereferenced pointer starts a new level at offset 0.
                     curr_ptr++;
-                    if(curr_ptr < ret.Length)
-                        ret[curr_ptr] = 0;
+                    Array.Resize(ref ret, (int)curr_ptr + 1);
                 }
             }
             return ret;
