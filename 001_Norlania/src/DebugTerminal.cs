@@ -8,9 +8,8 @@ using System.Net.NetworkInformation;
 using Norlania;
 using Norlania.Log;
 using Norlania.WebServices;
-using Norlania.Network;
-using Norlania.Symbol;
-using Norlania.Target;
+using Symbol;
+using Target;
 
 
 public class DebugTerminal : Terminal

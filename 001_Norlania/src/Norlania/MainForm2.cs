@@ -1,12 +1,12 @@
 using Norlania.CanOpenViewer;
 using Norlania.Com;
 using Norlania.DataViewer;
-using Norlania.HilViewer;
+using HilViewer;
 using Norlania.ParamEditor;
 using Norlania.PasswordDialog;
 using Norlania.PropertyList;
-using Norlania.Target;
-using Norlania.UpdateDialog;
+using Target;
+using UpdateDialog;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -1026,7 +1026,7 @@ namespace Norlania
             }
 
             // Creazione viewers opzionali
-            if (AppSet.HilConfigMode != ProjectHilMode.DISABILITATA)
+            if (AppSet.HilConfigMode != HilConfigMode.None)
             {
                 HilViewer2 hv = new HilViewer2(this);
                 string hrn = "Fieldbus";
@@ -1554,7 +1554,7 @@ namespace Norlania
                 }
 
                 // Polling on RTCData
-                if (AppSet.WorkingRtcFormat != ProjectRtcFormat.NO_RTC)
+                if (AppSet.WorkingRtcFormat != StatusDataRtcFormat.None)
                 {
                     StatusDataFormat rtc_fmt = TargetStatus2Data.RtcFmtToStatusDataFmt(AppSet.WorkingRtcFormat);
                     r = Com3Obj.ExecLockedEx(

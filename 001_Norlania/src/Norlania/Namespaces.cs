@@ -1,0 +1,28 @@
+// Namespaces of the project that MainForm2 and DebugTerminal name in `using` lines only; nothing
+// in the first commit is declared in them. Names that classes use inside namespace Norlania
+// (Target, Network, Symbol, UpdateDialog, HilViewer) are not declared here: a namespace of that
+// name would hide them.
+
+namespace Norlania.DataViewer
+{
+}
+
+namespace Norlania.ParamEditor
+{
+}
+
+namespace Norlania.PasswordDialog
+{
+}
+
+namespace Norlania.PropertyList
+{
+}
+
+namespace Norlania.Log
+{
+}
+
+namespace Norlania.WebServices
+{
+}
