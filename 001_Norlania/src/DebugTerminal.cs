@@ -309,8 +309,8 @@ public class DebugTerminal : Terminal
             case "force_update":
                 // Each call flips the flag, so entering the command twice restores the previous
                 // value.
-                MainForm.ForceUpdate = !MainForm.ForceUpdate;
-                LOG.Info("force_update = " + MainForm.ForceUpdate);
+                MainForm2.ForceUpdate = !MainForm2.ForceUpdate;
+                LOG.Info("force_update = " + MainForm2.ForceUpdate);
                 break;
 
             // Tests only: Force crash

@@ -64,7 +64,7 @@ internal class PwdForm : Form
         Mode == PwdMode.OTP_SRV_12B || 
         Mode == PwdMode.OTP_PROD_16B || 
         Mode == PwdMode.OTP_ADV_16B || 
-        Mode == PwdMode.OTP_ARCA_16B)
+        Mode == PwdMode.OTP_DRANOTRA_16B)
         {
             byte[] Buffer = File.ReadAllBytes(DllName);
             uint crcUl = Norlania.Com.MsgBaseChannel.CalculateCrc32(Buffer, (uint)Buffer.Length);
@@ -119,7 +119,7 @@ internal class PwdForm : Form
             case PwdMode.OTP_OEM_16B: return 2;
             case PwdMode.OTP_PROD_16B: return 3;
             case PwdMode.OTP_ADV_16B: return 4;
-            case PwdMode.OTP_ARCA_16B: return 5;
+            case PwdMode.OTP_DRANOTRA_16B: return 5;
         }
         return 0;
     }
@@ -193,7 +193,7 @@ internal class PwdForm : Form
             case PwdMode.OTP_OEM_16B:
             case PwdMode.OTP_PROD_16B:
             case PwdMode.OTP_ADV_16B:
-            case PwdMode.OTP_ARCA_16B:
+            case PwdMode.OTP_DRANOTRA_16B:
                 ValueText.Visible = false;
                 MainTable.RowStyles[1] = new RowStyle(SizeType.AutoSize);
                 MainTable.RowStyles[2] = new RowStyle(SizeType.Percent, 100);
@@ -276,7 +276,7 @@ internal class PwdForm : Form
                 }
                 okButton.Enabled = OtpValue2Box.Text.Length == 4;
                 break;
-            case PwdMode.OTP_ARCA_16B:
+            case PwdMode.OTP_DRANOTRA_16B:
                 ReturnValue = "";
                 uint num1_otparesp;
                 uint num2_otparesp;

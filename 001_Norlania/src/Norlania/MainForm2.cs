@@ -60,6 +60,7 @@ namespace Norlania
         bool FgInitDone;
         ToolStripMenuItem[] UlDropButtons;
         public static Icon GlobalIcon;
+        public static bool ForceUpdate; // console command force_update (tests only)
         private TreeNode CurrentSelectedNode;
         private Viewer2 CurrentSelectedViewer;
         private Byte ParamTreeUL;
@@ -1272,8 +1273,8 @@ namespace Norlania
                 // Update check (if required)
                 bool connectionok = !cr.Error();
                 // No error but not connected means the targets answered but need a firmware update
-                // before a session can be opened.
-                if (connectionok && !cr.IsConnected())
+                // before a session can be opened. ForceUpdate takes this path on a good connection too.
+                if (connectionok && (!cr.IsConnected() || ForceUpdate))
                 {
                     if (Net.UpdEnable)
                     {
