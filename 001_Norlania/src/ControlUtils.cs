@@ -109,14 +109,29 @@ public static class ControlUtils
     }
 
     /// <summary>
-    /// Saves what the control shows as a PNG file.
+    /// Saves what the control shows, its child controls included, as a PNG file.
     /// </summary>
     public static void SaveToPng(Control c, string filename)
     {
         using (Bitmap bmp = new Bitmap(c.Width, c.Height))
         {
-            c.DrawToBitmap(bmp, new Rectangle(0, 0, c.Width, c.Height));
+            DrawWithChildren(c, bmp, Point.Empty);
             bmp.Save(filename, ImageFormat.Png);
+        }
+    }
+
+    /// <summary>
+    /// Mono's DrawToBitmap paints the control alone, so the visible children are painted over it,
+    /// the bottom one of the z-order first.
+    /// </summary>
+    private static void DrawWithChildren(Control c, Bitmap bmp, Point at)
+    {
+        c.DrawToBitmap(bmp, new Rectangle(at, c.Size));
+        for (int i = c.Controls.Count - 1; i >= 0; i--)
+        {
+            Control child = c.Controls[i];
+            if (child.Visible)
+                DrawWithChildren(child, bmp, new Point(at.X + child.Left, at.Y + child.Top));
         }
     }
 }
