@@ -1,12 +1,12 @@
 using Norlania.CanOpenViewer;
 using Norlania.Com;
 using Norlania.DataViewer;
-using Norlania.HilViewer;
+using HilViewer;
 using Norlania.ParamEditor;
 using Norlania.PasswordDialog;
 using Norlania.PropertyList;
-using Norlania.Target;
-using Norlania.UpdateDialog;
+using Target;
+using UpdateDialog;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -60,6 +60,7 @@ namespace Norlania
         bool FgInitDone;
         ToolStripMenuItem[] UlDropButtons;
         public static Icon GlobalIcon;
+        public static bool ForceUpdate; // console command force_update (tests only)
         private TreeNode CurrentSelectedNode;
         private Viewer2 CurrentSelectedViewer;
         private Byte ParamTreeUL;
@@ -1026,7 +1027,7 @@ namespace Norlania
             }
 
             // Creazione viewers opzionali
-            if (AppSet.HilConfigMode != ProjectHilMode.DISABILITATA)
+            if (AppSet.HilConfigMode != HilConfigMode.None)
             {
                 HilViewer2 hv = new HilViewer2(this);
                 string hrn = "Fieldbus";
@@ -1272,8 +1273,8 @@ namespace Norlania
                 // Update check (if required)
                 bool connectionok = !cr.Error();
                 // No error but not connected means the targets answered but need a firmware update
-                // before a session can be opened.
-                if (connectionok && !cr.IsConnected())
+                // before a session can be opened. ForceUpdate takes this path on a good connection too.
+                if (connectionok && (!cr.IsConnected() || ForceUpdate))
                 {
                     if (Net.UpdEnable)
                     {
@@ -1554,7 +1555,7 @@ namespace Norlania
                 }
 
                 // Polling on RTCData
-                if (AppSet.WorkingRtcFormat != ProjectRtcFormat.NO_RTC)
+                if (AppSet.WorkingRtcFormat != StatusDataRtcFormat.None)
                 {
                     StatusDataFormat rtc_fmt = TargetStatus2Data.RtcFmtToStatusDataFmt(AppSet.WorkingRtcFormat);
                     r = Com3Obj.ExecLockedEx(
