@@ -10,7 +10,7 @@ using System.Xml.Linq;
 using System.Linq;
 using System.Collections.Generic;
 
-using Symbol = Norlania.ParserCol.Symbol;
+using Symbol;
 
 public partial class DataViewerPlot : UserControl
 {

@@ -9,7 +9,7 @@ using Norlania;
 using Norlania.Log;
 using Norlania.WebServices;
 using Norlania.Network;
-using Norlania.Symbol;
+using Symbol;
 using Norlania.Target;
 
 

@@ -95,6 +95,8 @@ namespace Dwarf2
         {
             if (t == null)
                 return null;
+            // A declaration in a compilation unit may stand for a type unit's type.
+            t = parser.GetRef(t, DW_ATTRIB.signature) ?? t;
             byte au = arch.AllocationUnit;
             Symbol.TypeNode node;
             switch (t.Tag)

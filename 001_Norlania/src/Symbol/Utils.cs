@@ -36,7 +36,7 @@ static class Utils
         if (name == null || !st.TryGetValue(name, out s))
             return null;
 
-        Symbol.Field f = new Symbol.Field(s);
+        Symbol.Field f = new Symbol.Field(s) { ExpPtr = exp_ptrs };
         Symbol.TypeNode node = s.TypeNode;
         f.AddNode(node, idx);
         for (int i = 1; i < parts.Length; i++)

@@ -13,6 +13,12 @@ namespace Symbol
         public Symbol Symbol { get { return symbol; } }
 
         /// <summary>
+        /// Whether the field was looked up with pointers expanded, so a saved field is found
+        /// again the same way.
+        /// </summary>
+        public bool ExpPtr { get; set; }
+
+        /// <summary>
         /// Path from the symbol's root type down to the selected member; Nodes[0] is the root and
         /// the last node is the current selection.
         /// </summary>
