@@ -2137,7 +2137,7 @@ namespace Target
         static uint[] ReadAddresses = new uint[256];
         static object[] ReadValues = new object[256];
 
-        public Norlania.Com.ReplyResult MemoryRead(Norlania.Com.ComV3 com, Symbol.Field[] field_array, object[] values_array, uint first_field, uint n_fields)
+        public Norlania.Com.ReplyResult MemoryRead(Norlania.Com.ComV3 com, global::Symbol.Field[] field_array, object[] values_array, uint first_field, uint n_fields)
         {
             ReplyResult ret = ReplyResult.OK;
             // if data band comunication is in use (possibly with a different ComObj from the current),
@@ -2150,7 +2150,7 @@ namespace Target
 
             for (uint i = 0; i < n_fields; i++)
             { 
-                Symbol.Field f = field_array[first_field + i];
+                global::Symbol.Field f = field_array[first_field + i];
                 // Addresses are resolved before the lock. Pointer chains cost their own memory
                 // reads.
                 ret = ResolveAddress(com, f, out ReadAddresses[i]);
@@ -2279,7 +2279,7 @@ namespace Target
             return ret;
         }
 
-        public Norlania.Com.ReplyResult MemoryWrite(Norlania.Com.ComV3 com, Symbol.Field field, System.Object value)
+        public Norlania.Com.ReplyResult MemoryWrite(Norlania.Com.ComV3 com, global::Symbol.Field field, System.Object value)
         {
             ReplyResult ret = ReplyResult.OK;
             
@@ -2365,7 +2365,7 @@ namespace Target
             }
         }
 
-        public static Norlania.Com.ComV3.MemoryAccessSize FieldMemorySize(Symbol.Field f)
+        public static Norlania.Com.ComV3.MemoryAccessSize FieldMemorySize(global::Symbol.Field f)
         {
             if (!f.IsValueType())
             {
@@ -2376,7 +2376,7 @@ namespace Target
 
 
         // need to chase pointer
-        public Norlania.Com.ReplyResult ResolveAddress(Norlania.Com.ComV3 com, Symbol.Field f, out uint effective_addr) 
+        public Norlania.Com.ReplyResult ResolveAddress(Norlania.Com.ComV3 com, global::Symbol.Field f, out uint effective_addr) 
         {
             ReplyResult ret = ReplyResult.OK;
 

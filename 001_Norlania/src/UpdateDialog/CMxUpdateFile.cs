@@ -64,7 +64,7 @@ namespace UpdateDialog
                 {
                     SLine sl = new SLine();
                     SLine.Result r = SLine.Parse(sl, x);
-                    if (r != SLine.Result.SUCCESS)
+                    if (r != SLine.Result.Ok)
                         throw new Exception(String.Format("Line:{0}  Error:{1}  Data:{2}", line, r, x));
                     // S records before any MICRO line leave j at 0 and fail on index -1.
                     SLines[j - 1].Add(sl);
