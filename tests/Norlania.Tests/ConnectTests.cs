@@ -36,28 +36,47 @@ namespace Norlania.Tests
             Directory.Delete(Dir, true);
         }
 
-        [Fact]
-        public void ConnectReadsTheTargetConfigurationAndPollsItsStatus()
-        {
-            var target = Sim.Targets[1];
-            target.AplRepo = 4711;
-            target.AlarmCode = 0x0102;
+        private Target.Network Net;
 
-            Target.Network net = new Target.Network("Test", Set, false);
+        private ComV3 Connect(out Target.Network.ConnectResult res)
+        {
+            Net = new Target.Network("Test", Set, false);
             ChannelSelector.Params par = new ChannelSelector.Params();
             par.SelectedMedium = ChannelSelector.Params.Medium.Udp;
             par.UdpAddress = IPAddress.Loopback;
-            using (ComV3 com = net.CreateComV3(par, false))
-            {
-                Target.Network.ConnectResult res = net.Connect(com);
-                Assert.True(res.IsConnected(), res.ErrDesc);
-                Assert.Equal(target.AplRel, net.Targets[0].ConfData.AplRel);
-                Assert.Equal(4711u, net.Targets[0].ConfData.AplRepo);
-                Assert.Equal(target.ProductID, net.Targets[0].ConfData.ProductID);
+            ComV3 com = Net.CreateComV3(par, false);
+            res = Net.Connect(com);
+            return com;
+        }
 
-                Assert.Equal(ReplyResult.OK, net.Targets[0].StatusRefresh(com, 0, (byte)Set.Targets[0].StatusDataLength, StatusDataFormat.StatusData));
-                Assert.Equal(0x0102, net.Targets[0].StatusData.AlarmCode);
-                Assert.Equal(target.MachineStatus, net.Targets[0].StatusData.MachineStatus);
+        [Fact]
+        public void ConnectReadsTheTargetConfigurationAndPollsItsStatus()
+        {
+            Sim.Targets[1].AlarmCode = 0x0102;
+            Target.Network.ConnectResult res;
+            using (ComV3 com = Connect(out res))
+            {
+                // the stand-in reports the release, repo and id of the sample's symbol file
+                Assert.True(res.IsConnected(), res.ErrDesc);
+                Assert.Equal(0x0102, Net.Targets[0].ConfData.AplRel);
+                Assert.Equal(0xdeadbeef, Net.Targets[0].ConfData.AplRepo);
+                Assert.Equal("SAMPLE1", Net.Targets[0].ConfData.Apl_ID);
+
+                Assert.Equal(ReplyResult.OK, Net.Targets[0].StatusRefresh(com, 0, (byte)Set.Targets[0].StatusDataLength, StatusDataFormat.StatusData));
+                Assert.Equal(0x0102, Net.Targets[0].StatusData.AlarmCode);
+                Assert.Equal(Sim.Targets[1].MachineStatus, Net.Targets[0].StatusData.MachineStatus);
+            }
+        }
+
+        [Fact]
+        public void TargetWithAnotherReleaseIsReportedAsWrongVersion()
+        {
+            Sim.Targets[1].AplRel = 0x0103;
+            Target.Network.ConnectResult res;
+            using (Connect(out res))
+            {
+                Assert.Equal(Target.Network.ConnectResultCode.WrongVer, res.Res);
+                Assert.False(Net.Targets[0].Connected);
             }
         }
     }
