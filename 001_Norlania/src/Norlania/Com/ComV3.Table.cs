@@ -101,7 +101,8 @@ namespace Norlania.Com
 			/// <summary> [fin_type:1] -> R </summary>
 			public const byte BTL_END_CMD = 0x74;
 
-			/// <summary> [header:40 (10 x u32 little-endian)][data:ulLen] -> R [confirmation header:40] </summary>
+			/// <summary> HIL packets go to address 0 (the fieldbus module).
+			/// [header:40 (10 x u32 little-endian)][data:ulLen] -> R [confirmation header:40] </summary>
 			public const byte HIL_REQ_CNF = 0x78;
 			/// <summary> [ulId:4][ofs:2][n:1] -> R [data:n] </summary>
 			public const byte HIL_GET_DATA = 0x79;
