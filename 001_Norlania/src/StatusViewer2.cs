@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Xml;
 using System.Xml.Serialization;
+using Norlania;
 using Norlania.Com;
 using Norlania.Properties;
 

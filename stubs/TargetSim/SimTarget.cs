@@ -8,7 +8,7 @@ using Norlania.Com;
 
 namespace TargetSim
 {
-    public class SimTarget
+    public partial class SimTarget
     {
         public readonly byte Address;
         public readonly string Name;
@@ -58,6 +58,7 @@ namespace TargetSim
             PidRegister = ParseU16(Simulator.Get(ini, k + "PidMdbRegister", "476"));
             Passwords = Simulator.Get(ini, k + "ULPasswords", ",,,").Split(',');
             for (int i = 0; i < Passwords.Length; i++) Passwords[i] = Passwords[i].Trim();
+            StatusInit(ini, k);
 
             string ver = Simulator.Get(ini, k + "SwVersionSym", "");
             string repo = Simulator.Get(ini, k + "SwRepoSym", "");
@@ -105,6 +106,11 @@ namespace TargetSim
                     case ComV3.Func.READ_HOLDING: return ReadHolding(Get16(q, 0), q[2]);
                     case ComV3.Func.PRESET_SINGLE_REG: return WriteRegs(Get16(q, 0), 1, q, 2, ComV3.Func.PRESET_SINGLE_REG);
                     case ComV3.Func.WRITE_REGS: return WriteRegs(Get16(q, 0), q[2], q, 3, ComV3.Func.WRITE_REGS);
+                    case ComV3.Func.NV_CMD: return NvCommand(q[0]);
+                    case ComV3.Func.NV_DUMP: return NvDump(q);
+                    case ComV3.Func.NV_RESTORE: return NvRestore(q);
+                    case ComV3.Func.TARGET_RT_INFO: return RtInfo(q[0], q[1], false);
+                    case ComV3.Func.TARGET_RT_INFO2: return RtInfo(q[0], q[1], true);
                     default: return null;
                 }
             }
@@ -147,7 +153,6 @@ namespace TargetSim
         /// <summary> The bytes of a status data format (the clock formats are made now) </summary>
         private byte[] Source(StatusDataFormat fmt)
         {
-            DateTime now = DateTime.Now;
             switch (fmt)
             {
                 case StatusDataFormat.StatusData:
@@ -156,15 +161,8 @@ namespace TargetSim
                 case StatusDataFormat.OemData: return OemData;
                 case StatusDataFormat.ParInfoData: return ParInfoData;
                 case StatusDataFormat.Ns_32bit:
-                    byte[] ns = new byte[16];
-                    Put32(ns, 0, (uint)(now - new DateTime(1970, 1, 1)).TotalSeconds);
-                    return ns;
                 case StatusDataFormat.Bin_16byte:
-                case StatusDataFormat.Bcd_16byte:
-                    int[] f = { now.Year % 100, now.Month, now.Day, now.Hour, now.Minute, now.Second, (int)now.DayOfWeek };
-                    byte[] b = new byte[16];
-                    for (int i = 0; i < f.Length; i++) b[i] = (byte)(fmt == StatusDataFormat.Bcd_16byte ? (f[i] / 10) * 16 + f[i] % 10 : f[i]);
-                    return b;
+                case StatusDataFormat.Bcd_16byte: return Rtc(fmt);
                 default: return null;
             }
         }
@@ -200,7 +198,8 @@ namespace TargetSim
             byte[] p = Result(ReplyResult.OK, 2);
             p[1] = nbyte;
             byte[] dst = fmt == StatusDataFormat.StatusData || fmt == StatusDataFormat.OemData ? Source(fmt) : null;
-            if (dst == null) p[0] = (byte)ReplyResult.ERROR_TARGET_PRESET_WRONGFRMT;
+            if (IsRtc(fmt) && at + nbyte <= q.Length) p[0] = (byte)PresetRtc(fmt, nbyte, q, at);
+            else if (dst == null) p[0] = (byte)ReplyResult.ERROR_TARGET_PRESET_WRONGFRMT;
             else if (ofs + nbyte > dst.Length || at + nbyte > q.Length) p[0] = (byte)ReplyResult.ERROR_TARGET_PRESET_WRONGLEN;
             else Array.Copy(q, at, dst, ofs, nbyte);
             return p;
@@ -238,7 +237,7 @@ namespace TargetSim
                 case SET_USER_ALARM: AlarmCode = arg != 0 ? (ushort)arg : USER_ALARM; break;
                 case SET_USER_EVENT: if (AlarmCode == 0) AlarmCode = USER_EVENT; break;
                 case CLEAR_ALARMS: AlarmCode = 0; break;
-                case CLEAR_RT_INFO: break;
+                case CLEAR_RT_INFO: ClearRtInfo(); break;
                 case REBOOT: Reboot(false); break;
                 case REBOOT_AND_STAY: Reboot(true); break;
                 case GEN_SEED:

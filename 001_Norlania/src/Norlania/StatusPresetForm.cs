@@ -59,7 +59,7 @@ namespace Norlania {
       for (int tn = 0; tn < this.Net.Targets.Length; tn++)
       {
         if (this.AppSet.ProjectFuseTargets || tn == this.TargetN) {
-          if (st_fmt == StatusDataFormat.Status1Data) {
+          if (st_fmt == StatusDataFormat.StatusData) {
             // status data
 
             Text = "Preset status data ...";

@@ -434,7 +434,7 @@ namespace Norlania.Com
 			Tx[0] = type;
 			Put16(Tx, 1, ofs);
 			Tx[3] = nbyte;
-			Array.Copy(data, 0, Tx, 4, nbyte);
+			Array.Copy(data, ofs, Tx, 4, nbyte);
 			Send(a, Func.TARGET_STATUS_PRESET2, 4 + nbyte);
 		}
 
