@@ -79,7 +79,7 @@ namespace Norlania.Tests
             Assert.Equal(ReplyResult.OK, Poll());
             // all but the uptime (bytes 0..3) as written
             Assert.Equal(new ArraySegment<byte>(sent, 4, sent.Length - 4), new ArraySegment<byte>(Tg.StatusData.Data, 4, sent.Length - 4));
-            Assert.Equal("12.5 bar", setpoint.FormatValue(setpoint.ExtractValue(Tg.StatusData.Data, setpoint_bit)));
+            Assert.Equal("12.5", setpoint.FormatValue(setpoint.ExtractValue(Tg.StatusData.Data, setpoint_bit)));
         }
 
         [Fact]
