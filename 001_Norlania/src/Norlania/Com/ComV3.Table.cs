@@ -59,7 +59,8 @@ namespace Norlania.Com
 			/// <summary> [list:1][record:1][nbyte:2] -> R [list:1][record:1][data:nbyte] </summary>
 			public const byte LIST8_READ_DATA = 0x56;
 
-			/// <summary> [cmd:1] -> R [cmd:1][data1:1][data2:1] </summary>
+			/// <summary> [cmd:1] -> R [cmd:1][data1:1][data2:1]; after QUERY_STATUS data1 is the erase state
+			/// (0 idle, 1 in progress, 2 done, 3 error) and data2 its percent </summary>
 			public const byte NV_CMD = 0x58;
 			/// <summary> [addr:4][nbyte:2] -> R [data:nbyte] </summary>
 			public const byte NV_DUMP = 0x59;
