@@ -1,4 +1,4 @@
-partial class ListViewer
+partial class ListViewer2
 {
   /// <summary>
   /// Required designer variable.
@@ -311,7 +311,7 @@ partial class ListViewer
     this.Controls.Add(this.MainSplit);
     this.Controls.Add(this.ViewerTS);
     this.Margin = new System.Windows.Forms.Padding(5);
-    this.Name = "ListViewer";
+    this.Name = "ListViewer2";
     this.Size = new System.Drawing.Size(853, 591);
     this.ViewerTS.ResumeLayout(false);
     this.ViewerTS.PerformLayout();

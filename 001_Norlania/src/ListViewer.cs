@@ -7,8 +7,10 @@ using System.IO;
 using System.Globalization;
 
 using System.Xml;
+using Norlania.Com;
+using Target;
 
-partial class ListViewer : Viewer
+partial class ListViewer2 : Viewer2
 {
   /// <summary>
   /// Holds the record count from the last successful download, or -1 meaning "never polled", so the
@@ -16,10 +18,12 @@ partial class ListViewer : Viewer
   /// </summary>
   int LastPolledNRecords = -1;
 
-  byte ListN;
+  public int TargetN;
+  public byte ListN;
   ParamDescList[,] ParamDescList;
   ListDescription Desc;
 
+  Timer UpdateTimer = new Timer(); // polls the list while the screen is shown
   bool UpdateInProgress;
   bool AbortUpdate;
   bool DownloadError;
@@ -32,11 +36,14 @@ partial class ListViewer : Viewer
   DateTime ListRawData_TimeStamp;
   bool ListRawData_Valid;
   
-  public ListViewer(MainForm root, int target_n,
-                    byte list_n, ParamDescList[,] param_desc, int lang, byte ul) : base(root, target_n)
+  public ListViewer2(Norlania.MainForm2 root, int target_n, byte list_n) : base(root)
   {
     this.Font = System.Drawing.SystemFonts.MessageBoxFont;
     InitializeComponent();
+    TargetN = target_n;
+    ParamDescList[,] param_desc = Root.ParManager.Desc;
+    int lang = Root.Language;
+    byte ul = Net.Targets[target_n].StatusData.UserLevel;
     ListN = list_n;
     ParamDescList = param_desc;
     ListInfoLabel.Text = "";
@@ -137,9 +144,13 @@ partial class ListViewer : Viewer
     bool ListEraseUlOk = ul >= AppSet.Targets[target_n].ListSettings[list_n].EraseMinUL;
     ClearButton.Visible = ListEraseUlOk;
     EraseStripSep.Visible = ListEraseUlOk;
+
+    UpdateTimer.Interval = AppSet.WorkingStatusPollTime;
+    UpdateTimer.Tick += (o, e) => Com3Obj.ExecLockedEx<bool>(com => { UpdateViewer(com); return true; },
+                                                           () => { UpdateViewer(null); return true; });
   }
 
-  public override void ResumeCom(Norlania.Com.ComV3 mcom)
+  public override void ComChanged(bool connected)
   {
     UpdateInProgress = false;
     AbortUpdate = false;
@@ -162,7 +173,7 @@ partial class ListViewer : Viewer
     LoadButton.Visible = Net.Targets[TargetN].Connected ? false : true;
   }
 
-  public override void UpdateViewer(Norlania.Com.ComV3 mcom)
+  public void UpdateViewer(Norlania.Com.ComV3 mcom)
   {
     if (DownloadError)
     {
@@ -178,6 +189,7 @@ partial class ListViewer : Viewer
       return;
 
     UpdateInProgress = true;
+    AbortUpdate = false;
 
     HandleListRefresh(mcom);
 
@@ -192,12 +204,13 @@ partial class ListViewer : Viewer
     UpdateInProgress = false;
   }
 
-  public override void SuspendCom()
+  public override void VisibilityChanged(bool visible)
   {
+    UpdateTimer.Enabled = visible;
     /// <summary>
-    /// If TARGET COM is disconnected during a update or erase operation, an abort is required
+    /// A download still running when the screen is left is aborted
     /// </summary>
-    if (UpdateInProgress)
+    if (!visible && UpdateInProgress)
       AbortUpdate = true;
   }
 
@@ -289,7 +302,7 @@ partial class ListViewer : Viewer
           }
         }
       }
-      else
+      else if (!AbortUpdate)
       {
         DownloadError = true;
       }

@@ -8,7 +8,7 @@ using Norlania.Com;
 
 namespace TargetSim
 {
-    public class SimTarget
+    public partial class SimTarget
     {
         public readonly byte Address;
         public readonly string Name;
@@ -58,6 +58,7 @@ namespace TargetSim
             PidRegister = ParseU16(Simulator.Get(ini, k + "PidMdbRegister", "476"));
             Passwords = Simulator.Get(ini, k + "ULPasswords", ",,,").Split(',');
             for (int i = 0; i < Passwords.Length; i++) Passwords[i] = Passwords[i].Trim();
+            LoadLists(ini, k);
 
             string ver = Simulator.Get(ini, k + "SwVersionSym", "");
             string repo = Simulator.Get(ini, k + "SwRepoSym", "");
@@ -105,6 +106,9 @@ namespace TargetSim
                     case ComV3.Func.READ_HOLDING: return ReadHolding(Get16(q, 0), q[2]);
                     case ComV3.Func.PRESET_SINGLE_REG: return WriteRegs(Get16(q, 0), 1, q, 2, ComV3.Func.PRESET_SINGLE_REG);
                     case ComV3.Func.WRITE_REGS: return WriteRegs(Get16(q, 0), q[2], q, 3, ComV3.Func.WRITE_REGS);
+                    case ComV3.Func.LIST_CMD: return ListCmd(q);
+                    case ComV3.Func.LIST16_READ_DATA: return ListRead(q, 2);
+                    case ComV3.Func.LIST8_READ_DATA: return ListRead(q, 1);
                     default: return null;
                 }
             }
@@ -248,6 +252,7 @@ namespace TargetSim
                 case SET_UL_WDGTIME: break;
                 default: p[0] = (byte)ReplyResult.ERROR_TARGET_UNKNOWN; break;
             }
+            ListEvent(cmd);
             return p;
         }
 
