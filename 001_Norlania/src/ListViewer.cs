@@ -939,6 +939,7 @@ partial class ListViewer2 : Viewer2
       // Setting FirstUpdate makes the next update redraw the loaded data even when change tracking
       // reports no change.
       FirstUpdate = true;
+      LastPolledNRecords = -1; // and a file with as many records as the screen shows is drawn too
       UpdateInProgress = false;
     }
     catch (Exception ex)

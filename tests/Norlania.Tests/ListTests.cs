@@ -171,16 +171,19 @@ namespace Norlania.Tests
         {
             ListViewer2 v = Open(true);
             Raise(Target.Target.TargetCmdType.SET_USER_ALARM);
-            Raise(Target.Target.TargetCmdType.CLEAR_ALARMS);
             Update(v, Com);
-            string file = Path.Combine(Dir, "l.bld");
-            Call(v, "SaveDataToXml", file);
+            string alarm = Path.Combine(Dir, "alarm.bld"), ev = Path.Combine(Dir, "event.bld");
+            Call(v, "SaveDataToXml", alarm);
+            File.WriteAllText(ev, File.ReadAllText(alarm).Replace("<Record>01 00", "<Record>02 00"));
 
             ListViewer2 offline = Open(false);
-            Call(offline, "LoadDataFromXml", file);
+            Call(offline, "LoadDataFromXml", alarm);
             Update(offline, null);
-            Assert.Equal(new[] { "Alarms cleared", "User alarm" }, ShortDescs(offline));
-            Assert.StartsWith("OFFLINE (2 records)", offline.Controls.Find("ListInfoLabel", true)[0].Text);
+            Assert.Equal(new[] { "User alarm" }, ShortDescs(offline));
+            Call(offline, "LoadDataFromXml", ev);
+            Update(offline, null);
+            Assert.Equal(new[] { "User event" }, ShortDescs(offline));
+            Assert.StartsWith("OFFLINE (1 record)", offline.Controls.Find("ListInfoLabel", true)[0].Text);
         }
     }
 }
