@@ -26,3 +26,19 @@ namespace Norlania.Log
 namespace Norlania.WebServices
 {
 }
+
+namespace Norlania.Pdf
+{
+}
+
+// Viewer2 imports the members of these two with `using static`; it uses none of them.
+namespace BurnSysTools
+{
+    static class SysColors
+    {
+    }
+
+    static class LogContext2
+    {
+    }
+}
