@@ -59,6 +59,7 @@ namespace TargetSim
             Passwords = Simulator.Get(ini, k + "ULPasswords", ",,,").Split(',');
             for (int i = 0; i < Passwords.Length; i++) Passwords[i] = Passwords[i].Trim();
             StatusInit(ini, k);
+            LoadLists(ini, k);
 
             string ver = Simulator.Get(ini, k + "SwVersionSym", "");
             string repo = Simulator.Get(ini, k + "SwRepoSym", "");
@@ -111,6 +112,9 @@ namespace TargetSim
                     case ComV3.Func.NV_RESTORE: return NvRestore(q);
                     case ComV3.Func.TARGET_RT_INFO: return RtInfo(q[0], q[1], false);
                     case ComV3.Func.TARGET_RT_INFO2: return RtInfo(q[0], q[1], true);
+                    case ComV3.Func.LIST_CMD: return ListCmd(q);
+                    case ComV3.Func.LIST16_READ_DATA: return ListRead(q, 2);
+                    case ComV3.Func.LIST8_READ_DATA: return ListRead(q, 1);
                     default: return null;
                 }
             }
@@ -247,6 +251,7 @@ namespace TargetSim
                 case SET_UL_WDGTIME: break;
                 default: p[0] = (byte)ReplyResult.ERROR_TARGET_UNKNOWN; break;
             }
+            ListEvent(cmd);
             return p;
         }
 
