@@ -1,0 +1,136 @@
+extern alias sim;
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using System.Windows.Forms;
+using Norlania;
+using Norlania.Com;
+using Xunit;
+
+namespace Norlania.Tests
+{
+    /// <summary>
+    /// The status node as MainForm2 opens it (StatusViewer2 with the sample's status description)
+    /// connected to the target stand-in; the screen's calls go through Com3Obj as in the program.
+    /// </summary>
+    public class StatusScreenTests : IDisposable
+    {
+        private readonly string Dir = Path.Combine(Path.GetTempPath(), "norlania-screen-" + Guid.NewGuid().ToString("N"));
+        private readonly sim::TargetSim.Simulator Sim;
+        private readonly sim::TargetSim.SimTarget T;
+        private readonly Target.Network Net;
+        private readonly ComV3 Com;
+        private readonly StatusViewer2 V;
+
+        public StatusScreenTests()
+        {
+            string sample = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../sample"));
+            Directory.CreateDirectory(Dir);
+            foreach (string f in Directory.GetFiles(sample)) File.Copy(f, Path.Combine(Dir, Path.GetFileName(f)));
+            string ini = Path.Combine(Dir, "Application.ini");
+            Sim = new sim::TargetSim.Simulator(ini, 0);
+            T = Sim.Targets[1];
+            T.UserLevel = 2;
+            T.OemData[3] = 42;
+            File.WriteAllText(ini, File.ReadAllText(ini).Replace("Port=25113", "Port=" + Sim.Port));
+            AppSettings set = new AppSettings(ini);
+            Net = new Target.Network("Test", set, false);
+            ChannelSelector.Params par = new ChannelSelector.Params();
+            par.SelectedMedium = ChannelSelector.Params.Medium.Udp;
+            par.UdpAddress = IPAddress.Loopback;
+            Com = Net.CreateComV3(par, false);
+            Assert.True(Net.Connect(Com).IsConnected());
+            Com3Obj.Initialize(Com);
+            Com3Obj.SetConnected();
+            StatusDescription[,] desc = { { StatusDescription.LoadFromXml(Path.Combine(Dir, "StatusDescription.xml"), null, false) } };
+            MainForm2 root = new MainForm2(set, false, false);
+            root.Net = Net;
+            V = new StatusViewer2(root, desc, 0);
+            Refresh();
+        }
+
+        public void Dispose()
+        {
+            Com3Obj.Disconnect();
+            Sim.Dispose();
+            Directory.Delete(Dir, true);
+        }
+
+        /// <summary> The main window's status and clock poll, then the screen's refresh </summary>
+        private void Refresh()
+        {
+            Assert.Equal(ReplyResult.OK, Net.Targets[0].StatusRefresh(Com, 0, 32, StatusDataFormat.StatusData));
+            Assert.Equal(ReplyResult.OK, Net.Targets[0].StatusRefresh(Com, 0, 16, StatusDataFormat.Bin_16byte));
+            V.ComChanged(true);
+        }
+
+        private string[] Lines()
+        {
+            TreeView tv = (TreeView)V.Controls.Find("StatusTV", true)[0];
+            return tv.Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray();
+        }
+
+        private string Field(string name)
+        {
+            DataGridView g = (DataGridView)V.Controls.Find("StatusDataGrid", true)[0];
+            return (string)g.Rows.Cast<DataGridViewRow>().First(r => (string)r.Cells[0].Value == name).Cells[1].Value;
+        }
+
+        private static void WaitFor(Func<bool> done)
+        {
+            for (int i = 0; i < 40 && !done(); i++) { Application.DoEvents(); Thread.Sleep(50); }
+            Assert.True(done());
+        }
+
+        [Fact]
+        public void OpenShowsTheTargetStatusAndTheMenusOfItsUserLevel()
+        {
+            string[] lines = Lines();
+            Assert.Equal("Status = 1 - Ready", lines[0]);
+            Assert.Equal("Alarm = 0 - No alarm", lines[1]);
+            Assert.Equal("UserLevel = SERVICE", lines[2]);
+            Assert.Contains(lines, l => l.StartsWith("Time: 20"));
+            Assert.Contains("Oem: SN 42 - HW 0 - options 0x0000", lines);
+            Assert.Equal("Stop", Field("Mode"));
+            ToolStripSplitButton flash = (ToolStripSplitButton)V.ViewerToolBar.Items["DataFlashButton"];
+            Assert.True(flash.DropDownItems["DumpButton"].Available);
+            Assert.False(flash.DropDownItems["OemPresetToolBtn"].Available);
+        }
+
+        [Fact]
+        public void PresetThroughTheDataFlashMenuComesBackInTheStatus()
+        {
+            // the preset window gets the new value and PRESET; the message boxes are answered
+            System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer { Interval = 50 };
+            answer.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                {
+                    if (f is StatusPresetForm)
+                    {
+                        DataGridView g = (DataGridView)f.Controls.Find("StatusDataGrid", true)[0];
+                        g.Rows.Cast<DataGridViewRow>().First(r => (string)r.Cells[0].Value == "Setpoint").Cells[1].Value = "12.5";
+                        ((Button)f.AcceptButton).PerformClick();
+                    }
+                    else if (f.Modal) f.DialogResult = DialogResult.OK;
+                }
+            };
+            answer.Start();
+            ((ToolStripSplitButton)V.ViewerToolBar.Items["DataFlashButton"]).DropDownItems["StatusPresetToolBtn"].PerformClick();
+            WaitFor(() => T.StatusData[5] == 125);
+            answer.Dispose();
+            Refresh();
+            Assert.Equal("12.5", Field("Setpoint"));
+        }
+
+        [Fact]
+        public void ClearRtInfoThroughTheUtilityMenu()
+        {
+            T.TaskMaxLen[0] = 90;
+            ((ToolStripSplitButton)V.ViewerToolBar.Items["UtilButton"]).DropDownItems["ClearRtInfoButton"].PerformClick();
+            WaitFor(() => T.TaskMaxLen[0] == 0);
+        }
+    }
+}
