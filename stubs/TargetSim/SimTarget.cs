@@ -60,6 +60,7 @@ namespace TargetSim
             for (int i = 0; i < Passwords.Length; i++) Passwords[i] = Passwords[i].Trim();
             StatusInit(ini, k);
             LoadLists(ini, k);
+            UlInit(ini, k, dir);
 
             string ver = Simulator.Get(ini, k + "SwVersionSym", "");
             string repo = Simulator.Get(ini, k + "SwRepoSym", "");
@@ -104,6 +105,8 @@ namespace TargetSim
                     case ComV3.Func.TARGET_STATUS_PRESET: return Preset(StatusDataFormat.StatusData, 0, q[0], q, 1);
                     case ComV3.Func.SET_USER_LEVEL: return SetUserLevel(q);
                     case ComV3.Func.TARGET_CMD: return Command(q);
+                    case ComV3.Func.GET_UL_CHALLENGE: return UlChallenge(q);
+                    case ComV3.Func.SET_UL_TOKEN: return UlToken(q);
                     case ComV3.Func.READ_HOLDING: return ReadHolding(Get16(q, 0), q[2]);
                     case ComV3.Func.PRESET_SINGLE_REG: return WriteRegs(Get16(q, 0), 1, q, 2, ComV3.Func.PRESET_SINGLE_REG);
                     case ComV3.Func.WRITE_REGS: return WriteRegs(Get16(q, 0), q[2], q, 3, ComV3.Func.WRITE_REGS);
