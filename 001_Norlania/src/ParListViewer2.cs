@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using MigraDocCore.DocumentObjectModel;
 using MigraDocCore.DocumentObjectModel.Tables;
 using MigraDocCore.Rendering;
+using Norlania;
 using Norlania.Com;
 using Color = System.Drawing.Color;
 using Font = System.Drawing.Font;

@@ -21,11 +21,6 @@ public partial class Param
     }
 
 
-    public static bool ReadParamsFromTarget(MainForm root, ComV3 mcom, int target_n, byte ul, List<ushort>[][] ParamLists, ParamAbortObject abort)
-    {
-        return ReadParamsFromTarget(root.AppSet, root.Net, root.ParamDatas, root.ParamDesc, mcom, root.Language, target_n, ul, ParamLists, abort);
-    }
-
     public static bool ReadParamsFromTarget(AppSettings set, Target.Network net, ComV3.ParamData[][][] pars_data, ParamDescList[,] pars_desc,
         ComV3 mcom, int language, int target_n, byte ul, ParamAbortObject abort)
     {
@@ -527,11 +522,6 @@ public partial class Param
     /// Create an array of parameters according to all main form States
     /// i.g. CCM or FWD, range, mean, under the state they where at the moment, which can be for the user reviewed/modified parameters
     /// </summary>
-    public static List<Param> CreateToParamListFromRoot(MainForm root)
-    {
-        return CreateToParamListFromRoot(root.Net, root.ParamDesc, root.ParamDatas, root.Language);
-    }
-
     public static List<Param> CreateToParamListFromRoot(Target.Network net, ParamDescList[,] pars_desc, ComV3.ParamData[][][] pars_data, int lang)
     {
         List<Param> par_list = new List<Param>();

@@ -272,14 +272,6 @@ public partial class Param
     #region SAVE_PARAMS_XML
 
     /// <summary>
-    /// target_n is not forwarded; the overload always saves all targets.
-    /// </summary>
-    public static int SaveParamXmlFile(MainForm root, int target_n, string filename, List<ushort>[][] ParamLists, ParamFileEncryptMode encrypt, string comment)
-    {
-        return SaveParamXmlFile(root.Net, root.ParamDatas, root.ParamDesc, root.Language, filename, ParamLists, encrypt, comment, root.AppSet.WorkingSaveParName);
-    }
-
-    /// <summary>
     /// Returns the number of Param elements written across all targets.
     /// </summary>
     public static int SaveParamXmlFile(Target.Network net, ComV3.ParamData[][][] pars_data, ParamDescList[,] pars_desc, int lang, string filename, List<ushort>[][] pars_idx_list,

@@ -8,7 +8,7 @@ using Norlania.Com;
 
 namespace TargetSim
 {
-    public class SimTarget
+    public partial class SimTarget
     {
         public readonly byte Address;
         public readonly string Name;
@@ -69,6 +69,7 @@ namespace TargetSim
                 if (repo != "") AplRepo = elf.ReadUInt(repo, 4);
                 if (id != "") AplId = Encoding.ASCII.GetString(elf.Read(id)).TrimEnd('\0');
             }
+            LoadParams(ini, n, dir);
         }
 
         private static ushort ParseU16(string s)
@@ -105,6 +106,10 @@ namespace TargetSim
                     case ComV3.Func.READ_HOLDING: return ReadHolding(Get16(q, 0), q[2]);
                     case ComV3.Func.PRESET_SINGLE_REG: return WriteRegs(Get16(q, 0), 1, q, 2, ComV3.Func.PRESET_SINGLE_REG);
                     case ComV3.Func.WRITE_REGS: return WriteRegs(Get16(q, 0), q[2], q, 3, ComV3.Func.WRITE_REGS);
+                    case ComV3.Func.PARAM16_READ_DATA: return ParamRead(q, 2);
+                    case ComV3.Func.PARAM32_READ_DATA: return ParamRead(q, 4);
+                    case ComV3.Func.PARAM16_WRITE_VALUE: return ParamWrite(q, 2);
+                    case ComV3.Func.PARAM32_WRITE_VALUE: return ParamWrite(q, 4);
                     default: return null;
                 }
             }

@@ -72,7 +72,7 @@ namespace Norlania
                     }
                     // register parameter groups
                     // avoid 'Locked' duplicate
-                    foreach (Norlania.ParamGroupDesc pgdesc in Desc[t, l].GetGroupList())
+                    foreach (ParamGroupDesc pgdesc in Desc[t, l].GetGroupList())
                     {
                         string path = pgdesc.FormatPath(false);
                         bool isLocked = true;
@@ -80,7 +80,7 @@ namespace Norlania
                         {
                             isLocked = false;
                         }
-                        Norlania.ParamGroupData pgdata = new ParamGroupData();
+                        ParamGroupData pgdata = new ParamGroupData();
                         pgdata.Locked = isLocked;
                         pgdata.Visible = false; // хотим, чтобы по умолчанию были скрыты все закрытые группы
                         pgdata.Desc = pgdesc;

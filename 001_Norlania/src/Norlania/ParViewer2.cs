@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Text;
-using LOG = Norlania.Log.Log;
 using Norlania.Com;
 
 

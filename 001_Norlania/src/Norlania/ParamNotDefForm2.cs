@@ -4,10 +4,9 @@ using System.Drawing;
 using System.IO;
 using System.Text;
 using System.Windows.Forms;
-using Norlania.Com.ComV3;
+using Norlania.Com;
+using static Norlania.Com.ComV3;
 using Norlania.Com.FrameTransport;
-using Norlania.Param;
-using Norlania.UiComponents;
 
 namespace Norlania {
     internal partial class ParamNotDefForm2 : Form {
