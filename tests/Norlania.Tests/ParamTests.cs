@@ -132,6 +132,7 @@ namespace Norlania.Tests
             List<Param> loaded = Param.LoadParamXmlFile(Set, Net, 0, -1, file, Pm.Desc, Param.ParamFileEncryptMode.NO_ENCRYPT, out comment);
             Param.WriteParListRes res = Param.WriteParList(Set, Net, Com, loaded, Pm.Datas);
             Assert.Equal("before", comment);
+            Assert.Equal(2, loaded.First(p => p.Desc.Name == "Max current").Data[0].Access);
             Assert.Equal(res.UserPars.Count, res.UserParsOk.Count);
             Assert.Equal(1500u, Sp(1).Value);
             Assert.Equal(100u, Sp(20).Value);

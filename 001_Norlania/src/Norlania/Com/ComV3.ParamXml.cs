@@ -11,6 +11,7 @@ namespace Norlania.Com
 				xw.WriteAttributeString("Number", par_n.ToString());
 				xw.WriteAttributeString("Table", Table.ToString());
 				xw.WriteAttributeString("Value", string.Format(Use32bit ? "0x{0:X8}" : "0x{0:X4}", Value));
+				xw.WriteAttributeString("Access", Access.ToString());
 				if (save_name && desc != null) xw.WriteAttributeString("Name", desc.Name);
 				xw.WriteEndElement();
 			}

@@ -185,6 +185,7 @@ namespace Norlania.Com
 				par_number = (int)ParseNum((string)el.Attribute("Number"));
 				Table = (byte)ParseNum((string)el.Attribute("Table") ?? "0");
 				Value = ParseNum((string)el.Attribute("Value"));
+				Access = (byte)ParseNum((string)el.Attribute("Access") ?? "0");
 				if (!Use32bit) Value &= 0xffff;
 				Valid = true;
 			}
