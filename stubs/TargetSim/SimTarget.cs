@@ -58,6 +58,7 @@ namespace TargetSim
             PidRegister = ParseU16(Simulator.Get(ini, k + "PidMdbRegister", "476"));
             Passwords = Simulator.Get(ini, k + "ULPasswords", ",,,").Split(',');
             for (int i = 0; i < Passwords.Length; i++) Passwords[i] = Passwords[i].Trim();
+            LoadLists(ini, k);
 
             string ver = Simulator.Get(ini, k + "SwVersionSym", "");
             string repo = Simulator.Get(ini, k + "SwRepoSym", "");
@@ -110,6 +111,9 @@ namespace TargetSim
                     case ComV3.Func.PARAM32_READ_DATA: return ParamRead(q, 4);
                     case ComV3.Func.PARAM16_WRITE_VALUE: return ParamWrite(q, 2);
                     case ComV3.Func.PARAM32_WRITE_VALUE: return ParamWrite(q, 4);
+                    case ComV3.Func.LIST_CMD: return ListCmd(q);
+                    case ComV3.Func.LIST16_READ_DATA: return ListRead(q, 2);
+                    case ComV3.Func.LIST8_READ_DATA: return ListRead(q, 1);
                     default: return null;
                 }
             }
@@ -253,6 +257,7 @@ namespace TargetSim
                 case SET_UL_WDGTIME: break;
                 default: p[0] = (byte)ReplyResult.ERROR_TARGET_UNKNOWN; break;
             }
+            ListEvent(cmd);
             return p;
         }
 
