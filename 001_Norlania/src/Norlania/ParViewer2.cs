@@ -578,7 +578,7 @@ namespace Norlania
             int trg_n = desc.TargetN;
             ParInfoDataType parInfoData = new ParInfoDataType(Net.Targets[trg_n].Settings.ParInfoDataLength);
             parInfoData.ParseFromRawData(Net.Targets[trg_n].ParInfoData.Data);
-            parInfoData.UpdateForParamModify(par_n[trg_n]);
+            foreach (ushort pn in par_n) parInfoData.UpdateForParamModify(pn);
             byte[] data = parInfoData.ConvertToRawData();
 
             if (Com3Obj.IsConnected())
