@@ -37,7 +37,7 @@ public class CanOpenSettings
 	public CanOpenSettings (string appfile)
     {
 		StartPath = Path.GetDirectoryName (appfile);
-		Filename = StartPath + "\\CanOpenViewer.ini";
+		Filename = Path.Combine (StartPath, "CanOpenViewer.ini");
 
 		if (File.Exists (Filename)) {
 			try {
@@ -46,7 +46,7 @@ public class CanOpenSettings
 				throw new Exception ("Error parsing '" + Filename + "': " + e.Message);
 			}
 		} else {
-			LOG.Add (LOG.Level.Warning, LOG.Kind.System, string.Format ("Cannot find '{0}', using defaults", Filename));
+			LOG.Add (LOG.Level.D0_ALWAYS, LOG.Kind.WARNING, string.Format ("Cannot find '{0}', using defaults", Filename));
 			// When the file is missing, Ini stays unset and the field defaults remain. The list of
 			// values stays empty in this case.
 			return;
@@ -63,7 +63,7 @@ public class CanOpenSettings
 		// we can reuse the Ini data, no need to parse it again
 		Ini = src.Ini;
 
-		ReadIni ();
+		if (Ini != null) ReadIni ();
 	}
 
 	void ReadIni ()
@@ -193,6 +193,23 @@ public class CanOpenSettings
 			// to correct.
 			throw new Exception ("Key '" + key + "' malformed (" + e.Message +")");
 		}
+	}
+
+	/// <summary>
+	/// Writes every value to Filename in the form ReadIni reads back (flags as 1/0, the CoA
+	/// channel and net address in hex).
+	/// </summary>
+	public void Save ()
+	{
+		StringBuilder sb = new StringBuilder ();
+		sb.AppendFormat ("[Canbus]\r\nBitrate={0}\r\nNodeID={1}\r\n", CanbusBitrate, CanbusNodeID);
+		sb.AppendFormat ("[Cia402]\r\nEnProfilePosition={0}\r\nEnProfileVelocity={1}\r\nEnProfileTorque={2}\r\nEnHoming={3}\r\n",
+			Cia402EnProfilePosition ? 1 : 0, Cia402EnProfileVelocity ? 1 : 0, Cia402EnProfileTorque ? 1 : 0, Cia402EnHoming ? 1 : 0);
+		sb.AppendFormat ("[Coa]\r\nChannel=0x{0:X2}\r\nNetAddress=0x{1:X4}\r\nComPort={2}\r\nBaudrate={3}\r\nConfig={4}\r\n",
+			CoaChannel, CoaNetAddress, CoaComPort, CoaBaudrate, CoaConfig);
+		sb.AppendFormat ("[CanOpen]\r\nMedium={0}\r\nDisplayMode={1}\r\nEnCia402={2}\r\n",
+			CanOpenMedium == CanOpenLoggerMedium.Coa ? "coa" : "canbus", CanOpenDisplayMode == DisplayMode.Overlay ? "overlay" : "log", CanOpenEnCia402 ? 1 : 0);
+		File.WriteAllText (Filename, sb.ToString ());
 	}
 
 	/// <summary>

@@ -173,6 +173,12 @@ public class CanOpenSettingsForm : System.Windows.Forms.Form
         }
     }
 
+    private void CoaBaudCombo_SelectedIndexChanged(object sender, EventArgs e)
+    {
+        // Indexes follow SetCoaBaudrate and the item order in InitializeComponent.
+        SelectedSet.CoaBaudrate = UInt32.Parse((string)CoaBaudCombo.SelectedItem);
+    }
+
     private void DisplayCombo_SelectedIndexChanged(object sender, EventArgs e)
     {
         switch( DisplayCombo.SelectedIndex )
@@ -539,6 +545,7 @@ public class CanOpenSettingsForm : System.Windows.Forms.Form
         this.CoaBaudCombo.Name = "CoaBaudCombo";
         this.CoaBaudCombo.Size = new System.Drawing.Size(86, 28);
         this.CoaBaudCombo.TabIndex = 2;
+        this.CoaBaudCombo.SelectedIndexChanged += new System.EventHandler(this.CoaBaudCombo_SelectedIndexChanged);
         // 
         // label6
         // 
