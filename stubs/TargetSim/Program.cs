@@ -1,5 +1,7 @@
 // Stand-in for the target devices: console entry of the simulator.
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Threading;
 
 namespace TargetSim
@@ -21,6 +23,15 @@ namespace TargetSim
                 foreach (SimTarget t in sim.Targets.Values)
                     Console.WriteLine("Target '{0}' at address {1}, V{2} repo {3}", t.Name, t.Address, t.AplRel, t.AplRepo);
                 Console.WriteLine("Listening on udp 127.0.0.1:{0} (Ctrl+C to stop)", sim.Port);
+                // the CANopen drive on the loopback CAN bus, with the node ID of CanOpenViewer.ini beside the settings
+                Dictionary<string, string> ini = Simulator.ReadIni(file);
+                string co_file = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(file)), "CanOpenViewer.ini");
+                if (Simulator.Get(ini, "Working\\UseCanOpenViewer", "0") != "0")
+                {
+                    byte node = byte.Parse(File.Exists(co_file) ? Simulator.Get(Simulator.ReadIni(co_file), "Canbus\\NodeID", "1") : "1");
+                    new CanNode(node);
+                    Console.WriteLine("CANopen node {0} on the CAN bus udp 127.0.0.1:{1}", node, Stubs.CanBus.BusPort);
+                }
                 Thread.Sleep(Timeout.Infinite);
             }
             return 0;
