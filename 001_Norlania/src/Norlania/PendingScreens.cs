@@ -50,11 +50,3 @@ namespace HilViewer
         public HilViewer2(Norlania.MainForm2 root) : base(root) { throw new NotImplementedException(); }
     }
 }
-
-namespace Norlania.CanOpenViewer
-{
-    public class CanOpenViewer2 : Viewer2
-    {
-        public CanOpenViewer2(MainForm2 root) : base(root) { throw new NotImplementedException(); }
-    }
-}
