@@ -8,7 +8,7 @@ using Norlania.Com;
 
 namespace TargetSim
 {
-    public class SimTarget
+    public partial class SimTarget
     {
         public readonly byte Address;
         public readonly string Name;
@@ -105,6 +105,8 @@ namespace TargetSim
                     case ComV3.Func.READ_HOLDING: return ReadHolding(Get16(q, 0), q[2]);
                     case ComV3.Func.PRESET_SINGLE_REG: return WriteRegs(Get16(q, 0), 1, q, 2, ComV3.Func.PRESET_SINGLE_REG);
                     case ComV3.Func.WRITE_REGS: return WriteRegs(Get16(q, 0), q[2], q, 3, ComV3.Func.WRITE_REGS);
+                    case ComV3.Func.HIL_REQ_CNF: return HilReqCnf(q);
+                    case ComV3.Func.HIL_GET_DATA: return HilGetData(q);
                     default: return null;
                 }
             }

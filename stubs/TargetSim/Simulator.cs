@@ -20,6 +20,7 @@ namespace TargetSim
 
         /// <summary> Targets by serial address </summary>
         public readonly Dictionary<byte, SimTarget> Targets = new Dictionary<byte, SimTarget>();
+        private readonly byte First;
 
         /// <summary> The UDP port listened to </summary>
         public int Port { get { return ((IPEndPoint)Udp.Client.LocalEndPoint).Port; } }
@@ -34,6 +35,7 @@ namespace TargetSim
             {
                 SimTarget t = new SimTarget(ini, i, dir);
                 Targets[t.Address] = t;
+                if (i == 1) First = t.Address;
             }
             int p = port ?? int.Parse(Get(ini, "Udp\\Port", "25113"));
             Udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, p));
@@ -77,7 +79,8 @@ namespace TargetSim
             ushort crc = Crc16(frame, frame.Length - 2);
             if (frame[frame.Length - 2] != (byte)crc || frame[frame.Length - 1] != (byte)(crc >> 8)) return null;
             SimTarget t;
-            if (!Targets.TryGetValue(frame[0], out t)) return null;
+            // address 0 is the fieldbus (HIL) module of the first target
+            if (!Targets.TryGetValue(frame[0] != 0 ? frame[0] : First, out t)) return null;
 
             byte[] req = new byte[frame.Length - 4];
             Array.Copy(frame, 2, req, 0, req.Length);

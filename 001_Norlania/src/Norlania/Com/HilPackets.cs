@@ -932,6 +932,33 @@ namespace Norlania.Com
             return ReplyResult.OK;
         }
 
+        private class Hil_Packet_StartStopCommReq : ComV3.Hil_Packet
+        {
+            private uint ulParam;
+
+            public Hil_Packet_StartStopCommReq(bool start)
+            {
+                // 1 starts the communication between module and host, 2 stops it.
+                tHeader.ulLen = 4;
+                tHeader.ulCmd = (uint)HIL_PCK_CMD.HIL_START_STOP_COMM_REQ;
+                ulParam = start ? 1u : 2u;
+            }
+
+            public override void MapTo(byte[] data, uint ofs)
+            {
+                base.MapTo(data, ofs);
+                Binutils.SetU32(data, ofs + HeaderByteSize, ulParam, false);
+            }
+        }
+
+        /// <summary>
+        /// StartStopCommReq/Cnf switches the module/host communication on or off
+        /// </summary>
+        public static ReplyResult StartStopComm(ComV3 com, bool start)
+        {
+            return com.Hil_Command_ReqCnf(new Hil_Packet_StartStopCommReq(start), 1000);
+        }
+
         /// <summary>
         /// FwResetReq
         /// </summary>
