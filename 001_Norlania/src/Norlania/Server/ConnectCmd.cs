@@ -113,13 +113,13 @@ namespace Norlania.Server
         {
             return ""
                 + "# connect <channel> [<parameter>] [do_update]\r\n"
-                + "#  available channels: serial usb udp can\r\n"
+                + "#  available channels: serial usb udp fdcan\r\n"
                 + "#  if specified, do_update allows automatic update of target\r\n"
                 + "#  connect serial <com_port>    (e.g. connect serial com1)\r\n"
                 + "#  connect usb [port_n]         (e.g. connect usb 0)\r\n"
                 + "#                               (if port_n omitted, first port will be used)\r\n"
                 + "#  connect udp <ip_address>     (e.g. connect udp 192.168.80.1)\r\n"
-                + "#  connect can <node_id>        (e.g. connect can 2)";
+                + "#  connect fdcan <node_id>      (e.g. connect fdcan 2)";
         }
 
         /// <summary>
@@ -235,11 +235,10 @@ namespace Norlania.Server
                             }
                         }                       
                         break;
-                    // The keyword matched is "fdcan", although the usage text says "can".
                     case "fdcan":
                         if (tok.Length < 3)
                         {
-                            throw new System.Exception("Usage: connect can <node_id>");
+                            throw new System.Exception("Usage: connect fdcan <node_id>");
                         }
                         else
                         {

@@ -19,7 +19,7 @@ namespace Norlania.Server
     /// </summary>
     class MainTcpServer
     {
-        private Norlania.Target.Network Net;
+        private Target.Network Net;
         public AppSettings AppSet;
         private ServerData Data = new ServerData();
 
@@ -55,7 +55,7 @@ namespace Norlania.Server
                     // description and loading goes on.
                     if ((param_filename == null) || (String.IsNullOrEmpty(param_filename[i])))
                     {
-                        Norlania.Server.LOG.Info("No param description for target '" + Net.Targets[t].Name + "'");
+                        LOG.Info("No param description for target '" + Net.Targets[t].Name + "'");
                         Data.ParamDesc[t, i] = new ParamDescList();
                     }
                     else
@@ -64,7 +64,7 @@ namespace Norlania.Server
                         string fname = Path.Combine(AppSet.StartPath, param_filename[i]);
                         if (!File.Exists(fname))
                         {
-                            Norlania.Server.LOG.Error("Unable to find parameter file\r\n'" + fname + "'\r\n\r\nPlease check installation package");
+                            LOG.Error("Unable to find parameter file\r\n'" + fname + "'\r\n\r\nPlease check installation package");
                             // Returning here leaves Data.Running false, so a client that connects
                             // gets one command handled and then the session ends.
                             return;
@@ -72,7 +72,7 @@ namespace Norlania.Server
                         try { Data.ParamDesc[t, i] = new ParamDescList(fname, t, AppSet.WorkingUse32bitPar, param_crypted[i]); }
                         catch (Exception e)
                         {
-                            Norlania.Server.LOG.Error("Unable to open parameter file\r\n'" + fname + "'\r\n\r\n" + e.Message + "\r\n\r\nPlease check installation package");
+                            LOG.Error("Unable to open parameter file\r\n'" + fname + "'\r\n\r\n" + e.Message + "\r\n\r\nPlease check installation package");
                             return;
                         }
 
@@ -113,7 +113,7 @@ namespace Norlania.Server
                 {
                     if ((sfile_name == null) || (String.IsNullOrEmpty(sfile_name[i])))
                     {
-                        Norlania.Server.LOG.Info("No status description for target '" + Net.Targets[t].Name + "'");
+                        LOG.Info("No status description for target '" + Net.Targets[t].Name + "'");
                         Data.StatusDesc[t, i] = new StatusDescription();
                     }
                     else
@@ -122,7 +122,7 @@ namespace Norlania.Server
                         string fname = Path.Combine(AppSet.StartPath, sfile_name[i]);
                         if (!File.Exists(fname))
                         {
-                            Norlania.Server.LOG.Error("Unable to find status description\r\n'" + fname + "'\r\nPlease check installation package");
+                            LOG.Error("Unable to find status description\r\n'" + fname + "'\r\nPlease check installation package");
                             return;
                         }
                         // Status descriptions use the parameter description of the same target and
@@ -130,7 +130,7 @@ namespace Norlania.Server
                         try { Data.StatusDesc[t, i] = StatusDescription.LoadFromXml(fname, Data.ParamDesc[t, i], sfile_crypted[i]); }
                         catch (Exception e)
                         {
-                            Norlania.Server.LOG.Error("Unable to open status description file\r\n'" + fname + "'\r\n\r\n" + e.Message + "\r\n\r\nPlease check installation package");
+                            LOG.Error("Unable to open status description file\r\n'" + fname + "'\r\n\r\n" + e.Message + "\r\n\r\nPlease check installation package");
                             return;
                         }
                     }
@@ -167,7 +167,7 @@ namespace Norlania.Server
 
                     // One plugin that fails aborts all further registration and leaves the server
                     // not running.
-                    try { assembly = Assembly.LoadFile(fullPath); Norlania.Server.LOG.Info(String.Format("{0} V{1} loaded", assembly.GetName().FullName, assembly.GetName().Version)); RegisterCmdsFromAssembly(assembly); } catch (Exception e) { LOG.Error("Unable to register commands from '" + fullPath + "'", e); return; }
+                    try { assembly = Assembly.LoadFile(fullPath); LOG.Info(String.Format("{0} V{1} loaded", assembly.GetName().FullName, assembly.GetName().Version)); RegisterCmdsFromAssembly(assembly); } catch (Exception e) { LOG.Error("Unable to register commands from '" + fullPath + "'", e); return; }
                 }
             }
 

@@ -1,5 +1,5 @@
 using Norlania.Com;
-using Norlania.Target;
+using Target;
 using System;
 
 namespace Norlania.Server
