@@ -12,13 +12,13 @@ namespace Norlania.Server
     public class ServerData
     {
         public bool Running = false;
-        public Norlania.ParamDescList[,] ParamDesc = null;
+        public ParamDescList[,] ParamDesc = null;
         /// <summary>
         /// Indexed [target][table][par_n]; each table holds FindMaxParN(table)+1 entries.
         /// </summary>
         public ComV3.ParamData[][][] ParamDatas = null;
         public int Language = 0;
-        public Norlania.StatusDescription[,] StatusDesc = null;
+        public StatusDescription[,] StatusDesc = null;
         public Norlania.Com.ComV3 ModbusCom = null;
     }
     
@@ -61,6 +61,7 @@ namespace Norlania.Server
                 /* Retrieve file names from Network */
                 string[] sa_apl_fname = this.AppSet.Targets[i].ParamFileName;
                 bool[] ba_apl_encrypted = this.AppSet.Targets[i].ParamFileCrypted;
+                this.Data.ParamDatas[i] = new ComV3.ParamData[0][]; // no tables until a description is read
                 for (int j = 0; j < AppSet.ProjectLanguages.Length; j++)
                 {
                     if ((sa_apl_fname == null) || (string.IsNullOrEmpty(sa_apl_fname[j])))

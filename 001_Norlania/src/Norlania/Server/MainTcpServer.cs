@@ -49,6 +49,7 @@ namespace Norlania.Server
             {
                 string[] param_filename = AppSet.Targets[t].ParamFileName;
                 bool[] param_crypted = AppSet.Targets[t].ParamFileCrypted;
+                Data.ParamDatas[t] = new ComV3.ParamData[0][]; // no tables until a description is read
                 for (int i = 0; i < AppSet.ProjectLanguages.Length; i++)
                 {
                     // A missing or empty file name is not an error: the target gets an empty
