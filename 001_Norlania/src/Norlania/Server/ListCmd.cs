@@ -34,7 +34,7 @@ namespace Norlania.Server
             {
                 listN = byte.Parse(tokens[2]);
                 // A number that does not fit in a byte throws and is reported as a parse error.
-                if (listN >= AppSet.Targets[tgtN].ListSettings.Length) return new CmdResult(false, String.Format("Max list number is {0}", AppSet.Targets[tgtN].ListSettings.Length));
+                if (listN >= AppSet.Targets[tgtN].ListSettings.Length) return new CmdResult(false, String.Format("Max list number is {0}", AppSet.Targets[tgtN].ListSettings.Length - 1));
             }
             catch { return new CmdResult(false, "list_cmd: unable to parse 'list'"); }
 
@@ -118,9 +118,7 @@ namespace Norlania.Server
             for (int i = 0; i < reply; i++)
             {
                 byte[] dump = new byte[ls.RecordSize];
-                // The record index is cast to a byte, so with more than 256 records the index
-                // wraps back to 0.
-                err = t.ListReadData(data.ModbusCom, list, (byte)i, ls.RecordSize, dump, is16bit);
+                err = t.ListReadData(data.ModbusCom, list, (ushort)i, ls.RecordSize, dump, is16bit);
 
                 if (err != ReplyResult.OK) return new CmdResult(false, String.Format("list_cmd=dump: unable to download record {2} (err={3})", t.Name, ls.Name, i, err));
                 records.Add(dump);

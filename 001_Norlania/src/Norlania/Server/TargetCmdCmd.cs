@@ -39,9 +39,7 @@ namespace Norlania.Server
                 case "clear_rtinfo": cmd = Target.Target.TargetCmdType.CLEAR_RT_INFO; break;
                 case "reboot": cmd = Target.Target.TargetCmdType.REBOOT; reboot = true; break;
                 case "reboot_stay": cmd = Target.Target.TargetCmdType.REBOOT_AND_STAY; break;
-                // A seed request is also marked as a reboot, so its ResData line below is never
-                // reached and the reply is the port reinit text.
-                case "gen_seed": cmd = Target.Target.TargetCmdType.GEN_SEED; reboot = true; break;
+                case "gen_seed": cmd = Target.Target.TargetCmdType.GEN_SEED; break;
                 case "set_ul_wdgtime":
                     cmd = Target.Target.TargetCmdType.SET_UL_WDGTIME;
                     if (tokens.Length < 4) return new CmdResult(false, "target_cmd: set_ul_wdgtime missing time argument");

@@ -1,0 +1,128 @@
+extern alias sim;
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using Norlania;
+using Norlania.Server;
+using Xunit;
+
+namespace Norlania.Tests
+{
+    /// <summary>
+    /// The text servers as the start builds them (MainServer / MainTcpServer on the sample
+    /// settings), each command family against the target stand-in started in-process.
+    /// </summary>
+    public class ServerTests : IDisposable
+    {
+        private readonly string Dir = Path.Combine(Path.GetTempPath(), "norlania-server-" + Guid.NewGuid().ToString("N"));
+        private readonly sim::TargetSim.Simulator Sim;
+        private readonly sim::TargetSim.SimTarget Target;
+        private readonly AppSettings Set;
+
+        public ServerTests()
+        {
+            string sample = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../sample"));
+            Directory.CreateDirectory(Dir);
+            foreach (string f in Directory.GetFiles(sample)) File.Copy(f, Path.Combine(Dir, Path.GetFileName(f)));
+            string ini = Path.Combine(Dir, "Application.ini");
+            Sim = new sim::TargetSim.Simulator(ini, 0);
+            Target = Sim.Targets[1];
+            File.WriteAllText(ini, File.ReadAllText(ini).Replace("Port=25113", "Port=" + Sim.Port));
+            Set = new AppSettings(ini);
+        }
+
+        public void Dispose()
+        {
+            Sim.Dispose();
+            Directory.Delete(Dir, true);
+        }
+
+        private MainServer Connected()
+        {
+            MainServer srv = new MainServer(Set, false);
+            Assert.True(srv.ExecuteCmd("connect udp 127.0.0.1").Success);
+            return srv;
+        }
+
+        private static string Ok(MainServer srv, string cmd)
+        {
+            CmdResult r = srv.ExecuteCmd(cmd);
+            Assert.True(r.Success, cmd + ": " + r.Output);
+            return r.Output;
+        }
+
+        private static string Err(MainServer srv, string cmd)
+        {
+            CmdResult r = srv.ExecuteCmd(cmd);
+            Assert.False(r.Success, cmd + ": " + r.Output);
+            return r.Output;
+        }
+
+        [Fact]
+        public void ConnectDisconnectHelpQuitAndTheRefusedCommands()
+        {
+            MainServer srv = new MainServer(Set, false);
+            Assert.Equal("read_par: target is disconnected", Err(srv, "read_par 0 1"));
+            Assert.Equal("Unknown command 'frobnicate'", Err(srv, "frobnicate 1"));
+            Assert.StartsWith("Cannot connect (Usage: connect fdcan <node_id>)", Err(srv, "connect fdcan"));
+
+            Assert.Matches(@"^Connected Sim1=\[btlv.*_aplr3735928559_pid4E4C_crc0000_jNO\] $", Ok(srv, "connect udp 127.0.0.1"));
+            Assert.Equal("Already connected", Err(srv, "connect udp 127.0.0.1"));
+
+            string help = Ok(srv, "help");
+            foreach (string c in new[] { "connect", "disconnect", "get_status", "list_cmd", "read_par", "write_par", "read_var", "write_var", "set_userlev", "target_cmd", "quit" })
+                Assert.Contains("#  - " + c, help);
+            Assert.Contains("connect fdcan <node_id>", Ok(srv, "help connect"));
+            Assert.Equal("Command 'nothing' not exists", Err(srv, "help nothing"));
+
+            Assert.Equal("Network disconnected", Ok(srv, "disconnect"));
+            Assert.Equal("read_par: target is disconnected", Err(srv, "read_par 0 1"));
+            Assert.Equal("Stop, goodbye.", Ok(srv, "quit"));
+        }
+
+        [Fact]
+        public void StatusAlarmsAndUserLevel()
+        {
+            MainServer srv = Connected();
+            Target.MachineStatus = 3;
+            Assert.StartsWith("Status=00003, AlrCode=00000, UserLev=0,", Ok(srv, "get_status 0"));
+            Assert.Equal("Max target number is 0", Err(srv, "get_status 1"));
+
+            Assert.Equal("TargetCmd=SET_USER_ALARM OK", Ok(srv, "target_cmd 0 user_alr"));
+            Assert.StartsWith("Status=00003, AlrCode=00256,", Ok(srv, "get_status 0"));
+            Assert.Equal("TargetCmd=CLEAR_ALARMS OK", Ok(srv, "target_cmd 0 clear_alr"));
+            Assert.Equal(0, Target.AlarmCode);
+            Assert.Equal("target_cmd: unable to parse command", Err(srv, "target_cmd 0 explode"));
+
+            Assert.Equal("UserLev=1", Ok(srv, "set_userlev 0 1"));
+            Assert.Equal("set_userlev error: ERROR_WRONG_UL_PASSWORD", Err(srv, "set_userlev 0 2 wrong"));
+            Assert.Equal("UserLev=2", Ok(srv, "set_userlev 0 2 service"));
+            Assert.Equal(2, Target.UserLevel);
+        }
+
+        [Fact]
+        public void TcpServerAnswersOneClientWithPrefixedReplies()
+        {
+            int port;
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+
+            new MainTcpServer(Set, false, (ushort)port).Execute();
+            using (TcpClient c = new TcpClient("127.0.0.1", port))
+            using (StreamReader r = new StreamReader(c.GetStream()))
+            using (StreamWriter w = new StreamWriter(c.GetStream()) { AutoFlush = true })
+            {
+                w.WriteLine("get_status 0 x");
+                Assert.StartsWith("<E> ", r.ReadLine());
+                w.WriteLine("connect udp 127.0.0.1");
+                Assert.StartsWith("<I> Connected Sim1=", r.ReadLine());
+                w.WriteLine("quit");
+                Assert.Equal("<I> Stop, goodbye.", r.ReadLine());
+                Assert.Null(r.ReadLine());
+            }
+        }
+    }
+}
