@@ -105,6 +105,19 @@ namespace Norlania.Tests
         }
 
         [Fact]
+        public void ModuleWithoutProtocolIsOfferedTheListOnlyFromTheUpdateUserLevel()
+        {
+            Assert.True(HilEngine.RunBootStart(Gate).Success);
+            HilEngine.HilState st = ReadState();
+            Assert.True(st.Success);
+            Assert.Null(st.FwInfo);
+            Assert.False(HilEngine.CanChangeStack(Set, st, 2u));
+            Assert.Empty(HilEngine.GetUpdateChoices(Set, st, false).Entries);
+            Assert.True(HilEngine.CanChangeStack(Set, st, 3u));
+            Assert.Single(HilEngine.GetUpdateChoices(Set, st, true).Entries);
+        }
+
+        [Fact]
         public void TextServerHilInfoAndHilUpdate()
         {
             MainServer srv = new MainServer(Set, false);

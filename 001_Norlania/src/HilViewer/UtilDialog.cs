@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using Norlania.Com;
 
+// Norlania.Util: imported by HilEngine, which takes nothing from it
 namespace Norlania.Util
 {
 }
