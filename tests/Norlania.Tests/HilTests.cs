@@ -2,6 +2,7 @@ extern alias sim;
 using System;
 using System.IO;
 using System.Net;
+using System.Windows.Forms;
 using HilViewer;
 using Norlania.Com;
 using Norlania.Server;
@@ -79,8 +80,15 @@ namespace Norlania.Tests
         [Fact]
         public void FieldbusChosenFromTheListIsDownloadedAndRuns()
         {
-            HilEngine.HilUpdateChoices ch = HilEngine.GetUpdateChoices(Set, ReadState(), false);
-            HilFieldbusInfo fb = Assert.Single(ch.Entries);
+            HilFieldbusInfo fb;
+            using (FbsChooser dlg = new FbsChooser(Set, ReadState(), false))
+            {
+                // the user picks the one fieldbus offered
+                DataGridView grid = (DataGridView)dlg.Controls.Find("FbsGrid", true)[0];
+                Assert.Equal(1, grid.Rows.Count);
+                grid.Rows[0].Selected = true;
+                fb = dlg.GetSelectedFbsInfo();
+            }
             Assert.Equal(new Version(4, 8, 0, 0), fb.Version);
 
             HilEngine.HilUpdateResult res;
