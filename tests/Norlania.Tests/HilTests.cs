@@ -38,12 +38,15 @@ namespace Norlania.Tests
             par.UdpAddress = IPAddress.Loopback;
             Com = Net.CreateComV3(par, false);
             Assert.True(Net.Connect(Com).IsConnected());
-            Gate = new HilComGateTarget(Com);
+            // the gate of HilViewer2: the shared channel under Com3Obj
+            Com3Obj.Initialize(Com);
+            Com3Obj.SetConnected();
+            Gate = new HilComGateCom3();
         }
 
         public void Dispose()
         {
-            Com.Dispose();
+            Com3Obj.Disconnect();
             Sim.Dispose();
             Directory.Delete(Dir, true);
         }
