@@ -83,7 +83,7 @@ namespace Norlania.Tests
             Timer answer = new Timer { Interval = 50 };
             answer.Tick += delegate
             {
-                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToList())
                 {
                     Boxes.Add(f.Text);
                     f.DialogResult = DialogResult.Yes;
