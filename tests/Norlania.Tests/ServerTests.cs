@@ -71,7 +71,7 @@ namespace Norlania.Tests
             Assert.Equal("Already connected", Err(srv, "connect udp 127.0.0.1"));
 
             string help = Ok(srv, "help");
-            foreach (string c in new[] { "connect", "disconnect", "get_status", "list_cmd", "read_par", "write_par", "read_var", "write_var", "set_userlev", "target_cmd", "quit" })
+            foreach (string c in new[] { "connect", "disconnect", "get_status", "list_cmd", "load_par_file", "read_par", "write_par", "read_var", "write_var", "set_userlev", "target_cmd", "quit" })
                 Assert.Contains("#  - " + c, help);
             Assert.Contains("connect fdcan <node_id>", Ok(srv, "help connect"));
             Assert.Equal("Command 'nothing' not exists", Err(srv, "help nothing"));
@@ -99,6 +99,24 @@ namespace Norlania.Tests
             Assert.Equal("set_userlev error: ERROR_WRONG_UL_PASSWORD", Err(srv, "set_userlev 0 2 wrong"));
             Assert.Equal("UserLev=2", Ok(srv, "set_userlev 0 2 service"));
             Assert.Equal(2, Target.UserLevel);
+        }
+
+        [Fact]
+        public void ParametersReadWriteAndLoadFromFile()
+        {
+            MainServer srv = Connected();
+            Assert.Equal("P1=0x05DC Min=0x0000 Max=0x0BB8 Attr=0x0000", Ok(srv, "read_par 0 1 full"));
+            Assert.Equal("P1=0x09C4 [WR+SAVE]", Ok(srv, "write_par 0 1 0x9C4 save"));
+            Assert.Equal("P1=0x09C4", Ok(srv, "read_par 0 1"));
+            Assert.Equal("write_par error: ERROR_PAR_VALUE_ERROR", Err(srv, "write_par 0 1 5000"));
+            Assert.Equal("write_par: P099 is not used", Err(srv, "write_par 0 99 1"));
+
+            string file = Path.Combine(Dir, "pars.bp3");
+            File.WriteAllText(file, "<ParameterList><Target Number=\"0\"><List><Param Number=\"1\" Table=\"0\" Value=\"0x07D0\"/>" +
+                "<Param Number=\"2\" Table=\"0\" Value=\"100\"/></List></Target></ParameterList>");
+            Assert.Equal("Done (2 param written)", Ok(srv, "load_par_file " + file));
+            Assert.Equal("P2=0x0064", Ok(srv, "read_par 0 2"));
+            Assert.StartsWith("Cannot find file", Err(srv, "load_par_file " + file + ".none"));
         }
 
         [Fact]
