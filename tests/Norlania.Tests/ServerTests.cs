@@ -120,6 +120,20 @@ namespace Norlania.Tests
         }
 
         [Fact]
+        public void ListDumpAndFormat()
+        {
+            MainServer srv = Connected();
+            Ok(srv, "target_cmd 0 user_alr");
+            Ok(srv, "target_cmd 0 clear_alr");
+            string dump = Ok(srv, "list_cmd 0 0 dump");
+            Assert.Matches(@"^list_cmd=dump\r\n  Sim1\\Events\\0=\[(\w\w,){7}\w\w\]\r\n  Sim1\\Events\\1=\[(\w\w,){7}\w\w\]\r\n$", dump);
+            Assert.Equal("Max list number is 0", Err(srv, "list_cmd 0 1 dump"));
+
+            Assert.Equal("list_cmd=format - OK", Ok(srv, "list_cmd 0 0 format"));
+            Assert.Equal("list_cmd=dump\r\n", Ok(srv, "list_cmd 0 0 dump"));
+        }
+
+        [Fact]
         public void TcpServerAnswersOneClientWithPrefixedReplies()
         {
             int port;
