@@ -94,6 +94,8 @@ namespace Norlania.Tests
             Assert.Equal("TargetCmd=CLEAR_ALARMS OK", Ok(srv, "target_cmd 0 clear_alr"));
             Assert.Equal(0, Target.AlarmCode);
             Assert.Equal("target_cmd: unable to parse command", Err(srv, "target_cmd 0 explode"));
+            string seed = Ok(srv, "target_cmd 0 gen_seed");
+            Assert.Equal("TargetCmd=GEN_SEED OK ResData=" + Target.Seed.ToString("x"), seed);
 
             Assert.Equal("UserLev=1", Ok(srv, "set_userlev 0 1"));
             Assert.Equal("set_userlev error: ERROR_WRONG_UL_PASSWORD", Err(srv, "set_userlev 0 2 wrong"));
