@@ -8,9 +8,8 @@ using System.Net.NetworkInformation;
 using Norlania;
 using Norlania.Log;
 using Norlania.WebServices;
-using Norlania.Network;
-using Norlania.Symbol;
-using Norlania.Target;
+using Symbol;
+using Target;
 
 
 public class DebugTerminal : Terminal
@@ -310,8 +309,8 @@ public class DebugTerminal : Terminal
             case "force_update":
                 // Each call flips the flag, so entering the command twice restores the previous
                 // value.
-                MainForm.ForceUpdate = !MainForm.ForceUpdate;
-                LOG.Info("force_update = " + MainForm.ForceUpdate);
+                MainForm2.ForceUpdate = !MainForm2.ForceUpdate;
+                LOG.Info("force_update = " + MainForm2.ForceUpdate);
                 break;
 
             // Tests only: Force crash
