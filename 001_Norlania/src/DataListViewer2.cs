@@ -128,21 +128,21 @@ internal class DataListViewer2 : Viewer2
             {
                 viewer = DataViewer2.CreateFromModel(this.Root, new DataViewerModel(filename, this.Net));
                 viewer.FullFileName = Path.GetFullPath(filename);
-                this.LOG.Info("OpenWKS '" + viewer.FullFileName + "': loaded");
+                LOG.Info("OpenWKS '" + viewer.FullFileName + "': loaded");
                 // The viewer is added to the list only after the load succeeds, so a failed load
                 // leaves no entry behind.
                 this.DataViewers.Add(viewer);
             }
             catch (Exception exception)
             {
-                this.LOG.Error("OpenWKS '" + filename + "': error", exception);
+                LOG.Error("OpenWKS '" + filename + "': error", exception);
                 MessageBox.Show("Error opening file '" + filename + "'", "Open error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 return;
             }
         }
         else
         {
-            this.LOG.Error("OpenWKS '" + filename + "': unknown file type");
+            LOG.Error("OpenWKS '" + filename + "': unknown file type");
             return;
         }
         TreeNode node = new TreeNode(Path.GetFileNameWithoutExtension(viewer.FullFileName), 4, 4) {
@@ -170,7 +170,7 @@ internal class DataListViewer2 : Viewer2
             FileInfo[] files = new DirectoryInfo(dialog.SelectedPath).GetFiles("*.bw3");
             for (int i = 0; i < files.Length; i++)
             {
-                this.LOG.Info(string.Format("Adding '{0}'", files[i].FullName));
+                LOG.Info(string.Format("Adding '{0}'", files[i].FullName));
                 // The catch keeps one failing file from stopping the rest. Load errors are already
                 // handled inside OpenWks, which shows a message box for each file that fails.
                 try
@@ -179,7 +179,7 @@ internal class DataListViewer2 : Viewer2
                 }
                 catch (Exception exception)
                 {
-                    this.LOG.Warning("Cannot load workspace", exception);
+                    LOG.Warning("Cannot load workspace", exception);
                 }
             }
         }

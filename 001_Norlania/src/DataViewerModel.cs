@@ -9,7 +9,8 @@ using System.Xml;
 using System.Xml.Serialization;
 using SyviVik;
 using Target;
-using TracingScope;
+using static TracingScope;
+using Norlania;
 
 /// <summary>
 /// Raw data container for a trace acquisition dump.

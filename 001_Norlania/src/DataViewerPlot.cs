@@ -10,7 +10,7 @@ using System.Xml.Linq;
 using System.Linq;
 using System.Collections.Generic;
 
-using Symbol = Norlania.ParserCol.Symbol;
+
 
 public partial class DataViewerPlot : UserControl
 {
@@ -18,7 +18,7 @@ public partial class DataViewerPlot : UserControl
 
     private bool PlotRunning;
 
-    private TracingScope.TracingScope Scope;
+    private TracingScope Scope;
 
     private Target.Network Net;
     private List<DataSetting>[] Vars;
@@ -495,7 +495,7 @@ public partial class DataViewerPlot : UserControl
 
     private void InitGui()
     {
-        Scope = new TracingScope.TracingScope();
+        Scope = new TracingScope();
         // Moving a cursor redraws the info text and the per-channel values.
         Scope.CursorChanged += delegate (object o, EventArgs e)
         {
@@ -641,11 +641,11 @@ public partial class DataViewerPlot : UserControl
 
         switch (Scope.GetCursorMode())
         {
-            case TracingScope.TracingScope.CursorMode.Single:
+            case TracingScope.CursorMode.Single:
                 text.AppendFormat("@{0}", StrUtils.D2Time(off1));
                 break;
-            case TracingScope.TracingScope.CursorMode.Two_Sel1:
-            case TracingScope.TracingScope.CursorMode.Two_Sel2:
+            case TracingScope.CursorMode.Two_Sel1:
+            case TracingScope.CursorMode.Two_Sel2:
                 {
                     // The absolute value keeps Δ positive whichever cursor is further left.
                     double delta = Math.Abs(off2 - off1);
@@ -675,13 +675,13 @@ public partial class DataViewerPlot : UserControl
 
                     switch (Scope.GetCursorMode())
                     {
-                        case TracingScope.TracingScope.CursorMode.Single:
+                        case TracingScope.CursorMode.Single:
                             // Values come from SampleRaw indexed by cursor sample, so both cursor
                             // indices must stay below NSamples.
                             text.AppendFormat(" Value={0}\r\n Range={1}:{2}", setting.PrintValue(SampleRaw[i, c1]), setting.PrintValue(yMin), setting.PrintValue(yMax));
                             break;
-                        case TracingScope.TracingScope.CursorMode.Two_Sel1:
-                        case TracingScope.TracingScope.CursorMode.Two_Sel2:
+                        case TracingScope.CursorMode.Two_Sel1:
+                        case TracingScope.CursorMode.Two_Sel2:
                             text.AppendFormat(" Value1={0}\r\n Value2={1}\r\n Range={2}:{3}",
                                 setting.PrintValue(SampleRaw[i, c1]), setting.PrintValue(SampleRaw[i, c2]),
                                 setting.PrintValue(yMin), setting.PrintValue(yMax));
@@ -808,7 +808,7 @@ public partial class DataViewerPlot : UserControl
         CursSingleButton.Checked = true;
         CursDouble1Button.Checked = false;
         CursDouble2Button.Checked = false;
-        Scope.SetCursorMode(TracingScope.TracingScope.CursorMode.Single);
+        Scope.SetCursorMode(TracingScope.CursorMode.Single);
         UpdateGui();
     }
 
@@ -817,7 +817,7 @@ public partial class DataViewerPlot : UserControl
         CursSingleButton.Checked = false;
         CursDouble1Button.Checked = true;
         CursDouble2Button.Checked = false;
-        Scope.SetCursorMode(TracingScope.TracingScope.CursorMode.Two_Sel1);
+        Scope.SetCursorMode(TracingScope.CursorMode.Two_Sel1);
         UpdateGui();
     }
 
@@ -826,7 +826,7 @@ public partial class DataViewerPlot : UserControl
         CursSingleButton.Checked = false;
         CursDouble1Button.Checked = false;
         CursDouble2Button.Checked = true;
-        Scope.SetCursorMode(TracingScope.TracingScope.CursorMode.Two_Sel2);
+        Scope.SetCursorMode(TracingScope.CursorMode.Two_Sel2);
         UpdateGui();
     }
 
@@ -876,7 +876,7 @@ public partial class DataViewerPlot : UserControl
     private void GetDataFromScope()
     {
         int pretrigger = Scope.GetPretrigger();
-        int trigval = Scope.GetTriggerValue();
+        double trigval = Scope.GetTriggerValue();
     }
 
     private void SetDataToScope(bool invalidate_samples)
@@ -898,7 +898,7 @@ public partial class DataViewerPlot : UserControl
                 Scope.SetYRange(ch, PlotSet.ChMin[ch], PlotSet.ChMax[ch]);
             }
 
-            Scope.SetTriggerValueMode(TracingScope.TracingScope.ValueMode.Fraction);
+            Scope.SetTriggerValueMode(TracingScope.ValueMode.Fraction);
             Scope.SetTrigChannel(0);
             double ftv = 0;
             Scope.SetTriggerValue(ftv);
@@ -930,7 +930,7 @@ public partial class DataViewerPlot : UserControl
             Scope.SetNSamples(nsamples, 1);
             Scope.SetYRange(0, -1, 1);
             Scope.SetTriggerValue(0);
-            Scope.SetTriggerValueMode(TracingScope.TracingScope.ValueMode.Fraction);
+            Scope.SetTriggerValueMode(TracingScope.ValueMode.Fraction);
             Scope.SetTrigChannel(0);
             Scope.SetTriggerValue(0);
             InitChTable();
@@ -996,17 +996,17 @@ public partial class DataViewerPlot : UserControl
         var mode = Scope.GetCursorMode();
         switch (mode)
         {
-            case TracingScope.TracingScope.CursorMode.Single:
+            case TracingScope.CursorMode.Single:
                 CursDouble1Button.Checked = false;
                 CursDouble2Button.Checked = false;
                 CursSingleButton.Checked = true;
                 break;
-            case TracingScope.TracingScope.CursorMode.Two_Sel1:
+            case TracingScope.CursorMode.Two_Sel1:
                 CursSingleButton.Checked = false;
                 CursDouble2Button.Checked = false;
                 CursDouble1Button.Checked = true;
                 break;
-            case TracingScope.TracingScope.CursorMode.Two_Sel2:
+            case TracingScope.CursorMode.Two_Sel2:
                 CursSingleButton.Checked = false;
                 CursDouble1Button.Checked = false;
                 CursDouble2Button.Checked = true;
@@ -1043,7 +1043,7 @@ public partial class DataViewerPlot : UserControl
 
         uint hzfirst = 0, hzlast = nsa;
         uint c1sample = 0, c2sample = 0;
-        TracingScope.TracingScope.CursorMode cmode = TracingScope.TracingScope.CursorMode.Single;
+        TracingScope.CursorMode cmode = TracingScope.CursorMode.Single;
         string atFirstSample = (string)plotDataEl.Attribute("FirstDisplaySample");
         if (atFirstSample != null)
         {
@@ -1060,7 +1060,7 @@ public partial class DataViewerPlot : UserControl
             {
                 c1sample = uint.Parse((string)plotDataEl.Attribute("C1Sample"));
                 c2sample = uint.Parse((string)plotDataEl.Attribute("C2Sample"));
-                cmode = (TracingScope.TracingScope.CursorMode)(byte.Parse((string)plotDataEl.Attribute("CMode")));
+                cmode = (TracingScope.CursorMode)(byte.Parse((string)plotDataEl.Attribute("CMode")));
             }
         }
 
@@ -1218,17 +1218,17 @@ public partial class DataViewerPlot : UserControl
         var mode = Scope.GetCursorMode();
         switch (mode)
         {
-            case TracingScope.TracingScope.CursorMode.Single:
+            case TracingScope.CursorMode.Single:
                 CursDouble1Button.Checked = false;
                 CursDouble2Button.Checked = false;
                 CursSingleButton.Checked = true;
                 break;
-            case TracingScope.TracingScope.CursorMode.Two_Sel1:
+            case TracingScope.CursorMode.Two_Sel1:
                 CursSingleButton.Checked = false;
                 CursDouble2Button.Checked = false;
                 CursDouble1Button.Checked = true;
                 break;
-            case TracingScope.TracingScope.CursorMode.Two_Sel2:
+            case TracingScope.CursorMode.Two_Sel2:
                 CursSingleButton.Checked = false;
                 CursDouble1Button.Checked = false;
                 CursDouble2Button.Checked = true;

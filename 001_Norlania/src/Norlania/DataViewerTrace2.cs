@@ -179,7 +179,7 @@ namespace Norlania
 					                                              trig_cond, (byte)trig_ch,
 					                                              trig_fp, trig_sym.IsSigned(),
 					                                              fmts,
-					                                              TraceSets.Pretrigger,
+					                                              (uint)TraceSets.Pretrigger,
 					                                              TraceSets.Decimation, addrs, TraceSets.TrigValue)
 						    : Net.Targets[TargetN].TracingSetup(com,
 					                                            trig_cond, (byte)trig_ch,

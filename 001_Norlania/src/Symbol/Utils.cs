@@ -37,6 +37,7 @@ static class Utils
             return null;
 
         Symbol.Field f = new Symbol.Field(s);
+        f.ExpPtr = exp_ptrs;
         Symbol.TypeNode node = s.TypeNode;
         f.AddNode(node, idx);
         for (int i = 1; i < parts.Length; i++)

@@ -11,6 +11,7 @@ namespace Symbol
         /// </summary>
         Symbol symbol;
         public Symbol Symbol { get { return symbol; } }
+        public bool ExpPtr;     // pointers were descended when the field was selected
 
         /// <summary>
         /// Path from the symbol's root type down to the selected member; Nodes[0] is the root and

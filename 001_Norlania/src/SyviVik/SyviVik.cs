@@ -385,7 +385,7 @@ namespace SyviVik {
             }
         }
         
-        [System.Xml.Serialization.XmlAttributeAttribute()]
+        [System.Xml.Serialization.XmlAttributeAttribute("Endscale")]
         public double EndScale {
             get {
                 return this.endScaleField;

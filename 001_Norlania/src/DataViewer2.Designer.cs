@@ -1,4 +1,4 @@
-partial class DataViewer {
+partial class DataViewer2 {
     // Defined at DataViewer.Designer level
     private System.ComponentModel.IContainer components = null;
 

@@ -1,4 +1,6 @@
 using Com = Norlania.Com;
+using Norlania;
+using Norlania.Com;
 using Symbol;
 using System;
 using System.Collections.Generic;
@@ -13,14 +15,14 @@ using System.Windows.Forms;
 using System.Xml;
 using System.Xml.Linq;
 
-public partial class DataViewer : Viewer, IDataViewer {
+public partial class DataViewer2 : Viewer2, IDataViewer {
     // Defined at DataViewer level
 
     // if user data table
     private List<DataSetting>[] Data;                   // Table index <-> WatchVarSettings
 
     // Widgetq
-    private TracingControl[] Traces;                    // One per Target
+    private DataViewerTrace2[] Traces;                    // One per Target
     private DataViewerLogger[] Loggers;                 // One per target, if optioned
     private DataViewerPlot Plot;                        // If optioned
 
@@ -36,7 +38,7 @@ public partial class DataViewer : Viewer, IDataViewer {
     private object[][] data_raw_values;                 // Per var, untyped raw values read from target, one per target
     private object[,] data_values;                      // Per var, typed (cooked) values real string representationm one per target
     private bool[] data_read_success;                   // Per target, set if com read before was successful
-    private Com.ComV3 WatchCom;                         // Comunication channel reserved for this window
+    private int TargetN = -1;                           // The viewer shows every target
     public string FullFileName;                      // Current file name
     private bool Dirty;                                 // true when data viewer is dirty and requires to be saved
     private bool Detached;                              // true when data viewer is detached
@@ -57,7 +59,7 @@ public partial class DataViewer : Viewer, IDataViewer {
     /// TargetN == -1 means the viewer shows every target. Otherwise only the widgets for that one
     /// target are created, and the other Traces/Loggers slots stay null.
     /// </summary>
-    public DataViewer(MainForm root, int target_n) : base(root, target_n) {
+    public DataViewer2(MainForm2 root) : base(root) {
         InitializeComponent();
         this.Dock = DockStyle.Fill;
         DataTable.ShowEditingIcon = false;
@@ -93,12 +95,12 @@ public partial class DataViewer : Viewer, IDataViewer {
 
         // Traces, one tab per target
         TraceTabControl.TabPages.Clear();
-        Traces = new TracingControl[Net.Targets.Length];
+        Traces = new DataViewerTrace2[Net.Targets.Length];
         for (int t = 0; t < Net.Targets.Length; t++) {
             if (TargetN == -1 || t == TargetN) {
                 TabPage tp = new TabPage();
                 TraceTabControl.TabPages.Add(tp);
-                Traces[t] = new TracingControl(AppSet, Net, t, Data);
+                Traces[t] = new DataViewerTrace2(AppSet, Net, t, Data);
                 Traces[t].DataViewer = this;
                 tp.Controls.Add(Traces[t]);
             }
@@ -393,7 +395,7 @@ public partial class DataViewer : Viewer, IDataViewer {
                 return;
             }
             // A non-zero reply means failure. The value is then not confirmed in the log.
-            res = Net.Targets[vs.TargetN].MemoryWrite(WatchCom, vs.Field, datain);
+            res = Com3Obj.ExecLockedEx(com => Net.Targets[vs.TargetN].MemoryWrite(com, vs.Field, datain), () => Com.ReplyResult.ERROR_CHANNEL);
             if (res != 0) {
                 LOG.Error($"Unable to write '{iff.GetValueString()}' in '{vs.VarName(TargetN < 0)}' ({res})");
                 return;
@@ -482,7 +484,7 @@ public partial class DataViewer : Viewer, IDataViewer {
             } else if (Path.GetFullPath(fname) == FullFileName) {
                 SaveWorkspace(fname);
             } else {
-                DataListViewer dlw = (DataListViewer)ViewerNode.Parent.Tag;
+                DataListViewer2 dlw = (DataListViewer2)ViewerNode.Parent.Tag;
                 SaveWorkspace(fname);
                 dlw.OpenWks(fname);
             }
@@ -647,7 +649,7 @@ public partial class DataViewer : Viewer, IDataViewer {
     private void DetachButton_Click(object sender, EventArgs e) {
         if (Detached) return;
 
-        DetachedDataViewer dw = new DetachedDataViewer(Root, TargetN, this);
+        DetachedDataViewer2 dw = new DetachedDataViewer2(this);
         dw.Show();
     }
 
@@ -750,11 +752,17 @@ public partial class DataViewer : Viewer, IDataViewer {
     // -----------------
     // Update functions
     // -----------------
-    public override void SuspendCom() {
+    public override void VisibilityChanged(bool visible) {
+        if (visible) ResumeCom(); else SuspendCom();
+    }
+
+    public override void ComChanged(bool connected) {
+        ControlUtils.InvokeIfReq(this, () => UpdateViewer());
+    }
+
+    private void SuspendCom() {
         WatchUpdateTimer.Enabled = false;
         UpdateInProgress = false;
-
-        WatchCom = null;
 
         if (AppSet.WorkingEnLogger) {
             foreach (var l in Loggers)
@@ -767,18 +775,16 @@ public partial class DataViewer : Viewer, IDataViewer {
     /// User level is re-evaluated first, so locking and edit rights are current when polling
     /// restarts.
     /// </summary>
-    public override void ResumeCom(Com.ComV3 mcom) {
+    private void ResumeCom() {
         RefreshByUl();
 
         UpdateInProgress = false;
         WatchUpdateTimer.Enabled = true;
 
-        WatchCom = mcom;
-
         if (AppSet.WorkingEnLogger) {
             foreach (var l in Loggers)
                 if (l != null)
-                    l.ResumeCom(mcom);
+                    l.ResumeCom();
         }
     }
 
@@ -802,7 +808,7 @@ public partial class DataViewer : Viewer, IDataViewer {
     /// Row colours are refreshed here as well, because a detached copy would otherwise keep stale
     /// enable colours.
     /// </summary>
-    public override void UpdateViewer(Com.ComV3 com) {
+    public void UpdateViewer() {
         RefreshByUl();
 
         // Update row color (useful when detaching
@@ -813,10 +819,6 @@ public partial class DataViewer : Viewer, IDataViewer {
 
         // Update traces
         for (int i = 0; i < Traces.Length; i++) {
-            if (Traces[i] != null) {
-                Traces[i].PollStatus(com);
-            }
-
             // Loggers is indexed like Traces, one slot per target, but it exists only with the
             // logger option.
             if (AppSet.WorkingEnLogger) {
@@ -831,11 +833,11 @@ public partial class DataViewer : Viewer, IDataViewer {
     }
 
     private void WatchUpdateTimer_Tick(object sender, EventArgs e) {
-        WatchUpdate(WatchCom);
+        WatchUpdate();
     }
 
     // NOTE: no UI access from this function, since is not on the main thread
-    public void WatchUpdate(Com.ComV3 watch_com) {
+    public void WatchUpdate() {
         if (UpdateInProgress) {
             LOG.Warning($"WatchUpdate skipped (dt={(int)((DateTime.Now - UpdateStart).TotalMilliseconds)}ms)");
             return;
@@ -850,7 +852,7 @@ public partial class DataViewer : Viewer, IDataViewer {
         Task.Run(() => {
             try {
                 LOG.Add(LOG.Level.D3_HEAVYDBG, LOG.Kind.INFO, $"Polling start (thread={System.Threading.Thread.CurrentThread.ManagedThreadId})");
-                VarListReadFromTarget(watch_com);
+                VarListReadFromTarget();
                 VarListConvertData();
 
                 // Save on log
@@ -891,7 +893,7 @@ public partial class DataViewer : Viewer, IDataViewer {
                         Plot.PushData(UpdateStart, data_vars_count, data_vars, data_raw_values);
 
                     if (IsDetached)
-                        UpdateViewer(watch_com);
+                        UpdateViewer();
                 } );
             } catch (Exception exc) {
                 LOG.Error($"Exception in WatchUpdate, aborting reading", exc);
@@ -954,7 +956,7 @@ public partial class DataViewer : Viewer, IDataViewer {
     }
 
     // If an error occurs, skip reading for that target
-    private void VarListReadFromTarget(Com.ComV3 watch_com) {
+    private void VarListReadFromTarget() {
         for (int t = 0; t < Net.Targets.Length; t++) {
             bool reading_ok = true;
 
@@ -970,12 +972,12 @@ public partial class DataViewer : Viewer, IDataViewer {
                         count = (ushort)AppSet.WorkingWatchPollN;
                     }
 
-                    if (watch_com != null) {
+                    if (Com3Obj.IsConnected()) {
                         Com.ReplyResult err = Com.ReplyResult.OK;
                         // The lock object is static, so target reads from all data viewers are
                         // serialized.
                         lock (var_read_lock_obj) {
-                            err = Net.Targets[t].MemoryRead(watch_com, data_fields[t], data_raw_values[t], i, count);
+                            err = Com3Obj.ExecLockedEx(com => Net.Targets[t].MemoryRead(com, data_fields[t], data_raw_values[t], i, count), () => Com.ReplyResult.ERROR_CHANNEL);
                         }
                         if (err != Com.ReplyResult.OK) {
                             LOG.Error($"Watch update error ({err}); aborting");
@@ -1238,7 +1240,7 @@ public partial class DataViewer : Viewer, IDataViewer {
         if (trg_n < 0)
             trg_n = 0;
 
-        string[] uln = StatusViewer.Desc[trg_n, Root.Language].UserLevelNames;
+        string[] uln = Root.StatusDesc[trg_n, Root.Language].UserLevelNames;
         // The required-level text is only set when the level has a name. Otherwise the label keeps
         // its previous text.
         if (SaveOpt.MinUserLevel < uln.Length)
@@ -1251,7 +1253,7 @@ public partial class DataViewer : Viewer, IDataViewer {
     public void SaveWorkspaceToXml(XmlWriter w)
     {
         // Workspace setting
-        w.WriteStartElement("" + this.GetType());
+        w.WriteStartElement("DataViewer");
 
         // The element name is the runtime type name. LoadWorkspaceFromXml compares against it, so
         // a derived type writes and expects its own name.
@@ -1349,7 +1351,7 @@ public partial class DataViewer : Viewer, IDataViewer {
     }
 
     public void LoadWorkspaceFromXml(XElement el) {
-        if (el.Name != this.GetType().ToString())
+        if (el.Name != "DataViewer")
             throw new XmlException("Node is not a DataViewer");
 
         int bodies_num = 1;
@@ -1432,7 +1434,10 @@ public partial class DataViewer : Viewer, IDataViewer {
             // element.
             using (var xr = vt.CreateReader()) {
                 xr.Read(); // Jumps to 'Target#'
-                Traces[t].LoadFromXml(xr);
+                xr.Read(); xr.Read(); // then to 'Trace' and its settings
+                var ts = new TracingSettings(0);
+                ts.LoadXml(xr, Data);
+                Traces[t].LoadSettings(ts);
             }
         }
 
@@ -1614,6 +1619,43 @@ public partial class DataViewer : Viewer, IDataViewer {
         }
     }
 
+    /// <summary>
+    /// A viewer for a workspace that DataViewerModel has read: variables, traces (settings and
+    /// saved samples), plot and save options.
+    /// </summary>
+    public static DataViewer2 CreateFromModel(MainForm2 root, DataViewerModel m) {
+        DataViewer2 v = new DataViewer2(root);
+        v.FullFileName = m.FullFileName;
+        v.SaveOpt = m.SaveOpt;
+        v.CanEdit = m.CanEdit;
+        v.DataTable.Font = m.TableFont;
+        for (int t = 0; t < m.DataSets.Length && t < v.Data.Length; t++) {
+            foreach (DataSetting vs in m.DataSets[t].Values)
+                v.InsertVar(vs, false, false);
+            if (v.Traces[t] == null) continue;
+            v.Traces[t].LoadSettings(m.TraceSets[t]);
+            if (m.TraceData[t] != null)
+                v.Traces[t].LoadData(m.TraceData[t]);
+        }
+        if (v.Plot != null && m.PlotSet != null) {
+            v.Plot.LoadSettings(m.PlotSet);
+            if (m.PlotData != null)
+                v.Plot.LoadData(m.PlotData);
+        }
+        if (v.AppSet.WorkingUseRtTracing)
+            v.HideVarButton.Checked = m.HideVars;
+        v.AdjustSplitterWithVarTable();
+        return v;
+    }
+
+    public void SetDetachButtonVisibility(bool visible) {
+        DetachButton.Visible = visible;
+    }
+
+    public void StopLogToCsv() {
+        StopLogging();
+    }
+
     public void Save() //simil ctrl-s ... save filename (current workspace file)
     {
         try {
@@ -1672,7 +1714,7 @@ public partial class DataViewer : Viewer, IDataViewer {
             for (int t = 0; t < Net.Targets.Length; t++) {
                 if (TargetN == -1 || t == TargetN) {
                     Target.Target tgt = Net.Targets[t];
-                    string targstatus = StatusViewer.FormatOem(Net, t, StatusViewer.Desc, Root.Language);
+                    string targstatus = StatusViewer2.FormatOem(Net, t, Root.StatusDesc, Root.Language, tgt.StatusData.UserLevel);
                     logFileWriter.WriteLine($"# {tgt.Name} - {targstatus}");
                 }
             }
@@ -1818,11 +1860,11 @@ public partial class DataViewer : Viewer, IDataViewer {
     /// 14:05:09 on 2024-03-01 becomes "wks_20240301_140509.bw3".
     /// </summary>
     public void AutoSaveWorkspace() {
-        string save_dir = AppSet.WorkingDataViewersDir + "\\Save";
+        string save_dir = Path.Combine(AppSet.WorkingDataViewersDir, "Save");
         if (!System.IO.Directory.Exists(save_dir))
             System.IO.Directory.CreateDirectory(save_dir);
 
-        string save_file = save_dir + "\\" + Path.GetFileNameWithoutExtension(FullFileName);
+        string save_file = Path.Combine(save_dir, Path.GetFileNameWithoutExtension(FullFileName));
         save_file += DateTime.Now.ToString("_yyyyMMdd_HHmmss");
         save_file += Path.GetExtension(FullFileName);
 
