@@ -8,7 +8,7 @@ using Norlania.Com;
 
 namespace TargetSim
 {
-    public class SimTarget
+    public partial class SimTarget
     {
         public readonly byte Address;
         public readonly string Name;
@@ -58,6 +58,7 @@ namespace TargetSim
             PidRegister = ParseU16(Simulator.Get(ini, k + "PidMdbRegister", "476"));
             Passwords = Simulator.Get(ini, k + "ULPasswords", ",,,").Split(',');
             for (int i = 0; i < Passwords.Length; i++) Passwords[i] = Passwords[i].Trim();
+            LoadMemory(ini, k, dir);
 
             string ver = Simulator.Get(ini, k + "SwVersionSym", "");
             string repo = Simulator.Get(ini, k + "SwRepoSym", "");
@@ -92,6 +93,7 @@ namespace TargetSim
         {
             try
             {
+                Tick();
                 switch (func)
                 {
                     case ComV3.Func.TARGET_CONF2: return Conf2();
@@ -105,6 +107,13 @@ namespace TargetSim
                     case ComV3.Func.READ_HOLDING: return ReadHolding(Get16(q, 0), q[2]);
                     case ComV3.Func.PRESET_SINGLE_REG: return WriteRegs(Get16(q, 0), 1, q, 2, ComV3.Func.PRESET_SINGLE_REG);
                     case ComV3.Func.WRITE_REGS: return WriteRegs(Get16(q, 0), q[2], q, 3, ComV3.Func.WRITE_REGS);
+                    case ComV3.Func.MEMORY_READ: return MemRead(q);
+                    case ComV3.Func.MEMORY_WRITE: return MemWrite(q);
+                    case ComV3.Func.TRACING_SETUP: return TraceSetup(q, 2);
+                    case ComV3.Func.TRACING_SETUP32: return TraceSetup(q, 4);
+                    case ComV3.Func.TRACING_CTRL: return TraceCtrl(q[0]);
+                    case ComV3.Func.TRACING_DOWNLOAD: return TraceDownload(Get16(q, 0), Get16(q, 2), q[4] != 0);
+                    case ComV3.Func.TRACING_DOWNLOAD32: return TraceDownload((uint)GetBE(q, 0, 4), (uint)GetBE(q, 4, 4), q[8] != 0);
                     default: return null;
                 }
             }
