@@ -10,7 +10,7 @@ using System.Xml.Linq;
 using System.Linq;
 using System.Collections.Generic;
 
-
+using Symbol;
 
 public partial class DataViewerPlot : UserControl
 {

@@ -1,5 +1,5 @@
 // Part of the target stand-in: the target's memory (the allocated sections of its symbol file, at
-// their addresses), the variables that a 1 ms task changes, and the trace buffer that the task
+// their addresses), the variables that its fast task changes, and the trace buffer that the task
 // fills with the channels and trigger that TRACING_SETUP gives.
 using System;
 using System.Collections.Generic;
@@ -18,10 +18,11 @@ namespace TargetSim
         public readonly Dictionary<string, uint> SymbolAddr = new Dictionary<string, uint>();
         private readonly Dictionary<string, int> SymbolSize = new Dictionary<string, int>();
 
-        // variables the task changes every tick: address, size, step
+        // variables the fast task (period: the first of TaskDeadlines) changes every tick: address, size, step
         private readonly List<Tuple<uint, int, long>> Ramps = new List<Tuple<uint, int, long>>();
         private readonly Stopwatch Clock = Stopwatch.StartNew();
         private long Ticks;
+        private double TickUs = 1000;
 
         // trace: channels, trigger and the circular sample buffer
         private int TraceBufferSize;
@@ -40,6 +41,7 @@ namespace TargetSim
         private void LoadMemory(Dictionary<string, string> ini, string k, string dir)
         {
             int.TryParse(Simulator.Get(ini, k + "TracingBufferSize", "4096"), out TraceBufferSize);
+            TickUs = double.Parse(Simulator.Get(ini, k + "TaskDeadlines", "0.0001").Split(',')[0], System.Globalization.CultureInfo.InvariantCulture) * 1e6;
             string bin = Simulator.Get(ini, k + "BinaryFileName", "");
             if (bin == "" || !File.Exists(Path.Combine(dir, bin))) return;
             byte[] f = File.ReadAllBytes(Path.Combine(dir, bin));
@@ -137,10 +139,10 @@ namespace TargetSim
             for (int i = n - 1; i >= 0; i--, v >>= 8) b[o + i] = (byte)v;
         }
 
-        /// <summary> Runs the 1 ms task for the time passed since the last datagram </summary>
+        /// <summary> Runs the fast task for the time passed since the last datagram </summary>
         private void Tick()
         {
-            long now = Clock.ElapsedMilliseconds;
+            long now = (long)(Clock.Elapsed.TotalMilliseconds * 1000 / TickUs);
             if (now - Ticks > 100000) Ticks = now - 100000;
             for (; Ticks < now; Ticks++)
             {

@@ -11,7 +11,12 @@ namespace Symbol
         /// </summary>
         Symbol symbol;
         public Symbol Symbol { get { return symbol; } }
-        public bool ExpPtr;     // pointers were descended when the field was selected
+
+        /// <summary>
+        /// Whether the field was looked up with pointers expanded, so a saved field is found
+        /// again the same way.
+        /// </summary>
+        public bool ExpPtr { get; set; }
 
         /// <summary>
         /// Path from the symbol's root type down to the selected member; Nodes[0] is the root and
