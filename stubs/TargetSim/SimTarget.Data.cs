@@ -35,6 +35,13 @@ namespace TargetSim
         private int TrSampleSize, TrNSamples, TrWrite, TrRemaining;
         private long TrCount;
         private double TrLast;
+        // logger: channels, decimation and the samples taken since it started
+        private uint[] LgAddr = new uint[0];
+        private int[] LgSize = new int[0];
+        private byte LgDecim = 1, LgDecimCnt, LgStatus;
+        private int LgSampleSize;
+        private readonly List<byte[]> LgSamples = new List<byte[]>();
+        public const int LOGGER_SAMPLES = 10000;
         public const byte TR_OFF = 1, TR_ARMED = 2, TR_WAIT = 3, TR_TRIGGERED = 4, TR_DONE = 5;
 
         /// <summary> Loads the memory image of the target's symbol file and the ramps "sym[+ofs][/size]:step" of Target n\SimRamps </summary>
@@ -151,6 +158,13 @@ namespace TargetSim
                 {
                     TrDecimCnt = 0;
                     TraceSample();
+                }
+                if (LgStatus == 1 && ++LgDecimCnt >= LgDecim)
+                {
+                    LgDecimCnt = 0;
+                    byte[] smp = new byte[LgSampleSize];
+                    for (int c = 0, o = 0; c < LgAddr.Length; o += LgSize[c++]) PutBE(smp, o, LgSize[c], Peek(LgAddr[c], LgSize[c]).Value);
+                    if (LgSamples.Count < LOGGER_SAMPLES) LgSamples.Add(smp);
                 }
             }
         }
@@ -291,6 +305,59 @@ namespace TargetSim
             byte[] p = Result(ReplyResult.OK, len);
             Array.Copy(TrBuffer, start * TrSampleSize, p, 1, n * TrSampleSize);
             if (clear) TracingStatus = TR_OFF;
+            return p;
+        }
+
+        // [task:1][decim:1][n:1][size:1 xn][addr:4 xn] -> R [sample_size:1][n_samples:4]
+        private byte[] LoggerSetup(byte[] q)
+        {
+            int n = q[2];
+            var addrs = new uint[n];
+            var sizes = new int[n];
+            int ss = 0;
+            for (int i = 0; i < n; i++)
+            {
+                sizes[i] = 1 << q[3 + i];
+                addrs[i] = (uint)GetBE(q, 3 + n + 4 * i, 4);
+                if (Peek(addrs[i], sizes[i]) == null) return Result(ReplyResult.ERROR_LOGGERSETUP_VALUES, 6);
+                ss += sizes[i];
+            }
+            if (n == 0 || q[1] == 0 || ss > 255) return Result(ReplyResult.ERROR_LOGGERSETUP_VALUES, 6);
+            LgAddr = addrs;
+            LgSize = sizes;
+            LgDecim = q[1];
+            LgSampleSize = ss;
+            LgStatus = 0;
+            byte[] p = Result(ReplyResult.OK, 6);
+            p[1] = (byte)ss;
+            PutBE(p, 2, 4, LOGGER_SAMPLES);
+            return p;
+        }
+
+        // [ctrl:1 (1=start 2=stop)] -> R [status:1]
+        private byte[] LoggerCtrl(byte ctrl)
+        {
+            if (ctrl == 1 && LgSampleSize > 0)
+            {
+                LgSamples.Clear();
+                LgDecimCnt = 0;
+                LgStatus = 1;
+            }
+            else if (ctrl == 2) LgStatus = 0;
+            byte[] p = Result(ReplyResult.OK, 2);
+            p[1] = LgStatus;
+            return p;
+        }
+
+        // [ack_sample:4][n_samples:4] -> R [nbyte_sent:2][total_samples:4][data: nbyte asked]
+        private byte[] LoggerDownload(uint ack, uint n)
+        {
+            byte[] p = Result(ReplyResult.OK, 7 + (int)n * LgSampleSize);
+            int sent = 0;
+            for (long s = ack; s < LgSamples.Count && s < ack + n; s++, sent++)
+                Array.Copy(LgSamples[(int)s], 0, p, 7 + sent * LgSampleSize, LgSampleSize);
+            PutBE(p, 1, 2, (ulong)(sent * LgSampleSize));
+            PutBE(p, 3, 4, (ulong)LgSamples.Count);
             return p;
         }
     }

@@ -124,6 +124,9 @@ namespace TargetSim
                     case ComV3.Func.TRACING_CTRL: return TraceCtrl(q[0]);
                     case ComV3.Func.TRACING_DOWNLOAD: return TraceDownload(Get16(q, 0), Get16(q, 2), q[4] != 0);
                     case ComV3.Func.TRACING_DOWNLOAD32: return TraceDownload((uint)GetBE(q, 0, 4), (uint)GetBE(q, 4, 4), q[8] != 0);
+                    case ComV3.Func.LOGGER_SETUP: return LoggerSetup(q);
+                    case ComV3.Func.LOGGER_CTRL: return LoggerCtrl(q[0]);
+                    case ComV3.Func.LOGGER_DOWNLOAD: return LoggerDownload((uint)GetBE(q, 0, 4), (uint)GetBE(q, 4, 4));
                     default: return null;
                 }
             }

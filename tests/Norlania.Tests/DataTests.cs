@@ -164,6 +164,28 @@ namespace Norlania.Tests
         }
 
         [Fact]
+        public void TargetLoggerSamplesWhileItRuns()
+        {
+            // as DataViewerLogger: channels of a LoggerSettings, then start and download
+            LoggerSettings ls = new LoggerSettings();
+            ls.ChVars[0] = new DataSetting { Field = Field("counter") };
+            ls.ChVars[1] = new DataSetting { Field = Field("motors[0].speed") };
+            byte sample_size, st;
+            uint n_samples, total;
+            Assert.Equal(ReplyResult.OK, Tg.LoggerSetup(Com, 0, 10, new[] { ls.GetMemSizes()[0], ls.GetMemSizes()[1] }, new[] { ls.GetAddrs(Com, Tg)[0], ls.GetAddrs(Com, Tg)[1] }, out sample_size, out n_samples));
+            Assert.Equal(6, sample_size);
+            Assert.Equal(ReplyResult.OK, Tg.LoggerCtr(Com, 1, out st));
+            Thread.Sleep(50);
+            byte[] buf = new byte[60];
+            ushort n;
+            Assert.Equal(ReplyResult.OK, Tg.LoggerDownload(Com, sample_size, 0, buf, out n, out total));
+
+            Assert.Equal(10, n);
+            Assert.Equal(Binutils.GetU32(buf, 0, true) + 10, Binutils.GetU32(buf, 6, true));
+            Assert.Equal(ReplyResult.OK, Tg.LoggerCtr(Com, 2, out st));
+        }
+
+        [Fact]
         public void TraceSetupWithPretriggerBeyondTheBufferIsRefused()
         {
             Assert.Equal(ReplyResult.ERROR_TRACINGSETUP_VALUES, Setup(5000, new[] { Field("counter") }, (uint)0));

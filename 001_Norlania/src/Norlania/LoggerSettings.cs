@@ -78,7 +78,7 @@ namespace Norlania {
                     // If any address fails to resolve, the whole result is null, not a partial
                     // array.
                     var err = target.ResolveAddress(com, ds.Field, out addrs[i]);
-                    if (err != Error.Code.None)
+                    if (err != Com.ReplyResult.OK)
                         return null;
                 } else {
                     // This value marks an empty slot in the address list.
