@@ -122,6 +122,20 @@ namespace Norlania.Tests
         }
 
         [Fact]
+        public void VariablesReadWriteBySymbol()
+        {
+            MainServer srv = Connected();
+            Assert.Equal("offset = -3", Ok(srv, "read_var 0 offset"));
+            Assert.Equal("offset = -5", Ok(srv, "write_var 0 offset -5"));
+            Assert.Equal("offset = 0xFB", Ok(srv, "read_var 0 offset raw"));
+            Assert.Equal("gain = 3.25", Ok(srv, "write_var 0 gain 3,25"));
+            Assert.Equal("gain = 3.25", Ok(srv, "read_var 0 gain"));
+            Assert.Equal("write_var: unable to parse value", Err(srv, "write_var 0 offset 300"));
+            Assert.Equal("write_var: raw value should start with 0x", Err(srv, "write_var 0 offset 5 raw"));
+            Assert.Equal("read_var: unknown identifier nothing", Err(srv, "read_var 0 nothing"));
+        }
+
+        [Fact]
         public void ListDumpAndFormat()
         {
             MainServer srv = Connected();
