@@ -7,7 +7,7 @@ public interface IBaseDialog
 
 	void Connect(Norlania.Com.ComV3 mcom);
 
-	StatusViewer StatusViewer
+	StatusViewer2 StatusViewer
 	{
 		get;
 	}

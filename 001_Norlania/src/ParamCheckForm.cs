@@ -5,16 +5,17 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Forms;
 using System.Threading.Tasks;
+using Norlania;
 using Norlania.Com;
 using Norlania.Log;
 
 internal partial class ParamCheckForm : Form
 {
     List<Param> FileParams;
-    MainForm Root;
+    MainForm2 Root;
 
 
-    public ParamCheckForm(List<Param> file_params, MainForm root, ComV3 mcom, int target_n)
+    public ParamCheckForm(List<Param> file_params, MainForm2 root, ComV3 mcom, int target_n)
     {
         this.Font = SystemFonts.MessageBoxFont;
         InitializeComponent();
@@ -29,18 +30,13 @@ internal partial class ParamCheckForm : Form
         // back through Invoke.
         Task.Factory.StartNew(() =>
         {
-            System.Collections.Generic.List<ushort>[] other_targets = new System.Collections.Generic.List<ushort>[Root.Net.Targets.Length];
             byte user_level = Root.Net.Targets[target_n].StatusData.UserLevel;
-            bool read_target = Param.ReadParamsFromTarget(Root, mcom, target_n, user_level, other_targets);
+            bool read_target = Param.ReadParamsFromTarget(Root.AppSet, Root.Net, Root.ParManager.Datas, Root.ParManager.Desc, mcom, Root.Language, target_n, user_level, null);
             if (!read_target)
             {
                 MessageBox.Show(string.Format("Unable to read parameter from target\r\n" +
                     "Please check connections.\r\n\r\nCompare to file aborted"),
                     "Parameter COMPARE", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                // Runs after a failed read; each element of other_targets must have been filled by
-                // ReadParamsFromTarget before this, or Clear throws on a null entry.
-                for (int i = 0; i < Root.Net.Targets.Length; i++)
-                    other_targets[i].Clear();
                 if (this.InvokeRequired)
                     this.Invoke(new Action(Close));
                 else
@@ -81,7 +77,7 @@ internal partial class ParamCheckForm : Form
             // words up to that point.
             for (int j = 0; j < file_numbers.Length; j++)
             {
-                ComV3.ParamData device_paramdata = Root.ParamDatas[desc.TargetN][file_numbers[j]];
+                ComV3.ParamData device_paramdata = Root.ParManager.Datas[desc.TargetN][desc.Table][file_numbers[j]];
                 if (!device_paramdata.Valid)
                 {
                     isvalid = false;
@@ -113,9 +109,9 @@ internal partial class ParamCheckForm : Form
                     {
                         // Reads the device through NumberLo/NumberHi rather than file_numbers, so
                         // those must name the same words the loop above compared.
-                        uint target_numval = Root.ParamDatas[desc.TargetN][desc.NumberLo].Value;
+                        uint target_numval = Root.ParManager.Datas[desc.TargetN][desc.Table][desc.NumberLo].Value;
                         if (hasdual)
-                            target_numval = target_numval | (Root.ParamDatas[desc.TargetN][desc.NumberHi].Value << 16);
+                            target_numval = target_numval | (Root.ParManager.Datas[desc.TargetN][desc.Table][desc.NumberHi].Value << 16);
 
                         values[2] = desc.FormatValue(target_numval);
                         if (!equal || ShowSameValueCB.Checked)
@@ -155,7 +151,7 @@ internal partial class ParamCheckForm : Form
                         file_numval_s[j] = param.Data[j].Value;
                         // Reads device values even when isvalid is false; those values are only
                         // shown when isvalid is true.
-                        target_numval_s[j] = Root.ParamDatas[desc.TargetN][file_numbers[j]].Value;
+                        target_numval_s[j] = Root.ParManager.Datas[desc.TargetN][desc.Table][file_numbers[j]].Value;
                     }
 
                     values[1] = desc.FormatValueStr(file_numval_s);
