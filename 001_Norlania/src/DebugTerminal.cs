@@ -230,7 +230,7 @@ public class DebugTerminal : Terminal
                 break;
 
             case "crypt2_str":
-                string es2 = CrUA.EncryptString(s.Substring(10));
+                string es2 = CrUA.EncryptString(s.Substring(11));
                 LOG.Info(String.Format("Crypt2: '{0}' [OK]", es2));
                 break;
 
@@ -293,7 +293,7 @@ public class DebugTerminal : Terminal
                 break;
 
             case "decrypt2_str":
-                string ds2 = CrUA.DecryptString(s.Substring(12));
+                string ds2 = CrUA.DecryptString(s.Substring(13));
                 LOG.Info(String.Format("Decrypt2: '{0}' [OK]", ds2));
                 break;
 
