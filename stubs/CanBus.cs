@@ -2,10 +2,10 @@
 //
 // The loopback scheme (no multicast, 127.0.0.1 only):
 // - Each open CAN channel binds its own UDP socket on 127.0.0.1 (a free port) and sends every frame
-//   it writes to 127.0.0.1:BusPort. BusPort is CanBus.BusPort: the environment variable
-//   NORLANIA_CAN_BUS_PORT, else 25120.
-// - The other party on the bus (a simulated target) listens on BusPort and answers to the address
-//   each datagram came from. On opening, a channel sends one empty datagram so that party learns
+//   it writes to 127.0.0.1:BusPort and 127.0.0.1:LinkPort. BusPort is CanBus.BusPort: the environment
+//   variable NORLANIA_CAN_BUS_PORT, else 25120; LinkPort is CanBus.LinkPort, else BusPort + 1.
+// - The other parties on the bus (a simulated CANopen node on BusPort, a simulated target's datagram
+//   link on LinkPort) listen there and answer to the address each datagram came from. On opening, a channel sends one empty datagram so that party learns
 //   its address before the first frame.
 // - A channel keeps the datagrams that reach its socket as received frames; a controller does not
 //   receive its own frames.
@@ -28,6 +28,12 @@ namespace Stubs
     public sealed class CanBus : IDisposable
     {
         public static int BusPort = int.TryParse(Environment.GetEnvironmentVariable("NORLANIA_CAN_BUS_PORT"), out int p) ? p : 25120;
+        public static int LinkPort = BusPort + 1;
+
+        /// <summary>
+        /// False when the adapters are unplugged (environment variable NORLANIA_CAN_ADAPTER=none): none is found.
+        /// </summary>
+        public static bool Plugged = Environment.GetEnvironmentVariable("NORLANIA_CAN_ADAPTER") != "none";
 
         readonly Socket Sock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
         readonly byte[] RxBuf = new byte[128];
@@ -65,7 +71,7 @@ namespace Stubs
 
         bool SendRaw(byte[] b)
         {
-            try { return Sock.SendTo(b, new IPEndPoint(IPAddress.Loopback, BusPort)) == b.Length; }
+            try { return Sock.SendTo(b, new IPEndPoint(IPAddress.Loopback, BusPort)) == b.Length & Sock.SendTo(b, new IPEndPoint(IPAddress.Loopback, LinkPort)) == b.Length; }
             catch (SocketException) { return false; }
         }
 

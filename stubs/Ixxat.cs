@@ -46,7 +46,7 @@ namespace Ixxat.Vci4
         /// </summary>
         sealed class DeviceListImpl : IVciDeviceList
         {
-            public IEnumerator GetEnumerator() => new IVciDevice[] { new LoopbackDevice() }.GetEnumerator();
+            public IEnumerator GetEnumerator() => (CanBus.Plugged ? new IVciDevice[] { new LoopbackDevice() } : new IVciDevice[0]).GetEnumerator();
             public void Dispose() { }
         }
 

@@ -17,7 +17,7 @@ namespace Peak.Can.Basic
         FD = FlexibleDataRate
     }
 
-    public enum PcanStatus { OK, ReceiveQueueEmpty, TransmitError, IllegalChannel, NotInitialized, AlreadyInitialized, IllegalParameter }
+    public enum PcanStatus { OK, ReceiveQueueEmpty, TransmitError, IllegalChannel, NotInitialized, AlreadyInitialized, IllegalParameter, IllegalHardware }
 
     /// <summary>
     /// CAN-FD timing: the bit rates are clock / (brp * (1 + tseg1 + tseg2)).
@@ -85,6 +85,7 @@ namespace Peak.Can.Basic
             {
                 if (!Enum.IsDefined(typeof(PcanChannel), ch)) return PcanStatus.IllegalChannel;
                 if (Open.ContainsKey(ch)) return PcanStatus.AlreadyInitialized;
+                if (!CanBus.Plugged) return PcanStatus.IllegalHardware;
                 Open[ch] = new Channel { Bus = new CanBus(), Fd = fd };
                 return PcanStatus.OK;
             }
@@ -179,6 +180,7 @@ namespace Peak.Can.Basic
                 case PcanStatus.TransmitError: text = "The frame could not be sent"; break;
                 case PcanStatus.IllegalChannel: text = "The channel does not exist"; break;
                 case PcanStatus.NotInitialized: text = "The channel is not initialized"; break;
+                case PcanStatus.IllegalHardware: text = "The hardware is not present"; break;
                 case PcanStatus.AlreadyInitialized: text = "The channel is already initialized"; break;
                 default: text = "Invalid parameter"; break;
             }

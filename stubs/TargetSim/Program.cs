@@ -6,14 +6,18 @@ namespace TargetSim
 {
     public static class Program
     {
-        /// <summary> TargetSim [settings file (Application.ini)] [--port N] </summary>
+        /// <summary> TargetSim [settings file (Application.ini)] [--port N] [--serial DEVICE [--serial-peer DEVICE]] [--can NODE] </summary>
         public static int Main(string[] args)
         {
             string file = "Application.ini";
             int? port = null;
+            string serial = null, peer = null, can = null;
             for (int i = 0; i < args.Length; i++)
             {
                 if (args[i] == "--port" && i + 1 < args.Length) port = int.Parse(args[++i]);
+                else if (args[i] == "--serial" && i + 1 < args.Length) serial = args[++i];
+                else if (args[i] == "--serial-peer" && i + 1 < args.Length) peer = args[++i];
+                else if (args[i] == "--can" && i + 1 < args.Length) can = args[++i];
                 else file = args[i];
             }
             using (Simulator sim = new Simulator(file, port))
@@ -21,6 +25,10 @@ namespace TargetSim
                 foreach (SimTarget t in sim.Targets.Values)
                     Console.WriteLine("Target '{0}' at address {1}, V{2} repo {3}", t.Name, t.Address, t.AplRel, t.AplRepo);
                 Console.WriteLine("Listening on udp 127.0.0.1:{0} (Ctrl+C to stop)", sim.Port);
+                if (serial != null) new SerialLink(sim, serial, peer, Simulator.ReadIni(file));
+                if (serial != null) Console.WriteLine("Serial line on {0}", serial);
+                if (can != null) new CanLink(sim, Simulator.ReadIni(file), byte.Parse(can));
+                if (can != null) Console.WriteLine("CAN node {0} on the CAN bus udp 127.0.0.1:{1}", can, Stubs.CanBus.LinkPort);
                 Thread.Sleep(Timeout.Infinite);
             }
             return 0;

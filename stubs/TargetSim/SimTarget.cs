@@ -252,6 +252,7 @@ namespace TargetSim
                     if (len >= 2) Put16(p, 2, Seed);
                     break;
                 case SET_UL_WDGTIME: break;
+                case EXCHANGE_KEYS_32: case EXCHANGE_KEYS_512: KeyExchange(cmd, q, p); break;
                 default: p[0] = (byte)ReplyResult.ERROR_TARGET_UNKNOWN; break;
             }
             ListEvent(cmd);

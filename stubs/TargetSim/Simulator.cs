@@ -77,13 +77,16 @@ namespace TargetSim
             ushort crc = Crc16(frame, frame.Length - 2);
             if (frame[frame.Length - 2] != (byte)crc || frame[frame.Length - 1] != (byte)(crc >> 8)) return null;
             SimTarget t;
-            if (!Targets.TryGetValue(frame[0], out t)) return null;
+            if (!Targets.TryGetValue((byte)(frame[0] & 0x7F), out t)) return null;
 
             byte[] req = new byte[frame.Length - 4];
             Array.Copy(frame, 2, req, 0, req.Length);
+            byte func = frame[1];
+            bool crypted = (frame[0] & 0x80) != 0;      // an encrypted session (SimTarget.Crypto.cs)
             byte[] payload;
-            lock (t) payload = t.Handle(frame[1], req);
+            lock (t) payload = crypted && !t.Decrypt(ref func, ref req) ? null : t.Handle(func, req);
             if (payload == null) return null;
+            if (crypted) payload = t.Encrypt(func, payload);
 
             byte[] reply = new byte[payload.Length + 4];
             reply[0] = frame[0];

@@ -190,6 +190,7 @@ namespace Norlania.Com
         private const int EC_COORD_SIZE = 32;
         private const int EC_PUBLIC_SIZE = 64;
         private ECDiffieHellman[] LocalKeys = new ECDiffieHellman[16];
+        private byte[][] LocalD = new byte[16][];
 
         public byte[] GenerateLocalKeyPair512(uint target)
         {
@@ -198,8 +199,16 @@ namespace Norlania.Com
 
             if (LocalKeys[target] != null)
                 LocalKeys[target].Dispose();
+            LocalKeys[target] = null;
 
-            ECDiffieHellman localEc = ECDiffieHellman.Create(ECCurve.NamedCurves.nistP256);
+            ECDiffieHellman localEc;
+            try { localEc = ECDiffieHellman.Create(ECCurve.NamedCurves.nistP256); }
+            catch (NotImplementedException)
+            {
+                // Mono has no ECDH of its own: the key pair is made with EcP256
+                LocalD[target] = EcP256.NewPrivateKey(RndGen);
+                return EcP256.PublicKey(LocalD[target]);
+            }
             LocalKeys[target] = localEc;
             ECParameters localPars = localEc.ExportParameters(false);
 
@@ -216,7 +225,7 @@ namespace Norlania.Com
         {
             if (target >= LocalKeys.Length)
                 throw new Exception("Target number exceeded in ComputeSharedKey256");
-            if (LocalKeys[target] == null)
+            if (LocalKeys[target] == null && LocalD[target] == null)
                 throw new Exception("ComputeSharedKey256 called before GenerateLocalKeyPair512");
             if (remote_public == null || remote_public.Length != EC_PUBLIC_SIZE)
                 throw new Exception(string.Format("ComputeSharedKey256: remote public key must be {0} byte", EC_PUBLIC_SIZE));
@@ -232,11 +241,12 @@ namespace Norlania.Com
             remotePars.Q.X = x;
             remotePars.Q.Y = y;
 
-            Array.Copy(DeriveRawSecret(LocalKeys[target], remotePars), 0,
+            Array.Copy(LocalD[target] != null ? EcP256.SharedSecretX(LocalD[target], x, y) : DeriveRawSecret(LocalKeys[target], remotePars), 0,
                        Aes128Key, 0, 16);
 
-            LocalKeys[target].Dispose();
+            if (LocalKeys[target] != null) LocalKeys[target].Dispose();
             LocalKeys[target] = null;
+            LocalD[target] = null;
             Aes128KeyValid = true;
         }
 
@@ -368,9 +378,44 @@ namespace Norlania.Com
             if (!IsOnCurve(bx, by))
                 throw new CryptographicException("Remote public point is not on P-256");
 
+            BigInteger x, y;
+            Mul(scalar, bx, by, out x, out y);
+            return ToBE32(x);
+        }
+
+        // Base point and order of P-256
+        private static readonly BigInteger Gx = Hex(
+            "6B17D1F2E12C4247F8BCE6E563A440F277037D812DEB33A0F4A13945D898C296");
+        private static readonly BigInteger Gy = Hex(
+            "4FE342E2FE1A7F9B8EE7EB4A7C0F9E162BCE33576B315ECECBB6406837BF51F5");
+        private static readonly BigInteger N = Hex(
+            "FFFFFFFF00000000FFFFFFFFFFFFFFFFBCE6FAADA7179E84F3B9CAC2FC632551");
+
+        // A random private key 1..N-1 (32-byte big-endian)
+        public static byte[] NewPrivateKey(RandomNumberGenerator rng)
+        {
+            byte[] r = new byte[40];
+            rng.GetBytes(r);
+            return ToBE32(1 + FromBE(r) % (N - 1));
+        }
+
+        // The public point d·G as X||Y (32+32 bytes big-endian)
+        public static byte[] PublicKey(byte[] d)
+        {
+            BigInteger x, y;
+            Mul(FromBE(d), Gx, Gy, out x, out y);
+            byte[] q = new byte[64];
+            Array.Copy(ToBE32(x), 0, q, 0, 32);
+            Array.Copy(ToBE32(y), 0, q, 32, 32);
+            return q;
+        }
+
+        // k·(bx, by); (x, y) stays (0, 0) for the point at infinity
+        private static void Mul(BigInteger scalar, BigInteger bx, BigInteger by, out BigInteger x, out BigInteger y)
+        {
             // "point at infinity" state of R is represented by (inf,0,0).
             bool accInf = true;
-            BigInteger x = 0, y = 0;
+            x = 0; y = 0;
             bool baseInf = false;
             BigInteger bxx = bx, byy = by;
 
@@ -381,8 +426,6 @@ namespace Norlania.Com
                     accInf = Add(accInf, x, y, baseInf, bxx, byy, out x, out y);
                 baseInf = Add(baseInf, bxx, byy, baseInf, bxx, byy, out bxx, out byy);
             }
-
-            return ToBE32(x);
         }
 
         // Checks 0 <= x,y < p and y^2 = x^3 + a*x + b (mod p).

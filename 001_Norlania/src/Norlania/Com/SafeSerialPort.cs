@@ -3,7 +3,9 @@ namespace Norlania.Com
 	using System;
 	using System.IO;
 	using System.IO.Ports;
+	using System.Reflection;
 	using System.Runtime.InteropServices;
+	using System.Runtime.Serialization;
 
 	/// <summary>
 	/// A SerialPort whose disposal does not throw when the device (e.g. a USB adapter) is gone.
@@ -17,6 +19,36 @@ namespace Norlania.Com
 		public SafeSerialPort(string port_name, int baud_rate, Parity parity, int data_bits, StopBits stop_bits)
 			: base(port_name, baud_rate, parity, data_bits, stop_bits)
 		{
+		}
+
+		/// <summary>
+		/// Opens the port. Mono sets DTR and RTS on opening, which a pseudo-terminal (no modem lines)
+		/// refuses: there the port is opened with Mono's own calls, without touching those lines.
+		/// </summary>
+		public new void Open()
+		{
+			try
+			{
+				base.Open();
+			}
+			catch (IOException) when (Type.GetType("Mono.Runtime") != null && !IsOpen)
+			{
+				const BindingFlags any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic;
+				Type t = typeof(SerialPort).Assembly.GetType("System.IO.Ports.SerialPortStream");
+				int fd = (int)t.GetMethod("open_serial", any).Invoke(null, new object[] { PortName });
+				if (fd == -1) throw;
+				object s = FormatterServices.GetUninitializedObject(t);
+				t.GetField("fd", any).SetValue(s, fd);
+				t.GetField("read_timeout", any).SetValue(s, ReadTimeout);
+				t.GetField("write_timeout", any).SetValue(s, WriteTimeout);
+				if (!(bool)t.GetMethod("set_attributes", any).Invoke(null, new object[] { fd, BaudRate, Parity, DataBits, StopBits, Handshake }))
+				{
+					((IDisposable)s).Dispose();
+					throw;
+				}
+				typeof(SerialPort).GetField("stream", any).SetValue(this, s);
+				typeof(SerialPort).GetField("is_open", any).SetValue(this, true);
+			}
 		}
 
 		protected override void Dispose(bool disposing)
