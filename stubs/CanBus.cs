@@ -69,10 +69,17 @@ namespace Stubs
 
         public bool Send(CanFrame f) => SendRaw(Encode(f));
 
-        bool SendRaw(byte[] b)
+        bool SendRaw(byte[] b) => SendTo(b, BusPort) | SendTo(b, LinkPort);
+
+        /// <summary>
+        /// The refusal of an earlier frame by a port with no party on it may come back on this call: the frame is sent again.
+        /// </summary>
+        bool SendTo(byte[] b, int port)
         {
-            try { return Sock.SendTo(b, new IPEndPoint(IPAddress.Loopback, BusPort)) == b.Length & Sock.SendTo(b, new IPEndPoint(IPAddress.Loopback, LinkPort)) == b.Length; }
-            catch (SocketException) { return false; }
+            for (int i = 0; i < 2; i++)
+                try { return Sock.SendTo(b, new IPEndPoint(IPAddress.Loopback, port)) == b.Length; }
+                catch (SocketException) { }
+            return false;
         }
 
         /// <summary>
@@ -80,17 +87,15 @@ namespace Stubs
         /// </summary>
         public CanFrame TryReceive()
         {
-            try
+            while (Sock.Available > 0)
             {
-                while (Sock.Available > 0)
-                {
-                    EndPoint from = new IPEndPoint(IPAddress.Any, 0);
-                    int n = Sock.ReceiveFrom(RxBuf, ref from);
-                    var f = Decode(RxBuf, n);
-                    if (f != null) return f;
-                }
+                EndPoint from = new IPEndPoint(IPAddress.Any, 0);
+                int n;
+                try { n = Sock.ReceiveFrom(RxBuf, ref from); }
+                catch (SocketException) { continue; }        // the refusal of a frame sent earlier
+                var f = Decode(RxBuf, n);
+                if (f != null) return f;
             }
-            catch (SocketException) { }
             return null;
         }
 
