@@ -61,6 +61,7 @@ namespace TargetSim
             StatusInit(ini, k);
             LoadLists(ini, k);
             UlInit(ini, k, dir);
+            LoadMemory(ini, k, dir);
 
             string ver = Simulator.Get(ini, k + "SwVersionSym", "");
             string repo = Simulator.Get(ini, k + "SwRepoSym", "");
@@ -96,6 +97,7 @@ namespace TargetSim
         {
             try
             {
+                Tick();
                 switch (func)
                 {
                     case ComV3.Func.TARGET_CONF2: return Conf2();
@@ -111,6 +113,8 @@ namespace TargetSim
                     case ComV3.Func.READ_HOLDING: return ReadHolding(Get16(q, 0), q[2]);
                     case ComV3.Func.PRESET_SINGLE_REG: return WriteRegs(Get16(q, 0), 1, q, 2, ComV3.Func.PRESET_SINGLE_REG);
                     case ComV3.Func.WRITE_REGS: return WriteRegs(Get16(q, 0), q[2], q, 3, ComV3.Func.WRITE_REGS);
+                    case ComV3.Func.HIL_REQ_CNF: return HilReqCnf(q);
+                    case ComV3.Func.HIL_GET_DATA: return HilGetData(q);
                     case ComV3.Func.PARAM16_READ_DATA: return ParamRead(q, 2);
                     case ComV3.Func.PARAM32_READ_DATA: return ParamRead(q, 4);
                     case ComV3.Func.PARAM16_WRITE_VALUE: return ParamWrite(q, 2);
@@ -123,6 +127,16 @@ namespace TargetSim
                     case ComV3.Func.LIST_CMD: return ListCmd(q);
                     case ComV3.Func.LIST16_READ_DATA: return ListRead(q, 2);
                     case ComV3.Func.LIST8_READ_DATA: return ListRead(q, 1);
+                    case ComV3.Func.MEMORY_READ: return MemRead(q);
+                    case ComV3.Func.MEMORY_WRITE: return MemWrite(q);
+                    case ComV3.Func.TRACING_SETUP: return TraceSetup(q, 2);
+                    case ComV3.Func.TRACING_SETUP32: return TraceSetup(q, 4);
+                    case ComV3.Func.TRACING_CTRL: return TraceCtrl(q[0]);
+                    case ComV3.Func.TRACING_DOWNLOAD: return TraceDownload(Get16(q, 0), Get16(q, 2), q[4] != 0);
+                    case ComV3.Func.TRACING_DOWNLOAD32: return TraceDownload((uint)GetBE(q, 0, 4), (uint)GetBE(q, 4, 4), q[8] != 0);
+                    case ComV3.Func.LOGGER_SETUP: return LoggerSetup(q);
+                    case ComV3.Func.LOGGER_CTRL: return LoggerCtrl(q[0]);
+                    case ComV3.Func.LOGGER_DOWNLOAD: return LoggerDownload((uint)GetBE(q, 0, 4), (uint)GetBE(q, 4, 4));
                     default: return null;
                 }
             }
