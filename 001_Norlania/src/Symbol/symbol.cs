@@ -13,6 +13,12 @@ namespace Symbol
         public Symbol Symbol { get { return symbol; } }
 
         /// <summary>
+        /// Whether the field was looked up with pointers expanded, so a saved field is found
+        /// again the same way.
+        /// </summary>
+        public bool ExpPtr { get; set; }
+
+        /// <summary>
         /// Path from the symbol's root type down to the selected member; Nodes[0] is the root and
         /// the last node is the current selection.
         /// </summary>
@@ -123,11 +129,9 @@ namespace Symbol
                 }
                 else
                 {
-                    // The array is never grown, so levels past the first are counted here but not
-                    // stored in the result.
+                    // Each dereferenced pointer starts a new level at offset 0.
                     curr_ptr++;
-                    if(curr_ptr < ret.Length)
-                        ret[curr_ptr] = 0;
+                    Array.Resize(ref ret, (int)curr_ptr + 1);
                 }
             }
             return ret;
