@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 
 using Microsoft.Web.WebView2.Core;
+using Norlania.Com;
 using Microsoft.Win32;
 
 namespace Norlania
@@ -118,7 +119,9 @@ namespace Norlania
                 }
                 LOG.Info("WebView2 fixed deployment (" + browser_path + ")");
             }
-            else
+            // The evergreen runtime is registered in the Windows registry only; elsewhere the
+            // WebView2 stand-in (stubs/WebView2.cs) is in use and needs no installed runtime.
+            else if (Environment.OSVersion.Platform == PlatformID.Win32NT)
             {
                 /* GRUPPO D'ACCESSO / CHIAVE NELL' HKEY IN CUI STA CERCANDO LA KEY */
                 string msOfLM = "HKEY_LOCAL_MACHINE\\SOFTWARE\\WOW6432Node";
