@@ -85,6 +85,8 @@ namespace Norlania.Tests
         {
             Assert.Equal("https://app.local/panel/index.html", Web.Source.ToString());
             Assert.Contains("window.chrome.webview.postMessage", Web.CoreWebView2.DocumentText);
+            Web.CoreWebView2.Navigate("https://app.local/panel/missing.js");
+            Assert.Contains("<h1>404</h1>", Web.CoreWebView2.DocumentText);
         }
 
         [Fact]
