@@ -92,11 +92,12 @@ namespace Norlania.Tests
         [Fact]
         public void ReadVarsAnswersTheTargetValues()
         {
+            Sim.Targets[1].Poke(Sim.Targets[1].SymbolAddr["sw_repo"], 4, 0x12345678);
             JsonElement r = Send("{\"Cmd\":\"ReadVars\",\"Id\":1,\"TargetN\":0,\"Vars\":[{\"Sym\":\"sw_version\"},{\"Sym\":\"sw_repo\"}]}");
             Assert.True(r.GetProperty("CmdSuccess").GetBoolean());
             Assert.Equal(1u, r.GetProperty("Id").GetUInt32());
             Assert.Equal(0x0102u, r.GetProperty("Vars")[0].GetProperty("Value").GetUInt32());
-            Assert.Equal(0xdeadbeefu, r.GetProperty("Vars")[1].GetProperty("Value").GetUInt32());
+            Assert.Equal(0x12345678u, r.GetProperty("Vars")[1].GetProperty("Value").GetUInt32());
         }
 
         [Fact]
@@ -104,8 +105,7 @@ namespace Norlania.Tests
         {
             JsonElement r = Send("{\"Cmd\":\"WriteVar\",\"Id\":2,\"TargetN\":0,\"Vars\":[{\"Sym\":\"state\",\"Value\":7}]}");
             Assert.True(r.GetProperty("CmdSuccess").GetBoolean());
-            r = Send("{\"Cmd\":\"ReadVars\",\"Id\":3,\"TargetN\":0,\"Vars\":[{\"Sym\":\"state\"}]}");
-            Assert.Equal(7u, r.GetProperty("Vars")[0].GetProperty("Value").GetUInt32());
+            Assert.Equal(7ul, Sim.Targets[1].Peek(Sim.Targets[1].SymbolAddr["state"], 4));
         }
 
         [Fact]
