@@ -16,7 +16,6 @@ namespace Norlania.Tests
     /// connected to the target stand-in; the page's JSON commands are delivered through the
     /// WebView2 stand-in and the answers the viewer posts back are read.
     /// </summary>
-    [Collection("Com3Obj")]
     public class PanelTests : IDisposable
     {
         private readonly string Dir = Path.Combine(Path.GetTempPath(), "norlania-panel-" + Guid.NewGuid().ToString("N"));
