@@ -111,6 +111,8 @@ namespace TargetSim
                     case ComV3.Func.READ_HOLDING: return ReadHolding(Get16(q, 0), q[2]);
                     case ComV3.Func.PRESET_SINGLE_REG: return WriteRegs(Get16(q, 0), 1, q, 2, ComV3.Func.PRESET_SINGLE_REG);
                     case ComV3.Func.WRITE_REGS: return WriteRegs(Get16(q, 0), q[2], q, 3, ComV3.Func.WRITE_REGS);
+                    case ComV3.Func.HIL_REQ_CNF: return HilReqCnf(q);
+                    case ComV3.Func.HIL_GET_DATA: return HilGetData(q);
                     case ComV3.Func.PARAM16_READ_DATA: return ParamRead(q, 2);
                     case ComV3.Func.PARAM32_READ_DATA: return ParamRead(q, 4);
                     case ComV3.Func.PARAM16_WRITE_VALUE: return ParamWrite(q, 2);

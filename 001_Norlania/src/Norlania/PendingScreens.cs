@@ -31,17 +31,4 @@ namespace Norlania
         public DataViewerModel(string file, Target.Network net) { throw new NotImplementedException(); }
         public string FullFileName;
     }
-
-    public class CMxUpdateDialog : System.Windows.Forms.Form
-    {
-        public CMxUpdateDialog(Target.Network net, object cr, object com, AppSettings set) { throw new NotImplementedException(); }
-    }
-}
-
-namespace HilViewer
-{
-    public class HilViewer2 : Viewer2
-    {
-        public HilViewer2(Norlania.MainForm2 root) : base(root) { throw new NotImplementedException(); }
-    }
 }
