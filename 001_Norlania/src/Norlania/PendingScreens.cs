@@ -25,10 +25,4 @@ namespace Norlania
     {
         public DataListViewer2(MainForm2 root, List<DataViewer2> l) : base(root) { throw new NotImplementedException(); }
     }
-
-    public class DataViewerModel
-    {
-        public DataViewerModel(string file, Target.Network net) { throw new NotImplementedException(); }
-        public string FullFileName;
-    }
 }
