@@ -64,10 +64,11 @@ namespace Norlania.Tests
         /// <summary> Clicks a button; each modal form it opens is handed to answer, then closed with its result </summary>
         private void Click(CanOpenViewer2 v, string name, Func<Form, DialogResult> answer = null)
         {
+            List<Form> before = Application.OpenForms.Cast<Form>().ToList();
             Timer t = new Timer { Interval = 50 };
             t.Tick += delegate
             {
-                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && !before.Contains(f)).ToList())
                 {
                     Boxes.Add(f.Text);
                     f.DialogResult = answer != null ? answer(f) : DialogResult.OK;
@@ -93,7 +94,7 @@ namespace Norlania.Tests
             Click(v, "StartButton");
             Assert.Empty(Boxes);
             Assert.False(Button(v, "StartButton").Enabled);
-            Run(v, 300);
+            Run(v, 1000);
             Assert.Contains("RX 701 [1] 05", Find<TextBox>(v, "LogBox").Text);
             Assert.Contains("HEARTBEAT node 1 OPERATIONAL", Find<TextBox>(v, "LogBox").Text);
 

@@ -49,9 +49,10 @@ namespace Norlania.Tests
             Root.ParViewer = new ParViewer2(Root);
             Root.ParListViewer = new ParListViewer2(Root, false);
 
+            List<Form> before = Application.OpenForms.Cast<Form>().ToList();
             Answer.Tick += delegate
             {
-                foreach (Form f in Application.OpenForms.Cast<Form>().Where(x => x.Modal).ToList())
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(x => x.Modal && !before.Contains(x)).ToList())
                 {
                     Boxes.Add(f.Text);
                     foreach (TextBox t in All<TextBox>(f).Where(x => Typed != null && !x.ReadOnly)) t.Text = Typed;

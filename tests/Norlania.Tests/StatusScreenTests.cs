@@ -1,5 +1,6 @@
 extern alias sim;
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -103,10 +104,11 @@ namespace Norlania.Tests
         public void PresetThroughTheDataFlashMenuComesBackInTheStatus()
         {
             // the preset window gets the new value and PRESET; the message boxes are answered
+            List<Form> before = Application.OpenForms.Cast<Form>().ToList();
             System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer { Interval = 50 };
             answer.Tick += delegate
             {
-                foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(x => !before.Contains(x)).ToList())
                 {
                     if (f is StatusPresetForm)
                     {
