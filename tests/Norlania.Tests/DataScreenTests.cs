@@ -1,0 +1,248 @@
+extern alias sim;
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Norlania;
+using Norlania.Com;
+using Xunit;
+
+namespace Norlania.Tests
+{
+    /// <summary>
+    /// A data workspace node as MainForm2 opens it (DataViewerModel, then DataViewer2.CreateFromModel)
+    /// connected to the target stand-in; the screen's calls go through Com3Obj as in the program.
+    /// </summary>
+    public class DataScreenTests : IDisposable
+    {
+        private readonly string Dir = Path.Combine(Path.GetTempPath(), "norlania-dscreen-" + Guid.NewGuid().ToString("N"));
+        private readonly sim::TargetSim.Simulator Sim;
+        private readonly AppSettings Set;
+        private readonly Target.Network Net;
+        private readonly MainForm2 Root;
+        private readonly DataViewer2 V;
+        private readonly Form Window = new Form();
+        private readonly TreeView Tree = new TreeView();
+        private readonly ComV3 Com;
+
+        public DataScreenTests()
+        {
+            string sample = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../sample"));
+            Directory.CreateDirectory(Path.Combine(Dir, "data"));
+            foreach (string f in Directory.GetFiles(sample)) File.Copy(f, Path.Combine(Dir, Path.GetFileName(f)));
+            File.Copy(Path.Combine(sample, "data", "Sample.bw3"), Path.Combine(Dir, "data", "Sample.bw3"));
+            string ini = Path.Combine(Dir, "Application.ini");
+            Sim = new sim::TargetSim.Simulator(ini, 0);
+            File.WriteAllText(ini, File.ReadAllText(ini).Replace("Port=25113", "Port=" + Sim.Port));
+            Set = new AppSettings(ini);
+            Net = new Target.Network("Test", Set, false);
+            ChannelSelector.Params par = new ChannelSelector.Params();
+            par.SelectedMedium = ChannelSelector.Params.Medium.Udp;
+            par.UdpAddress = IPAddress.Loopback;
+            Com = Net.CreateComV3(par, false);
+            Assert.True(Net.Connect(Com).IsConnected());
+            Com3Obj.Initialize(Com);
+            Com3Obj.SetConnected();
+            Poll();
+            Root = new MainForm2(Set, false, false);
+            Root.Net = Net;
+            Root.StatusDesc = new StatusDescription[,] { { StatusDescription.LoadFromXml(Path.Combine(Dir, "StatusDescription.xml"), null, false) } };
+            V = DataViewer2.CreateFromModel(Root, new DataViewerModel(Path.Combine(Dir, "data", "Sample.bw3"), Net));
+            V.ViewerNode = Tree.Nodes.Add("Sample");
+            // as MainForm2 shows a selected node: the viewer in the content panel, its toolbar merged
+            SplitContainer content = new SplitContainer { Dock = DockStyle.Fill };
+            Window.Controls.Add(content);
+            Window.Controls.Add(Tree);
+            ToolStrip main = new ToolStrip { Name = "MainToolStrip" };
+            Window.Controls.Add(main);
+            content.Panel2.Controls.Add(V);
+            ToolStripManager.Merge(V.ViewerToolBar, main);
+            Window.Show();
+            Tree.SelectedNode = V.ViewerNode;
+            V.VisibilityChanged(true);
+        }
+
+        public void Dispose()
+        {
+            Window.Dispose();
+            Com3Obj.Disconnect();
+            Sim.Dispose();
+            Directory.Delete(Dir, true);
+        }
+
+        private void Poll()
+        {
+            Assert.Equal(ReplyResult.OK, Net.Targets[0].StatusRefresh(Com3Obj.ExecUnderLock(c => c), 0, Set.Targets[0].StatusDataLength, StatusDataFormat.StatusData));
+        }
+
+        private static T Get<T>(object o, string name)
+        {
+            return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(o);
+        }
+
+        private static object Call(object o, string name, params object[] args)
+        {
+            return o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).Invoke(o, args);
+        }
+
+        private static void WaitFor(Func<bool> done, int seconds = 5, Action each = null)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            while (!done() && DateTime.Now < end) { each?.Invoke(); Application.DoEvents(); Thread.Sleep(50); }
+            Assert.True(done());
+        }
+
+        /// <summary> Answers the next dialog of type T that the screen opens </summary>
+        private static void Answer<T>(Action<T> fill) where T : Form
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += (s, e) => {
+                T f = Application.OpenForms.OfType<T>().FirstOrDefault();
+                if (f == null) return;
+                timer.Dispose();
+                fill(f);
+                ((Button)f.AcceptButton).PerformClick();
+            };
+            timer.Start();
+        }
+
+        private DataGridView Table { get { return Get<DataGridView>(V, "DataTable"); } }
+
+        private string Value(string name)
+        {
+            return (string)Table.Rows.Cast<DataGridViewRow>().First(r => (string)r.Cells[0].Value == name).Cells[1].Value;
+        }
+
+        /// <summary> The watch poll with every row's update box ticked </summary>
+        private void Watch()
+        {
+            foreach (DataGridViewRow r in Table.Rows) r.Cells[2].Value = true;
+            string before = Value("counter");
+            V.WatchUpdate();
+            WaitFor(() => Value("counter") != before && !Get<bool>(V, "UpdateInProgress"));
+        }
+
+        [Fact]
+        public void OpenedWorkspaceWatchesMovingVariables()
+        {
+            Assert.Equal(9, Table.Rows.Count);
+            Assert.Equal("Speed 0", (string)Table.Rows[1].Cells[0].Value);
+            Watch();
+            string c1 = Value("counter");
+            Thread.Sleep(20);
+            Watch();
+            Assert.True(long.Parse(Value("counter")) > long.Parse(c1));
+            Assert.Equal("RUNNING", Value("state"));
+        }
+
+        [Fact]
+        public void ValueWrittenFromTheTableReadsBack()
+        {
+            Answer<StringInputForm>(f => f.Controls.OfType<TextBox>().First().Text = "3.75");
+            Call(V, "WriteTableValue", 3);
+            Assert.Equal(3.75, BitConverter.Int64BitsToDouble((long)Sim.Targets[1].Peek(Sim.Targets[1].SymbolAddr["gain"], 8).Value));
+            Watch();
+            Assert.Equal("3.750", Value("gain"));
+        }
+
+        [Fact]
+        public void VariableAddedFromTheSymbolTable()
+        {
+            Answer<DataSettingDialog>(f => f.Controls[0].Controls.OfType<TextBox>().First().Text = "table[2]");
+            Call(V, "AddButton_Click", null, EventArgs.Empty);
+            Assert.Equal("table[2]", (string)Table.Rows[9].Cells[0].Value);
+            Assert.True(V.IsModified());
+            Watch();
+            Assert.Equal("30.00", Value("table[2]"));
+
+            DataSettingDialog d = new DataSettingDialog(Set, Net, -1);
+            d.Controls[0].Controls.OfType<TextBox>().First().Text = "no_such_var";
+            Assert.False(d.ResolveSymbol());
+        }
+
+        [Fact]
+        public void TraceRunsToItsTriggerAndShowsTheScope()
+        {
+            DataViewerTrace2 tr = Get<DataViewerTrace2[]>(V, "Traces")[0];
+            Get<ToolStripButton>(tr, "SingleButton").PerformClick();
+            WaitFor(() => tr.DataValid, 20, Poll);
+            Assert.True(tr.DrawSampleCnt > 0);
+            Assert.False(tr.TraceInProgress());
+        }
+
+        [Fact]
+        public void PlotTakesTheWatchedValues()
+        {
+            DataViewerPlot plot = Get<DataViewerPlot>(V, "Plot");
+            Get<ToolStripButton>(plot, "RunButton").Checked = true;
+            Watch();
+            Watch();
+            Assert.True(Get<uint>(plot, "NextSample") >= 2);
+        }
+
+        [Fact]
+        public void CsvLogGetsAHeaderAndALineEachPoll()
+        {
+            string csv = Path.Combine(Dir, "log.csv");
+            V.StartLogging(csv);
+            Assert.True(V.IsLogging());
+            Watch();
+            Watch();
+            V.StopLogToCsv();
+            string[] lines = File.ReadAllLines(csv);
+            Assert.Contains(lines, l => l.StartsWith("Date; Time; Sec; counter; Speed 0;"));
+            Assert.True(lines.Count(l => l.Contains(" RUNNING; ")) >= 2);
+            Assert.StartsWith("#### Log stopped", lines.Last(l => l.Length > 0));
+        }
+
+        [Fact]
+        public void SavedWorkspaceOpensAgainAndNewOneStartsEmpty()
+        {
+            string file = Path.Combine(Dir, "data", "Copy.bw3");
+            V.SaveWorkspace(file);
+            Assert.False(V.IsModified());
+            Assert.Equal("DataViewer", System.Xml.Linq.XDocument.Load(file).Root.Name.LocalName);
+            DataViewerModel m = new DataViewerModel(file, Net);
+            Assert.Equal(9, m.DataSets[0].Count);
+            Assert.Equal(3, m.TraceSets[0].ChNumber);
+            Assert.Equal(2, m.PlotSet.ChNumber);
+
+            DataViewer2 nv = new DataViewer2(Root) { FullFileName = Path.Combine(Dir, "data", "New.bw3") };
+            nv.Save();
+            Assert.Empty(new DataViewerModel(nv.FullFileName, Net).DataSets[0]);
+        }
+
+        [Fact]
+        public void WorkspacesOfAFolderOpenOnceEachUnderTheDataNode()
+        {
+            File.Copy(Path.Combine(Dir, "data", "Sample.bw3"), Path.Combine(Dir, "data", "Second.bw3"));
+            var viewers = new System.Collections.Generic.List<DataViewer2>();
+            DataListViewer2 list = new DataListViewer2(Root, viewers);
+            list.ViewerNode = Tree.Nodes.Add("Data");
+            // as the folder import: OpenWks for each .bw3 of the folder, then once more
+            foreach (string f in Directory.GetFiles(Path.Combine(Dir, "data"), "*.bw3").Concat(new[] { Path.Combine(Dir, "data", "Second.bw3") }))
+                list.OpenWks(f);
+
+            Assert.Equal(2, viewers.Count);
+            Assert.Equal(new[] { "Sample", "Second" }, list.ViewerNode.Nodes.Cast<TreeNode>().Select(n => n.Text).OrderBy(t => t));
+            Assert.Same(viewers[1], list.ViewerNode.Nodes[1].Tag);
+        }
+
+        [Fact]
+        public void DetachedViewerGoesBackWhenItsWindowCloses()
+        {
+            MainForm2.GlobalIcon = System.Drawing.SystemIcons.Application;
+            Control parent = V.Parent;
+            Get<ToolStripButton>(V, "DetachButton").PerformClick();
+            Form detached = Application.OpenForms.OfType<DetachedDataViewer2>().Single();
+            Assert.True(V.IsDetached);
+            Assert.Same(detached, V.Parent);
+            detached.Close();
+            Assert.False(V.IsDetached);
+            Assert.Same(parent, V.Parent);
+        }
+    }
+}
