@@ -56,10 +56,8 @@ namespace Norlania.Tests
             SplitContainer content = new SplitContainer { Dock = DockStyle.Fill };
             Window.Controls.Add(content);
             Window.Controls.Add(Tree);
-            ToolStrip main = new ToolStrip { Name = "MainToolStrip" };
-            Window.Controls.Add(main);
             content.Panel2.Controls.Add(V);
-            ToolStripManager.Merge(V.ViewerToolBar, main);
+            ToolStripManager.Merge(V.ViewerToolBar, ToolStripManager.FindToolStrip("MainToolStrip"));
             Window.Show();
             Tree.SelectedNode = V.ViewerNode;
             V.VisibilityChanged(true);
@@ -68,6 +66,7 @@ namespace Norlania.Tests
         public void Dispose()
         {
             Window.Dispose();
+            Root.Dispose();
             Com3Obj.Disconnect();
             Sim.Dispose();
             Directory.Delete(Dir, true);
@@ -210,9 +209,11 @@ namespace Norlania.Tests
             Assert.Equal(3, m.TraceSets[0].ChNumber);
             Assert.Equal(2, m.PlotSet.ChNumber);
 
-            DataViewer2 nv = new DataViewer2(Root) { FullFileName = Path.Combine(Dir, "data", "New.bw3") };
-            nv.Save();
-            Assert.Empty(new DataViewerModel(nv.FullFileName, Net).DataSets[0]);
+            using (DataViewer2 nv = new DataViewer2(Root) { FullFileName = Path.Combine(Dir, "data", "New.bw3") })
+            {
+                nv.Save();
+                Assert.Empty(new DataViewerModel(nv.FullFileName, Net).DataSets[0]);
+            }
         }
 
         [Fact]
@@ -229,6 +230,8 @@ namespace Norlania.Tests
             Assert.Equal(2, viewers.Count);
             Assert.Equal(new[] { "Sample", "Second" }, list.ViewerNode.Nodes.Cast<TreeNode>().Select(n => n.Text).OrderBy(t => t));
             Assert.Same(viewers[1], list.ViewerNode.Nodes[1].Tag);
+            list.Dispose();
+            viewers.ForEach(v => v.Dispose());
         }
 
         [Fact]
