@@ -90,7 +90,7 @@ namespace HilViewer {
     }
 
     /** Returns an icon for the fieldbus type */
-    private static Bitmap GetTypeImage(Norlania.Com.HilPackets.HilFieldbusType t) {
+    private static Bitmap GetTypeImage(HilFieldbusType t) {
       switch (t) {
         case HilFieldbusType.Ethercat: return Norlania.Properties.Resources.fbs_ethercat;
         case HilFieldbusType.EthernetIp: return Norlania.Properties.Resources.fbs_ethernet_ip;

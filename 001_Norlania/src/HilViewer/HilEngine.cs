@@ -23,6 +23,17 @@ namespace HilViewer
 	{
 		public const uint CHIP_TYPE_NETX90 = 9;
 
+		/// <summary> Protocol classes of the communication channel that have a logo </summary>
+		public enum HilProtocolClass : ushort
+		{
+			HIL_PC_CANOPEN = 0x04,
+			HIL_PC_ETHERCAT = 0x09,
+			HIL_PC_ETHERNET_IP = 0x0A,
+			HIL_PC_PROFIBUS = 0x13,
+			HIL_PC_PROFINET_IRT = 0x15,
+			HIL_PC_EPOWERLINK = 0x1A,
+		}
+
 		public class HilUpdateResult
 		{
 			public bool Success;

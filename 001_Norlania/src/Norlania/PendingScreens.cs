@@ -11,16 +11,4 @@ namespace Norlania
         public PanelViewer2(MainForm2 root, string source, bool par_on_click) : base(root) { throw new NotImplementedException(); }
     }
 
-    public class CMxUpdateDialog : System.Windows.Forms.Form
-    {
-        public CMxUpdateDialog(Target.Network net, object cr, object com, AppSettings set) { throw new NotImplementedException(); }
-    }
-}
-
-namespace HilViewer
-{
-    public class HilViewer2 : Viewer2
-    {
-        public HilViewer2(Norlania.MainForm2 root) : base(root) { throw new NotImplementedException(); }
-    }
 }
