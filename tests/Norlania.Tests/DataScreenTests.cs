@@ -94,8 +94,8 @@ namespace Norlania.Tests
             Assert.True(done());
         }
 
-        /// <summary> Answers the next dialog of type T that the screen opens </summary>
-        private static void Answer<T>(Action<T> fill) where T : Form
+        /// <summary> Runs act, answering the dialog of type T that it opens; the dialog is disposed afterwards </summary>
+        private static void Answer<T>(Action<T> fill, Action act) where T : Form
         {
             var timer = new System.Windows.Forms.Timer { Interval = 100 };
             timer.Tick += (s, e) => {
@@ -106,6 +106,8 @@ namespace Norlania.Tests
                 ((Button)f.AcceptButton).PerformClick();
             };
             timer.Start();
+            act();
+            foreach (T f in Application.OpenForms.OfType<T>().ToList()) f.Dispose();
         }
 
         private DataGridView Table { get { return Get<DataGridView>(V, "DataTable"); } }
@@ -140,8 +142,7 @@ namespace Norlania.Tests
         [Fact]
         public void ValueWrittenFromTheTableReadsBack()
         {
-            Answer<StringInputForm>(f => f.Controls.OfType<TextBox>().First().Text = "3.75");
-            Call(V, "WriteTableValue", 3);
+            Answer<StringInputForm>(f => f.Controls.OfType<TextBox>().First().Text = "3.75", () => Call(V, "WriteTableValue", 3));
             Assert.Equal(3.75, BitConverter.Int64BitsToDouble((long)Sim.Targets[1].Peek(Sim.Targets[1].SymbolAddr["gain"], 8).Value));
             Watch();
             Assert.Equal("3.750", Value("gain"));
@@ -150,16 +151,17 @@ namespace Norlania.Tests
         [Fact]
         public void VariableAddedFromTheSymbolTable()
         {
-            Answer<DataSettingDialog>(f => f.Controls[0].Controls.OfType<TextBox>().First().Text = "table[2]");
-            Call(V, "AddButton_Click", null, EventArgs.Empty);
+            Answer<DataSettingDialog>(f => f.Controls[0].Controls.OfType<TextBox>().First().Text = "table[2]", () => Call(V, "AddButton_Click", null, EventArgs.Empty));
             Assert.Equal("table[2]", (string)Table.Rows[9].Cells[0].Value);
             Assert.True(V.IsModified());
             Watch();
             Assert.Equal("30.00", Value("table[2]"));
 
-            DataSettingDialog d = new DataSettingDialog(Set, Net, -1);
-            d.Controls[0].Controls.OfType<TextBox>().First().Text = "no_such_var";
-            Assert.False(d.ResolveSymbol());
+            using (DataSettingDialog d = new DataSettingDialog(Set, Net, -1))
+            {
+                d.Controls[0].Controls.OfType<TextBox>().First().Text = "no_such_var";
+                Assert.False(d.ResolveSymbol());
+            }
         }
 
         [Fact]
