@@ -237,6 +237,20 @@ namespace Norlania.Tests
         }
 
         [Fact]
+        public void DroppedWorkspaceOpensUnderTheDataNode()
+        {
+            TreeNode data = new TreeNode("Data");
+            Get<TreeView>(Root, "ObjectTV").Nodes.Add(data);
+            Root.GetType().GetField("DataViewersRootNode", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Root, data);
+            var drop = new DataObject(DataFormats.FileDrop, new[] { Path.Combine(Dir, "data", "Sample.bw3"), Path.Combine(Dir, "Application.ini") });
+            Call(Root, "MainForm2_DragDrop", Root, new DragEventArgs(drop, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
+
+            DataViewer2 v = (DataViewer2)data.Nodes.Cast<TreeNode>().Single().Tag;
+            Assert.Equal(Path.Combine(Dir, "data", "Sample.bw3"), v.FullFileName);
+            Assert.Equal(9, Get<DataGridView>(v, "DataTable").Rows.Count);
+        }
+
+        [Fact]
         public void DetachedViewerGoesBackWhenItsWindowCloses()
         {
             MainForm2.GlobalIcon = System.Drawing.SystemIcons.Application;
