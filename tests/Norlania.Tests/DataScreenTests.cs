@@ -165,9 +165,19 @@ namespace Norlania.Tests
         }
 
         [Fact]
-        public void TraceRunsToItsTriggerAndShowsTheScope()
+        public void TraceSetUpInItsDialogRunsToItsTriggerAndShowsTheScope()
         {
             DataViewerTrace2 tr = Get<DataViewerTrace2[]>(V, "Traces")[0];
+            // the channels dialog: Speed 1 alone, triggered when it falls through 1000
+            Answer<TracingSetupDialog>(f => {
+                ComboBox[] cb = f.Controls[0].Controls.OfType<ComboBox>().ToArray();
+                for (int i = 0; i < 8; i++) cb[i].SelectedIndex = i == 0 ? 3 : 0;
+                cb[9].SelectedItem = "DOWN";
+                f.Controls[0].Controls.OfType<TextBox>().First().Text = "1000";
+            }, () => Get<ToolStripButton>(tr, "ChannelsButton").PerformClick());
+            Assert.Equal("Speed 1", tr.TraceSets.ChVars[0].Name);
+            Assert.Equal(1, tr.TraceSets.ChNumber);
+            Assert.Equal(TracingSettings.TriggerCondition.DOWN, tr.TraceSets.TrigCondition);
             Get<ToolStripButton>(tr, "SingleButton").PerformClick();
             WaitFor(() => tr.DataValid, 20, Poll);
             Assert.True(tr.DrawSampleCnt > 0);
