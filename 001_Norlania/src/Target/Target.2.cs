@@ -164,6 +164,10 @@ namespace Target
             // Buffers sized from settings. Connect reads exactly DataLen bytes into them in
             // chunks.
             this.OemData.Data = new byte[this.OemData.DataLen];
+            // The status screen prints the status data and the 16-byte RTC block as soon as the
+            // target connects, before the first poll fills them.
+            this.StatusData.Data = new byte[this.StatusData.DataLen];
+            this.RtcData.Data = new byte[16];
             this.ParInfoData.DataLen = this.Settings.ParInfoDataLength;
             this.ParInfoData.Data = new byte[this.ParInfoData.DataLen];
         }
