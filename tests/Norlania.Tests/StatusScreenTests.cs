@@ -102,7 +102,9 @@ namespace Norlania.Tests
         [Fact]
         public void PresetThroughTheDataFlashMenuComesBackInTheStatus()
         {
-            // the preset window gets the new value and PRESET; the message boxes are answered
+            // the preset window gets the new value and PRESET; the message boxes are answered, the
+            // last one ("Preset done", shown by the preset's worker thread) before the test ends
+            bool done = false;
             System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer { Interval = 50 };
             answer.Tick += delegate
             {
@@ -114,12 +116,16 @@ namespace Norlania.Tests
                         g.Rows.Cast<DataGridViewRow>().First(r => (string)r.Cells[0].Value == "Setpoint").Cells[1].Value = "12.5";
                         ((Button)f.AcceptButton).PerformClick();
                     }
-                    else if (f.Modal) f.DialogResult = DialogResult.OK;
+                    else if (f.Modal)
+                    {
+                        done |= f.Text == "Preset done";
+                        f.DialogResult = DialogResult.OK;
+                    }
                 }
             };
             answer.Start();
             ((ToolStripSplitButton)V.ViewerToolBar.Items["DataFlashButton"]).DropDownItems["StatusPresetToolBtn"].PerformClick();
-            WaitFor(() => T.StatusData[5] == 125);
+            WaitFor(() => T.StatusData[5] == 125 && done && !Application.OpenForms.Cast<Form>().Any(f => f.Modal));
             answer.Dispose();
             Refresh();
             Assert.Equal("12.5", Field("Setpoint"));
@@ -128,6 +134,7 @@ namespace Norlania.Tests
         [Fact]
         public void ClearRtInfoThroughTheUtilityMenu()
         {
+            WaitFor(() => T.TaskMaxLen[0] != 0); // the screen's own run-time poll has passed
             T.TaskMaxLen[0] = 90;
             ((ToolStripSplitButton)V.ViewerToolBar.Items["UtilButton"]).DropDownItems["ClearRtInfoButton"].PerformClick();
             WaitFor(() => T.TaskMaxLen[0] == 0);
