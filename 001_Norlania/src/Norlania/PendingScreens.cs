@@ -25,11 +25,4 @@ namespace Norlania
     {
         public DataListViewer2(MainForm2 root, List<DataViewer2> l) : base(root) { throw new NotImplementedException(); }
     }
-
-
-    public class PanelViewer2 : Viewer2
-    {
-        public PanelViewer2(MainForm2 root, string source, bool par_on_click) : base(root) { throw new NotImplementedException(); }
-    }
-
 }
