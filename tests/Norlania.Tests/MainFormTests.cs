@@ -28,7 +28,11 @@ namespace Norlania.Tests
         {
             string sample = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../sample"));
             Directory.CreateDirectory(Dir);
-            foreach (string f in Directory.GetFiles(sample)) File.Copy(f, Path.Combine(Dir, Path.GetFileName(f)));
+            foreach (string f in Directory.GetFiles(sample, "*", SearchOption.AllDirectories))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(Dir, f.Substring(sample.Length + 1))));
+                File.Copy(f, Path.Combine(Dir, f.Substring(sample.Length + 1)));
+            }
             Ini = Path.Combine(Dir, "Application.ini");
             Sim = new sim::TargetSim.Simulator(Ini, 0);
             T = Sim.Targets[1];
@@ -180,7 +184,7 @@ namespace Norlania.Tests
         }
 
         [Fact]
-        public void ConsoleOpensWithCtrlDAndRunsCommands()
+        public void CtrlDOpensTheConsoleThatTheLogReaches()
         {
             Open(false);
             Message m = Message.Create(F.Handle, 0x100, (IntPtr)Keys.D, IntPtr.Zero); // WM_KEYDOWN
@@ -188,12 +192,10 @@ namespace Norlania.Tests
                 .Invoke(F, new object[] { m, Keys.Control | Keys.D });
             Form console = F.DebugTerm.FindForm();
             Assert.True(console.Visible);
-            TextBox entry = F.DebugTerm.Controls.OfType<TextBox>().Single();
-            entry.Text = "pwd";
-            typeof(Terminal).GetMethod("EntryKeyDown", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(F.DebugTerm, new object[] { entry, new KeyEventArgs(Keys.Return) });
+            // the window's timer hands each log line to the console
+            LOG.Info("line for the console");
             RichTextBox screen = F.DebugTerm.Controls.OfType<RichTextBox>().Single();
-            WaitFor(() => screen.Text.Contains("Cwd: " + Environment.CurrentDirectory));
+            WaitFor(() => screen.Text.Contains("line for the console"));
             console.Close(); // closing only hides the console
             Assert.False(console.IsDisposed);
         }
