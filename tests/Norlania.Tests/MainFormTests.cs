@@ -172,9 +172,12 @@ namespace Norlania.Tests
         [Fact]
         public void UserAlarmEventAndClearReachTheTarget()
         {
+            File.WriteAllText(Ini, File.ReadAllText(Ini).Replace("[Working]", "[Working]\nStatusUsrEvtMinUl=1"));
             Open(true);
-            T.UserLevel = 3; // the USER alarm and event items show from FACTORY up
             ToolStripItem alarm = Item("UserAlrButton"), ev = Item("UserEvtButton");
+            T.UserLevel = 1; // the USER event item shows from its own minimum level, the alarm from FACTORY
+            WaitFor(() => ev.Available && !alarm.Available);
+            T.UserLevel = 3;
             WaitFor(() => alarm.Available && ev.Available);
             Step(alarm.PerformClick, f => f.DialogResult = DialogResult.OK, () => Root() == "Sample (ALARM)");
             Assert.Equal(sim::TargetSim.SimTarget.USER_ALARM, T.AlarmCode);

@@ -1607,7 +1607,7 @@ namespace Norlania
             // Alarm port visibility
             TargetStatus2Data td = Net.Targets[0].StatusData;
             bool usralr_enabled = (td.UserLevel >= AppSet.WorkingStatusUsrAlrMinUl);
-            bool usrevt_enabled = (td.UserLevel >= AppSet.WorkingStatusUsrAlrMinUl);
+            bool usrevt_enabled = (td.UserLevel >= AppSet.WorkingStatusUsrEvtMinUl);
             UserAlrButton.Visible = usralr_enabled;
             UserEvtButton.Visible = usrevt_enabled;
             AlarmSeparator.Visible = usralr_enabled | usrevt_enabled;
