@@ -164,6 +164,8 @@ namespace Target
             // Buffers sized from settings. Connect reads exactly DataLen bytes into them in
             // chunks.
             this.OemData.Data = new byte[this.OemData.DataLen];
+            this.StatusData.Data = new byte[this.StatusData.DataLen];
+            this.RtcData.Data = new byte[16];
             this.ParInfoData.DataLen = this.Settings.ParInfoDataLength;
             this.ParInfoData.Data = new byte[this.ParInfoData.DataLen];
         }
