@@ -49,6 +49,7 @@ namespace Norlania.Tests
             MainForm2 root = new MainForm2(set, false, false);
             root.Net = Net;
             V = new StatusViewer2(root, desc, 0);
+            V.ComChanged(true); // as MainForm2.Connect does, before its first poll
             Refresh();
         }
 
