@@ -63,6 +63,20 @@ public static class ControlUtils
     }
 
     /// <summary>
+    /// Mono sizes an auto-sized grid row to the bare text height, 4 px short of the box its cells
+    /// draw text in, and then draws no text at all: each auto-sized row is given those 4 px.
+    /// </summary>
+    public static void FitRowsToText(DataGridView g)
+    {
+        g.RowHeightChanged += (o, e) =>
+        {
+            int h = e.Row.GetPreferredHeight(e.Row.Index, DataGridViewAutoSizeRowMode.AllCellsExceptHeader, true) + 4;
+            if (e.Row.Height < h)
+                e.Row.Height = h;
+        };
+    }
+
+    /// <summary>
     /// True when the container is big enough for both panels at their minimum size, so a
     /// splitter distance can be set.
     /// </summary>

@@ -493,7 +493,7 @@ partial class ListViewer2 : Viewer2
         bit_offs += f.BitSize();
         // Decoding stops once the offset reaches the end of the buffer; for example with a 16-byte
         // record, a running offset of 128 bits stops the loop.
-        if(bit_offs / 8 >= entry.Data.Length)
+        if(bit_offs / 8 >= entry.Data.Length && i < entry.FmtList.Count - 1)
         {
           LOG.Warning(String.Format("Row {0}: premature end of data at offset {1}", i, bit_offs / 8));
           break;

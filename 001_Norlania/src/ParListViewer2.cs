@@ -94,9 +94,7 @@ public class ParListViewer2 : Viewer2 {
         Font DF = new Font(this.Font.FontFamily, this.Font.Size * 1.25f, FontStyle.Regular);
         ParamDGV.Columns[2].DefaultCellStyle.Font = DF;
         ParamDGV.Columns[2].DefaultCellStyle.ForeColor = Color.Red;
-        // Mono sizes an auto-sized row to the bare text height, 4 px short of the box its cells
-        // draw text in, and draws nothing there: the row is given those 4 px.
-        ParamDGV.RowHeightChanged += (o, e) => { int h = e.Row.GetPreferredHeight(e.Row.Index, DataGridViewAutoSizeRowMode.AllCellsExceptHeader, true) + 4; if (e.Row.Height < h) e.Row.Height = h; };
+        ControlUtils.FitRowsToText(ParamDGV);
         // The default column is shown only when the WorkingEnParNotDef setting is on.
         ParamDGV.Columns[2].Visible = AppSet.WorkingEnParNotDef;
     }

@@ -66,6 +66,11 @@ namespace HilViewer
       ObjGrid.DefaultCellStyle.SelectionBackColor = ObjGrid.DefaultCellStyle.BackColor;
       ObjGrid.DefaultCellStyle.SelectionForeColor = ObjGrid.DefaultCellStyle.ForeColor;
       ObjGrid.AutoSizeRowsMode = DataGridViewAutoSizeRowsMode.AllCells;
+      // Mono auto-sizes neither rows nor columns when a value changes: the rows start tall enough
+      // for the 12 pt cells, and the field column is refitted to each new label.
+      ControlUtils.FitRowsToText(ObjGrid);
+      ObjGrid.RowTemplate.Height = dataGridViewTextBoxColumn2.InheritedStyle.Font.Height + 5;
+      ObjGrid.CellValueChanged += (o, e) => { if (e.RowIndex >= 0 && e.ColumnIndex == 0) ObjGrid.AutoResizeColumn(0, DataGridViewAutoSizeColumnMode.AllCells); };
 
       HilProgressBar.Visible = false;
 
