@@ -1063,6 +1063,8 @@ public partial class DataViewer2 : Viewer2, IDataViewer {
                 row.Cells[1].Value = displayvalue;
             }
         }
+        // Mono doesn't refit an AllCells column when its values change.
+        DataTable.AutoResizeColumn(ColValue.Index, DataGridViewAutoSizeColumnMode.AllCells);
     }
 
     /// <summary>
@@ -1179,7 +1181,11 @@ public partial class DataViewer2 : Viewer2, IDataViewer {
         // Compute desired width
         int w = 0;
         for (int i = 0; i < DataTable.ColumnCount; i++) {
-            w += DataTable.Columns[i].GetPreferredWidth(DataGridViewAutoSizeColumnMode.AllCells, true);
+            int cw = DataTable.Columns[i].GetPreferredWidth(DataGridViewAutoSizeColumnMode.AllCells, true);
+            // Mono answers a column's minimum width here: the widest cell is measured too.
+            foreach (DataGridViewRow r in DataTable.Rows)
+                cw = Math.Max(cw, r.Cells[i].PreferredSize.Width);
+            w += cw;
         }
         w += SystemInformation.VerticalScrollBarWidth + 6;
 
