@@ -884,6 +884,8 @@ public class StatusViewer2 : Viewer2 {
 							num2 += 1u;
 						}
 					}
+					else
+						flag = false;
 				}
 				catch (Exception exception)
 				{

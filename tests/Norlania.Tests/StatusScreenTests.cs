@@ -135,5 +135,16 @@ namespace Norlania.Tests
             ((ToolStripSplitButton)V.ViewerToolBar.Items["UtilButton"]).DropDownItems["ClearRtInfoButton"].PerformClick();
             WaitFor(() => T.TaskMaxLen[0] == 0);
         }
+
+        [Fact]
+        public void TaskFiguresStayWhenTheLinkGoesDown()
+        {
+            DataGridView tasks = (DataGridView)V.Controls.Find("TaskView", true)[0];
+            WaitFor(() => ((string)tasks.Rows[0].Cells[4].Value ?? "").Contains("/ 1024"));
+            Com3Obj.Disconnect();
+            V.ComChanged(false);
+            for (int i = 0; i < 10; i++) { Application.DoEvents(); Thread.Sleep(50); }
+            Assert.Contains("/ 1024", (string)tasks.Rows[0].Cells[4].Value);
+        }
     }
 }
