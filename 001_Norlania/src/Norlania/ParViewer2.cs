@@ -115,6 +115,8 @@ namespace Norlania
         NameLabel.BackColor = SystemColors.Window;
         NameLabel.ForeColor = SystemColors.WindowText;
         NameLabel.BorderStyle = BorderStyle.FixedSingle;
+        // Mono sizes the label without its padding and border, and then draws no text in it.
+        NameLabel.MinimumSize = new Size(0, NameLabel.Font.Height + NameLabel.Padding.Vertical + 4);
         
         bool gui_bitfield = d.Kind == ParamDesc.DisplayKind.Bitfield;
         RangeLabel.Visible = !gui_bitfield;
