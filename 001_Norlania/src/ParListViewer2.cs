@@ -94,6 +94,7 @@ public class ParListViewer2 : Viewer2 {
         Font DF = new Font(this.Font.FontFamily, this.Font.Size * 1.25f, FontStyle.Regular);
         ParamDGV.Columns[2].DefaultCellStyle.Font = DF;
         ParamDGV.Columns[2].DefaultCellStyle.ForeColor = Color.Red;
+        ControlUtils.FitRowsToText(ParamDGV);
         // The default column is shown only when the WorkingEnParNotDef setting is on.
         ParamDGV.Columns[2].Visible = AppSet.WorkingEnParNotDef;
     }

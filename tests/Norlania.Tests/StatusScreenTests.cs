@@ -49,6 +49,7 @@ namespace Norlania.Tests
             MainForm2 root = new MainForm2(set, false, false);
             root.Net = Net;
             V = new StatusViewer2(root, desc, 0);
+            V.ComChanged(true); // as MainForm2.Connect does, before its first poll
             Refresh();
         }
 
@@ -140,6 +141,17 @@ namespace Norlania.Tests
             T.TaskMaxLen[0] = 90;
             ((ToolStripSplitButton)V.ViewerToolBar.Items["UtilButton"]).DropDownItems["ClearRtInfoButton"].PerformClick();
             WaitFor(() => T.TaskMaxLen[0] == 0);
+        }
+
+        [Fact]
+        public void TaskFiguresStayWhenTheLinkGoesDown()
+        {
+            DataGridView tasks = (DataGridView)V.Controls.Find("TaskView", true)[0];
+            WaitFor(() => ((string)tasks.Rows[0].Cells[4].Value ?? "").Contains("/ 1024"));
+            Com3Obj.Disconnect();
+            V.ComChanged(false);
+            for (int i = 0; i < 10; i++) { Application.DoEvents(); Thread.Sleep(50); }
+            Assert.Contains("/ 1024", (string)tasks.Rows[0].Cells[4].Value);
         }
     }
 }

@@ -115,6 +115,8 @@ namespace Norlania
         NameLabel.BackColor = SystemColors.Window;
         NameLabel.ForeColor = SystemColors.WindowText;
         NameLabel.BorderStyle = BorderStyle.FixedSingle;
+        // Mono sizes the label without its padding and border, and then draws no text in it.
+        NameLabel.MinimumSize = new Size(0, NameLabel.Font.Height + NameLabel.Padding.Vertical + 4);
         
         bool gui_bitfield = d.Kind == ParamDesc.DisplayKind.Bitfield;
         RangeLabel.Visible = !gui_bitfield;
@@ -185,6 +187,10 @@ namespace Norlania
             for(int i=0; i<d.NItems; ++i)
                 {
                 LedControl led = new LedControl(d.ListStrings[i], false);
+                // Mono auto-sizes the first LED of a row to the whole row, which pushes the others out
+                // of sight: each LED keeps its own width.
+                led.Width = TextRenderer.MeasureText(d.ListStrings[i], led.Font).Width + 12;
+                led.AutoSize = false;
                 ValueFlow.Controls.Add(led);
                 BitfieldLed.Add(led);
                 // The flow height follows the last LED added.
