@@ -8,10 +8,12 @@ public enum UpdateFileFormat
     SPKG,
     PKG2,
     CMx_SPC58_PLATFORM,
-    DUF_ORG,
-    DUF_ENH,
-    DUF3,
     Avr,
     Hr3Plus,
-    CMx,
+    /// <summary> The update dialog's names of the three CMx packages: the plain CM4 file, SPKG (header) and PKG2 </summary>
+    DUF_ORG = ARM_PLATFORM,
+    DUF_ENH = SPKG,
+    DUF3 = PKG2,
+    /// <summary> Settings value CMX, a legacy alias of SPKG </summary>
+    CMx = SPKG,
 }

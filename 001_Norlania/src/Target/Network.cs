@@ -45,6 +45,11 @@ namespace Target
         public UpdateDialog.CMxUpdateFile Cm4UpdFile;
 
         /// <summary>
+        /// File di aggiornamento F28 (no settings format reads it: F28388 loads as SPKG)
+        /// </summary>
+        public UpdateDialog.F28UpdateFile F28UpdFile;
+
+        /// <summary>
         /// Flag update abilitato
         /// </summary>
         public bool UpdEnable;

@@ -34,7 +34,7 @@ namespace UpdateDialog
             {
                 // Versions are handled as DEC1000 numbers, major*1000+minor (2015 is shown as
                 // v2.015), so any other format would make the version checks below meaningless.
-                if (Data.Net.Targets[i].Settings.VersionFmt != VersionFmtEnum.DEC1000)
+                if (Data.Net.Targets[i].Settings.VersionFmt != VersionFormat.DEC1000)
                 {
                     LOG.Error("Cannot check bootloader by modbus and VersionFmt!=DEC1000");
                     MessageBox.Show("Unable to check bootloader if VersionFmt!=DEC1000.\r\nCheck configuration.", "Config error",

@@ -41,7 +41,7 @@ namespace UpdateDialog
             {
                 // Any target outside DEC1000 format stops the whole application, not only this
                 // dialog.
-                if(Data.Net.Targets[i].Settings.VersionFmt!=Target.VersionType.V_DEC1000)
+                if(Data.Net.Targets[i].Settings.VersionFmt!=VersionFormat.DEC1000)
                 { 
                     LOG.Error("Cannot check bootloader by modbus and VersionFmt!=DEC1000");
                     MessageBox.Show("Unable to check bootloader if VersionFmt!=DEC1000.\r\nCheck configuration.", "Config error", MessageBoxButtons.OK, MessageBoxIcon.Error);

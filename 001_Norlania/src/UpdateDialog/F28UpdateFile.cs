@@ -47,8 +47,8 @@ namespace UpdateDialog
         public byte[] dummy = new byte[12];
         public F28Head(byte[] image)
         {
-            Crc = Norlania.Com.Binutils.GetU16(image, 0, true);
-            Sign = Norlania.Com.Binutils.GetU16(image, 2, true);
+            Crc = Norlania.Binutils.GetU16(image, 0, true);
+            Sign = Norlania.Binutils.GetU16(image, 2, true);
 
             for (int i = 0; i < 12; i++) dummy[i] = image[i + 4];
         }
