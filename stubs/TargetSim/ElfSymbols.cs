@@ -6,7 +6,7 @@ using System.Text;
 
 namespace TargetSim
 {
-    public class ElfSymbols
+    public partial class ElfSymbols
     {
         private readonly byte[] F;
         private readonly bool Is64, BigEndian;

@@ -8,7 +8,7 @@ using Norlania.Com;
 
 namespace TargetSim
 {
-    public class SimTarget
+    public partial class SimTarget
     {
         public readonly byte Address;
         public readonly string Name;
@@ -69,6 +69,7 @@ namespace TargetSim
                 if (repo != "") AplRepo = elf.ReadUInt(repo, 4);
                 if (id != "") AplId = Encoding.ASCII.GetString(elf.Read(id)).TrimEnd('\0');
             }
+            InitFlash(ini, k, dir);
         }
 
         private static ushort ParseU16(string s)
@@ -105,6 +106,11 @@ namespace TargetSim
                     case ComV3.Func.READ_HOLDING: return ReadHolding(Get16(q, 0), q[2]);
                     case ComV3.Func.PRESET_SINGLE_REG: return WriteRegs(Get16(q, 0), 1, q, 2, ComV3.Func.PRESET_SINGLE_REG);
                     case ComV3.Func.WRITE_REGS: return WriteRegs(Get16(q, 0), q[2], q, 3, ComV3.Func.WRITE_REGS);
+                    case ComV3.Func.BTL_CHANGE_BAUDS:
+                    case ComV3.Func.BTL_START_DOWNLOAD:
+                    case ComV3.Func.BTL_SEND_DATA:
+                    case ComV3.Func.BTL_COMPUTE_CRC:
+                    case ComV3.Func.BTL_END_CMD: return Btl(func, q);
                     default: return null;
                 }
             }
