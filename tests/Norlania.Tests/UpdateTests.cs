@@ -128,6 +128,19 @@ namespace Norlania.Tests
         }
 
         [Fact]
+        public void PackageOfAnotherProductIsDenied()
+        {
+            Sim.Targets[1].ProductID = 0x4142;
+            Target.Network.ConnectResult res;
+            using (ComV3 com = Connect(out res))
+            {
+                CMxUpdateDialog dlg = new CMxUpdateDialog(Net, res, com, new AppSettings(Ini));
+                Assert.Contains("THIS SOFTWARE IS NOT COMPATIBLE WITH THE DEVICE", dlg.Controls.Find("LogBox", true)[0].Text);
+                Assert.False(dlg.Controls.Find("OkButton", true)[0].Enabled);
+            }
+        }
+
+        [Fact]
         public void CorruptedUpdateFileIsRefusedWithItsMessage()
         {
             string pkg = Path.Combine(Dir, "sample.spkg");
