@@ -56,7 +56,7 @@ namespace Norlania.Tests
 
         /// <summary>
         /// Shows the update dialog, presses Update, answers the password prompt with pwd and the
-        /// message boxes with OK, and closes the dialog once nothing more can be pressed but Close
+        /// message boxes (of this thread: other tests run beside) with OK, and closes the dialog once nothing more can be pressed but Close
         /// or a message box was answered. Returns the dialog's result and its log.
         /// </summary>
         private DialogResult RunDialog(Target.Network.ConnectResult res, ComV3 com, string pwd, out string log)
@@ -68,7 +68,7 @@ namespace Norlania.Tests
             bool pressed = false;
             driver.Tick += delegate
             {
-                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f != dlg).ToList())
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f != dlg && !f.InvokeRequired).ToList())
                 {
                     if (f is PwdForm) f.Controls.Find("ValueText", true)[0].Text = pwd;
                     else Boxes.Add(f.Text);

@@ -185,6 +185,7 @@ namespace Norlania.Com
 				par_number = (int)ParseNum((string)el.Attribute("Number"));
 				Table = (byte)ParseNum((string)el.Attribute("Table") ?? "0");
 				Value = ParseNum((string)el.Attribute("Value"));
+				Access = (byte)ParseNum((string)el.Attribute("Access") ?? "0");
 				if (!Use32bit) Value &= 0xffff;
 				Valid = true;
 			}
@@ -434,7 +435,7 @@ namespace Norlania.Com
 			Tx[0] = type;
 			Put16(Tx, 1, ofs);
 			Tx[3] = nbyte;
-			Array.Copy(data, 0, Tx, 4, nbyte);
+			Array.Copy(data, ofs, Tx, 4, nbyte);
 			Send(a, Func.TARGET_STATUS_PRESET2, 4 + nbyte);
 		}
 
