@@ -80,10 +80,11 @@ namespace Norlania.Tests
         /// <summary> One polling cycle of the screen; the message boxes it opens are answered </summary>
         private void Update(ListViewer2 v, ComV3 com)
         {
+            List<Form> before = Application.OpenForms.Cast<Form>().ToList();
             Timer answer = new Timer { Interval = 50 };
             answer.Tick += delegate
             {
-                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToList())
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && !before.Contains(f)).ToList())
                 {
                     Boxes.Add(f.Text);
                     f.DialogResult = DialogResult.Yes;
