@@ -67,7 +67,7 @@ namespace Norlania.Tests
             Assert.Equal("Unknown command 'frobnicate'", Err(srv, "frobnicate 1"));
             Assert.StartsWith("Cannot connect (Usage: connect fdcan <node_id>)", Err(srv, "connect fdcan"));
 
-            Assert.Matches(@"^Connected Sim1=\[btlv.*_aplr3735928559_pid4E4C_crc0000_jNO\] $", Ok(srv, "connect udp 127.0.0.1"));
+            Assert.Matches(@"^Connected Sim1=\[btlv.*_aplr3735928559_pid4E4C_crc49A99579_jNO\] $", Ok(srv, "connect udp 127.0.0.1"));
             Assert.Equal("Already connected", Err(srv, "connect udp 127.0.0.1"));
 
             string help = Ok(srv, "help");
