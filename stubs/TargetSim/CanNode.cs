@@ -70,14 +70,14 @@ namespace TargetSim
 
         private void Serve()
         {
-            DateTime next_hb = DateTime.Now;
+            DateTime last_hb = DateTime.MinValue;
             while (Running)
             {
                 try
                 {
-                    if (DateTime.Now >= next_hb)
+                    if ((DateTime.Now - last_hb).TotalMilliseconds >= HeartbeatMs)     // a period set after the start counts at once
                     {
-                        next_hb = DateTime.Now.AddMilliseconds(HeartbeatMs);
+                        last_hb = DateTime.Now;
                         byte[] hb = CanBus.Encode(new CanFrame { Id = 0x700u + NodeId, Data = new byte[] { 0x05 } });
                         lock (Peers) foreach (IPEndPoint p in Peers) Udp.Send(hb, hb.Length, p);
                     }
