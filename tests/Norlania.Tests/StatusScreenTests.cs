@@ -106,6 +106,7 @@ namespace Norlania.Tests
             // the preset window gets the new value and PRESET; the message boxes are answered
             List<Form> before = Application.OpenForms.Cast<Form>().ToList();
             System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer { Interval = 50 };
+            bool told = false;
             answer.Tick += delegate
             {
                 foreach (Form f in Application.OpenForms.Cast<Form>().Where(x => !before.Contains(x)).ToList())
@@ -116,12 +117,12 @@ namespace Norlania.Tests
                         g.Rows.Cast<DataGridViewRow>().First(r => (string)r.Cells[0].Value == "Setpoint").Cells[1].Value = "12.5";
                         ((Button)f.AcceptButton).PerformClick();
                     }
-                    else if (f.Modal) f.DialogResult = DialogResult.OK;
+                    else if (f.Modal) { told |= f.Text == "Preset done"; f.DialogResult = DialogResult.OK; }
                 }
             };
             answer.Start();
             ((ToolStripSplitButton)V.ViewerToolBar.Items["DataFlashButton"]).DropDownItems["StatusPresetToolBtn"].PerformClick();
-            WaitFor(() => T.StatusData[5] == 125);
+            WaitFor(() => T.StatusData[5] == 125 && told);
             answer.Dispose();
             Refresh();
             Assert.Equal("12.5", Field("Setpoint"));
@@ -130,6 +131,9 @@ namespace Norlania.Tests
         [Fact]
         public void ClearRtInfoThroughTheUtilityMenu()
         {
+            // the task poll that the opening started ends first: a poll after the clear raises the maximum again
+            DataGridView tasks = (DataGridView)V.Controls.Find("TaskView", true)[0];
+            WaitFor(() => (string)tasks.Rows[0].Cells[3].Value != "");
             T.TaskMaxLen[0] = 90;
             ((ToolStripSplitButton)V.ViewerToolBar.Items["UtilButton"]).DropDownItems["ClearRtInfoButton"].PerformClick();
             WaitFor(() => T.TaskMaxLen[0] == 0);

@@ -122,7 +122,9 @@ namespace Norlania {
 
     private void OkButt_Click(object sender, EventArgs e) {
       // The writes run off the UI thread so the dialog stays responsive; one message box is shown
-      // per target handled.
+      // per target handled, on the UI thread (through ui, made on it): a box of the worker would be a second UI thread.
+      Control ui = new Control();
+      _ = ui.Handle;
       Task.Run(() => {
         for (int n = 0; n < Net.Targets.Length; n++) {
           if (AppSet.ProjectFuseTargets || n == TargetN) {
@@ -138,7 +140,7 @@ namespace Norlania {
                 if (this.AppSet.SerialSpeed != this.AppSet.SerialHiSpeed && this.Com.IsSerial()) {
                   if (Net.ChangeBaudrate(Com, AppSet.SerialHiSpeed) != ReplyResult.OK) {
                     LOG.Error("PresetStatus: cannot raise baudrate");
-                    MessageBox.Show("Cannot raise baudrate", "Preset error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    ui.Invoke((MethodInvoker)(() => MessageBox.Show("Cannot raise baudrate", "Preset error", MessageBoxButtons.OK, MessageBoxIcon.Error)));
                     // Returning here ends the whole loop, so later targets are skipped.
                     return;
                   }
@@ -163,7 +165,7 @@ namespace Norlania {
                 if (this.AppSet.SerialSpeed != this.AppSet.SerialHiSpeed && this.Com.IsSerial()) {
                   if (Net.ChangeBaudrate(Com, this.AppSet.SerialSpeed) != ReplyResult.OK) {
                     LOG.Error("PresetStatus: cannot lower baudrate");
-                    MessageBox.Show("Cannot lower baudrate", "Preset error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    ui.Invoke((MethodInvoker)(() => MessageBox.Show("Cannot lower baudrate", "Preset error", MessageBoxButtons.OK, MessageBoxIcon.Error)));
                     return;
                   }
                 }
@@ -172,7 +174,7 @@ namespace Norlania {
                 // Using TargetStatusPreset
                 if (sz > 255) {
                   LOG.Error("StatusPreset: Unsupported length > 255, check configuration");
-                  MessageBox.Show("Cannot Preset more than 255byte, preset aborted", "Preset error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                  ui.Invoke((MethodInvoker)(() => MessageBox.Show("Cannot Preset more than 255byte, preset aborted", "Preset error", MessageBoxButtons.OK, MessageBoxIcon.Error)));
                   return;
                 }
                 res = Net.Targets[n].TargetStatusPreset(Com, (byte)sz, this.TS2Data[n].Data);
@@ -188,10 +190,10 @@ namespace Norlania {
 
             if (res == ReplyResult.OK) {
               LOG.Info(String.Format("StatusPreset: {0} [OK]", s));
-              MessageBox.Show("Data written successfully", "Preset done", MessageBoxButtons.OK, MessageBoxIcon.Information);
+              ui.Invoke((MethodInvoker)(() => MessageBox.Show("Data written successfully", "Preset done", MessageBoxButtons.OK, MessageBoxIcon.Information)));
             } else {
               LOG.Error(String.Format("StatusPreset: {0} [ERR={1}]", s, res));
-              MessageBox.Show(String.Format("Preset error (res={0}", res), "Preset error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+              ui.Invoke((MethodInvoker)(() => MessageBox.Show(String.Format("Preset error (res={0}", res), "Preset error", MessageBoxButtons.OK, MessageBoxIcon.Error)));
             }
           }
         }
