@@ -68,6 +68,7 @@ namespace TargetSim
                 {
                     try { Udp.Send(reply, reply.Length, from); }
                     catch (SocketException) { }
+                    catch (ObjectDisposedException) { return; }       // closed by Dispose while answering
                 }
             }
         }
