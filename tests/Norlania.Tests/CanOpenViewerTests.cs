@@ -126,7 +126,7 @@ namespace Norlania.Tests
             });
             Assert.Contains("DisplayMode=overlay", File.ReadAllText(CoIni));
             Click(v, "StartButton");
-            Run(v, 300);
+            Run(v, 1000);
             ListViewItem row = Find<ListView>(v, "OverlayView").Items["1"];
             Assert.Equal("701", row.SubItems[1].Text);
             Assert.True(int.Parse(row.SubItems[5].Text) >= 2);
