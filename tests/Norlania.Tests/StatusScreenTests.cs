@@ -137,7 +137,9 @@ namespace Norlania.Tests
         [Fact]
         public void ClearRtInfoThroughTheUtilityMenu()
         {
-            WaitFor(() => T.TaskMaxLen[0] != 0); // the screen's own run-time poll has passed
+            // the task poll that the opening started ends first: a poll after the clear raises the maximum again
+            DataGridView tasks = (DataGridView)V.Controls.Find("TaskView", true)[0];
+            WaitFor(() => (string)tasks.Rows[0].Cells[3].Value != "");
             T.TaskMaxLen[0] = 90;
             ((ToolStripSplitButton)V.ViewerToolBar.Items["UtilButton"]).DropDownItems["ClearRtInfoButton"].PerformClick();
             WaitFor(() => T.TaskMaxLen[0] == 0);
