@@ -1,139 +1,92 @@
 using System;
-using System.Linq;
 
 /// <summary>
-/// Fixed-capacity ring buffer that overwrites the oldest value when full and reads back
-/// newest-first.
+/// Queue with fixed lenght combined with a circular buffer.
+/// Remove samples automatically if queue is full
 /// </summary>
 public class CircularQueue<T>
 {
-    /// <summary>
-    /// The length of the circular buffer
-    /// </summary>
-    private uint length;
+	/// <summary>
+	/// Queue length (max samples count)
+	/// </summary>
+	uint length;
+	/// <summary>
+	/// Queue length (max samples count)
+	/// </summary>
+	public uint Length { get { return this.length; } }
 
-    /// <summary>
-    /// Length of the circular buffer.
-    /// </summary>
-    public uint Length
-    {
-        get { return length; }
-    }
+	T[] Data;
+	int Tail;
+	int Head;
 
-    /// <summary>
-    /// The data.
-    /// </summary>
-    private T[] Data;
+	/// <summary>
+	/// Constructor: defines queue length and alloc circular buffer
+	/// </summary>
+	public CircularQueue(uint len)
+	{
+		this.length = len;
+		// One spare slot, so Head == Tail always means empty and a full queue holds len items.
+		// With len 0 nothing is kept.
+		Data = new T[len + 1];
+		Tail = 0;
+		Head = 0;
+	}
 
-    /// <summary>
-    /// The position of the tail data.
-    /// </summary>
-    private int Tail;
+	/// <summary>
+	/// Add sample to head pos (last sample)
+	/// </summary>
+	/// <param name="value">sample value</param>
+	public void Add(T value)
+	{
+		Data[Head] = value;
+		Head++;
+		if (Head >= Data.Length) Head = 0;
+		// Head caught up with Tail, so the oldest sample is dropped by moving Tail on.
+		if (Head == Tail) Tail++;
+		if (Tail >= Data.Length) Tail = 0;
+	}
 
-    /// <summary>
-    /// The position of the head data.
-    /// </summary>
-    private int Head;
+	/// <summary>
+	/// Available data count
+	/// </summary>
+	public int NData()
+	{
+		// Wrapped count: Head 1, Tail 2, array length 4 gives -1 + 4 = 3.
+		int d = Head - Tail;
+		if (d < 0) d += Data.Length;
+		return d;
+	}
 
-    /// <summary>
-    /// Initializes a new instance of the <see cref="CircularQueue{T}"/> class.
-    /// </summary>
-    /// <param name="len">Length of the circular buffer.</param>
-    public CircularQueue(uint len)
-    {
-        this.length = len;
+	/// <summary>
+	/// Convert positional access data to internal buffer index
+	/// </summary>
+	private uint DataPosToIdx(int pos)
+	{
+		int n = NData();
+		if (pos < 0 || pos >= n)
+			throw new Exception("Unable to get history data at position " + pos);
+		// pos 0 -> Head-1, pos 1 -> Head-2 etc
+		int idx = Head - 1 - pos;
+		// handle negative rollover
+		if (idx < 0) idx += Data.Length;
+		return (uint)idx;
+	}
 
-        //We add one element to the array, so that a full buffer can be told apart from an empty one, where head and tail point to the same index
-        this.Data  = new T[len + 1];
-        this.Tail  = 0;
-        this.Head  = 0; // Head == Tail ==> indicates that buffer is empty
+	/// <summary>
+	/// Get data with history positional access
+	/// pos=0: most recent value, inc positive abs in past at each pos
+	/// </summary>
+	public T GetData(int pos)
+	{
+		return Data[DataPosToIdx(pos)];
+	}
 
-    }
-
-    /// <summary>
-    /// Add the specified value.
-    /// </summary>
-    /// <param name="value">Value.</param>
-    public void Add(T value)
-    {
-        this.Data[this.Head] = value;
-        this.Head            = this.Head+1;
-        if(this.Head >= this.Data.Length)
-        {
-            this.Head = 0;
-        }
-
-        // Landing on Tail means the buffer was full, so the oldest item is dropped by moving Tail
-        // forward; capacity stays at len items.
-        if (this.Head == this.Tail)
-        {
-            this.Tail = this.Tail+1;
-        }
-
-        if (this.Tail >= this.Data.Length)
-        {
-            this.Tail = 0;
-        }
-
-    }
-
-    /// <summary>
-    /// Number of stored data
-    /// </summary>
-    /// <returns>Number of data.</returns>
-    public int NData()
-    {
-        // Head minus Tail, wrapped by the array size; with len 3 (array 4), Head 1 and Tail 2
-        // gives -1 + 4 = 3 items.
-        int last_pos = this.Head - this.Tail;
-
-        if (last_pos < 0)
-        {
-            last_pos = last_pos + this.Data.Length;
-        }
-        return last_pos;
-    }
-
-    /// <summary>
-    /// Data position to an element of the internal array
-    /// </summary>
-    /// <returns>An element of the internal data.</returns>
-    /// <param name="pos">Position.</param>
-    private uint DataPosToIdx(int pos)
-    {
-        int last_pos = this.NData(); 
-
-        // Only stored positions are readable; an empty queue throws for every position.
-        if((pos < 0)||(pos >= last_pos))
-            throw new System.Exception("Unable to get history data at position "+pos);
-
-        // Position 0 is the newest item, just behind Head; larger positions go back in time toward
-        // Tail.
-        int p1 = this.Head-1-pos;
-        if(p1 < 0)
-        {
-            p1 = p1 + Data.Length;
-        }
-        return (uint)p1;
-    }
-
-    /// <summary>
-    /// Get the data at position pos
-    /// </summary>
-    /// <returns>The data.</returns>
-    /// <param name="pos">Position pos.</param>
-    public T GetData(int pos)
-    {
-        return this.Data[this.DataPosToIdx(pos)];
-    }
-
-    /// <summary>
-    /// Clear this instance.
-    /// </summary>
-    public void Clear()
-    {
-        // Old values stay in the array; only the indices reset, so the queue reads as empty.
-        this.Tail = 0;
-        this.Head = 0;
-    }
+	/// <summary>
+	/// Clear queue
+	/// </summary>
+	public void Clear()
+	{
+		Tail = 0;
+		Head = 0;
+	}
 }
