@@ -89,8 +89,6 @@ namespace ScottPlot
 
         Color NextColor() => Palette[Plottables.Count % Palette.Length];
 
-        public IReadOnlyList<IPlottable> GetPlottables() => Plottables;
-
         /// <summary>
         /// Removes every plottable; the limits are set again from the data added next.
         /// </summary>

@@ -56,8 +56,7 @@ public partial class DataViewer2 : Viewer2, IDataViewer {
     private static object var_read_lock_obj = new object();
 
     /// <summary>
-    /// TargetN == -1 means the viewer shows every target. Otherwise only the widgets for that one
-    /// target are created, and the other Traces/Loggers slots stay null.
+    /// TargetN stays -1: the viewer shows every target and creates the widgets of each one.
     /// </summary>
     public DataViewer2(MainForm2 root) : base(root) {
         InitializeComponent();
@@ -1261,8 +1260,7 @@ public partial class DataViewer2 : Viewer2, IDataViewer {
         // Workspace setting
         w.WriteStartElement("DataViewer");
 
-        // The element name is the runtime type name. LoadWorkspaceFromXml compares against it, so
-        // a derived type writes and expects its own name.
+        // The element name is "DataViewer": LoadWorkspaceFromXml compares against it.
         w.WriteAttributeString("CanEdit", CanEdit.ToString());
         w.WriteAttributeString("HideVars", HideVarButton.Checked.ToString());
         TypeConverter mconv = TypeDescriptor.GetConverter(typeof(Font));

@@ -66,7 +66,7 @@ internal class PwdForm : Form
         Mode == PwdMode.OTP_ADV_16B || 
         Mode == PwdMode.OTP_DRANOTRA_16B)
         {
-            byte[] Buffer = File.Exists(DllName) ? File.ReadAllBytes(DllName) : new byte[0];
+            byte[] Buffer = File.ReadAllBytes(DllName);
             uint crcUl = Norlania.Com.MsgBaseChannel.CalculateCrc32(Buffer, (uint)Buffer.Length);
             // A setting of zero logs the computed checksum so it can be copied into the
             // configuration. The comparison below still fails in that case unless the library's

@@ -82,6 +82,15 @@ namespace Norlania.Tests
         }
 
         [Fact]
+        public void TheServerOnStandardInputEndsWithItsInput()
+        {
+            TextReader old = Console.In;
+            Console.SetIn(new StringReader("help\n"));
+            try { Assert.True(System.Threading.Tasks.Task.Run(() => new MainServer(Set, false).Execute()).Wait(10000)); }
+            finally { Console.SetIn(old); }
+        }
+
+        [Fact]
         public void StatusAlarmsAndUserLevel()
         {
             MainServer srv = Connected();

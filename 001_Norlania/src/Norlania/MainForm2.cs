@@ -60,7 +60,7 @@ namespace Norlania
         bool FgInitDone;
         ToolStripMenuItem[] UlDropButtons;
         public static Icon GlobalIcon;
-        public static bool ForceUpdate; // console command force_update (tests only)
+        public static bool ForceUpdate; // toggled by the console command force_update
         private TreeNode CurrentSelectedNode;
         private Viewer2 CurrentSelectedViewer;
         private Byte ParamTreeUL;

@@ -34,7 +34,7 @@ namespace UpdateDialog
 			for (int i=0; i<net.Targets.Length; ++i) {
 				// A board with any other format stops the whole application, because its release
 				// number could not be compared.
-				if (Data.Net.Targets[i].Settings.VersionFmt != VersionFormat.DEC1000) {
+				if (Data.Net.Targets[i].Settings.VersionFmt != ModbusVersionFormat.DEC1000) {
 					LOG.Error ("Cannot check bootloader by modbus and VersionFmt!=DEC1000");
 					MessageBox.Show ("Unable to check bootloader if VersionFmt!=DEC1000.\r\nCheck configuration.",
 						"Config error",

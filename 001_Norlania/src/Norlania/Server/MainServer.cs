@@ -256,7 +256,7 @@ namespace Norlania.Server
                 {
                     LOG.Info(AppSet.WorkingServerCmdSep);
                 }
-                string input = Console.ReadLine();
+                string input = Console.ReadLine(); if (input == null) break;
                 CmdResult result = ExecuteCmd(input);
                 if (result.Success)
                 {
