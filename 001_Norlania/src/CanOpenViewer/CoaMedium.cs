@@ -5,7 +5,8 @@ using Ixxat.Vci4.Bal.Can;
 namespace CanOpenViewer
 {
 	/// <summary>
-	/// Every member does nothing and returns a constant, so no message is ever sent or received.
+	/// Second copy, out of the build: the CoA medium built is
+	/// 002_CanOpenViewer/src/CanOpenViewer/CoaMedium.cs.
 	/// </summary>
 	class CoaMedium : IMedium
 	{
