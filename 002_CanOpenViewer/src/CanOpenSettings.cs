@@ -142,6 +142,8 @@ public class CanOpenSettings
 			key = "Coa\\ComPort";
 			if (Ini.Contains (key)) {
 				string s = Ini.Value (key).ToUpper ();
+				// A device path (/dev/ttyUSB0 under Mono) keeps its case.
+				if (s.StartsWith ("/")) s = Ini.Value (key);
 				CoaComPort = s; 
 			}
 			setting_values.Add (key, CoaComPort);

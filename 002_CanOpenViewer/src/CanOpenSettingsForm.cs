@@ -289,9 +289,11 @@ public class CanOpenSettingsForm : System.Windows.Forms.Form
         byte c = 0;
         // "com3" is stored as "COM3". The number must fit a byte, so a bare "COM" fails.
         string cs = CoaComPort.Text.ToUpper( );
-        if (cs.StartsWith("COM") && byte.TryParse(cs.Substring(3), out c))
+        // A port the system lists (/dev/ttyUSB0 under Mono, as in the channel dialog) is kept as written.
+        bool listed = Array.IndexOf(System.IO.Ports.SerialPort.GetPortNames(), CoaComPort.Text) >= 0;
+        if (listed || (cs.StartsWith("COM") && byte.TryParse(cs.Substring(3), out c)))
         {
-            SelectedSet.CoaComPort = cs;
+            SelectedSet.CoaComPort = listed ? CoaComPort.Text : cs;
             CoaComPort.BackColor = SystemColors.Window;
         }
         else
