@@ -1,6 +1,8 @@
 // Stand-in for a CANopen drive (CiA 402) on the loopback CAN bus of stubs/CanBus.cs: it listens on
 // the bus port, sends its heartbeat to every channel that has opened on the bus, and answers
 // expedited SDO requests on a few objects; controlword writes drive the CiA 402 state machine.
+// ServeSerial puts the drive also on a serial line, the far end of the CoA radio link (packets as
+// 002_CanOpenViewer/src/CanOpenViewer/CoaMedium.cs lays them out, on its radio channel and address).
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -35,6 +37,7 @@ namespace TargetSim
 
         readonly UdpClient Udp;
         readonly Thread Worker;
+        Thread SerialWorker;
         volatile bool Running = true;
         /// <summary> The channels that have opened on the bus (latest 16) </summary>
         readonly List<IPEndPoint> Peers = new List<IPEndPoint>();
@@ -55,6 +58,7 @@ namespace TargetSim
             Running = false;
             Udp.Close();
             Worker.Join(1000);
+            SerialWorker?.Join(1000);
         }
 
         public ushort Statusword
@@ -98,6 +102,57 @@ namespace TargetSim
                 catch (SocketException) { }          // a closed channel's port (ICMP unreachable)
                 catch (ObjectDisposedException) { return; }
             }
+        }
+
+        /// <summary> Also serves the CoA packets of radio channel and net address on device (a pseudo-terminal) at speed and config (e.g. "8-N-1") </summary>
+        public void ServeSerial(string device, int speed, string config, byte channel, ushort netaddr)
+        {
+            int fd = SerialLink.OpenLine(device, SerialLink.O_NONBLOCK, speed, config);
+            SerialWorker = new Thread(() => ServeSerial(fd, channel, netaddr)) { IsBackground = true, Name = "CanNodeSerial" };
+            SerialWorker.Start();
+        }
+
+        private void ServeSerial(int fd, byte channel, ushort netaddr)
+        {
+            DateTime last_hb = DateTime.MinValue;
+            List<byte> rx = new List<byte>();
+            byte[] buf = new byte[256];
+            while (Running)
+            {
+                if ((DateTime.Now - last_hb).TotalMilliseconds >= HeartbeatMs)
+                {
+                    last_hb = DateTime.Now;
+                    WritePacket(fd, channel, netaddr, 0x700u + NodeId, new byte[] { 0x05 });     // with none listening, lost (non-blocking)
+                }
+                SerialLink.PollFd p = new SerialLink.PollFd { fd = fd, events = 1 };
+                if (SerialLink.poll(ref p, 1, 20) <= 0 || (p.revents & 1) == 0) continue;
+                int n = (int)SerialLink.read(fd, buf, (IntPtr)buf.Length);
+                for (int i = 0; i < n; i++) rx.Add(buf[i]);
+                // [0xAA][channel][netaddr:2][id:2][dlc][data][xor]: a bad packet loses its first byte
+                while (rx.Count >= 7)
+                {
+                    int len = 8 + rx[6];
+                    if (rx[0] != 0xAA || rx[6] > 8) { rx.RemoveAt(0); continue; }
+                    if (rx.Count < len) break;
+                    byte x = 0;
+                    for (int i = 1; i < len - 1; i++) x ^= rx[i];
+                    if (x != rx[len - 1]) { rx.RemoveAt(0); continue; }
+                    bool sdo = rx[1] == channel && (rx[2] | rx[3] << 8) == netaddr && (rx[4] | rx[5] << 8) == 0x600 + NodeId && rx[6] == 8;
+                    if (sdo) WritePacket(fd, channel, netaddr, 0x580u + NodeId, AnswerSdo(rx.GetRange(7, 8).ToArray()));
+                    rx.RemoveRange(0, len);
+                }
+            }
+            SerialLink.close(fd);
+        }
+
+        private static void WritePacket(int fd, byte channel, ushort netaddr, uint id, byte[] data)
+        {
+            byte[] p = new byte[8 + data.Length];
+            p[0] = 0xAA; p[1] = channel; p[2] = (byte)netaddr; p[3] = (byte)(netaddr >> 8);
+            p[4] = (byte)id; p[5] = (byte)(id >> 8); p[6] = (byte)data.Length;
+            data.CopyTo(p, 7);
+            for (int i = 1; i < p.Length - 1; i++) p[p.Length - 1] ^= p[i];
+            SerialLink.write(fd, p, (IntPtr)p.Length);
         }
 
         /// <summary> The answer to an SDO request: expedited upload / download, or an abort </summary>

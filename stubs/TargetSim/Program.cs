@@ -8,13 +8,13 @@ namespace TargetSim
 {
     public static class Program
     {
-        /// <summary> TargetSim [settings file (Application.ini)] [--port N] [--serial DEVICE [--serial-peer DEVICE]] [--can NODE] [--release N: firmware release N in every target's flash] </summary>
+        /// <summary> TargetSim [settings file (Application.ini)] [--port N] [--serial DEVICE [--serial-peer DEVICE]] [--can NODE] [--coa DEVICE: the CANopen drive also on this serial line] [--release N: firmware release N in every target's flash] </summary>
         public static int Main(string[] args)
         {
             string file = "Application.ini";
             int? port = null;
             int release = -1;
-            string serial = null, peer = null, can = null;
+            string serial = null, peer = null, can = null, coa = null;
             for (int i = 0; i < args.Length; i++)
             {
                 if (args[i] == "--port" && i + 1 < args.Length) port = int.Parse(args[++i]);
@@ -22,6 +22,7 @@ namespace TargetSim
                 else if (args[i] == "--serial" && i + 1 < args.Length) serial = args[++i];
                 else if (args[i] == "--serial-peer" && i + 1 < args.Length) peer = args[++i];
                 else if (args[i] == "--can" && i + 1 < args.Length) can = args[++i];
+                else if (args[i] == "--coa" && i + 1 < args.Length) coa = args[++i];
                 else file = args[i];
             }
             using (Simulator sim = new Simulator(file, port))
@@ -37,9 +38,18 @@ namespace TargetSim
                 string co_file = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(file)), "CanOpenViewer.ini");
                 if (Simulator.Get(ini, "Working\\UseCanOpenViewer", "0") != "0")
                 {
-                    byte node = byte.Parse(File.Exists(co_file) ? Simulator.Get(Simulator.ReadIni(co_file), "Canbus\\NodeID", "1") : "1");
-                    new CanNode(node);
+                    Dictionary<string, string> co = File.Exists(co_file) ? Simulator.ReadIni(co_file) : new Dictionary<string, string>();
+                    byte node = byte.Parse(Simulator.Get(co, "Canbus\\NodeID", "1"));
+                    CanNode drive = new CanNode(node);
                     Console.WriteLine("CANopen node {0} on the CAN bus udp 127.0.0.1:{1}", node, Stubs.CanBus.BusPort);
+                    if (coa != null)
+                    {
+                        // the radio channel and address of the viewer's [Coa] (defaults as CanOpenSettings)
+                        string ch = Simulator.Get(co, "Coa\\Channel", "18"), addr = Simulator.Get(co, "Coa\\NetAddress", "61166");
+                        drive.ServeSerial(coa, int.Parse(Simulator.Get(co, "Coa\\Baudrate", "9600")), Simulator.Get(co, "Coa\\Config", "8-N-1"),
+                            Convert.ToByte(ch, ch.StartsWith("0x") ? 16 : 10), Convert.ToUInt16(addr, addr.StartsWith("0x") ? 16 : 10));
+                        Console.WriteLine("CANopen node {0} on the serial line {1} (CoA channel {2}, address {3})", node, coa, ch, addr);
+                    }
                 }
                 if (serial != null) new SerialLink(sim, serial, peer, ini);
                 if (serial != null) Console.WriteLine("Serial line on {0}", serial);

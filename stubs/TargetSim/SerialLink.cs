@@ -28,15 +28,22 @@ namespace TargetSim
             Sim = sim;
             Peer = peer;
             PreLen = Simulator.Get(ini, "Serial\\PreLen", "0") != "0";
-            Fd = open(device, O_RDWR | O_NOCTTY);
-            if (Fd < 0) throw new IOException("Cannot open " + device);
-            string[] cfg = Simulator.Get(ini, "Serial\\Config", "8-N-2").Split('-');
-            int parity = "NOE".IndexOf(cfg[1]);
-            if (!set_attributes(Fd, int.Parse(Simulator.Get(ini, "Serial\\Speed", "115200")), parity, int.Parse(cfg[0]), int.Parse(cfg[2]), 0))
-                throw new IOException("Cannot set the line of " + device);
+            Fd = OpenLine(device, 0, int.Parse(Simulator.Get(ini, "Serial\\Speed", "115200")), Simulator.Get(ini, "Serial\\Config", "8-N-2"));
             Line = LineOf(device);
             Worker = new Thread(Serve) { IsBackground = true, Name = "SerialLink" };
             Worker.Start();
+        }
+
+        /// <summary> Opens device (with flags besides read-write) and sets its line: speed and "8-N-1" (bits, parity, stop bits) </summary>
+        internal static int OpenLine(string device, int flags, int speed, string config)
+        {
+            int fd = open(device, O_RDWR | O_NOCTTY | flags);
+            if (fd < 0) throw new IOException("Cannot open " + device);
+            string[] cfg = config.Split('-');
+            int parity = "NOE".IndexOf(cfg[1]);
+            if (!set_attributes(fd, speed, parity, int.Parse(cfg[0]), int.Parse(cfg[2]), 0))
+                throw new IOException("Cannot set the line of " + device);
+            return fd;
         }
 
         public void Dispose()
@@ -91,17 +98,17 @@ namespace TargetSim
             return r == 0 ? BitConverter.ToUInt32(termios, 8) & 0x137F : 0;
         }
 
-        private const int O_RDONLY = 0, O_RDWR = 2, O_NOCTTY = 0x100, O_NONBLOCK = 0x800;
+        internal const int O_RDONLY = 0, O_RDWR = 2, O_NOCTTY = 0x100, O_NONBLOCK = 0x800;
 
         [StructLayout(LayoutKind.Sequential)]
-        private struct PollFd { public int fd; public short events, revents; }
+        internal struct PollFd { public int fd; public short events, revents; }
 
         [DllImport("libc", SetLastError = true)] private static extern int open(string path, int flags);
-        [DllImport("libc")] private static extern int close(int fd);
-        [DllImport("libc")] private static extern int poll(ref PollFd fds, uint n, int timeout_ms);
+        [DllImport("libc")] internal static extern int close(int fd);
+        [DllImport("libc")] internal static extern int poll(ref PollFd fds, uint n, int timeout_ms);
         [DllImport("libc")] private static extern int tcgetattr(int fd, byte[] termios);
-        [DllImport("libc")] private static extern IntPtr write(int fd, byte[] buf, IntPtr n);
-        [DllImport("libc")] private static extern IntPtr read(int fd, byte[] buf, IntPtr n);
+        [DllImport("libc")] internal static extern IntPtr write(int fd, byte[] buf, IntPtr n);
+        [DllImport("libc")] internal static extern IntPtr read(int fd, byte[] buf, IntPtr n);
 
         /// <summary> Reads what has arrived into buf at offset at </summary>
         private int Read(byte[] buf, int at)
