@@ -74,11 +74,11 @@ namespace Norlania.Tests
             }
         }
 
-        /// <summary> A socat pseudo-terminal pair: the program's end, TargetSim's end </summary>
-        private string[] PtyPair()
+        /// <summary> A socat pseudo-terminal pair in dir: the program's end, TargetSim's end </summary>
+        internal static string[] PtyPair(string dir, out Process socat)
         {
-            string[] ends = { Path.Combine(Dir, "tty0"), Path.Combine(Dir, "tty1") };
-            Socat = Process.Start(new ProcessStartInfo("socat", string.Format("pty,link={0},raw,echo=0 pty,link={1},raw,echo=0", ends[0], ends[1])) { UseShellExecute = false });
+            string[] ends = { Path.Combine(dir, "tty0"), Path.Combine(dir, "tty1") };
+            socat = Process.Start(new ProcessStartInfo("socat", string.Format("pty,link={0},raw,echo=0 pty,link={1},raw,echo=0", ends[0], ends[1])) { UseShellExecute = false });
             for (int i = 0; i < 100 && !(File.Exists(ends[0]) && File.Exists(ends[1])); i++) Thread.Sleep(20);
             return ends;
         }
@@ -91,7 +91,7 @@ namespace Norlania.Tests
         [Fact]
         public void SerialReachesTheTargetOnAPseudoTerminal()
         {
-            string[] tty = PtyPair();
+            string[] tty = PtyPair(Dir, out Socat);
             using (new sim::TargetSim.SerialLink(Sim, tty[1], tty[0], sim::TargetSim.Simulator.ReadIni(Ini)))
                 AssertOnline(Serial(tty[0]));
         }
@@ -99,7 +99,7 @@ namespace Norlania.Tests
         [Fact]
         public void SerialWithAnotherBaudRateThanTheTargetTimesOut()
         {
-            string[] tty = PtyPair();
+            string[] tty = PtyPair(Dir, out Socat);
             using (new sim::TargetSim.SerialLink(Sim, tty[1], tty[0], sim::TargetSim.Simulator.ReadIni(Ini)))
             {
                 Set("Serial", "Speed=57600");
