@@ -29,6 +29,7 @@ using System.Windows.Forms;
             for (int i = 0; i < this.ListValues.Length; i++)
             {
                 LedControl l = new LedControl(this.ListItems[i], true);
+                ControlUtils.FitLedWidth(l, this.ListItems[i]);
                 this.Flow.Controls.Add(l);
                 this.BitfieldLed.Add(l);
                 // The flow height follows each LED in turn and ends at the height of the last one.

@@ -77,6 +77,16 @@ public static class ControlUtils
     }
 
     /// <summary>
+    /// Mono auto-sizes the first LED of a row to the whole row, which pushes the others out of
+    /// sight: each LED keeps its own width, that of its name.
+    /// </summary>
+    public static void FitLedWidth(LedControl led, string name)
+    {
+        led.Width = TextRenderer.MeasureText(name, led.Font).Width + 12;
+        led.AutoSize = false;
+    }
+
+    /// <summary>
     /// True when the container is big enough for both panels at their minimum size, so a
     /// splitter distance can be set.
     /// </summary>

@@ -187,10 +187,7 @@ namespace Norlania
             for(int i=0; i<d.NItems; ++i)
                 {
                 LedControl led = new LedControl(d.ListStrings[i], false);
-                // Mono auto-sizes the first LED of a row to the whole row, which pushes the others out
-                // of sight: each LED keeps its own width.
-                led.Width = TextRenderer.MeasureText(d.ListStrings[i], led.Font).Width + 12;
-                led.AutoSize = false;
+                ControlUtils.FitLedWidth(led, d.ListStrings[i]);
                 ValueFlow.Controls.Add(led);
                 BitfieldLed.Add(led);
                 // The flow height follows the last LED added.
