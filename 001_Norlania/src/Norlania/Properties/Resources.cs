@@ -1,13 +1,16 @@
-// The project's images and icon. No image file is in the repository: every property is a blank
-// placeholder of the usual size (16x16, the logo 160x160), a new object on each read as with
-// generated resources.
+// The project's images and icon. No image file is in the repository: every property is a plain
+// placeholder square of one colour and the usual size (16x16), so that image-only buttons can be
+// seen, the logo a blank 160x160; a new object on each read as with generated resources.
 namespace Norlania.Properties
 {
     internal class Resources
     {
         private static global::System.Drawing.Bitmap Blank(int size)
         {
-            return new global::System.Drawing.Bitmap(size, size);
+            global::System.Drawing.Bitmap b = new global::System.Drawing.Bitmap(size, size);
+            using (global::System.Drawing.Graphics g = global::System.Drawing.Graphics.FromImage(b))
+                g.Clear(global::System.Drawing.Color.SteelBlue);
+            return b;
         }
 
         internal static global::System.Drawing.Icon NorlaniaV3_Icon
@@ -15,7 +18,7 @@ namespace Norlania.Properties
             get { return global::System.Drawing.Icon.FromHandle(Blank(16).GetHicon()); }
         }
 
-        internal static global::System.Drawing.Bitmap Norlania_160x160 { get { return Blank(160); } }
+        internal static global::System.Drawing.Bitmap Norlania_160x160 { get { return new global::System.Drawing.Bitmap(160, 160); } }
 
         internal static global::System.Drawing.Bitmap Add { get { return Blank(16); } }
         internal static global::System.Drawing.Bitmap Chip { get { return Blank(16); } }
