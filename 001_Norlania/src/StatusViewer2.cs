@@ -1352,8 +1352,8 @@ public class StatusViewer2 : Viewer2 {
 		private void StatusTV_AfterSelect(object sender, TreeViewEventArgs e)
 		{
 			TreeNode selectedNode = this.StatusTV.SelectedNode;
-			// Selecting a node copies its text to the clipboard.
-			if (selectedNode != null && ControlUtils.TrySetClipboardText(selectedNode.Text))
+			// A user's selection copies the node's text to the clipboard; the tree's own (a rebuild's Clear) does not.
+			if (e.Action != TreeViewAction.Unknown && selectedNode != null && ControlUtils.TrySetClipboardText(selectedNode.Text))
 			{
 				this.StatusTV_Tooltip.Show("COPIED to clipboard", this.StatusTV, 500);
 			}

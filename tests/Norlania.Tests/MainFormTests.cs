@@ -135,6 +135,19 @@ namespace Norlania.Tests
         }
 
         [Fact]
+        public void DisconnectAfterASelectedStatusLineGoesOffline()
+        {
+            Open(true);
+            TreeView status = C<TreeView>(F, "StatusTV"), objects = C<TreeView>(F, "ObjectTV");
+            WaitFor(() => status.Nodes[0].Nodes.Count > 0);
+            status.SelectedNode = status.Nodes[0].Nodes[0];
+            objects.SelectedNode = objects.Nodes[0].Nodes[0].Nodes[0]; // Parameter > Motor: the status tree is hidden
+            Item("DisconnectButt").PerformClick(); // its rebuild drops the selected line
+            Assert.Equal("Sample (offline)", Root());
+            Assert.True(Item("ConnectButt").Visible);
+        }
+
+        [Fact]
         public void StartOfflineThenCancelledConnectStaysOffline()
         {
             Open(false);
