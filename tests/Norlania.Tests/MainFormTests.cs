@@ -182,6 +182,28 @@ namespace Norlania.Tests
         }
 
         [Fact]
+        public void PresetOemAfterRaisingTheUserLevel()
+        {
+            Open(true); // the target starts at BASIC
+            Step(() => ((ToolStripSplitButton)Item("UlChangeButt")).DropDownItems["UL3Butt"].PerformClick(), f =>
+            {
+                C<TextBox>(f, "ValueText").Text = "factory";
+                C<Button>(f, "okButton").PerformClick();
+            });
+            ToolStripItem oem = Item("OemPresetToolBtn");
+            WaitFor(() => oem.Available);
+            List<string> boxes = new List<string>();
+            Step(oem.PerformClick, f =>
+            {
+                if (!(f is StatusPresetForm)) { boxes.Add(f.Text); f.DialogResult = DialogResult.OK; return; }
+                C<DataGridView>(f, "StatusDataGrid").Rows[2].Cells[1].Value = "0x00A5"; // Options, shown from SERVICE
+                ((Button)f.AcceptButton).PerformClick();
+            }, () => boxes.Count > 0);
+            Assert.Equal(new[] { "Preset done" }, boxes);
+            Assert.Equal(0xA5, T.OemData[7]);
+        }
+
+        [Fact]
         public void UserAlarmEventAndClearReachTheTarget()
         {
             File.WriteAllText(Ini, File.ReadAllText(Ini).Replace("[Working]", "[Working]\nStatusUsrEvtMinUl=1"));

@@ -1368,6 +1368,7 @@ namespace Target
                     if ((ret == ReplyResult.OK) || (ret == ReplyResult.ERROR_UL_OP1) || (ret == ReplyResult.ERROR_UL_OP2))
                     {
                         _pollOkCounter++;
+                        OemData.UserLevel = new_ul; // OemData was read at connect: the OEM preset rows follow the new level
                         done = true;
                     }
                     else
@@ -1919,6 +1920,7 @@ namespace Target
                     return ReplyResult.ERROR_WRONG_UL_VALUE;
                 }
 
+                OemData.UserLevel = applied_ul; // OemData was read at connect: the OEM preset rows follow the new level
                 return ReplyResult.OK;
             }
             finally
