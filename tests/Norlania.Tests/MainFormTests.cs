@@ -49,6 +49,7 @@ namespace Norlania.Tests
             }
             Sim.Dispose();
             Directory.Delete(Dir, true);
+            Ul.UlSession.ClearAll(); // a level's key cached by one test is not the next one's
         }
 
         /// <summary> Runs a step while a timer hands each dialog it opens, once, to answer </summary>
