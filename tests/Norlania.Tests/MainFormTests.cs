@@ -49,6 +49,7 @@ namespace Norlania.Tests
             }
             Sim.Dispose();
             Directory.Delete(Dir, true);
+            Ul.UlSession.ClearAll(); // a level's key cached by one test is not the next one's
         }
 
         /// <summary> Runs a step while a timer hands each dialog it opens, once, to answer </summary>
@@ -135,6 +136,19 @@ namespace Norlania.Tests
         }
 
         [Fact]
+        public void DisconnectAfterASelectedStatusLineGoesOffline()
+        {
+            Open(true);
+            TreeView status = C<TreeView>(F, "StatusTV"), objects = C<TreeView>(F, "ObjectTV");
+            WaitFor(() => status.Nodes[0].Nodes.Count > 0);
+            status.SelectedNode = status.Nodes[0].Nodes[0];
+            objects.SelectedNode = objects.Nodes[0].Nodes[0].Nodes[0]; // Parameter > Motor: the status tree is hidden
+            Item("DisconnectButt").PerformClick(); // its rebuild drops the selected line
+            Assert.Equal("Sample (offline)", Root());
+            Assert.True(Item("ConnectButt").Visible);
+        }
+
+        [Fact]
         public void StartOfflineThenCancelledConnectStaysOffline()
         {
             Open(false);
@@ -166,6 +180,28 @@ namespace Norlania.Tests
             }
             Assert.Equal(new[] { "User level change error" }, boxes);
             Assert.Equal(3, T.UserLevel);
+        }
+
+        [Fact]
+        public void PresetOemAfterRaisingTheUserLevel()
+        {
+            Open(true); // the target starts at BASIC
+            Step(() => ((ToolStripSplitButton)Item("UlChangeButt")).DropDownItems["UL3Butt"].PerformClick(), f =>
+            {
+                C<TextBox>(f, "ValueText").Text = "factory";
+                C<Button>(f, "okButton").PerformClick();
+            });
+            ToolStripItem oem = Item("OemPresetToolBtn");
+            WaitFor(() => oem.Available);
+            List<string> boxes = new List<string>();
+            Step(oem.PerformClick, f =>
+            {
+                if (!(f is StatusPresetForm)) { boxes.Add(f.Text); f.DialogResult = DialogResult.OK; return; }
+                C<DataGridView>(f, "StatusDataGrid").Rows[2].Cells[1].Value = "0x00A5"; // Options, shown from SERVICE
+                ((Button)f.AcceptButton).PerformClick();
+            }, () => boxes.Count > 0);
+            Assert.Equal(new[] { "Preset done" }, boxes);
+            Assert.Equal(0xA5, T.OemData[7]);
         }
 
         [Fact]
