@@ -1546,7 +1546,7 @@ public partial class DataViewer2 : Viewer2, IDataViewer {
                 // The chart must be on the visible tab to render, so the selected tab is switched
                 // for the export and then restored.
                 idx = TraceTabControl.SelectedIndex; // Workaround for Winforms Chart Bug - needs to be visible to save
-                TraceTabControl.SelectedIndex = 0;
+                TraceTabControl.SelectedIndex = Traces.Length;
                 Plot.SaveToPng(base_full + "_plot.png");
                 TraceTabControl.SelectedIndex = idx;
             }
@@ -1574,8 +1574,6 @@ public partial class DataViewer2 : Viewer2, IDataViewer {
 
                     if (SaveOpt.SavePng) {
                         int k = i;
-                        if (AppSet.WorkingEnPlot)
-                            k++; //skip first tabpage used for plot
                         TraceTabControl.SelectedIndex = k;
                         Traces[i].SaveToPng(full_name + ".png");
                     }

@@ -210,6 +210,17 @@ namespace Norlania.Tests
         }
 
         [Fact]
+        public void PngExportsShowThePlotAndTheTrace()
+        {
+            Get<DataViewerSaveOpt>(V, "SaveOpt").SavePng = true;
+            V.SaveWorkspace(Path.Combine(Dir, "data", "Copy.bw3"));
+            foreach (string png in new[] { "Copy_plot.png", "Copy_trace.png" })
+                using (System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(Path.Combine(Dir, "data", png)))
+                    // a control on a hidden tab is drawn as a blank page of one colour
+                    Assert.Contains(Enumerable.Range(0, bmp.Width * bmp.Height), i => bmp.GetPixel(i % bmp.Width, i / bmp.Width) != bmp.GetPixel(0, 0));
+        }
+
+        [Fact]
         public void SavedWorkspaceOpensAgainAndNewOneStartsEmpty()
         {
             string file = Path.Combine(Dir, "data", "Copy.bw3");
