@@ -149,14 +149,14 @@ public partial class DataViewerPlot : UserControl
 
             for (int ch = 0; ch < Scope.GetNChannel(); ch++)
             {
-                if (PlotSet.ChVars[ch].Field.GetCType() == Symbol.CTYPE.FT_FLOAT)
+                if (PlotSet.ChVars[ch].Field.GetCType() == Symbol.CTYPE.FT_FLOAT || PlotSet.ChVars[ch].Field.GetCType() == Symbol.CTYPE.FT_DOUBLE)
                 {
                     stream.Write("{0:g10};", settings[ch, s]);
                 }
                 else
                 {
-                    // Values that are not float are written cut to int, so wide unsigned or 64-bit
-                    // values can lose digits.
+                    // Values that are not float or double are written cut to int, so wide unsigned
+                    // or 64-bit values can lose digits.
                     stream.Write("{0};", (int)settings[ch, s]);
                 }
             }

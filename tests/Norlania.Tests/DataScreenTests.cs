@@ -221,6 +221,18 @@ namespace Norlania.Tests
         }
 
         [Fact]
+        public void PlotCsvKeepsTheFractionOfADouble()
+        {
+            Sim.Targets[1].Poke(Sim.Targets[1].SymbolAddr["gain"], 8, (ulong)BitConverter.DoubleToInt64Bits(6.5));
+            DataViewerPlot plot = Get<DataViewerPlot>(V, "Plot");
+            Get<ToolStripButton>(plot, "RunButton").Checked = true;
+            Watch();
+            StringWriter csv = new StringWriter();
+            plot.SaveToCsv(csv);
+            Assert.Contains(";6.5;", csv.ToString());
+        }
+
+        [Fact]
         public void SavedWorkspaceOpensAgainAndNewOneStartsEmpty()
         {
             string file = Path.Combine(Dir, "data", "Copy.bw3");
