@@ -1625,7 +1625,7 @@ public partial class DataViewer2 : Viewer2, IDataViewer {
 
     /// <summary>
     /// A viewer for a workspace that DataViewerModel has read: variables, traces (settings and
-    /// saved samples), plot and save options.
+    /// saved samples), plot, loggers and save options.
     /// </summary>
     public static DataViewer2 CreateFromModel(MainForm2 root, DataViewerModel m) {
         DataViewer2 v = new DataViewer2(root);
@@ -1645,6 +1645,11 @@ public partial class DataViewer2 : Viewer2, IDataViewer {
             v.Plot.LoadSettings(m.PlotSet);
             if (m.PlotData != null)
                 v.Plot.LoadData(m.PlotData);
+        }
+        if (v.Loggers != null && m.Loggers != null) {
+            var xloggers = m.Loggers.Elements().ToList();
+            for (int t = 0; t < v.Loggers.Length && t < xloggers.Count; t++)
+                v.Loggers[t]?.LoadFromXml(xloggers[t]);
         }
         if (v.AppSet.WorkingUseRtTracing)
             v.HideVarButton.Checked = m.HideVars;

@@ -75,6 +75,10 @@ public class DataViewerModel
     public PlotSettings PlotSet;
     public PlotDataRaw PlotData;
 
+    // Optional logger section, one Target element per target (null if not present in XML); the
+    // viewer's loggers read it against the viewer's own variables
+    public System.Xml.Linq.XElement Loggers;
+
     // Save options
     public DataViewerSaveOpt SaveOpt;
 
@@ -186,6 +190,8 @@ public class DataViewerModel
                 }
             }
         }
+        if (dv.Loggers != null)
+            Loggers = System.Xml.Linq.XElement.Parse(dv.Loggers.OuterXml);
     }
 
     // ── Parsing helpers ──

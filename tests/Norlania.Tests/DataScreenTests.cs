@@ -36,7 +36,7 @@ namespace Norlania.Tests
             File.Copy(Path.Combine(sample, "data", "Sample.bw3"), Path.Combine(Dir, "data", "Sample.bw3"));
             string ini = Path.Combine(Dir, "Application.ini");
             Sim = new sim::TargetSim.Simulator(ini, 0);
-            File.WriteAllText(ini, File.ReadAllText(ini).Replace("Port=25113", "Port=" + Sim.Port));
+            File.WriteAllText(ini, File.ReadAllText(ini).Replace("Port=25113", "Port=" + Sim.Port).Replace("EnPlot=1", "EnPlot=1\nEnLogger=1"));
             Set = new AppSettings(ini);
             Net = new Target.Network("Test", Set, false);
             ChannelSelector.Params par = new ChannelSelector.Params();
@@ -230,6 +230,24 @@ namespace Norlania.Tests
             StringWriter csv = new StringWriter();
             plot.SaveToCsv(csv);
             Assert.Contains(";6.5;", csv.ToString());
+        }
+
+        [Fact]
+        public void LoggerSettingsOpenAgainWithTheWorkspace()
+        {
+            LoggerSettings ls = Get<DataViewerLogger[]>(V, "Loggers")[0].LoggerSet;
+            ls.ChVars[0] = Get<System.Collections.Generic.List<DataSetting>[]>(V, "Data")[0][1];
+            ls.Task = 1;
+            ls.CsvFile = Path.Combine(Dir, "logger.csv");
+            string file = Path.Combine(Dir, "data", "Copy.bw3");
+            V.SaveWorkspace(file);
+            using (DataViewer2 nv = DataViewer2.CreateFromModel(Root, new DataViewerModel(file, Net)))
+            {
+                LoggerSettings back = Get<DataViewerLogger[]>(nv, "Loggers")[0].LoggerSet;
+                Assert.Equal("Speed 0", back.ChVars[0].VarName(false));
+                Assert.Equal(1u, back.Task);
+                Assert.Equal(ls.CsvFile, back.CsvFile);
+            }
         }
 
         [Fact]

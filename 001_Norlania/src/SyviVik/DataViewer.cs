@@ -19,6 +19,7 @@ namespace SyviVik {
         public DataViewerVariables Variables { get; set; }
         public DataViewerTraces Traces { get; set; }
         public DataViewerPlots Plots { get; set; }
+        [XmlAnyElement("Loggers")] public System.Xml.XmlElement Loggers { get; set; }
     }
 
     public class DataViewerTraces {
