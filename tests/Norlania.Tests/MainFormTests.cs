@@ -186,6 +186,17 @@ namespace Norlania.Tests
         }
 
         [Fact]
+        public void FieldbusUpdateButtonShowsAtTheFirstSelection()
+        {
+            Open(true);
+            TreeView tree = C<TreeView>(F, "ObjectTV");
+            tree.SelectedNode = tree.Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == "Fieldbus Protocol");
+            ToolStripItem update = Item("UpdateButton2"); // shown by the screen's timer once the module is read
+            WaitFor(() => update.Placement == ToolStripItemPlacement.Main);
+            tree.SelectedNode = tree.Nodes[0]; // back to the status screen, which Dispose stops (the close shows it again)
+        }
+
+        [Fact]
         public void CtrlDOpensTheConsoleThatTheLogReaches()
         {
             Open(false);

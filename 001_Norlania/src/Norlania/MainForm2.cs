@@ -550,8 +550,19 @@ namespace Norlania
                 ContentContainer.Panel2.Controls.Add(CurrentSelectedViewer);
 
                 if (CurrentSelectedViewer.ViewerToolBar != null)
+                {
                     ToolStripManager.Merge(CurrentSelectedViewer.ViewerToolBar, MainToolStrip);
+                    // Mono leaves a merged item owned by the viewer's toolbar, so an item the
+                    // screen shows or hides later lays out only that toolbar: the main one follows
+                    CurrentSelectedViewer.ViewerToolBar.Layout -= ViewerToolBar_Layout;
+                    CurrentSelectedViewer.ViewerToolBar.Layout += ViewerToolBar_Layout;
+                }
             }
+        }
+
+        private void ViewerToolBar_Layout(object sender, LayoutEventArgs e)
+        {
+            MainToolStrip.PerformLayout();
         }
 
         /// <summary>
