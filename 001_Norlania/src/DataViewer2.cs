@@ -1544,7 +1544,7 @@ public partial class DataViewer2 : Viewer2, IDataViewer {
                 // The chart must be on the visible tab to render, so the selected tab is switched
                 // for the export and then restored.
                 idx = TraceTabControl.SelectedIndex; // Workaround for Winforms Chart Bug - needs to be visible to save
-                TraceTabControl.SelectedIndex = 0;
+                TraceTabControl.SelectedIndex = Traces.Length;
                 Plot.SaveToPng(base_full + "_plot.png");
                 TraceTabControl.SelectedIndex = idx;
             }
@@ -1572,8 +1572,6 @@ public partial class DataViewer2 : Viewer2, IDataViewer {
 
                     if (SaveOpt.SavePng) {
                         int k = i;
-                        if (AppSet.WorkingEnPlot)
-                            k++; //skip first tabpage used for plot
                         TraceTabControl.SelectedIndex = k;
                         Traces[i].SaveToPng(full_name + ".png");
                     }
@@ -1625,7 +1623,7 @@ public partial class DataViewer2 : Viewer2, IDataViewer {
 
     /// <summary>
     /// A viewer for a workspace that DataViewerModel has read: variables, traces (settings and
-    /// saved samples), plot and save options.
+    /// saved samples), plot, loggers and save options.
     /// </summary>
     public static DataViewer2 CreateFromModel(MainForm2 root, DataViewerModel m) {
         DataViewer2 v = new DataViewer2(root);
@@ -1645,6 +1643,11 @@ public partial class DataViewer2 : Viewer2, IDataViewer {
             v.Plot.LoadSettings(m.PlotSet);
             if (m.PlotData != null)
                 v.Plot.LoadData(m.PlotData);
+        }
+        if (v.Loggers != null && m.Loggers != null) {
+            var xloggers = m.Loggers.Elements().ToList();
+            for (int t = 0; t < v.Loggers.Length && t < xloggers.Count; t++)
+                v.Loggers[t]?.LoadFromXml(xloggers[t]);
         }
         if (v.AppSet.WorkingUseRtTracing)
             v.HideVarButton.Checked = m.HideVars;
