@@ -1,6 +1,7 @@
 extern alias sim;
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using Norlania;
 using Norlania.Com;
@@ -38,13 +39,13 @@ namespace Norlania.Tests
 
         private Target.Network Net;
 
-        private ComV3 Connect(out Target.Network.ConnectResult res)
+        private ComV3 Connect(out Target.Network.ConnectResult res, bool com_debug = false)
         {
             Net = new Target.Network("Test", Set, false);
             ChannelSelector.Params par = new ChannelSelector.Params();
             par.SelectedMedium = ChannelSelector.Params.Medium.Udp;
             par.UdpAddress = IPAddress.Loopback;
-            ComV3 com = Net.CreateComV3(par, false);
+            ComV3 com = Net.CreateComV3(par, com_debug);
             res = Net.Connect(com);
             return com;
         }
@@ -78,6 +79,21 @@ namespace Norlania.Tests
                 Assert.Equal(Target.Network.ConnectResultCode.WrongVer, res.Res);
                 Assert.False(Net.Targets[0].Connected);
             }
+        }
+
+        [Fact]
+        public void WithComDebugTheNextConnectAfterADisconnectAppendsToTheDataDump()
+        {
+            string cwd = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = Dir; // as Program.Main sets it to the settings' folder
+            try
+            {
+                Target.Network.ConnectResult res;
+                for (int i = 0; i < 2; i++)
+                    using (Connect(out res, true)) Assert.True(res.IsConnected(), res.ErrDesc);
+                Assert.Equal(2, File.ReadAllLines("UDP_data_dump.log").Count(l => l.Contains("LOG Started")));
+            }
+            finally { Environment.CurrentDirectory = cwd; }
         }
     }
 }

@@ -35,6 +35,7 @@ namespace Norlania.Com
                 if ( LocalKeys[i] != null ) { LocalKeys[i].Dispose(); LocalKeys[i] = null; }
             if ( RndGen != null ) { RndGen.Dispose(); }
             InnerChannel.Dispose();
+            LogData = false;
         }
 
         public override bool ReInit()

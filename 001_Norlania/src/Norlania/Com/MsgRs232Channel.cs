@@ -70,6 +70,7 @@ namespace Norlania.Com
 		public override void Dispose()
 		{
 			Port.Close();
+			LogData = false;
 		}
 
 		public override bool ReInit()

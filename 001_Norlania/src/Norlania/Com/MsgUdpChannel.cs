@@ -48,6 +48,7 @@ namespace Norlania.Com
 			Disposed = true;
 			this.udp_client.Close();
 			this.udp_client = null;
+			LogData = false;
 		}
 
 		public override bool ReInit()
