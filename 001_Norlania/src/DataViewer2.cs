@@ -124,6 +124,7 @@ public partial class DataViewer2 : Viewer2, IDataViewer {
                     Loggers[t] = new DataViewerLogger(AppSet, Net, t, Data);
                     Loggers[t].DataViewer = this;
                     tp.Controls.Add(Loggers[t]);
+                    Loggers[t].UpdateGui();
                 }
             }
         }
