@@ -127,16 +127,16 @@ public class DataViewerLogger : UserControl {
     }
 
     void Stop() {
-        Download();
         Com3Obj.ExecLockedEx(com => { byte st; return Net.Targets[TargetN].LoggerCtr(com, 2, out st); }, () => ReplyResult.OK);
+        Download();
         Running = false;
         Status = "Logger OFF";
         UpdateGui();
     }
 
     /// <summary>
-    /// Fetches the samples taken since the last acknowledged one and appends them to the CSV file,
-    /// one line a sample.
+    /// Fetches the samples taken since the last acknowledged one, a buffer at a time until the target
+    /// has none left, and appends them to the CSV file, one line a sample.
     /// </summary>
     void Download() {
         if (!Running || Busy || SampleSize == 0) return;
@@ -145,25 +145,27 @@ public class DataViewerLogger : UserControl {
             byte[] buf = new byte[Math.Max(1, Com3Obj.TracingNByte() / SampleSize) * SampleSize];
             ushort n_recv = 0;
             uint total = 0;
-            ReplyResult res = Com3Obj.ExecLockedEx(com => Net.Targets[TargetN].LoggerDownload(com, SampleSize, AckSample, buf, out n_recv, out total), () => ReplyResult.ERROR_CHANNEL);
-            if (res != ReplyResult.OK) {
-                Status = $"Logger download error ({res})";
-                return;
-            }
-            using (var w = new StreamWriter(LoggerSet.CsvFile, true)) {
-                for (uint s = 0, o = 0; s < n_recv; s++) {
-                    var sb = new StringBuilder((AckSample + s).ToString() + "; ");
-                    for (int c = 0; c < LoggerSet.ChNumber; c++) {
-                        DataSetting ds = LoggerSet.ChVars[c];
-                        uint size = ds.Field.GetByteSize();
-                        object v = size == 1 ? buf[o] : size == 2 ? Binutils.GetU16(buf, o, true) : size == 4 ? Binutils.GetU32(buf, o, true) : (object)Binutils.GetU64(buf, o, true);
-                        sb.Append(ds.PrintValue(Convert(ds, v)) + "; ");
-                        o += size;
-                    }
-                    w.WriteLine(sb.ToString());
+            do {
+                ReplyResult res = Com3Obj.ExecLockedEx(com => Net.Targets[TargetN].LoggerDownload(com, SampleSize, AckSample, buf, out n_recv, out total), () => ReplyResult.ERROR_CHANNEL);
+                if (res != ReplyResult.OK) {
+                    Status = $"Logger download error ({res})";
+                    return;
                 }
-            }
-            AckSample += n_recv;
+                using (var w = new StreamWriter(LoggerSet.CsvFile, true)) {
+                    for (uint s = 0, o = 0; s < n_recv; s++) {
+                        var sb = new StringBuilder((AckSample + s).ToString() + "; ");
+                        for (int c = 0; c < LoggerSet.ChNumber; c++) {
+                            DataSetting ds = LoggerSet.ChVars[c];
+                            uint size = ds.Field.GetByteSize();
+                            object v = size == 1 ? buf[o] : size == 2 ? Binutils.GetU16(buf, o, true) : size == 4 ? Binutils.GetU32(buf, o, true) : (object)Binutils.GetU64(buf, o, true);
+                            sb.Append(ds.PrintValue(Convert(ds, v)) + "; ");
+                            o += size;
+                        }
+                        w.WriteLine(sb.ToString());
+                    }
+                }
+                AckSample += n_recv;
+            } while (n_recv > 0 && AckSample < total);
             Status = $"Logger ON - {AckSample} samples ({total} in target)";
         } finally {
             Busy = false;
