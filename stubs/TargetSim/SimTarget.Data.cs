@@ -23,6 +23,7 @@ namespace TargetSim
         private readonly Stopwatch Clock = Stopwatch.StartNew();
         private long Ticks;
         private double TickUs = 1000;
+        private string[] TaskDeadlines = { "0.0001" };
 
         // trace: channels, trigger and the circular sample buffer
         private int TraceBufferSize;
@@ -35,8 +36,9 @@ namespace TargetSim
         private int TrSampleSize, TrNSamples, TrWrite, TrRemaining;
         private long TrCount;
         private double TrLast;
-        // logger: channels, decimation and the samples taken since it started
+        // logger: channels, task (its period in fast ticks), decimation and the samples taken since it started
         private uint[] LgAddr = new uint[0];
+        private long LgTaskTicks = 1;
         private int[] LgSize = new int[0];
         private byte LgDecim = 1, LgDecimCnt, LgStatus;
         private int LgSampleSize;
@@ -48,7 +50,8 @@ namespace TargetSim
         private void LoadMemory(Dictionary<string, string> ini, string k, string dir)
         {
             int.TryParse(Simulator.Get(ini, k + "TracingBufferSize", "4096"), out TraceBufferSize);
-            TickUs = double.Parse(Simulator.Get(ini, k + "TaskDeadlines", "0.0001").Split(',')[0], System.Globalization.CultureInfo.InvariantCulture) * 1e6;
+            TaskDeadlines = Simulator.Get(ini, k + "TaskDeadlines", "0.0001").Split(',');
+            TickUs = double.Parse(TaskDeadlines[0], System.Globalization.CultureInfo.InvariantCulture) * 1e6;
             string bin = Simulator.Get(ini, k + "BinaryFileName", "");
             if (bin == "" || !File.Exists(Path.Combine(dir, bin))) return;
             byte[] f = File.ReadAllBytes(Path.Combine(dir, bin));
@@ -146,7 +149,7 @@ namespace TargetSim
             for (int i = n - 1; i >= 0; i--, v >>= 8) b[o + i] = (byte)v;
         }
 
-        /// <summary> Runs the fast task for the time passed since the last datagram </summary>
+        /// <summary> Runs the fast task for the time passed since the last datagram, and the logger in the task its setup names </summary>
         private void Tick()
         {
             long now = (long)(Clock.Elapsed.TotalMilliseconds * 1000 / TickUs);
@@ -159,7 +162,7 @@ namespace TargetSim
                     TrDecimCnt = 0;
                     TraceSample();
                 }
-                if (LgStatus == 1 && ++LgDecimCnt >= LgDecim)
+                if (LgStatus == 1 && Ticks % LgTaskTicks == 0 && ++LgDecimCnt >= LgDecim)
                 {
                     LgDecimCnt = 0;
                     byte[] smp = new byte[LgSampleSize];
@@ -322,9 +325,10 @@ namespace TargetSim
                 if (Peek(addrs[i], sizes[i]) == null) return Result(ReplyResult.ERROR_LOGGERSETUP_VALUES, 6);
                 ss += sizes[i];
             }
-            if (n == 0 || q[1] == 0 || ss > 255) return Result(ReplyResult.ERROR_LOGGERSETUP_VALUES, 6);
+            if (n == 0 || q[0] >= TaskDeadlines.Length || q[1] == 0 || ss > 255) return Result(ReplyResult.ERROR_LOGGERSETUP_VALUES, 6);
             LgAddr = addrs;
             LgSize = sizes;
+            LgTaskTicks = Math.Max(1, (long)Math.Round(double.Parse(TaskDeadlines[q[0]], System.Globalization.CultureInfo.InvariantCulture) * 1e6 / TickUs));
             LgDecim = q[1];
             LgSampleSize = ss;
             LgStatus = 0;
