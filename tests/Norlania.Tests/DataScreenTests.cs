@@ -36,7 +36,7 @@ namespace Norlania.Tests
             File.Copy(Path.Combine(sample, "data", "Sample.bw3"), Path.Combine(Dir, "data", "Sample.bw3"));
             string ini = Path.Combine(Dir, "Application.ini");
             Sim = new sim::TargetSim.Simulator(ini, 0);
-            File.WriteAllText(ini, File.ReadAllText(ini).Replace("Port=25113", "Port=" + Sim.Port).Replace("EnPlot=1", "EnPlot=1\nEnLogger=1"));
+            File.WriteAllText(ini, File.ReadAllText(ini).Replace("Port=25113", "Port=" + Sim.Port));
             Set = new AppSettings(ini);
             Net = new Target.Network("Test", Set, false);
             ChannelSelector.Params par = new ChannelSelector.Params();
@@ -248,6 +248,46 @@ namespace Norlania.Tests
                 Assert.Equal(1u, back.Task);
                 Assert.Equal(ls.CsvFile, back.CsvFile);
             }
+        }
+
+        [Fact]
+        public void LoggerTabShowsItsTitleAndStatusFromTheStart()
+        {
+            DataViewerLogger lg = Get<DataViewerLogger[]>(V, "Loggers")[0];
+            Assert.Equal("Logger", lg.Parent.Text);
+            Assert.Equal("Logger OFF - no channels", Get<Label>(lg, "InfoLabel").Text);
+        }
+
+        /// <summary> Logs counter (one step each fast tick) from Start to Stop ms later; the CSV's sample lines </summary>
+        private string[] LogCounter(uint task, uint decimation, int ms)
+        {
+            DataViewerLogger lg = Get<DataViewerLogger[]>(V, "Loggers")[0];
+            lg.LoggerSet.ChVars[0] = Get<System.Collections.Generic.List<DataSetting>[]>(V, "Data")[0][0];
+            lg.LoggerSet.Task = task;
+            lg.LoggerSet.Decimation = decimation;
+            lg.LoggerSet.CsvFile = Path.Combine(Dir, "logger.csv");
+            lg.UpdateGui();
+            Get<ToolStripButton>(lg, "StartButton").PerformClick();
+            Thread.Sleep(ms);
+            Get<ToolStripButton>(lg, "StopButton").PerformClick();
+            return File.ReadAllLines(lg.LoggerSet.CsvFile).Where(l => l.Length > 0 && char.IsDigit(l[0])).ToArray();
+        }
+
+        [Fact]
+        public void LoggerCsvHoldsEverySampleTheTargetTookAfterStop()
+        {
+            string[] samples = LogCounter(0, 10, 400);
+            Assert.Equal(Get<System.Collections.Generic.List<byte[]>>(Sim.Targets[1], "LgSamples").Count, samples.Length);
+            Assert.StartsWith((samples.Length - 1) + "; ", samples.Last());
+        }
+
+        [Fact]
+        public void LoggerSamplesInTheTaskItsSetupNames()
+        {
+            // Slow: each 10 ms, 100 fast ticks; decimation 3: counter 300 steps from one sample to the next
+            long[] counter = LogCounter(1, 3, 200).Select(l => long.Parse(l.Split(';')[1])).ToArray();
+            Assert.True(counter.Length >= 2);
+            Assert.Equal(Enumerable.Repeat(300L, counter.Length - 1), counter.Skip(1).Zip(counter, (b, a) => b - a));
         }
 
         [Fact]
