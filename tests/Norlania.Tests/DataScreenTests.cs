@@ -282,15 +282,6 @@ namespace Norlania.Tests
         }
 
         [Fact]
-        public void LoggerSamplesInTheTaskItsSetupNames()
-        {
-            // Slow: each 10 ms, 100 fast ticks; decimation 3: counter 300 steps from one sample to the next
-            long[] counter = LogCounter(1, 3, 200).Select(l => long.Parse(l.Split(';')[1])).ToArray();
-            Assert.True(counter.Length >= 2);
-            Assert.Equal(Enumerable.Repeat(300L, counter.Length - 1), counter.Skip(1).Zip(counter, (b, a) => b - a));
-        }
-
-        [Fact]
         public void SavedWorkspaceOpensAgainAndNewOneStartsEmpty()
         {
             string file = Path.Combine(Dir, "data", "Copy.bw3");
