@@ -43,6 +43,11 @@ internal class DialogLayout {
     }
 
     public static NumericUpDown Number(decimal min, decimal max, decimal value, int decimals = 0) {
-        return new NumericUpDown { Minimum = min, Maximum = max, DecimalPlaces = decimals, Value = value < min ? min : value > max ? max : value };
+        // Under Mono a write that leaves the text as it was waits for a TextChanged and takes the
+        // user's first keystroke for it; the last write here changes the text (one decimal more,
+        // then back), so the value typed first is kept.
+        var n = new NumericUpDown { Minimum = min, Maximum = max, DecimalPlaces = decimals + 1, Value = value < min ? min : value > max ? max : value };
+        n.DecimalPlaces = decimals;
+        return n;
     }
 }

@@ -185,6 +185,20 @@ namespace Norlania.Tests
         }
 
         [Fact]
+        public void DecimationTypedInTheTraceSetupIsKept()
+        {
+            DataViewerTrace2 tr = Get<DataViewerTrace2[]>(V, "Traces")[0];
+            // the field opens at its minimum, 1; 5 is typed over it as a key into its text box
+            Answer<TracingSetupDialog>(f => {
+                TextBox box = Get<NumericUpDown>(f, "DecimationNUD").Controls.OfType<TextBox>().First();
+                box.Focus();
+                box.SelectAll();
+                Call(box, "WndProc", Message.Create(box.Handle, 0x0102 /* WM_CHAR */, (IntPtr)'5', IntPtr.Zero));
+            }, () => Get<ToolStripButton>(tr, "ChannelsButton").PerformClick());
+            Assert.Equal(5, tr.TraceSets.Decimation);
+        }
+
+        [Fact]
         public void PlotTakesTheWatchedValues()
         {
             DataViewerPlot plot = Get<DataViewerPlot>(V, "Plot");
