@@ -199,6 +199,24 @@ namespace Norlania.Tests
         }
 
         [Fact]
+        public void TraceCsvKeepsTheFractionOfADouble()
+        {
+            Sim.Targets[1].Poke(Sim.Targets[1].SymbolAddr["gain"], 8, (ulong)BitConverter.DoubleToInt64Bits(6.25));
+            DataViewerTrace2 tr = Get<DataViewerTrace2[]>(V, "Traces")[0];
+            // gain, a double, alone on the trace, taken at once
+            Answer<TracingSetupDialog>(f => {
+                ComboBox[] cb = f.Controls[0].Controls.OfType<ComboBox>().ToArray();
+                for (int i = 0; i < 8; i++) cb[i].SelectedIndex = i == 0 ? 4 : 0;
+                cb[9].SelectedItem = "AUTO";
+            }, () => Get<ToolStripButton>(tr, "ChannelsButton").PerformClick());
+            Get<ToolStripButton>(tr, "SingleButton").PerformClick();
+            WaitFor(() => tr.DataValid, 20, Poll);
+            StringWriter csv = new StringWriter();
+            tr.SaveToCsv(csv);
+            Assert.Contains(";6.25;", csv.ToString());
+        }
+
+        [Fact]
         public void PlotTakesTheWatchedValues()
         {
             DataViewerPlot plot = Get<DataViewerPlot>(V, "Plot");

@@ -1610,7 +1610,7 @@ namespace Norlania
 					stream.Write("{0:g10};", offs);
 					for (int ch=0; ch<Scope.GetNChannel(); ch++)
 					{
-						if (TraceSets.ChVars[ch].Field.GetCType() == Symbol.CTYPE.FT_FLOAT)
+						if (TraceSets.ChVars[ch].Field.GetCType() == Symbol.CTYPE.FT_FLOAT || TraceSets.ChVars[ch].Field.GetCType() == Symbol.CTYPE.FT_DOUBLE)
 						{
 							stream.Write("{0:g10};", sd[ch,s]);
 						}
