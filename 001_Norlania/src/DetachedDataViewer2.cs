@@ -56,10 +56,10 @@ class DetachedDataViewer2 : Form
                 var mainTs2 = ToolStripManager.FindToolStrip("MainToolStrip");
                 if (DataViewer.ViewerToolBar != null)
                     ToolStripManager.Merge(DataViewer.ViewerToolBar, mainTs2);
-                // Uses the captured constructor argument, which is the same instance as
-                // DataViewer.
-                v.SetDetachButtonVisibility(true);
             }
+            // Uses the captured constructor argument, which is the same instance as
+            // DataViewer.
+            v.SetDetachButtonVisibility(true);
         };
     }
 }

@@ -334,6 +334,17 @@ namespace Norlania.Tests
         }
 
         [Fact]
+        public void DetachIsBackWhenTheDetachedWindowClosesWithAnotherNodeSelected()
+        {
+            MainForm2.GlobalIcon = System.Drawing.SystemIcons.Application;
+            ToolStripButton detach = Get<ToolStripButton>(V, "DetachButton");
+            detach.PerformClick();
+            Tree.SelectedNode = Tree.Nodes.Add("Events");
+            Application.OpenForms.OfType<DetachedDataViewer2>().Single().Close();
+            Assert.True(detach.Available);
+        }
+
+        [Fact]
         public void DetachedViewerGoesBackWhenItsWindowCloses()
         {
             MainForm2.GlobalIcon = System.Drawing.SystemIcons.Application;
