@@ -185,6 +185,38 @@ namespace Norlania.Tests
         }
 
         [Fact]
+        public void DecimationTypedInTheTraceSetupIsKept()
+        {
+            DataViewerTrace2 tr = Get<DataViewerTrace2[]>(V, "Traces")[0];
+            // the field opens at its minimum, 1; 5 is typed over it as a key into its text box
+            Answer<TracingSetupDialog>(f => {
+                TextBox box = Get<NumericUpDown>(f, "DecimationNUD").Controls.OfType<TextBox>().First();
+                box.Focus();
+                box.SelectAll();
+                Call(box, "WndProc", Message.Create(box.Handle, 0x0102 /* WM_CHAR */, (IntPtr)'5', IntPtr.Zero));
+            }, () => Get<ToolStripButton>(tr, "ChannelsButton").PerformClick());
+            Assert.Equal(5, tr.TraceSets.Decimation);
+        }
+
+        [Fact]
+        public void TraceCsvKeepsTheFractionOfADouble()
+        {
+            Sim.Targets[1].Poke(Sim.Targets[1].SymbolAddr["gain"], 8, (ulong)BitConverter.DoubleToInt64Bits(6.25));
+            DataViewerTrace2 tr = Get<DataViewerTrace2[]>(V, "Traces")[0];
+            // gain, a double, alone on the trace, taken at once
+            Answer<TracingSetupDialog>(f => {
+                ComboBox[] cb = f.Controls[0].Controls.OfType<ComboBox>().ToArray();
+                for (int i = 0; i < 8; i++) cb[i].SelectedIndex = i == 0 ? 4 : 0;
+                cb[9].SelectedItem = "AUTO";
+            }, () => Get<ToolStripButton>(tr, "ChannelsButton").PerformClick());
+            Get<ToolStripButton>(tr, "SingleButton").PerformClick();
+            WaitFor(() => tr.DataValid, 20, Poll);
+            StringWriter csv = new StringWriter();
+            tr.SaveToCsv(csv);
+            Assert.Contains(";6.25;", csv.ToString());
+        }
+
+        [Fact]
         public void PlotTakesTheWatchedValues()
         {
             DataViewerPlot plot = Get<DataViewerPlot>(V, "Plot");
@@ -330,6 +362,17 @@ namespace Norlania.Tests
             DataViewer2 v = (DataViewer2)data.Nodes.Cast<TreeNode>().Single().Tag;
             Assert.Equal(Path.Combine(Dir, "data", "Sample.bw3"), v.FullFileName);
             Assert.Equal(9, Get<DataGridView>(v, "DataTable").Rows.Count);
+        }
+
+        [Fact]
+        public void DetachIsBackWhenTheDetachedWindowClosesWithAnotherNodeSelected()
+        {
+            MainForm2.GlobalIcon = System.Drawing.SystemIcons.Application;
+            ToolStripButton detach = Get<ToolStripButton>(V, "DetachButton");
+            detach.PerformClick();
+            Tree.SelectedNode = Tree.Nodes.Add("Events");
+            Application.OpenForms.OfType<DetachedDataViewer2>().Single().Close();
+            Assert.True(detach.Available);
         }
 
         [Fact]
