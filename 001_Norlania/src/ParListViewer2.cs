@@ -729,6 +729,7 @@ public class ParListViewer2 : Viewer2 {
             }
         }
         ParamCompareForm2 F = new ParamCompareForm2(par_sel_list, Root, -1);
+        F.FormClosed += (o, e) => { NewValuesAvailForGui = true; };
         F.Show();
     }
 

@@ -359,9 +359,8 @@ public partial class Param
                 // If stored correctly, write is now memory, so also to other target data (used to display param)
                 if (out_par_data != null && res.Res == ReplyResult.OK)
                 {
-                    // Stores the same ParamData object as the user parameter, so later changes to
-                    // it show in both.
-                    out_par_data[user_par.Desc.TargetN][(int)table][basic_par_number] = user_par.Data[d];
+                    // Only the written value is taken; the entry keeps the target's Min, Max and Default.
+                    out_par_data[user_par.Desc.TargetN][(int)table][basic_par_number].Value = user_par.Data[d].Value;
                     out_par_data[user_par.Desc.TargetN][(int)table][basic_par_number].Valid = true;
                 }
             }

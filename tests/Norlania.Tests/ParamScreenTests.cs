@@ -55,8 +55,8 @@ namespace Norlania.Tests
                 foreach (Form f in Application.OpenForms.Cast<Form>().Where(x => x.Modal && !before.Contains(x)).ToList())
                 {
                     Boxes.Add(f.Text);
-                    foreach (TextBox t in All<TextBox>(f).Where(x => Typed != null && !x.ReadOnly)) t.Text = Typed;
-                    Button b = All<Button>(f).FirstOrDefault(x => new[] { "&Save", "Save", "OK", "&OK", "&Update" }.Contains(x.Text));
+                    foreach (Control t in All<Control>(f).Where(x => Typed != null && (x is TextBox && !((TextBox)x).ReadOnly || x is ComboBox))) t.Text = Typed;
+                    Button b = All<Button>(f).FirstOrDefault(x => new[] { "&Save", "Save", "OK", "&OK", "&Update", "Open" }.Contains(x.Text));
                     if (b != null) b.PerformClick(); else f.DialogResult = DialogResult.OK;
                 }
             };
@@ -140,6 +140,32 @@ namespace Norlania.Tests
             Pump(1000);
             DataGridView rows = All<DataGridView>(form).Single();
             Assert.Equal(new[] { "Motor\\Speed|1500|77" }, rows.Rows.Cast<DataGridViewRow>().Select(r => string.Join("|", r.Cells.Cast<DataGridViewCell>().Select(c => c.Value))).ToArray());
+        }
+
+        [Fact]
+        public void ListShowsTheValuesTheCompareDialogWrote()
+        {
+            var lists = new[] { new List<ushort>[1] };
+            Assert.True(Param.ReadParamsFromTarget(Root.AppSet, Root.Net, Root.ParManager.Datas, Root.ParManager.Desc, Com, 0, -1, 3, lists, null));
+            Param.SaveParamXmlFile(Root.Net, Root.ParManager.Datas, Root.ParManager.Desc, 0, "p.bp3", lists, Param.ParamFileEncryptMode.NO_ENCRYPT, "", false);
+            Sim.Targets[1].Params[(0, 1)].Value = 2222;
+            ParListViewer2 v = Root.ParListViewer;
+            v.SetParamList(new ParamGroupData(new[] { "Motor" }, 0));
+            v.VisibilityChanged(true);
+            Pump(1000);
+            DataGridView list = All<DataGridView>(v).First();
+            Assert.Equal("2222 rpm", list.Rows[0].Cells[1].Value);
+
+            Typed = Path.Combine(Dir, "p.bp3");
+            v.CompareToFile();
+            Form form = Application.OpenForms.OfType<ParamCompareForm2>().Single();
+            Pump(1000);
+            All<DataGridView>(form).Single().SelectAll();
+            Call(form, "SetValButton_Click");
+            form.Close();
+            Pump(500);
+            Assert.Equal(1500u, Sim.Targets[1].Params[(0, 1)].Value);
+            Assert.Equal("1500 rpm", list.Rows[0].Cells[1].Value);
         }
 
         [Fact]

@@ -139,6 +139,22 @@ namespace Norlania.Tests
         }
 
         [Fact]
+        public void LoadedFileKeepsTheTargetsMinMaxAndDefault()
+        {
+            var lists = new[] { new List<ushort>[Pm.Desc[0, 0].GetTableN()] };
+            Assert.True(Param.ReadParamsFromTarget(Set, Net, Pm.Datas, Pm.Desc, Com, 0, -1, 3, lists, null));
+            string file = Path.Combine(Dir, "saved.bp3");
+            Param.SaveParamXmlFile(Net, Pm.Datas, Pm.Desc, 0, file, lists, Param.ParamFileEncryptMode.NO_ENCRYPT, "", false);
+            Sp(1).Value = 2500;
+
+            string comment;
+            Param.WriteParList(Set, Net, Com, Param.LoadParamXmlFile(Set, Net, 0, -1, file, Pm.Desc, Param.ParamFileEncryptMode.NO_ENCRYPT, out comment), Pm.Datas);
+            ComV3.ParamData speed = Pm.Datas[0][0][1];
+            Assert.Equal(new uint[] { 1500, 1500, 3000 }, new[] { speed.Value, speed.Default, speed.Max });
+            Assert.Equal(1u, Pm.Datas[0][0][14].Default);
+        }
+
+        [Fact]
         public void ConfigurationLeavesLockedGroupsOutAndLoadsBack()
         {
             string file = Path.Combine(Dir, "conf.bcfg");
