@@ -713,9 +713,8 @@ public class AppSettings
 			if (Ini.Contains(mark)) WorkingStatusUsrEvtMinUl = byte.Parse(Ini.Value(mark));
 			setting_values.Add(mark, WorkingStatusUsrEvtMinUl);
 			
-			// The key text ends with a space, so only a key that matches it exactly, including
-			// that space, is found.
-			mark = "Working\\StatusClrInfoMinUl ";  // "1" if user levels are not supported
+			// The key text must match the key in the settings file exactly to be found.
+			mark = "Working\\StatusClrInfoMinUl";  // "1" if user levels are not supported
 			if (Ini.Contains(mark)) WorkingStatusClrInfoMinUl = byte.Parse(Ini.Value(mark));
 			setting_values.Add(mark, WorkingStatusClrInfoMinUl);
 			
