@@ -682,7 +682,7 @@ public struct BufferDataFormat
 			// A 3-bit field at bit 13 gives off 1, shift 5, mask 0xE0, so only those three bits
 			// are cleared and replaced.
 			var mask = (byte)(((1 << bit_sz) - 1) << rbit_off);
-			var val = (byte)v;
+			var val = (byte)Convert.ToUInt32(v);
 			val = (byte)((val << rbit_off) & mask);
 			new_data[off] = (byte)((new_data[off] & ~mask));
 			new_data[off] = (byte)((new_data[off] | val));
@@ -691,25 +691,25 @@ public struct BufferDataFormat
 			{
 				case 8:
 					{
-						var val = Convert.ToByte(v);
+						var val = (v is sbyte) ? unchecked((byte)(sbyte)v) : Convert.ToByte(v);
 						new_data[off] = val;
 					}
 					break;
 				case 16:
 					{
-						var val = Convert.ToUInt16(v);
+						var val = (v is short) ? unchecked((UInt16)(short)v) : Convert.ToUInt16(v);
 						Binutils.SetU16(new_data, off, val, is_be);
 					}
 					break;
 				case 32:
 					{
-						var val = Convert.ToUInt32(v);
+						var val = (v is int) ? unchecked((UInt32)(int)v) : Convert.ToUInt32(v);
 						Binutils.SetU32(new_data, off, val, is_be);
 					}
 					break;
 				case 64:
 					{
-						var val = Convert.ToUInt64(v);
+						var val = (v is long) ? unchecked((UInt64)(long)v) : Convert.ToUInt64(v);
 						Binutils.SetU64(new_data, off, val, is_be);
 					}
 					break;
