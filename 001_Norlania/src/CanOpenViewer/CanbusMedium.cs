@@ -174,6 +174,7 @@ namespace CanOpenViewer
 			catch (Exception e)
 			{
 				DisposeVciObject(balObj);
+				DisposeCanObjects();
 
 				throw new Exception("Error: Initializing socket failed, " + e.Message);
 			}
