@@ -146,6 +146,10 @@ namespace Coff
             {
                 sb.AppendFormat("enum[{0}]", Size);
             }
+            else if (!this.IsValueType())
+            {
+                sb.Append(this.BasicType.ToString());
+            }
             else if (this.IsSigned())
             {
                 if (Size == 1) { sb.AppendFormat("int"); }
@@ -190,15 +194,16 @@ namespace Coff
             // bytes 4 to 7 give a string-table offset.
             if (buffer[0] != 0)
             { /* name contained as string */
-                // Copies from index 1 and Name is taken from index 1, so the first character of an
-                // inline name is never included.
-                for (i = 1; i < 8; i++)
+                // With strip_name set, copying and Name start at index 1, so the first character of
+                // an inline name is dropped as for string-table names.
+                int start = strip_name ? 1 : 0;
+                for (i = start; i < 8; i++)
                 {
                     if (buffer[i] == 0)
                         break;
                     name_buffer[i] = (char)buffer[i];
                 }
-                Name = new string(name_buffer, 1, i - 1);
+                Name = new string(name_buffer, start, i - start);
             }
             else
             { /* get name from string table */
