@@ -99,8 +99,11 @@ namespace Norlania.Com
             // Disposes the current link before storing the new one, so any earlier link is closed
             // here; passing the same instance again would dispose the object that then stays
             // stored.
-            ComObj?.Dispose();
-            ComObj = obj;
+            lock (ComLock)
+            {
+                ComObj?.Dispose();
+                ComObj = obj;
+            }
         }
 
         public static void SetConnected()
@@ -113,9 +116,12 @@ namespace Norlania.Com
         /// </summary>
         public static void Disconnect()
         {
-            ComObj?.Dispose();
-            ComObj = null;
-            ComConnected = false;
+            lock (ComLock)
+            {
+                ComObj?.Dispose();
+                ComObj = null;
+                ComConnected = false;
+            }
         }
 
         /// <summary>
