@@ -365,8 +365,7 @@ namespace Dwarf1
                 case FT_NAME.FT_signed_short:
                     return Symbol.CTYPE.FT_SSHORT;
                 case FT_NAME.FT_unsigned_short:
-                    // Unsigned short maps to a signed type here, unlike the other unsigned cases.
-                    return Symbol.CTYPE.FT_SSHORT;
+                    return Symbol.CTYPE.FT_USHORT;
                 case FT_NAME.FT_integer:
                     return Symbol.CTYPE.FT_SINT;
                 case FT_NAME.FT_signed_integer:
