@@ -69,6 +69,7 @@ namespace HilViewer
 			public IPAddress SockGw;
 			public ChannelInfo[] ChInfo = new ChannelInfo[8];
 			public ushort AssignedProtocolClass;
+			internal int TargetN;
 
 			//! Protocol class of the communication channel
 			public ushort ProtocolClass
@@ -97,6 +98,7 @@ namespace HilViewer
 			// failure skips the reads that depend on it.
 			HilState st = new HilState();
 			st.Success = true;
+			st.TargetN = target_n;
 			progress.Percent = 0;
 
 			//--- STEP: detect the protocol class actually assigned on the target
@@ -288,7 +290,7 @@ namespace HilViewer
 						byte[] mac_addr;
 						IPAddress addr, mask, gw, dns;
 						string dns_name;
-						bool ok = HilCfgUtils.HilGetEoeParams(net.Targets[0], com,
+						bool ok = HilCfgUtils.HilGetEoeParams(net.Targets[st.TargetN], com,
 							out mac_addr, out addr, out mask, out gw, out dns, out dns_name);
 						if (ok)
 						{
@@ -309,7 +311,7 @@ namespace HilViewer
 				// SockValid is set only when all three socket symbols were read.
 				if (!gate.ExecTarget<bool>(delegate(ComV3 com) {
 					IPAddress addr, mask, gw;
-					bool ok = HilCfgUtils.HilGetSockParams(net.Targets[0], com, out addr, out mask, out gw);
+					bool ok = HilCfgUtils.HilGetSockParams(net.Targets[st.TargetN], com, out addr, out mask, out gw);
 					if (ok)
 					{
 						st.SockAddr = addr;
