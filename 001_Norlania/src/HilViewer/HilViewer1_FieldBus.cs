@@ -97,9 +97,11 @@ namespace HilViewer
                 catch (Exception exc)
                 {
                     Status = ViewerStatus.REFRESH_ERROR;
-                    // Shown from the worker thread with Root as owner, without going through
-                    // InvokeIfReq.
-                    MessageBox.Show(Root, exc.Message, "Refresh error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    // Shown on the UI thread with Root as owner, going through InvokeIfReq.
+                    ControlUtils.InvokeIfReq(this, () =>
+                    {
+                        MessageBox.Show(Root, exc.Message, "Refresh error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    });
                 }
                 LOG.Info($"ResumeCom: dt={(int)(DateTime.Now - dt0).TotalMilliseconds}ms");
             });
