@@ -385,6 +385,9 @@ partial class ListViewer2 : Viewer2
     FieldsView.Rows.Clear();
     RecordDesc.Clear();
 
+    if (Desc == null)
+      return;
+
     // One values array is reused for every row; DataGridView copies the values when a row is
     // added, so reusing the array does not change earlier rows.
     object[] row_info_values = new object[Desc.ListInfos.Count];
@@ -722,9 +725,8 @@ partial class ListViewer2 : Viewer2
     for (int list_i = 0; list_i < ListRawData.Count; list_i++)
     {
       byte[] rawdata = ListRawData[list_i];
-      // The CSV and text exports read the key at bit 0 and do not use Desc.KeyOffs as RefreshGui
-      // does, so the two can differ when KeyOffs is not zero.
-      object key_value = Desc.KeyFormat.ExtractValue(rawdata, 0);
+      // The CSV and text exports read the key at Desc.KeyOffs, as RefreshGui does.
+      object key_value = Desc.KeyFormat.ExtractValue(rawdata, Desc.KeyOffs * 8);
       // One record whose key has no description stops the whole CSV export and closes the file
       // after only the header lines.
       if (Desc.Entries.ContainsKey(key_value) == false)
@@ -758,7 +760,7 @@ partial class ListViewer2 : Viewer2
     for (int list_i = 0; list_i < ListRawData.Count; list_i++)
     {
       byte[] rawdata = ListRawData[list_i];
-      object key_value = Desc.KeyFormat.ExtractValue(rawdata, 0);
+      object key_value = Desc.KeyFormat.ExtractValue(rawdata, Desc.KeyOffs * 8);
       ListEntry entry = Desc.CloneEntry(key_value, rawdata);
       for (int col_i = 0; col_i < columns.Count; col_i++ )
       {
@@ -798,7 +800,7 @@ partial class ListViewer2 : Viewer2
     for (int row_i = 0; row_i < ListRawData.Count; row_i++)
     {
       byte[] rawdata = ListRawData[row_i];
-      object key_value = Desc.KeyFormat.ExtractValue(rawdata, 0);
+      object key_value = Desc.KeyFormat.ExtractValue(rawdata, Desc.KeyOffs * 8);
       // A record without a description is written as its key followed by all bytes in hex, so
       // nothing is dropped from the text log.
       if (Desc.Entries.ContainsKey(key_value) == false)
