@@ -472,6 +472,14 @@ namespace Norlania
 
                 double _s = d / Math.Pow(2, (double)e);
 
+                // A negative mantissa must lie in [-2, -1), so -1 is written as -2 with the
+                // exponent one lower.
+                if (_s == -1)
+                {
+                    e -= 1;
+                    _s = -2;
+                }
+
                 // Adding 2^25 moves the negative mantissa into the positive range before masking
                 // to 23 bits.
                 uint v = (uint)(33554432 + _s * 8388608);
