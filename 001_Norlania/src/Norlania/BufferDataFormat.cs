@@ -401,23 +401,23 @@ namespace Norlania
                             break;
 
                         case 2:
-                            FormatSb.AppendFormat("{0:d}.{1:d}", ulval / 100, ulval % 100);
+                            FormatSb.AppendFormat("{0:d}.{1:d2}", ulval / 100, ulval % 100);
                             break;
 
                         case 3:
-                            FormatSb.AppendFormat("{0:d}.{1:d}", ulval / 1000, ulval % 1000);
+                            FormatSb.AppendFormat("{0:d}.{1:d3}", ulval / 1000, ulval % 1000);
                             break;
 
                         case 4:
-                            FormatSb.AppendFormat("{0:d}.{1:d}", ulval / 10000, ulval % 10000);
+                            FormatSb.AppendFormat("{0:d}.{1:d4}", ulval / 10000, ulval % 10000);
                             break;
 
                         case 5:
-                            FormatSb.AppendFormat("{0:d}.{1:d}", ulval / 100000, ulval % 100000);
+                            FormatSb.AppendFormat("{0:d}.{1:d5}", ulval / 100000, ulval % 100000);
                             break;
 
                         case 6:
-                            FormatSb.AppendFormat("{0:d}.{1:d}", ulval / 1000000, ulval % 1000000);
+                            FormatSb.AppendFormat("{0:d}.{1:d6}", ulval / 1000000, ulval % 1000000);
                             break;
 
                         // Above 6 decimals the raw integer is printed unscaled, matching
@@ -453,23 +453,23 @@ namespace Norlania
                             break;
 
                         case 2:
-                            FormatSb.AppendFormat("{0:d}.{1:d}", slval / 100, slval % 100);
+                            FormatSb.AppendFormat("{0:d}.{1:d2}", slval / 100, slval % 100);
                             break;
 
                         case 3:
-                            FormatSb.AppendFormat("{0:d}.{1:d}", slval / 1000, slval % 1000);
+                            FormatSb.AppendFormat("{0:d}.{1:d3}", slval / 1000, slval % 1000);
                             break;
 
                         case 4:
-                            FormatSb.AppendFormat("{0:d}.{1:d}", slval / 10000, slval % 10000);
+                            FormatSb.AppendFormat("{0:d}.{1:d4}", slval / 10000, slval % 10000);
                             break;
 
                         case 5:
-                            FormatSb.AppendFormat("{0:d}.{1:d}", slval / 100000, slval % 100000);
+                            FormatSb.AppendFormat("{0:d}.{1:d5}", slval / 100000, slval % 100000);
                             break;
 
                         case 6:
-                            FormatSb.AppendFormat("{0:d}.{1:d}", slval / 1000000, slval % 1000000);
+                            FormatSb.AppendFormat("{0:d}.{1:d6}", slval / 1000000, slval % 1000000);
                             break;
 
                         default:
@@ -935,17 +935,17 @@ namespace Norlania
                         break;
 
                     case 8:
-                        byte b8 = Convert.ToByte(raw_val);
+                        byte b8 = raw_val is sbyte ? unchecked((byte)(sbyte)raw_val) : Convert.ToByte(raw_val);
                         new_data[byte_offset] = b8;
                         break;
 
                     case 16:
-                        UInt16 b16 = Convert.ToUInt16(raw_val);
+                        UInt16 b16 = raw_val is Int16 ? unchecked((UInt16)(Int16)raw_val) : Convert.ToUInt16(raw_val);
                         Binutils.SetU16(new_data, byte_offset, b16, is_be);
                         break;
 
                     case 32:
-                        UInt32 b32 = Convert.ToUInt32(raw_val);
+                        UInt32 b32 = raw_val is Int32 ? unchecked((UInt32)(Int32)raw_val) : Convert.ToUInt32(raw_val);
                         Binutils.SetU32(new_data, byte_offset, b32, is_be);
                         break;
                 }
@@ -955,7 +955,7 @@ namespace Norlania
                 switch (bitsz)
                 {
                     case 64:
-                        ulong l64 = Convert.ToUInt64(raw_val);
+                        ulong l64 = raw_val is Int64 ? unchecked((ulong)(Int64)raw_val) : Convert.ToUInt64(raw_val);
                         Binutils.SetU64(new_data, byte_offset, l64, is_be);
                         break;
 
