@@ -295,14 +295,13 @@ namespace Norlania
         {
             if (cr2_k == null) Init();
 
-            var fso = new FileStream(dest_file, FileMode.Create);
-
             var b = SimpleDecryptWithPassword(cipher_text, cr2_k);
             if (b == null)
             {
-                fso.Close();
                 return false;//can't auth
             }
+
+            var fso = new FileStream(dest_file, FileMode.Create);
             fso.Write(b, 0, b.Length);
             fso.Close();
             return true;
