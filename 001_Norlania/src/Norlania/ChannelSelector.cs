@@ -543,9 +543,10 @@ namespace Norlania
 
         private void NodeIdTb_TextChanged(object sender, EventArgs e)
         {
-            // Editing the node ID selects the CAN option; this also fires when InitCanPorts fills
-            // the box during a refresh.
-            CanRadio.Checked = true;
+            // Editing the node ID selects the CAN option; a fill by InitCanPorts during a refresh,
+            // while the box has no focus, leaves the selection alone.
+            if (NodeIdTB.Focused)
+                CanRadio.Checked = true;
             ValidateForm();
         }
 
