@@ -198,6 +198,7 @@ namespace Norlania.Com
             catch (Exception ex)
             {
                 DisposeIxxatVciObject(ixxatBal);
+                Dispose();
                 throw new Exception("Error: Initializing socket failed, " + ex.Message);
             }
         }
