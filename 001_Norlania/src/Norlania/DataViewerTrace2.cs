@@ -1616,7 +1616,7 @@ namespace Norlania
 						}
 						else
 						{
-							stream.Write("{0};", TraceSets.ChVars[ch].PrintValue((int)sd[ch,s]));
+							stream.Write("{0};", TraceSets.ChVars[ch].PrintValue(TraceSets.ChVars[ch].ConvertFromDouble(sd[ch,s])));
 						}
 					}
 					stream.WriteLine();
