@@ -37,7 +37,10 @@ namespace Norlania {
 
         public LoggerSettings Clone() {
             var var = new LoggerSettings();
+            var.Task = this.Task;
             var.Decimation = this.Decimation;
+            var.CsvFile = this.CsvFile;
+            var.GraphSamples = this.GraphSamples;
             for (int i = 0; i < NChannelMax; i++) {
                 var.ChVars[i] = this.ChVars[i];
                 var.ChMin[i] = this.ChMin[i];
