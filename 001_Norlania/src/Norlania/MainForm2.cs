@@ -1906,6 +1906,8 @@ namespace Norlania
 
         private void CreateListViewers()
         {
+            foreach (ListViewer2 old in ListViewers)
+                ReleaseViewer(old);
             ListViewers.Clear();
             for (int N = 0; N < Net.Targets.Length; N++)
             {
@@ -1927,6 +1929,8 @@ namespace Norlania
 
         private void CreatePanelViewers()
         {
+            foreach (PanelViewer2 old in PanelViewers)
+                ReleaseViewer(old);
             PanelViewers.Clear();
             for (int i = 0; i < AppSet.ProjectPanelNEntries; i++)
             {
@@ -1938,6 +1942,14 @@ namespace Norlania
                 TreeNode n = CreateNode(ls.Name, 13, v);
                 v.ViewerNode = n;
             }
+        }
+
+        private void ReleaseViewer(Viewer2 v)
+        {
+            if (v == CurrentSelectedViewer)
+                ObjectTV_AfterSelect(null, null);
+            Viewers.Remove(v);
+            v.Dispose();
         }
 
         /// <summary>
