@@ -375,13 +375,13 @@ namespace Norlania
                                                 ComV3.ParamData xp = par_datas[i][table][d.XNumbers[x]];
                                                 ComV3.ParamData yp = par_datas[i][table][d.YNumbers[x]];
 
-                                                target.Append("[" + d.FormatXValue(xp.Value) + ", " + d.FormatYValue(yp.Value) + "]");
+                                                target.Append("[" + (xp != null ? d.FormatXValue(xp.Value) : "?") + ", " + (yp != null ? d.FormatYValue(yp.Value) : "?") + "]");
                                                 file.Append("[" + d.FormatXValue(file_param.Data[x].Value) + ", " + d.FormatYValue(file_param.Data[d.NPoints + x].Value) + "]");
                                             }
                                             else
                                             {
                                                 ComV3.ParamData yp = par_datas[i][table][d.YNumbers[x]];
-                                                target.Append("[" + d.FormatXValue((uint)d.XValues[x]) + ", " + d.FormatYValue(yp.Value) + "]");
+                                                target.Append("[" + d.FormatXValue((uint)d.XValues[x]) + ", " + (yp != null ? d.FormatYValue(yp.Value) : "?") + "]");
                                                 file.Append("[" + d.FormatXValue((uint)d.XValues[x]) + ", " + d.FormatYValue(file_param.Data[x].Value) + "]");
                                             }
                                             // Points are separated by CRLF with none after the
@@ -409,8 +409,10 @@ namespace Norlania
                                         // differs.
                                         for (int ix = 0; ix < num_list.Length; ix++)
                                         {
-                                            string_vet_tar[ix] = par_datas[i][table][num_list[ix]].Value;
+                                            ComV3.ParamData sd = par_datas[i][table][num_list[ix]];
                                             string_vet_file[ix] = file_param.Data[ix].Value;
+                                            // A target word with no data counts as equal.
+                                            string_vet_tar[ix] = sd != null ? sd.Value : string_vet_file[ix];
                                             if (string_vet_tar[ix] != string_vet_file[ix])
                                             {
                                                 uguali = false;
