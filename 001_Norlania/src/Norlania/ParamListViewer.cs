@@ -126,7 +126,6 @@ namespace Norlania
             this.LoadConfigRequest = false;
             this.SaveConfigRequest = false;
             this.RequestSelParamsDownload = true;
-            this.DownloadInProgress = false;
             this.NewValuesAvailForGui = false;
 
             UpdateParamValues();
@@ -1043,6 +1042,7 @@ namespace Norlania
                         if (AppSet.SerialSpeed != AppSet.SerialHiSpeed && com.IsSerial() && Net.ChangeBaudrate(com, AppSet.SerialHiSpeed) != Target.Error.NO_ERROR)
                         {
                             LOG.Error("LoadParams: cannot raise baudrate");
+                            ControlUtils.InvokeIfReq(this, () => { Root.SetEnable(true); });
                             return;
                         }
                         for (UInt16 nwrite = 0; nwrite < buf.Length; )
@@ -1052,6 +1052,8 @@ namespace Norlania
                             if (Net.Targets[target_n].TargetStatusPreset2(com, (byte)n, StatusDataFormat.ParInfoData, buf, nwrite) != Target.Error.NO_ERROR)
                             {
                                 LOG.Error("LoadParams: unable to complete configuration download (3)");
+                                if (AppSet.SerialSpeed != AppSet.SerialHiSpeed && com.IsSerial()) Net.ChangeBaudrate(com, AppSet.SerialSpeed);
+                                ControlUtils.InvokeIfReq(this, () => { Root.SetEnable(true); });
                                 return;
                             }
                             nwrite += n;
@@ -1060,6 +1062,7 @@ namespace Norlania
                         if (AppSet.SerialSpeed != AppSet.SerialHiSpeed && com.IsSerial() && Net.ChangeBaudrate(com, AppSet.SerialSpeed) != Target.Error.NO_ERROR)
                         {
                             LOG.Error("LoadParams: cannot lower baudrate");
+                            ControlUtils.InvokeIfReq(this, () => { Root.SetEnable(true); });
                             return;
                         }
                     }
@@ -1222,6 +1225,7 @@ namespace Norlania
                 if (!success)
                 {
                     LOG.Error("LoadConfig: unable to complete configuration download (1)");
+                    ControlUtils.InvokeIfReq(this, () => { MessageBox.Show("Unable to complete configuration load", "Configuration LOAD", MessageBoxButtons.OK, MessageBoxIcon.Error); Root.SetEnable(true); });
                     return;
                 }
                 // Reset WDG timeout
@@ -1230,6 +1234,7 @@ namespace Norlania
                     if (Net.Targets[0].TargetCmd(mcom, Target.Target.TargetCmdType.SET_UL_WDGTIME, 0, 0, out cmd_res) != Target.Error.NO_ERROR)
                     {
                         LOG.Error("LoadConfig: unable to complete configuration download (2)");
+                        ControlUtils.InvokeIfReq(this, () => { MessageBox.Show("Unable to complete configuration load", "Configuration LOAD", MessageBoxButtons.OK, MessageBoxIcon.Error); Root.SetEnable(true); });
                         return;
                     }
                 }
@@ -1253,6 +1258,7 @@ namespace Norlania
                             if (Net.Targets[0].TargetStatusPreset2(mcom, (byte)n, StatusDataFormat.ParInfoData, buf, nwrite) != Target.Error.NO_ERROR)
                             {
                                 LOG.Error("LoadParam: unable to complete configuration download (3)");
+                                ControlUtils.InvokeIfReq(this, () => { MessageBox.Show("Unable to complete configuration load", "Configuration LOAD", MessageBoxButtons.OK, MessageBoxIcon.Error); Root.SetEnable(true); });
                                 return;
                             }
                             nwrite += n;
@@ -1344,8 +1350,9 @@ namespace Norlania
                         for (int nstep = 0; nstep < p.NPoints; nstep++)
                         {
                             var ny = p.YNumbers[nstep];
-                            var yvalid = Root.ParamDatas[p.TargetN][tablen][ny].Valid;
-                            var yvalue = Root.ParamDatas[p.TargetN][tablen][ny].Value;
+                            var ydata = Root.ParamDatas[p.TargetN][tablen][ny];
+                            var yvalid = ydata != null && ydata.Valid;
+                            var yvalue = ydata != null ? ydata.Value : 0;
                             sb.Append("[");
                             sb.Append(p.FormatXValue((uint)p.XValues[nstep]));
                             sb.Append(", ");
@@ -1406,10 +1413,9 @@ namespace Norlania
                         for (int i = 0; i < par_list.Length; i++)
                         {
                             var val = Root.ParamDatas[p.TargetN][tablen][par_list[i]];
-                            // Unlike the other kinds, a null entry in the table is not checked
-                            // here.
-                            val_list[i] = val.Value;
-                            if (!val.Valid) ok = false;
+                            // A null entry in the table is shown as invalid.
+                            val_list[i] = val != null ? val.Value : 0;
+                            if (val == null || !val.Valid) ok = false;
                         }
                         strval = p.FormatValueStr(val_list);
                         break;
