@@ -280,14 +280,14 @@ namespace Norlania {
                                         if (pd.Kind == ParamDesc.DisplayKind.GraphXY) {
                                             ParamData px = pp[pd.XNumbers[n]];
                                             ParamData py = pp[pd.YNumbers[n]];
-                                            gve.Append("[" + pd.FormatXValue(px.Value) + ", " + pd.FormatYValue(py.Value) + "]");
-                                            gde.Append("[" + pd.FormatXValue(px.Default) + ", " + pd.FormatYValue(py.Default) + "]");
+                                            gve.Append("[" + (px != null ? pd.FormatXValue(px.Value) : "-") + ", " + (py != null ? pd.FormatYValue(py.Value) : "-") + "]");
+                                            gde.Append("[" + (px != null ? pd.FormatXValue(px.Default) : "-") + ", " + (py != null ? pd.FormatYValue(py.Default) : "-") + "]");
                                         } else {
                                             ParamData py = pp[pd.YNumbers[n]];
                                             // For a plain Graph, the X column shows the same fixed
                                             // value in both the default and current text.
-                                            gve.Append("[" + pd.FormatXValue((uint)pd.XValues[n]) + ", " + pd.FormatYValue(py.Value) + "]");
-                                            gde.Append("[" + pd.FormatXValue((uint)pd.XValues[n]) + ", " + pd.FormatYValue(py.Default) + "]");
+                                            gve.Append("[" + pd.FormatXValue((uint)pd.XValues[n]) + ", " + (py != null ? pd.FormatYValue(py.Value) : "-") + "]");
+                                            gde.Append("[" + pd.FormatXValue((uint)pd.XValues[n]) + ", " + (py != null ? pd.FormatYValue(py.Default) : "-") + "]");
                                         }
 
                                         // Points are separated by line breaks, with none after the
