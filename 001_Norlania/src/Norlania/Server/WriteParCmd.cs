@@ -112,6 +112,7 @@ namespace Norlania.Server
             }
             else
             {
+                par_value = (ushort)par_value;
                 wr_res = Net.Targets[target].Param16_WriteValue(data.ModbusCom,
                     par_n, (ushort)par_value, save, pl);
             }
