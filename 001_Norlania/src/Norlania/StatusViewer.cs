@@ -1839,6 +1839,10 @@ namespace Norlania {
 				chunk.Add(curr);
 			}
 			sr.Close();
+			if (chunk.Count == 0) {
+				LOG.Error(string.Format("{0} - Error in '{1}': no data lines found", targetname, filename));
+				return null;
+			}
 
 			// The image spans from address 0 to the last chunk's end, not from start_address, so
 			// buffer indexes equal flash addresses; bytes not covered by any line stay 0xFF.
