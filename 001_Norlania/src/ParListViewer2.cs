@@ -932,6 +932,12 @@ public class ParListViewer2 : Viewer2 {
                                     () => { return Norlania.Com.ReplyResult.OK; }
                                 ) != ReplyResult.OK) {
                                 LOG.Error("LoadParams: unable to complete configuration download (3)");
+                                if ((AppSet.SerialSpeed != AppSet.SerialHiSpeed) && Com3Obj.IsSerial()) {
+                                    Com3Obj.ExecLockedEx<Norlania.Com.ReplyResult>(
+                                        (com) => { return Net.ChangeBaudrate(com, AppSet.SerialSpeed); },
+                                        () => { return Norlania.Com.ReplyResult.OK; }
+                                    );
+                                }
                                 return;
                             }
                             Ofs += N_BYTE;
@@ -1060,6 +1066,11 @@ public class ParListViewer2 : Viewer2 {
                     LOG.Error("Unable to write config to target, Param.WriteParList exception", ex);
                 }
                 if ((wpl_res == null) || (wpl_res.BasicError)) {
+                    Root.Change_UserLevel(oldUl, true);
+                    Com3Obj.ExecLockedEx<Norlania.Com.ReplyResult>(
+                        (com) => { return Net.Targets[0].TargetCmd(com, Target.Target.TargetCmdType.SET_UL_WDGTIME, 0, 0, out result_data); },
+                        () => { return Norlania.Com.ReplyResult.OK; }
+                    );
                     ControlUtils.InvokeIfReq(this, () => {
                         MessageBox.Show(msg, "Configuration LOAD", MessageBoxButtons.OK, MessageBoxIcon.Error);
                         Root.SetEnable(true);
@@ -1226,9 +1237,10 @@ public class ParListViewer2 : Viewer2 {
                         for (int i = 0; i < PD.NPoints; i++) {
                             // Get point y value
                             ushort o_n = PD.YNumbers[i];
-                            bool d_valid = Root.ParManager.Datas[PD.TargetN][table][o_n].Valid;
-                            UInt32 d_val = Root.ParManager.Datas[PD.TargetN][table][o_n].Value;
-                            UInt32 d_def = Root.ParManager.Datas[PD.TargetN][table][o_n].Default;
+                            ComV3.ParamData pG = Root.ParManager.Datas[PD.TargetN][table][o_n];
+                            bool d_valid = (pG != null) && pG.Valid;
+                            UInt32 d_val = (pG != null) ? pG.Value : 0;
+                            UInt32 d_def = (pG != null) ? pG.Default : 0;
                             // Format "[x, y]"
                             sb.Append("[");
                             sb.Append(PD.FormatXValue((UInt32)PD.XValues[i]));
