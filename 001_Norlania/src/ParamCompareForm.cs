@@ -71,6 +71,7 @@ internal class ParamCompareForm : BaseDialog
 		: base(root, target_n)
 	{
 		InitializeComponent();
+		MCom = mcom;
 		base.Icon = MainForm.GlobalIcon;
 		if (root.Connected)
 		{
@@ -106,6 +107,7 @@ internal class ParamCompareForm : BaseDialog
 		MenuButton.Enabled = false;
 		OpProgress.Visible = true;
 		ParamView.Rows.Clear();
+		GuiData.Clear();
 		Task.Run(delegate
 		{
 			// The flag is reset on the worker thread, so a close that comes before this line does
@@ -362,13 +364,13 @@ internal class ParamCompareForm : BaseDialog
 								{
 									ComV3.ParamData data6 = base.Root.ParamDatas[i][b2][paramDesc.XNumbers[l]];
 									ComV3.ParamData data7 = base.Root.ParamDatas[i][b2][paramDesc.YNumbers[l]];
-									stringBuilder.Append("[" + paramDesc.FormatXValue(data6.Value) + ", " + paramDesc.FormatYValue(data7.Value) + "]");
+									stringBuilder.Append("[" + (data6 != null ? paramDesc.FormatXValue(data6.Value) : "?") + ", " + (data7 != null ? paramDesc.FormatYValue(data7.Value) : "?") + "]");
 									stringBuilder2.Append("[" + paramDesc.FormatXValue(param.Data[l].Value) + ", " + paramDesc.FormatYValue(param.Data[paramDesc.NPoints + l].Value) + "]");
 								}
 								else
 								{
 									ComV3.ParamData data8 = base.Root.ParamDatas[i][b2][paramDesc.YNumbers[l]];
-									stringBuilder.Append("[" + paramDesc.FormatXValue((uint)paramDesc.XValues[l]) + ", " + paramDesc.FormatYValue(data8.Value) + "]");
+									stringBuilder.Append("[" + paramDesc.FormatXValue((uint)paramDesc.XValues[l]) + ", " + (data8 != null ? paramDesc.FormatYValue(data8.Value) : "?") + "]");
 									stringBuilder2.Append("[" + paramDesc.FormatXValue((uint)paramDesc.XValues[l]) + ", " + paramDesc.FormatYValue(param.Data[l].Value) + "]");
 								}
 								// Points are separated by CRLF with no trailing line break, so a
