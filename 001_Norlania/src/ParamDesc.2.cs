@@ -132,6 +132,10 @@ public class ParamDesc
         {
             Path = path.Split('\\');
         }
+        else
+        {
+            Path = new String[0];
+        }
         // get UL or DisplayUL
         String ul_str = (String)el.Attribute("UL");
         if (!String.IsNullOrEmpty(ul_str))
@@ -828,6 +832,13 @@ public class ParamDesc
                 var bytes = val.GetAddressBytes();
                 Array.Reverse(bytes);
                 return BitConverter.ToUInt32(bytes, 0);
+            case DisplayNumericMode.Ascii:
+                // Characters are packed low byte first, as InternalFormatNumeric reads them.
+                uint a_val = 0;
+                int a_len = is_32bit ? 4 : 2;
+                for (int i = 0; i < a_len && i < str_value.Length; i++)
+                    a_val |= (uint)(str_value[i] & 0xFF) << (8 * i);
+                return a_val;
             default:
                 throw new Exception(string.Format("Unknown NumericMode {0}", mode));
         }
