@@ -121,6 +121,8 @@ public class ParamDesc {
 		string sPath = (string)el.Attribute("Path");
 		if (!string.IsNullOrEmpty(sPath)) {
 			Path = sPath.Split('\\');
+		} else {
+			Path = new string[0];
 		}
 
 		// UL can be a ';' separated lost of user levels
@@ -1032,6 +1034,16 @@ public class ParamDesc {
 				byte[] bytes = System.Net.IPAddress.Parse(str_value).GetAddressBytes();
 				Array.Reverse(bytes);
 				return BitConverter.ToUInt32(bytes, 0);
+
+			case DisplayNumericMode.Ascii: {
+					uint ascii = 0;
+					// Low byte is the first character, as in the formatter.
+					int nchars = par32 ? 4 : 2;
+					for (int i = 0; i < nchars && i < str_value.Length; ++i) {
+						ascii |= (uint)(str_value[i] & 0xFF) << (8 * i);
+					}
+					return ascii;
+				}
 		}
 
 		throw new Exception(string.Format("Unknown NumericMode {0}", mode));

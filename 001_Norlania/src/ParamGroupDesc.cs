@@ -82,8 +82,7 @@ public class ParamGroupDesc
     // used for GUI display
     public string FormatPath(bool last_separator)
     {
-        // Path is null when the Path attribute is missing or empty, unlike in ParamDesc, where
-        // that case would throw.
+        // Path is null when the Path attribute is missing or empty.
         if (Path == null)
             return "";
 
