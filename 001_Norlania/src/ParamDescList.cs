@@ -64,9 +64,9 @@ public class ParamDescList : List<ParamDesc>
                     NameDict.Add(info.FormatPathName(), info);
                     foreach (int num in info.GetNumbers())
                     {
-                        // Grows the list one table at a time, so table 2 is indexed only once
-                        // tables 0 and 1 exist.
-                        if (NumDicts.Count < info.Table + 1)
+                        // Grows the list up to this table, so a first parameter in table 2 also
+                        // adds tables 0 and 1.
+                        while (NumDicts.Count < info.Table + 1)
                             NumDicts.Add(new Dictionary<int, ParamDesc>());
                         // A number that is already used in the same table throws here, so each
                         // number maps to one parameter per table.
