@@ -86,6 +86,7 @@ internal class ParamNotDefForm : BaseDialog
         this.MenuButton.Enabled = false;
         this.OpProgress.Visible = true;
         this.ParamView.Rows.Clear();
+        this.GuiData.Clear();
 
         // The work runs on a thread-pool thread. Every control update must go through
         // ControlUtils.InvokeIfReq, or WinForms would be touched from the wrong thread.
@@ -301,16 +302,16 @@ internal class ParamNotDefForm : BaseDialog
                                     {
                                         Norlania.Com.ComV3.ParamData xdata = Root.ParamDatas[n][(int)tab][desc.XNumbers[k]];
                                         Norlania.Com.ComV3.ParamData ydata = Root.ParamDatas[n][(int)tab][desc.YNumbers[k]];
-                                        data_text.Append("[" + desc.FormatXValue(xdata.Value) + ", " + desc.FormatYValue(ydata.Value) + "]");
-                                        dflt_text.Append("[" + desc.FormatXValue(xdata.Default) + ", " + desc.FormatYValue(ydata.Default) + "]");
+                                        data_text.Append("[" + (xdata != null ? desc.FormatXValue(xdata.Value) : "-") + ", " + (ydata != null ? desc.FormatYValue(ydata.Value) : "-") + "]");
+                                        dflt_text.Append("[" + (xdata != null ? desc.FormatXValue(xdata.Default) : "-") + ", " + (ydata != null ? desc.FormatYValue(ydata.Default) : "-") + "]");
                                     }
                                     else
                                     {
                                         Norlania.Com.ComV3.ParamData ydata = Root.ParamDatas[n][(int)tab][desc.YNumbers[k]];
                                         // Plain Graph curves have fixed X positions from the
                                         // descriptor. Only Y is stored in the unit.
-                                        data_text.Append("[" + desc.FormatXValue((uint)desc.XValues[k]) + ", " + desc.FormatYValue(ydata.Value) + "]");
-                                        dflt_text.Append("[" + desc.FormatXValue((uint)desc.XValues[k]) + ", " + desc.FormatYValue(ydata.Default) + "]");
+                                        data_text.Append("[" + desc.FormatXValue((uint)desc.XValues[k]) + ", " + (ydata != null ? desc.FormatYValue(ydata.Value) : "-") + "]");
+                                        dflt_text.Append("[" + desc.FormatXValue((uint)desc.XValues[k]) + ", " + (ydata != null ? desc.FormatYValue(ydata.Default) : "-") + "]");
                                     }
                                     // Points are separated by line breaks with no trailing break.
                                     // The wrapping columns show one point per line.
