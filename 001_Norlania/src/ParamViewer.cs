@@ -240,8 +240,8 @@ internal partial class ParamViewer : Viewer {
 		case ParamDesc.DisplayKind.Numeric2: // leggo il valore corrente dalla coppia di parametri
 			ComV3.ParamData pdh = Root.ParamDatas[pd.TargetN][(int)table][(int)pd.NumberLo];
 			ComV3.ParamData pdl = Root.ParamDatas[pd.TargetN][(int)table][(int)pd.NumberHi];
-			// Writing the pair needs the lower of the two access levels.
-			ul = Math.Min(pdh.Access, pdl.Access);
+			// Writing the pair needs the higher of the two access levels.
+			ul = Math.Max(pdh.Access, pdl.Access);
 			// The word at NumberLo is the low half and the word at NumberHi is the high half. For
 			// example, low 0x1234 and high 0x0002 give 0x00021234.
 			oldValueRaw = (pdh.Value) | (pdl.Value << 16);
@@ -452,12 +452,12 @@ internal partial class ParamViewer : Viewer {
 			// Only the last parameter of a group is written with flush set.
 			bool flush = i == (pns.Length - 1);
 			pec = Param.WriteBasicPar(AppSet, Net, mcom, pd, pns[i], newValueRaw[i], flush);
-			if (pec.Error) {
+			if (pec.Error && !pec.DialogShow) {
 				break;
 			}
 			// The local copy is updated only when the write gave neither an error nor a warning.
 			// After a warning, the cached value stays as it was.
-			if (!pec.Warning) {
+			if (!pec.Error && !pec.Warning) {
 				Root.ParamDatas[pd.TargetN][(int)table][pns[i]].Value = newValueRaw[i];
 				Root.ParamDatas[pd.TargetN][(int)table][pns[i]].Valid = true;
 			}
