@@ -406,7 +406,9 @@ public partial class Param
             // Is the param with a greater index of the same target and table group?
             bool item_tg_same = user_params[j].Desc.TargetN == user_par.Desc.TargetN;
             bool item_ta_same = user_params[j].Desc.Table == user_par.Desc.Table;
-            if (item_tg_same && item_ta_same)
+            // WriteParList skips params with missing data, so they cannot carry the save flag
+            bool item_data_ok = user_params[j].Data.All(x => x != null);
+            if (item_tg_same && item_ta_same && item_data_ok)
             {
                 is_last = false;
                 break;
