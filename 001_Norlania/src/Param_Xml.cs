@@ -145,6 +145,9 @@ public partial class Param
             // parsed but not loaded; with it set, it loads into the target at that position.
             if (!set.ProjectFuseTargets && file_target_n != target_loop_n)
                 load_target = false;
+            // When a single target is requested, the other targets are parsed but not loaded.
+            if (target_n >= 0 && target_n != target_loop_n)
+                load_target = false;
 
 
             // READ PARAMETERS
@@ -179,8 +182,8 @@ public partial class Param
                     else
                     {
                         // The descriptor comes from the same par_desc and language used to build
-                        // par_dict; target_n filtering can leave it out, which makes this lookup
-                        // throw.
+                        // par_dict; targets left out by target_n are not loaded, so the lookup
+                        // finds it.
                         var param = par_dict[par_desc_i];
 
                         // NUMERIC2, NUMERIC, BITFIELD, LIST
