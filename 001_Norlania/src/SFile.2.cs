@@ -91,16 +91,17 @@ public class SFile
                             seg.Length = (byte) seg.Data.Length;
                             Array.Copy(sl.Data, (long) (start - sl.Address), seg.Data, 0, seg.Length);
                         }
-                        else if (seg.Address + seg.Length - 1 > start + len - 1)
+                        if (seg.Address + seg.Length - 1 > start + len - 1)
                         {
                             uint endo = start + len - 1;
                             uint endp = seg.Address + seg.Length - 1;
 
                             // Drops the bytes after the range end, e.g. a 16-byte record at 0x1000
                             // with range end 0x1007 keeps 8 bytes.
-                            seg.Data = new byte[sl.Length - (endp - endo)];
+                            byte[] src = seg.Data;
+                            seg.Data = new byte[seg.Length - (endp - endo)];
                             seg.Length = (byte) seg.Data.Length;
-                            Array.Copy(sl.Data, 0, seg.Data, 0, seg.Length);
+                            Array.Copy(src, 0, seg.Data, 0, seg.Length);
                         }
 
                         result.Lines.Add(seg);
