@@ -98,7 +98,7 @@ public class SFile
             {
                 SLine destline = line.Clone();
 
-                if ((destline.Address >= start) && ((destline.Address + destline.Length - 1) < (start+len-1)))
+                if ((destline.Address >= start) && ((destline.Address + destline.Length - 1) <= (start+len-1)))
                 {
                     ret.Lines.Add(destline);
                     continue;
@@ -109,7 +109,7 @@ public class SFile
                 if (destline.Address < start)
                 {
                     destline.Address = start;
-                    destline.Data = new byte[line.Length - (int)(start - line.Address)];
+                    destline.Data = new byte[(int)(Min(line.Address + line.Length - 1, start + len - 1) - start + 1)];
                     destline.Length = (byte)destline.Data.Length;
 
                     Array.Copy(line.Data, start - line.Address, destline.Data, 0, destline.Length);
