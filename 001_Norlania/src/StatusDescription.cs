@@ -56,6 +56,9 @@ public class StatusDescription
 		}
 		writer.WriteEndElement();
 
+		writer.WriteStartElement("StatusDataDescription");
+		writer.WriteEndElement();
+
 		writer.WriteEndElement();
 		writer.Close();
 	}
