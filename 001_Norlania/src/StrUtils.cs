@@ -436,10 +436,10 @@ public static class StrUtils
 
     // Parse a T64 formated string back to a number
     private static DateTime t64_base = new DateTime(2000, 1, 1);
-    private static string t64_fmt = "yyyy/MM/dd - HH:mm:ss:fffffffff";
+    private static string t64_fmt = "yyyy/MM/dd - HH:mm:ss:fffffff";
     public static ulong ParseT64(string s)
     {
-        return ((ulong)((DateTime.ParseExact(s, t64_fmt, CultureInfo.InvariantCulture) - t64_base).TotalMilliseconds * 1000));
+        return ((ulong)((DateTime.ParseExact(s, t64_fmt, CultureInfo.InvariantCulture) - t64_base).Ticks * 100));
     }
 
     /// <summary>
