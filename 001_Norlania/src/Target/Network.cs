@@ -306,12 +306,12 @@ namespace Target
             for (int i = 0; i < Targets.Length; i++)
             {
                 
-                // Every target is sent the command even after one fails, but r1 keeps only the
-                // last target's result. An earlier failure followed by a later OK still lets the
-                // channel speed change.
-                r1 = Targets[i].BTL_ChangeBauds(com, baud_code);
-                if (r1 != ReplyResult.OK)
+                // Every target is sent the command even after one fails; r1 keeps the first
+                // failure, so any failed target prevents the channel speed change.
+                ReplyResult r = Targets[i].BTL_ChangeBauds(com, baud_code);
+                if (r != ReplyResult.OK)
                 {
+                  if (r1 == ReplyResult.OK) r1 = r;
                   LOG.Error(string.Format("{0}: Can't switch network to {1}", Targets[i].Name, baud_code));
                 }
             }
