@@ -24,6 +24,7 @@ using System.Collections.Generic;
                 csv.HasFieldsEnclosedInQuotes = true;
                 bool next_is_columns = true;
                 TraceLog t = null;
+                List<TraceChannel> col_channels = null;
 
                 while (!csv.EndOfData)
                 {
@@ -39,6 +40,7 @@ using System.Collections.Generic;
 
                         t = new TraceLog(csv_filename, (uint)tls.Count);
                         tls.Add(t);
+                        col_channels = new List<TraceChannel>();
 
                         // Skip the first column "Time"
                         for (int i = 1; i < fields.Length; i++)
@@ -48,7 +50,10 @@ using System.Collections.Generic;
                                 // Empty header cells create no channel.
                                 TraceChannel tc = new TraceChannel(fields[i]);
                                 t.Channels.Add(tc);
+                                col_channels.Add(tc);
                             }
+                            else
+                                col_channels.Add(null);
                         }
                     }
                     else
@@ -64,9 +69,12 @@ using System.Collections.Generic;
                                 double d = 0;
                                 if (double.TryParse(fields[i], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out d))
                                 {
-                                    // Data column i always goes to Channels[i - 1]. Empty cells
+                                    // Data column i goes to the channel of header column i; columns
+                                    // with an empty header are ignored. Empty cells
                                     // are skipped, so a channel can hold fewer values than Time.
-                                    t.Channels[i - 1].Values.Add(d);
+                                    TraceChannel ch = col_channels[i - 1];
+                                    if (ch != null)
+                                        ch.Values.Add(d);
                                 }
                                 else
                                     throw (new System.Exception(string.Format("Cannot convert value {0} - on row {1}", fields[i], csv.LineNumber)));
