@@ -1408,7 +1408,7 @@ public class TracingControl : UserControl
     /// </summary>
     void GetDataFromScope()
     {
-        TraceSets.Pretrigger = (ushort)Scope.GetPretrigger();
+        TraceSets.Pretrigger = AppSets.WorkingUse32bitTr ? (uint)Scope.GetPretrigger() : (ushort)Scope.GetPretrigger();
 
         int cch = TraceSets.TrigCh;
         DataSetting ds = TraceSets.ChVars[cch];
@@ -1547,7 +1547,7 @@ public class TracingControl : UserControl
 
     /// <summary>
     /// Semicolon separated; the first column is time from the trigger, then one column per channel.
-    /// Non-float values go through an int cast.
+    /// Values that are neither float nor double go through an int cast.
     /// </summary>
     public void SaveToCsv(TextWriter stream)
     {
@@ -1571,7 +1571,7 @@ public class TracingControl : UserControl
             stream.Write("{0:g10};", time);
             for (int ch = 0; ch < Scope.GetNChannel(); ch++)
             {
-                if (TraceSets.ChVars[ch].Field.GetCType() == Symbol.CTYPE.FT_FLOAT)
+                if ((TraceSets.ChVars[ch].Field.GetCType() == Symbol.CTYPE.FT_FLOAT) || (TraceSets.ChVars[ch].Field.GetCType() == Symbol.CTYPE.FT_DOUBLE))
                 {
                     stream.Write("{0:g10};", val[ch, i]);
                 }
