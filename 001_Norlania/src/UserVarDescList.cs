@@ -49,12 +49,11 @@ public class UserVarDescList : List<UserVarDesc> {
                 catch {};
             }
                 
-            // Child elements other than Param are skipped. Each Param is handed to UserVarDesc,
-            // which requires the element to be named "UserVar", so any Param in the file makes
-            // loading fail.
+            // Child elements other than UserVar are skipped. Each UserVar is handed to UserVarDesc,
+            // which requires the element to be named "UserVar".
             foreach (XElement el in root.Elements()) {
                 parent = el;
-                if (el.Name.LocalName == "Param") {
+                if (el.Name.LocalName == "UserVar") {
                     UserVarDesc par = new UserVarDesc(el);
                     par.TargetN = target;
                     this.Add(par);
@@ -604,7 +603,8 @@ public class UserVarDesc {
 
 
     public bool ValidUL(byte value) {
-        // This throws when UL is null, which happens when the UL attribute is absent.
+        // UL is null when the UL attribute is absent; then every user level is allowed.
+        if (UL == null) return true;
         for (int i = 0; i < UL.Length; ++i) {
             if (UL[i] == value)
                 return true;
