@@ -73,10 +73,10 @@ class ValueLegend : IPlottable {
                         out_height = ChValueStrSize[i].Height;
                 }
 
-                // A negative X or Y anchors the box by its right or bottom edge: X = -10 with a
-                // 200 pixel wide box gives x = -210.
-                var x  = X >= 0 ? X : X - out_width;
-                var y  = Y >= 0 ? Y : Y - out_height;
+                // A negative X or Y anchors the box by its right or bottom edge: X = -10 puts the
+                // box's right edge 10 pixels inside the data area's right edge.
+                var x  = X >= 0 ? X : dims.DataWidth + X - out_width;
+                var y  = Y >= 0 ? Y : dims.DataHeight + Y - out_height;
                 var xy = new System.Drawing.PointF ((float)x + dims.DataOffsetX,
                                                     (float)y + dims.DataOffsetY);
 
