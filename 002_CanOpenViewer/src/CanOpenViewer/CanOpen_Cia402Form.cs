@@ -156,7 +156,8 @@ namespace CanOpenViewer
                 ModeCombo.Items.Add("6 - HOMING");
                 ModeComboMO.Add(6);
             }
-            ModeCombo.SelectedIndex = 0;
+            if (ModeCombo.Items.Count > 0)
+                ModeCombo.SelectedIndex = 0;
             Size = MinimumSize;
         }
 
@@ -181,14 +182,17 @@ namespace CanOpenViewer
             try
             {
                 Cia402_Process(enter);
+                // Update control data
+                old_enable_tester = true;
             }
             catch (Exception ex)
             {
                 // Show error
                 DisableGui("SDO error", "", ex.Message);
+                // The next tick that processes without error counts as entry and re-enables
+                // the controls.
+                old_enable_tester = false;
             }
-            // Update control data
-            old_enable_tester = true;
             // Captured after processing, so the next tick can see the rising edge of the Enable
             // checkbox. After an error DisableGui has already unchecked it, so this reads false.
             old_enable_op = EnableCB.Checked;
