@@ -466,7 +466,7 @@ namespace Norlania.Com
 			}
 
 			public override int DataByteSize {
-				get { return 6+ this.abData.Length+1; }
+				get { return 8 + this.abData.Length; }
 			}
 
 			public override void mapTo(byte[] data, uint ofs)
