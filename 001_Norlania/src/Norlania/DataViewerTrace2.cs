@@ -1462,8 +1462,8 @@ namespace Norlania
 
 		private void GetDataFromScope()
 		{
-			// The pretrigger is stored as UInt16, so scope values above 65535 wrap.
-			TraceSets.Pretrigger = (UInt16)Scope.GetPretrigger();
+			// The 16-bit setup carries the pretrigger as UInt16, so only there it is cut to 16 bits.
+			TraceSets.Pretrigger = AppSets.WorkingUse32bitTr ? Scope.GetPretrigger() : (UInt16)Scope.GetPretrigger();
 			Int32 ch = TraceSets.TrigCh;
 			DataSetting ds = TraceSets.ChVars[ch];
 			if (ds != null)
