@@ -1547,7 +1547,7 @@ public class TracingControl : UserControl
 
     /// <summary>
     /// Semicolon separated; the first column is time from the trigger, then one column per channel.
-    /// Values that are neither float nor double go through an int cast.
+    /// Values that are neither float nor double are printed as their channel shows them.
     /// </summary>
     public void SaveToCsv(TextWriter stream)
     {
@@ -1577,7 +1577,7 @@ public class TracingControl : UserControl
                 }
                 else
                 {
-                    stream.Write("{0};", TraceSets.ChVars[ch].PrintValue((int)val[ch, i]));
+                    stream.Write("{0};", TraceSets.ChVars[ch].PrintValue(TraceSets.ChVars[ch].ConvertFromDouble(val[ch, i])));
                 }
             }
             stream.WriteLine();
