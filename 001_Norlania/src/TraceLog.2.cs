@@ -30,6 +30,7 @@ public class TraceLog {
 
             bool next_is_header = true;
             TraceLog cur_log = null;
+            List<TraceChannel> col_channels = null;
 
             while (!par.EndOfData) {
                 string[] ss = par.ReadFields();
@@ -44,12 +45,16 @@ public class TraceLog {
                     // Logs are numbered by their order in the file, starting at 0.
                     cur_log = new TraceLog(csv_filename, (uint)LL.Count);
                     LL.Add(cur_log);
+                    col_channels = new List<TraceChannel>();
                     for (int j = 1; j < ss.Length; j++) {
-                        // Empty header cells add no channel, so later columns shift down and
-                        // channel j-1 matches column j only while no gaps occur.
+                        // Empty header cells add no channel; their columns are ignored.
                         if (!string.IsNullOrEmpty(ss[j])) {
                             TraceChannel tc = new TraceChannel(ss[j]);
                             cur_log.Channels.Add(tc);
+                            col_channels.Add(tc);
+                        }
+                        else {
+                            col_channels.Add(null);
                         }
                     }
                 }
@@ -62,7 +67,9 @@ public class TraceLog {
                         if (!string.IsNullOrEmpty(ss[j])) {
                             double v = 0;
                             if (double.TryParse(ss[j], NumberStyles.Float, CultureInfo.InvariantCulture, out v)) {
-                                cur_log.Channels[j - 1].Values.Add(v);
+                                if (col_channels[j - 1] != null) {
+                                    col_channels[j - 1].Values.Add(v);
+                                }
                             }
                             else {
                                 throw new Exception(string.Format("Cannot convert value {0} - on row {1}", ss[j], par.LineNumber));
