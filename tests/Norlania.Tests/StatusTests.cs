@@ -82,6 +82,23 @@ namespace Norlania.Tests
             Assert.Equal("12.5", setpoint.FormatValue(setpoint.ExtractValue(Tg.StatusData.Data, setpoint_bit)));
         }
 
+        private static BufferDataFormat Field(string xml)
+        {
+            System.Xml.XmlReader r = System.Xml.XmlReader.Create(new StringReader(xml));
+            r.MoveToContent();
+            return BufferDataFormat.CreateFromXml(r, null);
+        }
+
+        [Fact]
+        public void PresetTakesANegativeValueAndAPackedEnum()
+        {
+            // as the preset form parses edited rows: a signed field, then a 2-bit enum by its name
+            byte[] data = new byte[3];
+            Field("<DataType Name='Trim' Format='S16' IsBigEndian='true' NDecimal='1' />").ParseToArray("-1.5", data, 0, true);
+            Field("<DataType Name='Mode' Format='E2' ListValues='0;1;2' ListStrings='Stop;Run;Service' />").ParseToArray("Service", data, 16, false);
+            Assert.Equal(new byte[] { 0xFF, 0xF1, 0x02 }, data);
+        }
+
         [Fact]
         public void PresetOfWrongLengthIsRefused()
         {
