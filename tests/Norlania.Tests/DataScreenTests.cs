@@ -217,6 +217,27 @@ namespace Norlania.Tests
         }
 
         [Fact]
+        public void TraceCsvShowsAScaledIntegerAsTheCursorDoes()
+        {
+            DataViewerTrace2 tr = Get<DataViewerTrace2[]>(V, "Traces")[0];
+            // Speed 0 alone, shown as a Q15 fraction of full scale 1, taken at once
+            Answer<TracingSetupDialog>(f => {
+                ComboBox[] cb = f.Controls[0].Controls.OfType<ComboBox>().ToArray();
+                for (int i = 0; i < 8; i++) cb[i].SelectedIndex = i == 0 ? 2 : 0;
+                cb[9].SelectedItem = "AUTO";
+            }, () => Get<ToolStripButton>(tr, "ChannelsButton").PerformClick());
+            DataSetting ds = tr.TraceSets.ChVars[0];
+            ds.DisplayMode = DataSetting.ValueDisplayMode.Fraction;
+            ds.QFactor = 15;
+            ds.Endscale = 1;
+            Get<ToolStripButton>(tr, "SingleButton").PerformClick();
+            WaitFor(() => tr.DataValid, 20, Poll);
+            StringWriter csv = new StringWriter();
+            tr.SaveToCsv(csv);
+            Assert.Equal(ds.PrintValue(Get<object[,]>(tr, "SampleRaw")[0, 0]), csv.ToString().Split('\n')[1].Split(';')[1]);
+        }
+
+        [Fact]
         public void PlotTakesTheWatchedValues()
         {
             DataViewerPlot plot = Get<DataViewerPlot>(V, "Plot");
