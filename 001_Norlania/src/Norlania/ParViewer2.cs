@@ -281,8 +281,8 @@ namespace Norlania
                 {
                 var d0 = Root.ParManager.Datas[desc.TargetN][table][desc.NumberLo];
                 var d1 = Root.ParManager.Datas[desc.TargetN][table][desc.NumberHi];
-                // Editing a two-word value needs only the lower of the two access levels.
-                ul = Math.Min(d0.Access, d1.Access); //userlevel as datum
+                // Editing a two-word value needs the higher of the two access levels.
+                ul = Math.Max(d0.Access, d1.Access); //userlevel as datum
                 // Numeric2 keeps the low 16 bits in NumberLo and the high 16 bits in NumberHi. For
                 // example, d0 = 0x1234 and d1 = 0x0001 give 0x00011234 = 70196.
                 value = d0.Value | ((uint)(d1.Value) << 16);
@@ -548,12 +548,12 @@ namespace Norlania
                     () => new Param.WriteBasicParRes(ReplyResult.OK, "Offline"));
 
                 // An error stops the loop, so any later words of a multi-word value are not
-                // written.
-                if (wr_par_res.Error)
+                // written; one with a dialog stops it below, once the dialog is shown.
+                if (wr_par_res.Error && !wr_par_res.DialogShow)
                 {
                     break;
                 }
-                else if (!wr_par_res.Warning)
+                else if (!wr_par_res.Error && !wr_par_res.Warning)
                 {
                     // The local copy changes only on a clean write. A warning leaves the cached
                     // value as it was.
