@@ -126,6 +126,18 @@ namespace Norlania.Tests
         }
 
         [Fact]
+        public void WriteTimeoutIsShownInTheWriteProblemDialog()
+        {
+            Root.ParViewer.SetParam(D("Motor\\Speed"));
+            Pump(300);
+            Typed = "2500";
+            // The target stops answering once the Speed dialog is answered, before the write.
+            Answer.Tick += delegate { if (Boxes.Contains("Speed")) Sim.Targets.Remove(1); };
+            Assert.False(Root.ParViewer.ParamModify());
+            Assert.Contains("Write problem", Boxes);
+        }
+
+        [Fact]
         public void CompareWithFileShowsTheDifferingParameter()
         {
             var lists = new[] { new List<ushort>[1] };

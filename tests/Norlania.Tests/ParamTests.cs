@@ -118,6 +118,24 @@ namespace Norlania.Tests
         }
 
         [Fact]
+        public void WriteListSavesWithTheLastParameterThatHasData()
+        {
+            Param ramp = P("Motor\\Ramp", 10);
+            ramp.Data[0] = null;
+            Param.WriteParListRes res = Param.WriteParList(Set, Net, Com, new List<Param> { P("Motor\\Speed", 2000), ramp }, null);
+            Assert.Single(res.DataMissUserPars);
+            Assert.EndsWith("Write+save OK", res.BasicParsRes[1].LogMsg);
+        }
+
+        [Fact]
+        public void DescriptionLoadsAParameterOutsideFoldersWhoseTableIsNotTheFirst()
+        {
+            File.WriteAllText(Path.Combine(Dir, "Params.xml"), "<ParameterDescription><Param Name=\"Mode\" Table=\"1\" DisplayUL=\"0\" Kind=\"Numeric\" Number=\"1\" NumericMode=\"Unsigned\"/></ParameterDescription>");
+            ParamDescList desc = new MainFormParamManager(Set, Net).Desc[0, 0];
+            Assert.Equal("Mode", desc.FindByNumber(1, 1).FormatPathName());
+        }
+
+        [Fact]
         public void SavedParameterFileIsWrittenBackWhenLoaded()
         {
             var lists = new[] { new List<ushort>[Pm.Desc[0, 0].GetTableN()] };
