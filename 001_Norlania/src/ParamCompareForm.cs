@@ -402,8 +402,10 @@ internal class ParamCompareForm : BaseDialog
 						bool flag2 = true;
 						for (int m = 0; m < numbers.Length; m++)
 						{
-							array[m] = base.Root.ParamDatas[i][b2][numbers[m]].Value;
+							ComV3.ParamData data9 = base.Root.ParamDatas[i][b2][numbers[m]];
 							array2[m] = param.Data[m].Value;
+							// A target word with no data counts as equal.
+							array[m] = data9 != null ? data9.Value : array2[m];
 							if (array[m] != array2[m])
 							{
 								flag2 = false;
