@@ -1349,9 +1349,9 @@ public class ParListViewer2 : Viewer2 {
                         // cell to be drawn in the normal colour.
                         for (int i = 0; i < Ns.Length; i++) {
                             ComV3.ParamData pD = Root.ParManager.Datas[PD.TargetN][table][Ns[i]];
-                            nums[i] = pD.Value;
-                            numd[i] = pD.Default;
-                            if (!pD.Valid) {
+                            nums[i] = (pD != null) ? pD.Value : 0;
+                            numd[i] = (pD != null) ? pD.Default : 0;
+                            if ((pD == null) || !pD.Valid) {
                                 valid = false;
                             }
                         }
