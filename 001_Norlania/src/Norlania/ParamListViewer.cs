@@ -1206,6 +1206,7 @@ namespace Norlania
                 {
                     // Return to original ul
                     StatusViewer.Change_UserLevel(mcom, saved_user_level, true);
+                    if (Net.Targets[0].Connected && AppSet.WorkingCfgUseUlWdg) Net.Targets[0].TargetCmd(mcom, Target.Target.TargetCmdType.SET_UL_WDGTIME, 0, 0, out cmd_res);
                     ControlUtils.InvokeIfReq(this, () =>
                     {
                         MessageBox.Show(msg,
