@@ -339,6 +339,8 @@ internal class ParamNotDefForm : BaseDialog
                                 bool file_dflt = true;
                                 for (int k = 0; k < numbers.Length; ++k)
                                 {
+                                    if (Root.ParamDatas[n][tab][numbers[k]] == null)
+                                        continue;
                                     data[k] = Root.ParamDatas[n][tab][numbers[k]].Value;
                                     dflt[k] = Root.ParamDatas[n][tab][numbers[k]].Default;
                                     if (data[k] != dflt[k])
