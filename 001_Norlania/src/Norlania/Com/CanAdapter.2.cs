@@ -158,6 +158,7 @@ namespace Norlania.Com
             catch (System.Exception ex)
             {
                 DisposeIxxatVciObject(balayer);
+                Dispose();
                 throw new System.Exception("Error: Initializing socket failed, " + ex.Message);
             }
         }
