@@ -50,6 +50,7 @@ namespace Norlania.Com {
                     int new_baud = ComV3.DecodeNomBaudrate(code);
                     Port.BaudRate = new_baud;
                     Port.Parity = new_par;
+                    Parity = new_par;
                     UpdateTimings(new_baud);
                 }
                 return true;
