@@ -162,6 +162,19 @@ namespace Norlania.Tests
         }
 
         [Fact]
+        public void ChannelDialogFirstStartChoosesTheActiveUsbOverCan()
+        {
+            File.WriteAllText(Ini, File.ReadAllText(Ini).Replace("[Udp]\nEnable=1", "[Udp]\nEnable=0")
+                + "\n[Serial]\nEnable=0\n[Usb]\nEnable=1\n[FdCan]\nEnable=1\n");
+            using (ChannelSelector cs = new ChannelSelector(new AppSettings(Ini)))
+            {
+                cs.RefreshPorts(); // no medium saved for this project, UDP off: the fallback picks the USB device
+                Assert.True(C<RadioButton>(cs, "UsbRadio").Checked);
+                Assert.False(C<RadioButton>(cs, "CanRadio").Checked);
+            }
+        }
+
+        [Fact]
         public void UserLevelNeedsItsPassword()
         {
             Open(true);
