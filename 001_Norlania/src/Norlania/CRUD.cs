@@ -64,10 +64,9 @@ namespace Norlania
 
         public static void Decrypt(byte[] buffer, string dest_file)
         {
+            var b = CreateDecryptor().TransformFinalBlock(buffer, 0, buffer.Length);
             FileStream fso = new FileStream(dest_file, FileMode.Create);
-            CryptoStream cs = new CryptoStream(fso, CreateDecryptor(), CryptoStreamMode.Write);
-            cs.Write(buffer, 0, buffer.Length);
-            cs.Close();
+            fso.Write(b, 0, b.Length);
             fso.Close();
         }
 
