@@ -126,6 +126,21 @@ namespace Norlania.Tests
             Assert.Equal("two words", Quoted(Con.Type("decrypt" + v + "_str " + crypted)));
         }
 
+        [Theory]
+        [InlineData("")]
+        [InlineData("2")]
+        public void AFileThatDoesNotDecryptLeavesTheDestinationAsItWas(string v)
+        {
+            File.WriteAllText("plain.txt", "Key=Value with spaces");
+            File.WriteAllText("back.txt", "kept");
+            Con.Type("crypt" + v + " plain.txt crypted.bin");
+            byte[] crypted = File.ReadAllBytes("crypted.bin");
+            crypted[crypted.Length - 1] ^= 0xFF;
+            File.WriteAllBytes("crypted.bin", crypted);
+            Assert.DoesNotContain("[OK]", string.Join("\n", Con.Type("decrypt" + v + " crypted.bin back.txt")));
+            Assert.Equal("kept", File.ReadAllText("back.txt"));
+        }
+
         [Fact]
         public void PwdPrintsTheWorkingFolder()
         {
