@@ -21,7 +21,7 @@ namespace Norlania.Tests
         private readonly string Dir = Path.Combine(Path.GetTempPath(), "norlania-lists-" + Guid.NewGuid().ToString("N"));
         private readonly sim::TargetSim.Simulator Sim;
         private readonly sim::TargetSim.SimTarget.SimList SimList;
-        private readonly AppSettings Set;
+        private AppSettings Set;
         private Target.Network Net;
         private ComV3 Com;
         /// <summary> Captions of the message boxes the screen showed </summary>
@@ -114,6 +114,18 @@ namespace Norlania.Tests
         }
 
         [Fact]
+        public void ListWithoutDescriptionRefreshesItsCount()
+        {
+            string ini = Path.Combine(Dir, "Application.ini");
+            File.WriteAllText(ini, File.ReadAllText(ini).Replace("List1\\EntryDescFile=Events.xml", "List1\\EntryDescFile="));
+            Set = new AppSettings(ini);
+            ListViewer2 v = Open(true);
+            Raise(Target.Target.TargetCmdType.SET_USER_ALARM);
+            Update(v, Com);
+            Assert.StartsWith("ONLINE (1 record)", v.Controls.Find("ListInfoLabel", true)[0].Text);
+        }
+
+        [Fact]
         public void EraseWaitsForTheTargetToFinish()
         {
             ListViewer2 v = Open(true);
@@ -165,6 +177,19 @@ namespace Norlania.Tests
             string txt = File.ReadAllText(Path.Combine(Dir, "l.log"));
             Assert.Contains("Code=0x0100 ", txt);
             Assert.Contains(" - User alarm", txt);
+        }
+
+        [Fact]
+        public void TextExportReadsTheKeyAtItsOffset()
+        {
+            string desc = Path.Combine(Dir, "Events.xml"), code = "<DataType Name=\"Code\" Format=\"X16\" IsBigEndian=\"true\" />";
+            File.WriteAllText(desc, File.ReadAllText(desc).Replace(code, "").Replace("<DataType Name=\"UserLevel\"", code + "<DataType Name=\"UserLevel\""));
+            ListViewer2 v = Open(false); // records of Time, Code, UserLevel
+            string records = Path.Combine(Dir, "l.bld"), txt = Path.Combine(Dir, "l.log");
+            File.WriteAllText(records, "<ListData Date=\"2024-01-01T00:00:00\"><Records ListName=\"Events\"><Record>00 00 00 05 01 00 03 00</Record></Records></ListData>");
+            Call(v, "LoadDataFromXml", records);
+            Call(v, "SaveDataToTxt", txt);
+            Assert.Contains("Code=0x0100 ", File.ReadAllText(txt));
         }
 
         [Fact]
