@@ -149,6 +149,28 @@ namespace Norlania.Tests
         }
 
         [Fact]
+        public void DisconnectReleasesTheListScreenOnShow()
+        {
+            Open(true);
+            TreeView tree = C<TreeView>(F, "ObjectTV");
+            TreeNode lists = tree.Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == "List");
+            Control events = (Control)lists.Nodes[0].Tag;
+            tree.SelectedNode = lists.Nodes[0];
+            Item("DisconnectButt").PerformClick(); // the list screens are made anew
+            WaitFor(() => Root() == "Sample (offline)");
+            Assert.True(events.IsDisposed);
+            Step(Item("ConnectButt").PerformClick, f =>
+            {
+                C<RadioButton>(f, "UdpRadio").Checked = true;
+                C<TextBox>(f, "UdpAddressBox").Text = "127.0.0.1";
+                C<Button>(f, "OkButton").PerformClick();
+            }, () => Root() == "Sample (ONLINE)");
+            tree.SelectedNode = lists.Nodes[0];
+            Assert.Same(lists.Nodes[0].Tag, C<SplitContainer>(F, "ContentContainer").Panel2.Controls[0]);
+            tree.SelectedNode = tree.Nodes[0]; // back to the status screen, which Dispose stops
+        }
+
+        [Fact]
         public void StartOfflineThenCancelledConnectStaysOffline()
         {
             Open(false);
