@@ -131,6 +131,14 @@ namespace Norlania.Tests
         }
 
         [Fact]
+        public void SixteenBitParameterKeepsTheValueTheTargetGot()
+        {
+            MainServer srv = Connected();
+            Assert.Equal("P1=0x09C4 [WR]", Ok(srv, "write_par 0 1 0x109C4"));
+            Assert.Equal("P1=0x09C4", Ok(srv, "read_par 0 1"));
+        }
+
+        [Fact]
         public void VariablesReadWriteBySymbol()
         {
             MainServer srv = Connected();
