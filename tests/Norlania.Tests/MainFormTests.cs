@@ -149,6 +149,28 @@ namespace Norlania.Tests
         }
 
         [Fact]
+        public void DisconnectReleasesTheListScreenOnShow()
+        {
+            Open(true);
+            TreeView tree = C<TreeView>(F, "ObjectTV");
+            TreeNode lists = tree.Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == "List");
+            Control events = (Control)lists.Nodes[0].Tag;
+            tree.SelectedNode = lists.Nodes[0];
+            Item("DisconnectButt").PerformClick(); // the list screens are made anew
+            WaitFor(() => Root() == "Sample (offline)");
+            Assert.True(events.IsDisposed);
+            Step(Item("ConnectButt").PerformClick, f =>
+            {
+                C<RadioButton>(f, "UdpRadio").Checked = true;
+                C<TextBox>(f, "UdpAddressBox").Text = "127.0.0.1";
+                C<Button>(f, "OkButton").PerformClick();
+            }, () => Root() == "Sample (ONLINE)");
+            tree.SelectedNode = lists.Nodes[0];
+            Assert.Same(lists.Nodes[0].Tag, C<SplitContainer>(F, "ContentContainer").Panel2.Controls[0]);
+            tree.SelectedNode = tree.Nodes[0]; // back to the status screen, which Dispose stops
+        }
+
+        [Fact]
         public void StartOfflineThenCancelledConnectStaysOffline()
         {
             Open(false);
@@ -159,6 +181,19 @@ namespace Norlania.Tests
             object events = lists.Nodes[0].Tag;
             Step(Item("ConnectButt").PerformClick, f => f.DialogResult = DialogResult.Cancel, () => lists.Nodes.Count == 1 && lists.Nodes[0].Tag != events);
             Assert.Equal("Sample (offline)", Root());
+        }
+
+        [Fact]
+        public void ChannelDialogFirstStartChoosesTheActiveUsbOverCan()
+        {
+            File.WriteAllText(Ini, File.ReadAllText(Ini).Replace("[Udp]\nEnable=1", "[Udp]\nEnable=0")
+                + "\n[Serial]\nEnable=0\n[Usb]\nEnable=1\n[FdCan]\nEnable=1\n");
+            using (ChannelSelector cs = new ChannelSelector(new AppSettings(Ini)))
+            {
+                cs.RefreshPorts(); // no medium saved for this project, UDP off: the fallback picks the USB device
+                Assert.True(C<RadioButton>(cs, "UsbRadio").Checked);
+                Assert.False(C<RadioButton>(cs, "CanRadio").Checked);
+            }
         }
 
         [Fact]
