@@ -2,7 +2,7 @@
 // the bus port, sends its heartbeat to every channel that has opened on the bus, and answers
 // expedited SDO requests on a few objects; controlword writes drive the CiA 402 state machine.
 // ServeSerial puts the drive also on a serial line, the far end of the CoA radio link (packets as
-// 002_CanOpenViewer/src/CanOpenViewer/CoaMedium.cs lays them out, on its radio channel and address).
+// src/CanOpenViewer/CoaMedium.cs lays them out, on its radio channel and address).
 using System;
 using System.Collections.Generic;
 using System.Net;

@@ -6,7 +6,7 @@ namespace CanOpenViewer
 {
 	/// <summary>
 	/// Second copy, out of the build: the CoA medium built is
-	/// 002_CanOpenViewer/src/CanOpenViewer/CoaMedium.cs.
+	/// src/CanOpenViewer/CoaMedium.cs.
 	/// </summary>
 	class CoaMedium : IMedium
 	{
