@@ -72,15 +72,15 @@ public class Terminal : UserControl
         // option tool strip
         ToolStrip ts = new ToolStrip();
         ts.Dock = DockStyle.Top;
-        ToolStripButton recon = new ToolStripButton("Record", Resources.Play);
-        recon.CheckOnClick = true;
-        recon.Checked = true;
-        recon.CheckedChanged += delegate (object sender, EventArgs args)
+        ToolStripButton record_button = new ToolStripButton("Record", Resources.Play);
+        record_button.CheckOnClick = true;
+        record_button.Checked = true;
+        record_button.CheckedChanged += delegate (object sender, EventArgs args)
         {
             ToolStripButton tsb = (ToolStripButton)sender;
             log_enable = tsb.Checked;
         };
-        ts.Items.Add(recon);
+        ts.Items.Add(record_button);
 
         Controls.Add(ts);
     }

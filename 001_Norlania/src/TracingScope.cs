@@ -587,9 +587,9 @@ public class TracingScope : UserControl {
                     BackBitmapGraphics.DrawLine(grid_pen, xp, BoundRect.Y + BoundRect.Height, xp, BoundRect.Y + BoundRect.Height - 5);
                 }
                 // text centered
-                string szScopeVarAsp = string.Format("{0:g}", t);
-                int textLen = (int)(BackBitmapGraphics.MeasureString(szScopeVarAsp, InfoFont).Width);
-                BackBitmapGraphics.DrawString(szScopeVarAsp, InfoFont, SystemBrushes.Control,
+                string tick_text = string.Format("{0:g}", t);
+                int textLen = (int)(BackBitmapGraphics.MeasureString(tick_text, InfoFont).Width);
+                BackBitmapGraphics.DrawString(tick_text, InfoFont, SystemBrushes.Control,
                     xp - textLen / 2, BoundRect.Y + BoundRect.Height);
             }
 
@@ -630,9 +630,9 @@ public class TracingScope : UserControl {
                     BackBitmapGraphics.DrawLine(grid_pen, xp, BoundRect.Y + BoundRect.Height, xp, BoundRect.Y + BoundRect.Height - 5);
                 }
                 //cursor grid text
-                string szScopeVarAsp = string.Format("{0:g}", t);
-                int textLen = (int)(BackBitmapGraphics.MeasureString(szScopeVarAsp, InfoFont).Width);
-                BackBitmapGraphics.DrawString(szScopeVarAsp, InfoFont, SystemBrushes.Control,
+                string tick_text = string.Format("{0:g}", t);
+                int textLen = (int)(BackBitmapGraphics.MeasureString(tick_text, InfoFont).Width);
+                BackBitmapGraphics.DrawString(tick_text, InfoFont, SystemBrushes.Control,
                     xp - textLen / 2, BoundRect.Y + BoundRect.Height);
             }
 

@@ -218,15 +218,15 @@ CoffSymtab(System.IO.Stream fs, Header head, StringTable str_table,
       }
       if (Sym.StorageClass == CoffSymbol.CoffStorageClass.C_FIELD)
       {
-        uint wzm = Binutils.GetU32(AuxBuffer, 4, false);
-        Sym.Size = wzm / 16; 
-        Sym.BitSize = (byte)(wzm % 16);
+        uint packed_size = Binutils.GetU32(AuxBuffer, 4, false);
+        Sym.Size = packed_size / 16; 
+        Sym.BitSize = (byte)(packed_size % 16);
         if (Sym.BitSize != 0) // Size is expected to be at least 1 in case of bitsize
           Sym.Size = Sym.Size + (uint)1;
 
-        uint wzm2 = Binutils.GetU32(Buffer, 8, false);
-        Sym.Offset = wzm2 / 16;  
-        Sym.BitOffset = (byte)(wzm2 % 16);
+        uint packed_offset = Binutils.GetU32(Buffer, 8, false);
+        Sym.Offset = packed_offset / 16;  
+        Sym.BitOffset = (byte)(packed_offset % 16);
       }
 
       st.Add(Sym);

@@ -1223,9 +1223,9 @@ namespace Norlania
 			// DataGridView.CellClick is only trigger when clicking "show" checkbox
 			// not when clicking on channel name cell
 			DataGridViewCell c = ChTable.Rows[ch].Cells[1];
-			bool wobble = (bool)c.Value;
+			bool shown = (bool)c.Value;
 			// The write raises CellValueChanged, which passes the new state to the scope.
-			c.Value = !wobble;
+			c.Value = !shown;
 
 			// close editing mode, to discern event from edit
 			ChTable.EndEdit();

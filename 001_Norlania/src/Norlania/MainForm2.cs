@@ -1041,13 +1041,13 @@ namespace Norlania
             if (AppSet.HilConfigMode != HilConfigMode.None)
             {
                 HilViewer2 hv = new HilViewer2(this);
-                string hrn = "Fieldbus";
+                string node_name = "Fieldbus";
                 if (!string.IsNullOrEmpty(hv.ViewerNodeName))
-                    hrn = hv.ViewerNodeName;
+                    node_name = hv.ViewerNodeName;
                 else
-                    hv.ViewerNodeName = hrn;
+                    hv.ViewerNodeName = node_name;
 
-                HilViewerNode = CreateNode(hrn, 14, hv);
+                HilViewerNode = CreateNode(node_name, 14, hv);
                 hv.ViewerNode = HilViewerNode;
                 n.Nodes.Add(HilViewerNode);
                 Viewers.Add(hv);
@@ -1059,13 +1059,13 @@ namespace Norlania
             if (AppSet.WorkingUseCanopenViewer)
             {
                 CanOpenViewer2 cov = new CanOpenViewer2(this);
-                string corn = "CanOPEN";
+                string node_name = "CanOPEN";
                 if (!string.IsNullOrEmpty(cov.ViewerNodeName))
-                    corn = cov.ViewerNodeName;
+                    node_name = cov.ViewerNodeName;
                 else
-                    cov.ViewerNodeName = corn;
+                    cov.ViewerNodeName = node_name;
 
-                CanOpenViewerNode = CreateNode(corn, 15, cov);
+                CanOpenViewerNode = CreateNode(node_name, 15, cov);
                 cov.ViewerNode = CanOpenViewerNode;
                 n.Nodes.Add(CanOpenViewerNode);
                 Viewers.Add(cov);

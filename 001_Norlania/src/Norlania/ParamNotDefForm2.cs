@@ -195,10 +195,10 @@ namespace Norlania {
                                 progress = p;
                                 // The lambda captures a copy of i, because the loop variable keeps
                                 // changing after the invoke is queued.
-                                int aaa = i;
+                                int par_i = i;
                                 ControlUtils.InvokeIfReq(this, () => {
                                     OpProgress.Value = progress;
-                                    InfoLabel.Text = string.Format("Checking not default for user level '{0}'\r\n{1}/{2} parameters ({3}%)", ul_name, aaa, par_n, progress);
+                                    InfoLabel.Text = string.Format("Checking not default for user level '{0}'\r\n{1}/{2} parameters ({3}%)", ul_name, par_i, par_n, progress);
                                 });
                             }
 
