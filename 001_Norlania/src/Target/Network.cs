@@ -156,10 +156,7 @@ namespace Target
                 {
                     Cm4UpdFile = UpdateDialog.CMxUpdateFile.CreateFromSpkg(file, this, false);
                     ushort vers = Cm4UpdFile.Infos[0].RelNumber;
-                    // RelNumber is split as major = vers / 1000 and minor = vers % 1000 through
-                    // REINIT_RETRY_MS, which equals 1000; e.g. 3012 logs as V3.012. Changing the
-                    // retry interval would change this split too.
-                    LOG.Info(string.Format("CM4 Update package '{0}': V{1}.{2:d3}", update_file_path, vers / REINIT_RETRY_MS, vers % REINIT_RETRY_MS));
+                    LOG.Info(string.Format("CM4 Update package '{0}': V{1}.{2:d3}", update_file_path, vers / 1000, vers % 1000));
                     break;
                 }
 
@@ -751,14 +748,13 @@ namespace Target
               {
                 // v3.x, dec1000
                 case VersionFormat.DEC1000:
-                  // DEC1000 versions are split with REINIT_RETRY_MS as the divisor, which is 1000:
-                  // 4021 gives major 4 and minor 21, printed as 4.021. Changing the retry interval
-                  // changes this split as well.
-                  local_minor_part  = Targets[i].LocalVersion % REINIT_RETRY_MS;
-                  local_major_part  = Targets[i].LocalVersion / REINIT_RETRY_MS;
+                  // DEC1000 versions keep major * 1000 + minor: 4021 gives major 4 and minor 21,
+                  // printed as 4.021.
+                  local_minor_part  = Targets[i].LocalVersion % 1000;
+                  local_major_part  = Targets[i].LocalVersion / 1000;
 
-                  remote_minor_part = Targets[i].ConfData.AplRel % REINIT_RETRY_MS;
-                  remote_major_part = Targets[i].ConfData.AplRel / REINIT_RETRY_MS;
+                  remote_minor_part = Targets[i].ConfData.AplRel % 1000;
+                  remote_major_part = Targets[i].ConfData.AplRel / 1000;
                   break;
 
                 // v4.x, hex
