@@ -1370,7 +1370,7 @@ public class TracingScope : UserControl {
         if(invalid_samples) {
             this.samplesValid = false;
             // All eight channels are re-enabled here whatever NChannel is.
-            for(int i = 0; i < 8; this.ChEnable[i++] = true) ;
+            for(int i = 0; i < MAX_CHANNELS; this.ChEnable[i++] = true) ;
         }
 
         InvalidateWithBg();

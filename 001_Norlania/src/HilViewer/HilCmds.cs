@@ -87,8 +87,7 @@ namespace HilViewer
 			if (hwident == null)
 				return new CmdResult(false, "hil_update: the network interface does not answer");
 			LOG.Info(string.Format("ReadHwIdent(): {0}", hwident));
-            // Chip type 9 is the netx90 value, as in HilEngine.CHIP_TYPE_NETX90.
-            bool is_netx90 = (hwident.ulChipType == 9);
+            bool is_netx90 = (hwident.ulChipType == HilEngine.CHIP_TYPE_NETX90);
 			// The token can only force the netx90 procedure on. It never turns off a netx90 found
 			// on the target.
 			if (tokens.Length >= 3 && tokens[2].ToLower() == "netx90")

@@ -22,8 +22,8 @@ namespace Norlania {
         }
         public uint Task = 0;
         public uint Decimation = 1;
-        public DataSetting[] ChVars = new DataSetting[16];
-        public double[] ChMin = new double[16];
+        public DataSetting[] ChVars = new DataSetting[NChannelMax];
+        public double[] ChMin = new double[NChannelMax];
         /// <summary>
         /// Each channel's default range is 0 to +1.
         /// </summary>

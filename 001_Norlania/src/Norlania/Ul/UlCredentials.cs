@@ -173,16 +173,16 @@ namespace Norlania.Ul
 			if (el.TryGetProperty("user_level", out ulEl) && ulEl.ValueKind == JsonValueKind.Number)
 			{
 				int ul = ulEl.GetInt32();
-				if (ul < 0 || ul > 255)
+				if (ul < UlLevel.MIN_USER_LEVEL || ul > UlLevel.MAX_USER_LEVEL)
 				{
-					throw new UlCredentialsException(string.Format("Credentials file '{0}': level '{1}' has user_level {2} out of {3}..{4}", path, name, ul, 0, 255));
+					throw new UlCredentialsException(string.Format("Credentials file '{0}': level '{1}' has user_level {2} out of {3}..{4}", path, name, ul, UlLevel.MIN_USER_LEVEL, UlLevel.MAX_USER_LEVEL));
 				}
 				level.UserLevel = (byte)ul;
 			}
 			else if (v1_names != null && v1_names.Count > 0)
 			{
 				int idx = v1_names.IndexOf(name);
-				if (idx < 0 || idx > 255)
+				if (idx < UlLevel.MIN_USER_LEVEL || idx > UlLevel.MAX_USER_LEVEL)
 				{
 					throw new UlCredentialsException("Credentials file '" + path + "': too many levels to assign a unique U8 user_level");
 				}
@@ -229,9 +229,9 @@ namespace Norlania.Ul
 			pc.Algo = GetOptString(el, "algo");
 			if (string.IsNullOrEmpty(pc.Algo))
 			{
-				pc.Algo = "argon2id";
+				pc.Algo = UlPcKdf.ALGO_ARGON2ID;
 			}
-			if (!string.Equals(pc.Algo, "argon2id", StringComparison.OrdinalIgnoreCase))
+			if (!string.Equals(pc.Algo, UlPcKdf.ALGO_ARGON2ID, StringComparison.OrdinalIgnoreCase))
 			{
 				throw new UlCredentialsException("Credentials file '" + path + "': level '" + name + "' uses unsupported pc algo '" + pc.Algo + "' (expected 'argon2id')");
 			}
@@ -254,8 +254,8 @@ namespace Norlania.Ul
 			{
 				throw new UlCredentialsException("Credentials file '" + path + "': level '" + name + "' has pc m_kib < max(8, 8*p)");
 			}
-			pc.Salt = GetHex(el, "salt", 16, name, path);
-			pc.Hash = GetHex(el, "hash", 32, name, path);
+			pc.Salt = GetHex(el, "salt", UlKdfDefaults.SALT_BYTES, name, path);
+			pc.Hash = GetHex(el, "hash", UlKdfDefaults.HASH_BYTES, name, path);
 			return pc;
 		}
 
@@ -265,9 +265,9 @@ namespace Norlania.Ul
 			mcu.Algo = GetOptString(el, "algo");
 			if (string.IsNullOrEmpty(mcu.Algo))
 			{
-				mcu.Algo = "pbkdf2-hmac-sha256";
+				mcu.Algo = UlMcuKdf.ALGO_PBKDF2_SHA256;
 			}
-			if (!string.Equals(mcu.Algo, "pbkdf2-hmac-sha256", StringComparison.OrdinalIgnoreCase))
+			if (!string.Equals(mcu.Algo, UlMcuKdf.ALGO_PBKDF2_SHA256, StringComparison.OrdinalIgnoreCase))
 			{
 				throw new UlCredentialsException("Credentials file '" + path + "': level '" + name + "' uses unsupported mcu algo '" + mcu.Algo + "' (expected 'pbkdf2-hmac-sha256')");
 			}
@@ -280,7 +280,7 @@ namespace Norlania.Ul
 			{
 				throw new UlCredentialsException("Credentials file '" + path + "': level '" + name + "' has mcu iter < 1000");
 			}
-			mcu.Salt = GetHex(el, "salt", 16, name, path);
+			mcu.Salt = GetHex(el, "salt", UlKdfDefaults.SALT_BYTES, name, path);
 			return mcu;
 		}
 

@@ -278,7 +278,7 @@ namespace Norlania.Ul
 		/// <summary>token of an open level: all zero.</summary>
 		public static byte[] OpenLevelToken()
 		{
-			return new byte[32];
+			return new byte[UlKdfDefaults.TOKEN_BYTES];
 		}
 
 		public static bool IsAllZero(byte[] data)
