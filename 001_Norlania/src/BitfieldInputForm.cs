@@ -38,7 +38,7 @@ using System.Windows.Forms;
                 // so position 33 acts as 1. For example, position 3 gives 0x8, and value 0x0A
                 // lights that LED.
                 byte pos = (byte)this.ListValues[i];
-                uint bit = ((uint)1) << pos;
+                uint bit = 1u << pos;
                 bool b = ((value & bit) != 0);
                 this.BitfieldLed[i].SetState(b);
                 this.BitfieldLed[i].SetHighlight(false);
@@ -61,7 +61,7 @@ using System.Windows.Forms;
             for (int i = 0; i < this.ListValues.Length; i++)
             {
                 byte pos = (byte)this.ListValues[i];
-                uint bit = ((uint)1) << pos;
+                uint bit = 1u << pos;
 
                 if (BitfieldLed[i].GetState())
                 {

@@ -608,13 +608,13 @@ public class DataSetting {
         } else if (value is long) {
             ret = Binutils.U64FromS64((long)value);
         } else if (value is byte) {
-            ret = (ulong)((byte)value);
+            ret = (byte)value;
         } else if (value is ushort) {
-            ret = (ulong)((ushort)value);
+            ret = (ushort)value;
         } else if (value is uint) {
-            ret = (ulong)((uint)value);
+            ret = (uint)value;
         } else if (value is ulong) {
-            ret = (ulong)((ulong)value);
+            ret = (ulong)value;
         }else if (value is float) {
             ret = Binutils.FloatToU32((float)value);
         } else if (value is double) {

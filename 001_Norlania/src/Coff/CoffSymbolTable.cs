@@ -222,7 +222,7 @@ CoffSymtab(System.IO.Stream fs, Header head, StringTable str_table,
         Sym.Size = packed_size / 16; 
         Sym.BitSize = (byte)(packed_size % 16);
         if (Sym.BitSize != 0) // Size is expected to be at least 1 in case of bitsize
-          Sym.Size = Sym.Size + (uint)1;
+          Sym.Size = Sym.Size + 1;
 
         uint packed_offset = Binutils.GetU32(Buffer, 8, false);
         Sym.Offset = packed_offset / 16;  

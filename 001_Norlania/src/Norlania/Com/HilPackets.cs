@@ -314,11 +314,11 @@ namespace Norlania.Com
         /// </summary>
         public enum FW_RESET_MODE
         {
-            HIL_RESET_MODE_COLDSTART = (int)0,
-            HIL_RESET_MODE_WARMSTART = (int)1,
-            HIL_RESET_MODE_BOOTSTART = (int)2,
-            HIL_RESET_MODE_UPDATESTART = (int)3,
-            HIL_RESET_MODE_CONSOLESTART = (int)4,
+            HIL_RESET_MODE_COLDSTART = 0,
+            HIL_RESET_MODE_WARMSTART = 1,
+            HIL_RESET_MODE_BOOTSTART = 2,
+            HIL_RESET_MODE_UPDATESTART = 3,
+            HIL_RESET_MODE_CONSOLESTART = 4,
             HIL_CLR_REMANENT = 256
         }
 
