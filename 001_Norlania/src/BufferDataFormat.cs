@@ -524,8 +524,7 @@ public struct BufferDataFormat
 			case 5: m = new decimal(100000); break;
 			case 6: m = new decimal(1000000); break;
 		}
-		var d = decimal.Parse(s, StrUtils.UsNF) * m;
-		return d;
+		return decimal.Parse(s, StrUtils.UsNF) * m;
 	}
 	/// <summary>
 	/// Parse value from string to raw value object

@@ -921,8 +921,7 @@ public class ParamDesc {
 				}
 				// Text matching no label is taken as the raw number, the same form FormatValue
 				// falls back to.
-				uint num = uint.Parse(str_value);
-				return num;
+				return uint.Parse(str_value);
 		}
 
 		throw new Exception(string.Format("Don't know how to ParseValue for Kind {0}", Kind));

@@ -150,8 +150,7 @@ namespace UpdateDialog
         static bool HasDranotraHeader(UpdateFileFormat fmt)
         {
             // Only SPKG and PKG2 packages carry a header with a product ID for each target.
-            var aux = (fmt == UpdateFileFormat.SPKG || fmt == UpdateFileFormat.PKG2);
-            return aux;
+            return (fmt == UpdateFileFormat.SPKG || fmt == UpdateFileFormat.PKG2);
         }
 
         void OkButton_Click(object sender, EventArgs e)
