@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 /// <summary>
 /// The overloads that take the v1 main window MainForm, which only the v1 screens call
-/// (out of the build with them: Norlania.csproj, README)
 /// </summary>
 public partial class Param
 {

@@ -1,5 +1,5 @@
-// Namespaces of the project that MainForm2 and DebugTerminal name in `using` lines only; nothing
-// in the first commit is declared in them. Names that classes use inside namespace Norlania
+// Namespaces of the project that MainForm2 and DebugTerminal name in `using` lines only; no type
+// is declared in them. Names that classes use inside namespace Norlania
 // (Target, Network, Symbol, UpdateDialog, HilViewer) are not declared here: a namespace of that
 // name would hide them.
 

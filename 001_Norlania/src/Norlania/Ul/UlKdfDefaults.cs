@@ -2,7 +2,7 @@ namespace Norlania.Ul
 {
 	/// <summary>
 	/// Defaults of the two supported key derivation functions:
-	/// Argon2id (preferred) and PBKDF2-HMAC-SHA512 (fallback).
+	/// Argon2id (preferred) and PBKDF2-HMAC-SHA256 (fallback).
 	///
 	/// These freeze the per-access cost the UL server must pay to recompute
 	/// the Obfuscation Key from the user's UI password. They must NOT be
