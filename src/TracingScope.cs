@@ -587,9 +587,9 @@ public class TracingScope : UserControl {
                     BackBitmapGraphics.DrawLine(grid_pen, xp, BoundRect.Y + BoundRect.Height, xp, BoundRect.Y + BoundRect.Height - 5);
                 }
                 // text centered
-                string szScopeVarAsp = string.Format("{0:g}", t);
-                int textLen = (int)(BackBitmapGraphics.MeasureString(szScopeVarAsp, InfoFont).Width);
-                BackBitmapGraphics.DrawString(szScopeVarAsp, InfoFont, SystemBrushes.Control,
+                string tick_text = string.Format("{0:g}", t);
+                int textLen = (int)(BackBitmapGraphics.MeasureString(tick_text, InfoFont).Width);
+                BackBitmapGraphics.DrawString(tick_text, InfoFont, SystemBrushes.Control,
                     xp - textLen / 2, BoundRect.Y + BoundRect.Height);
             }
 
@@ -630,9 +630,9 @@ public class TracingScope : UserControl {
                     BackBitmapGraphics.DrawLine(grid_pen, xp, BoundRect.Y + BoundRect.Height, xp, BoundRect.Y + BoundRect.Height - 5);
                 }
                 //cursor grid text
-                string szScopeVarAsp = string.Format("{0:g}", t);
-                int textLen = (int)(BackBitmapGraphics.MeasureString(szScopeVarAsp, InfoFont).Width);
-                BackBitmapGraphics.DrawString(szScopeVarAsp, InfoFont, SystemBrushes.Control,
+                string tick_text = string.Format("{0:g}", t);
+                int textLen = (int)(BackBitmapGraphics.MeasureString(tick_text, InfoFont).Width);
+                BackBitmapGraphics.DrawString(tick_text, InfoFont, SystemBrushes.Control,
                     xp - textLen / 2, BoundRect.Y + BoundRect.Height);
             }
 
@@ -1370,7 +1370,7 @@ public class TracingScope : UserControl {
         if(invalid_samples) {
             this.samplesValid = false;
             // All eight channels are re-enabled here whatever NChannel is.
-            for(int i = 0; i < 8; this.ChEnable[i++] = true) ;
+            for(int i = 0; i < MAX_CHANNELS; this.ChEnable[i++] = true) ;
         }
 
         InvalidateWithBg();
