@@ -575,32 +575,30 @@ public class StatusViewer2 : Viewer2 {
 		/// </summary>
 		private void RefreshGui()
 		{
-			TargetStatus2Data[] array = new TargetStatus2Data[Net.Targets.Length];
-			for (int i = 0; i < array.Length; i++)
+			TargetStatus2Data[] snap = new TargetStatus2Data[Net.Targets.Length];
+			for (int i = 0; i < snap.Length; i++)
 			{
-				array[i] = Net.Targets[i].StatusData.Clone();
+				snap[i] = Net.Targets[i].StatusData.Clone();
 			}
 			for (int j = 0; j < Net.Targets.Length; j++)
 			{
-				this.RefreshTargetStatusGui(this.StatusTV.Nodes[j], j, array[j]);
+				this.RefreshTargetStatusGui(this.StatusTV.Nodes[j], j, snap[j]);
 			}
 			if (this.StatusTV.SelectedNode == null)
 			{
 				this.StatusTV.SelectedNode = this.StatusTV.Nodes[0];
 			}
-            TargetStatus2Data targetStatus2Data = array[0];
-            bool flag = false;
-            bool flag2 = false;
-            // Each group button is shown only if at least one of its items is visible. flag
-            // collects the Data Flash items, flag2 the status-grid context menu, and flag3 the
-            // Utility items.
-            if (targetStatus2Data.UserLevel >= AppSet.WorkingStatusPresetMinUl)
+            TargetStatus2Data st = snap[0];
+            bool flash_visible = false;
+            bool context_visible = false;
+            // Each group button is shown only if at least one of its items is visible.
+            if (st.UserLevel >= AppSet.WorkingStatusPresetMinUl)
             {
                 this.StatusPresetButton.Visible = true;
                 this.StatusPresetToolBtn.Visible = true;
                 this.loadFromFileToolStripMenuItem.Visible = true;
-                flag2 = true;
-                flag = true;
+                context_visible = true;
+                flash_visible = true;
             }
             else
             {
@@ -608,56 +606,56 @@ public class StatusViewer2 : Viewer2 {
                 this.StatusPresetToolBtn.Visible = false;
                 this.loadFromFileToolStripMenuItem.Visible = false;
             }
-            if (targetStatus2Data.UserLevel >= AppSet.WorkingStatusSaveMinUl)
+            if (st.UserLevel >= AppSet.WorkingStatusSaveMinUl)
             {
                 this.saveToFileToolStripMenuItem.Visible = true;
-                flag2 = true;
+                context_visible = true;
             }
             else
             {
                 this.saveToFileToolStripMenuItem.Visible = false;
             }
             // OEM preset also requires target 0's description to define OEM fields.
-            if (targetStatus2Data.UserLevel >= AppSet.WorkingOemPresetMinUl && Desc[0, Language].OemDataDesc.Count > 0)
+            if (st.UserLevel >= AppSet.WorkingOemPresetMinUl && Desc[0, Language].OemDataDesc.Count > 0)
             {
                 this.OemPresetToolBtn.Visible = true;
-                flag = true;
+                flash_visible = true;
             }
             else
             {
                 this.OemPresetToolBtn.Visible = false;
             }
-            if (targetStatus2Data.UserLevel >= AppSet.WorkingStatusDumpMinUl)
+            if (st.UserLevel >= AppSet.WorkingStatusDumpMinUl)
             {
                 this.DumpButton.Visible = true;
-                flag = true;
+                flash_visible = true;
             }
             else
             {
                 this.DumpButton.Visible = false;
             }
-            if (targetStatus2Data.UserLevel >= AppSet.WorkingStatusRestoreMinUl)
+            if (st.UserLevel >= AppSet.WorkingStatusRestoreMinUl)
             {
                 this.RestoreButton.Visible = true;
-                flag = true;
+                flash_visible = true;
             }
             else
             {
                 this.RestoreButton.Visible = false;
             }
-            if (targetStatus2Data.UserLevel >= AppSet.WorkingStatusFormatMinUl)
+            if (st.UserLevel >= AppSet.WorkingStatusFormatMinUl)
             {
                 this.DataFlashSeparator.Visible = true;
                 this.FormatButton.Visible = true;
-                flag = true;
+                flash_visible = true;
             }
             else
             {
                 this.DataFlashSeparator.Visible = false;
                 this.FormatButton.Visible = false;
             }
-            this.DataFlashButton.Visible = flag;
-            if (flag2)
+            this.DataFlashButton.Visible = flash_visible;
+            if (context_visible)
             {
                 this.StatusDataGrid.ContextMenuStrip = this.StatusMenuStrip;
             }
@@ -665,52 +663,52 @@ public class StatusViewer2 : Viewer2 {
             {
                 this.StatusDataGrid.ContextMenuStrip = null;
             }
-            bool flag3 = false;
+            bool util_visible = false;
             if (AppSet.WorkingRtcFormat != StatusDataRtcFormat.None)
             {
-                if (targetStatus2Data.UserLevel >= AppSet.WorkingRtcSetMinUl)
+                if (st.UserLevel >= AppSet.WorkingRtcSetMinUl)
                 {
                     this.SetRtcMenuItem.Visible = true;
-                    flag3 = true;
+                    util_visible = true;
                 }
             }
             else
             {
                 this.SetRtcMenuItem.Visible = false;
             }
-            if (targetStatus2Data.UserLevel >= AppSet.WorkingStatusClrInfoMinUl)
+            if (st.UserLevel >= AppSet.WorkingStatusClrInfoMinUl)
             {
                 this.ClearRtInfoButton.Visible = true;
-                flag3 = true;
+                util_visible = true;
             }
             else
             {
                 this.ClearRtInfoButton.Visible = false;
             }
-            if (targetStatus2Data.UserLevel >= AppSet.WorkingStatusRebootMinUl)
+            if (st.UserLevel >= AppSet.WorkingStatusRebootMinUl)
             {
                 this.RebootButton.Visible = true;
                 this.UtilSeparator.Visible = true;
-                flag3 = true;
+                util_visible = true;
             }
             else
             {
                 this.UtilSeparator.Visible = false;
                 this.RebootButton.Visible = false;
             }
-            if (targetStatus2Data.UserLevel >= AppSet.WorkingStatusGoBtlMinUl)
+            if (st.UserLevel >= AppSet.WorkingStatusGoBtlMinUl)
             {
                 this.GoBtlButton.Visible = true;
-                flag3 = true;
+                util_visible = true;
             }
             else
             {
                 this.GoBtlButton.Visible = false;
             }
-            this.UtilButton.Visible = flag3;
+            this.UtilButton.Visible = util_visible;
 			// Hiding or showing the task panel changes the available height, so the splitters are
 			// refitted.
-			if (targetStatus2Data.UserLevel < AppSet.WorkingRtInfoMinUl)
+			if (st.UserLevel < AppSet.WorkingRtInfoMinUl)
 			{
                 if (!this.VertSplit.Panel2Collapsed) {
                     this.SetupSplitters = 3;
@@ -727,8 +725,8 @@ public class StatusViewer2 : Viewer2 {
 			}
 			// Counts the nodes under the first target only. A change in that count triggers a
 			// refit.
-			int num = this.NodeCount(this.StatusTV.Nodes[0]);
-			if (num != this.FittedNodeCount) {
+			int nodecnt = this.NodeCount(this.StatusTV.Nodes[0]);
+			if (nodecnt != this.FittedNodeCount) {
                 this.SetupSplitters = 3;
             }
 			// SetupSplitters allows up to three fitting passes, run only when the splitter has
@@ -736,16 +734,16 @@ public class StatusViewer2 : Viewer2 {
 			if (this.SetupSplitters > 0 && ControlUtils.HasSplitterRoom(this.VertSplit))
 			{
 				if (!this.VertSplit.Panel2Collapsed) {
-                    int num2 = this.TaskView.PreferredSize.Height;
+                    int tasktbl_h = this.TaskView.PreferredSize.Height;
                     // The task panel is sized to its preferred height, and the status area gets
                     // the rest.
-                    ControlUtils.SetSplitterDistance(this.VertSplit, this.VertSplit.Height - num2);
+                    ControlUtils.SetSplitterDistance(this.VertSplit, this.VertSplit.Height - tasktbl_h);
                 }
-                ControlUtils.SetSplitterDistance(this.HorizSplit, this.StatusTreeHeight(num));
-				this.FittedNodeCount = num;
+                ControlUtils.SetSplitterDistance(this.HorizSplit, this.StatusTreeHeight(nodecnt));
+				this.FittedNodeCount = nodecnt;
                 this.SetupSplitters--;
             }
-			this.RefreshStatusDataTreeView(array);
+			this.RefreshStatusDataTreeView(snap);
 		}
 		/// <summary>
 		/// Tree height is one item per node plus one. With ItemHeight 20 and 5 nodes that gives
@@ -753,26 +751,26 @@ public class StatusViewer2 : Viewer2 {
 		/// </summary>
 		private int StatusTreeHeight(int node_count)
 		{
-			int i = this.StatusTV.ItemHeight * (node_count + 1);
+			int h = this.StatusTV.ItemHeight * (node_count + 1);
 			if (!this.HorizSplit.Panel2Collapsed)
 			{
-				int num = this.HorizSplit.Height * 2 / 3;
-				if (i > num) {
-					i = num;
+				int max_h = this.HorizSplit.Height * 2 / 3;
+				if (h > max_h) {
+					h = max_h;
 				}
 			}
-			return i;
+			return h;
 		}
 		/// <summary>
 		/// Counts n and all of its descendants, so a leaf returns 1.
 		/// </summary>
 		private int NodeCount(TreeNode n)
 		{
-			int num = 1;
+			int count = 1;
 			for (int i = 0; i < n.Nodes.Count; i++) {
-				num += this.NodeCount(n.Nodes[i]);
+				count += this.NodeCount(n.Nodes[i]);
 			}
-			return num;
+			return count;
 		}
 		/// <summary>
 		/// Rows are rebuilt only when the number of visible fields changes. Otherwise only the
