@@ -778,64 +778,64 @@ public class StatusViewer2 : Viewer2 {
 		/// </summary>
 		private void RefreshStatusDataTreeView(TargetStatus2Data[] snap)
 		{
-			TargetStatus2Data targetStatus2Data = snap[0];
-			int num = 0;
+			TargetStatus2Data st = snap[0];
+			int row_cnt = 0;
 			for (int i = 0; i < Net.Targets.Length; i++)
 			{
 				for (int j = 0; j < this.Desc[i, this.Language].StatusDataDesc.Count; j++)
 				{
-					BufferDataFormat bufferDataFormat = this.Desc[i, this.Language].StatusDataDesc[j];
+					BufferDataFormat fmt = this.Desc[i, this.Language].StatusDataDesc[j];
 					// Visibility follows target 0's user level for every target's fields.
-					if (!bufferDataFormat.IsVoid() && targetStatus2Data.UserLevel >= (long)((ulong)bufferDataFormat.DisplayUL)) {
-                        num++;
+					if (!fmt.IsVoid() && st.UserLevel >= (long)((ulong)fmt.DisplayUL)) {
+                        row_cnt++;
                     }
 				}
 			}
-			if (this.StatusDataGrid.Rows.Count != num)
+			if (this.StatusDataGrid.Rows.Count != row_cnt)
 			{
 				this.StatusDataGrid.Rows.Clear();
 				for (int k = 0; k < Net.Targets.Length; k++)
 				{
-					uint num2 = 0u;
+					uint bit_ptr = 0u;
 					for (int l = 0; l < this.Desc[k, this.Language].StatusDataDesc.Count; l++)
 					{
-						BufferDataFormat bufferDataFormat2 = this.Desc[k, this.Language].StatusDataDesc[l];
-						if (!bufferDataFormat2.IsVoid() && targetStatus2Data.UserLevel >= (long)((ulong)bufferDataFormat2.DisplayUL))
+						BufferDataFormat fmt = this.Desc[k, this.Language].StatusDataDesc[l];
+						if (!fmt.IsVoid() && st.UserLevel >= (long)((ulong)fmt.DisplayUL))
 						{
-							object value = bufferDataFormat2.ExtractValue(snap[k].Data, num2);
+							object value = fmt.ExtractValue(snap[k].Data, bit_ptr);
 							this.StatusDataGrid.Rows.Add(new object[]
 							{
-								bufferDataFormat2.Name,
-								bufferDataFormat2.FormatValue(value)
+								fmt.Name,
+								fmt.FormatValue(value)
 							});
 						}
 						// The bit offset advances for every field, including void and hidden ones,
 						// so later fields still line up with the raw data.
-						num2 += bufferDataFormat2.BitSize();
+						bit_ptr += fmt.BitSize();
 					}
 				}
 			}
 			else
 			{
-				int num3 = 0;
+				int row_ptr = 0;
 				for (int m = 0; m < Net.Targets.Length; m++)
 				{
-					uint num4 = 0u;
+					uint bit_ptr = 0u;
 					for (int n = 0; n < this.Desc[m, this.Language].StatusDataDesc.Count; n++)
 					{
-						BufferDataFormat bufferDataFormat3 = this.Desc[m, this.Language].StatusDataDesc[n];
-						if (!bufferDataFormat3.IsVoid() && targetStatus2Data.UserLevel >= (long)((ulong)bufferDataFormat3.DisplayUL))
+						BufferDataFormat fmt = this.Desc[m, this.Language].StatusDataDesc[n];
+						if (!fmt.IsVoid() && st.UserLevel >= (long)((ulong)fmt.DisplayUL))
 						{
-							object value2 = bufferDataFormat3.ExtractValue(snap[m].Data, num4);
-							this.StatusDataGrid.Rows[num3].Cells[1].Value = bufferDataFormat3.FormatValue(value2);
-							num3++;
+							object value = fmt.ExtractValue(snap[m].Data, bit_ptr);
+							this.StatusDataGrid.Rows[row_ptr].Cells[1].Value = fmt.FormatValue(value);
+							row_ptr++;
 						}
-						num4 += bufferDataFormat3.BitSize();
+						bit_ptr += fmt.BitSize();
 					}
 				}
 			}
             // The grid pane is collapsed when no field is visible at the current user level.
-            this.HorizSplit.Panel2Collapsed = (num == 0);
+            this.HorizSplit.Panel2Collapsed = (row_cnt == 0);
 		}
 		/// <summary>
 		/// Polls per-task timing on a worker task and writes the cells back on the UI thread. The
@@ -844,104 +844,104 @@ public class StatusViewer2 : Viewer2 {
 		/// </summary>
 		private void RefreshTaskInfo()
 		{
-			int num = 0;
+			int task_cnt = 0;
 			for (int i = 0; i < Net.Targets.Length; i++) {
-                num += AppSet.Targets[i].TaskNames.Length;
+                task_cnt += AppSet.Targets[i].TaskNames.Length;
             }
 			// Rows follow the constructor's order: targets in sequence, then tasks within each
 			// target. all_idx is the running row offset.
-			ComV3.TaskRtInfo[] all_rt = new ComV3.TaskRtInfo[num];
+			ComV3.TaskRtInfo[] all_rt = new ComV3.TaskRtInfo[task_cnt];
 			for (int j = 0; j < all_rt.Length; j++) {
                 all_rt[j] = new ComV3.TaskRtInfo();
             }
 			uint all_idx = 0u;
 			Task.Run(delegate
 			{
-				bool flag = true;
+				bool poll_ok = true;
 				try
 				{
 					if (Com3Obj.IsConnected() && !Com3Obj.IsBusy())
 					{
-						uint num2 = 0u;
-						while ((ulong)num2 < (ulong)((long)Net.Targets.Length))
+						uint n = 0u;
+						while ((ulong)n < (ulong)((long)Net.Targets.Length))
 						{
-							uint num3 = (uint)AppSet.Targets[(int)num2].TaskNames.Length;
-							ComV3.TaskRtInfo[] target_rt = new ComV3.TaskRtInfo[(int)num3];
+							uint cnt = (uint)AppSet.Targets[(int)n].TaskNames.Length;
+							ComV3.TaskRtInfo[] target_rt = new ComV3.TaskRtInfo[(int)cnt];
 							for (int k = 0; k < target_rt.Length; k++)
 								target_rt[k] = new ComV3.TaskRtInfo();
-							Target.Target target = Net.Targets[(int)num2];
-							ReplyResult replyResult = Com3Obj.ExecLockedEx<ReplyResult>((ComV3 com) => (!AppSet.WorkingUseRtInfo2) ? target.TargetRtInfo(com, 0, (byte)num3, target_rt) : target.TargetRtInfo2(com, 0, (byte)num3, target_rt), () => { return ReplyResult.OK; });
+							Target.Target target = Net.Targets[(int)n];
+							ReplyResult replyResult = Com3Obj.ExecLockedEx<ReplyResult>((ComV3 com) => (!AppSet.WorkingUseRtInfo2) ? target.TargetRtInfo(com, 0, (byte)cnt, target_rt) : target.TargetRtInfo2(com, 0, (byte)cnt, target_rt), () => { return ReplyResult.OK; });
 							if (replyResult != ReplyResult.OK)
 							{
 								LOG.Error(string.Format("Error while polling RTInfo for {0} ({1})", target.Name, replyResult));
-								flag = false;
+								poll_ok = false;
 								break;
 							}
-							Array.Copy(target_rt, 0L, all_rt, (long)((ulong)all_idx), (long)((ulong)num3));
-							all_idx += num3;
-							num2 += 1u;
+							Array.Copy(target_rt, 0L, all_rt, (long)((ulong)all_idx), (long)((ulong)cnt));
+							all_idx += cnt;
+							n += 1u;
 						}
 					}
 					else
-						flag = false;
+						poll_ok = false;
 				}
 				catch (Exception exception)
 				{
 					LOG.Error("RTInfo polling failed", exception);
-					flag = false;
+					poll_ok = false;
 				}
-				if (!flag)
+				if (!poll_ok)
 				{
 					return;
 				}
 				ControlUtils.InvokeIfReq(this, delegate
 				{
-					int num4 = 0;
+					int row_ptr = 0;
 					for (int l = 0; l < AppSet.Targets.Length; l++)
 					{
 						Target.Settings settings = AppSet.Targets[l];
-						int num5 = settings.TaskNames.Length;
-						for (int m = 0; m < num5; m++)
+						int cnt = settings.TaskNames.Length;
+						for (int m = 0; m < cnt; m++)
 						{
-							DataGridViewCellCollection cells = this.TaskView.Rows[num4].Cells;
-							double num8;
-							double num7 = Math.Abs(settings.TaskDeadlines[m]);
+							DataGridViewCellCollection cells = this.TaskView.Rows[row_ptr].Cells;
+							double perc;
+							double period = Math.Abs(settings.TaskDeadlines[m]);
 							if (AppSet.WorkingUseRtInfo2)
 							{
 								// With RtInfo2 the period comes from the target in timer ticks and
 								// replaces the configured deadline. Ticks divided by TaskTimerFreq
 								// give seconds.
-								num7 = all_rt[num4].TaskPeriod / settings.TaskTimerFreq;
-								cells[1].Value = this.FormatTaskPeriod(num7);
+								period = all_rt[row_ptr].TaskPeriod / settings.TaskTimerFreq;
+								cells[1].Value = this.FormatTaskPeriod(period);
 							}
 							// A zero period shows raw times without a percentage, which avoids
 							// division by zero.
-							bool flag2 = num7 < double.Epsilon;
-							double value = all_rt[num4].TaskLastLen / settings.TaskTimerFreq;
-							if (flag2)
+							bool skipRatio = period < double.Epsilon;
+							double len = all_rt[row_ptr].TaskLastLen / settings.TaskTimerFreq;
+							if (skipRatio)
 							{
-								cells[2].Value = StrUtils.D2TimeLowRes(value);
+								cells[2].Value = StrUtils.D2TimeLowRes(len);
 							}
 							else
 							{
 								// Load as a percent of the period: a 2 ms run in a 10 ms period
 								// shows 20%.
-								num8 = 100.0 * value / num7;
-								cells[2].Value = string.Format("{0}  ({1}%)", StrUtils.D2TimeLowRes(value), (int)num8);
+								perc = 100.0 * len / period;
+								cells[2].Value = string.Format("{0}  ({1}%)", StrUtils.D2TimeLowRes(len), (int)perc);
 							}
-							value = all_rt[num4].TaskMaxLen / settings.TaskTimerFreq;
-							if (flag2)
+							len = all_rt[row_ptr].TaskMaxLen / settings.TaskTimerFreq;
+							if (skipRatio)
 							{
-								cells[3].Value = StrUtils.D2TimeLowRes(value);
+								cells[3].Value = StrUtils.D2TimeLowRes(len);
 							}
 							else
 							{
-								num8 = 100.0 * value / num7;
-								cells[3].Value = string.Format("{0}  ({1}%)", StrUtils.D2TimeLowRes(value), (int)num8);
+								perc = 100.0 * len / period;
+								cells[3].Value = string.Format("{0}  ({1}%)", StrUtils.D2TimeLowRes(len), (int)perc);
 							}
-							num8 = 100.0 * (double)all_rt[num4].StackUsage / (double)all_rt[num4].StackSize;
-							cells[4].Value = string.Format("{0} / {1} ({2}%)", all_rt[num4].StackUsage, all_rt[num4].StackSize, (int)num8);
-							num4++;
+							perc = 100.0 * (double)all_rt[row_ptr].StackUsage / (double)all_rt[row_ptr].StackSize;
+							cells[4].Value = string.Format("{0} / {1} ({2}%)", all_rt[row_ptr].StackUsage, all_rt[row_ptr].StackSize, (int)perc);
+							row_ptr++;
 						}
 					}
 				});
