@@ -955,29 +955,29 @@ public class StatusViewer2 : Viewer2 {
 		private void RefreshTargetStatusGui(TreeNode parent, int trg_n, TargetStatus2Data sd)
 		{
 			Target.Target target = Net.Targets[trg_n];
-			StringBuilder stringBuilder = new StringBuilder();
-			uint num;
+			StringBuilder sb = new StringBuilder();
+			uint node_count;
 			if (!target.Connected)
 			{
 				bool localVersionValid = target.LocalVersionValid;
 				// Status and user level, plus one node for the release when the local version is
 				// valid.
-				num = (uint)(2 + (localVersionValid ? 1 : 0));
-				if (parent.Nodes.Count != (int)((ulong)num))
+				node_count = (uint)(2 + (localVersionValid ? 1 : 0));
+				if (parent.Nodes.Count != (int)((ulong)node_count))
 				{
 					parent.Nodes.Clear();
-					for (int i = 0; (long)i < (long)((ulong)num); i++) {
+					for (int i = 0; (long)i < (long)((ulong)node_count); i++) {
                         parent.Nodes.Add("");
                     }
 				}
-				TreeNode treeNode = parent.Nodes[0];
-				treeNode.Text = "TARGET OFFLINE";
-				treeNode.ImageIndex = (treeNode.SelectedImageIndex = 1);
-				TreeNode treeNode2 = parent.Nodes[1];
-				string text = this.Desc[trg_n, this.Language].UserLevelNames[(int)sd.UserLevel];
-				treeNode2.Text = "UserLevel = " + text;
-				treeNode2.ImageIndex = (treeNode2.SelectedImageIndex = 7);
-				stringBuilder.Length = 0;
+				TreeNode offline_node = parent.Nodes[0];
+				offline_node.Text = "TARGET OFFLINE";
+				offline_node.ImageIndex = (offline_node.SelectedImageIndex = 1);
+				TreeNode ul_node = parent.Nodes[1];
+				string ul = this.Desc[trg_n, this.Language].UserLevelNames[(int)sd.UserLevel];
+				ul_node.Text = "UserLevel = " + ul;
+				ul_node.ImageIndex = (ul_node.SelectedImageIndex = 7);
+				sb.Length = 0;
 				if (localVersionValid)
 				{
 					ushort localVersion = Net.Targets[trg_n].LocalVersion;
@@ -989,10 +989,10 @@ public class StatusViewer2 : Viewer2 {
 					case Target.VersionFormat.DEC1000:
 						// DEC1000 splits the value by thousands: 1234 shows as V1.234. HEX8BIT
 						// splits it by bytes: 0x0102 shows as V1.002.
-						stringBuilder.AppendFormat("Release: V{0}.{1:d3}", localVersion / 1000, localVersion % 1000);
+						sb.AppendFormat("Release: V{0}.{1:d3}", localVersion / 1000, localVersion % 1000);
 						break;
 					case Target.VersionFormat.HEX8BIT:
-						stringBuilder.AppendFormat("Release: V{0}.{1:d3}", localVersion >> 8 & 255, localVersion & 255);
+						sb.AppendFormat("Release: V{0}.{1:d3}", localVersion >> 8 & 255, localVersion & 255);
 						break;
 					}
 					switch (Net.Targets[trg_n].Settings.RepoFmt)
@@ -1001,111 +1001,111 @@ public class StatusViewer2 : Viewer2 {
 						if (sd.UserLevel >= AppSet.WorkingRtInfoMinUl)
 						{
 							if (Net.Targets[trg_n].LocalRepoValid) {
-                                stringBuilder.AppendFormat(".{0}", localRepo);
+                                sb.AppendFormat(".{0}", localRepo);
                             }
-							stringBuilder.AppendFormat(" - 0x{0:X4}", localCrc);
+							sb.AppendFormat(" - 0x{0:X4}", localCrc);
 						}
 						if (Net.Targets[trg_n].LocalIdValid && !string.IsNullOrEmpty(localId)) {
-                            stringBuilder.AppendFormat(" - {0}", localId);
+                            sb.AppendFormat(" - {0}", localId);
                         }
 						break;
 					case Target.RepoFormat.GIT:
 						if (sd.UserLevel >= AppSet.WorkingRtInfoMinUl)
 						{
-							stringBuilder.AppendFormat(" - 0x{0:X4}", localCrc);
+							sb.AppendFormat(" - 0x{0:X4}", localCrc);
 							if (Net.Targets[trg_n].LocalIdValid && !string.IsNullOrEmpty(localId)) {
-                                stringBuilder.AppendFormat(" - Branch: {0}", localId);
+                                sb.AppendFormat(" - Branch: {0}", localId);
                             }
 							if (Net.Targets[trg_n].LocalRepoValid) {
-                                stringBuilder.AppendFormat(" Sha: {0:X8} ", localRepo);
+                                sb.AppendFormat(" Sha: {0:X8} ", localRepo);
                             }
 						}
 						break;
 					}
-					parent.Nodes[2].Text = stringBuilder.ToString();
+					parent.Nodes[2].Text = sb.ToString();
 					parent.Nodes[2].ImageIndex = (parent.Nodes[2].SelectedImageIndex = 0);
 				}
 				this.StatusTV.ExpandAll();
 				return;
 			}
-            num = 0u;
-			bool flag = this.Desc[trg_n, this.Language].ShowUserLevel();
+            node_count = 0u;
+			bool user_level_used = this.Desc[trg_n, this.Language].ShowUserLevel();
 			if (this.Desc[trg_n, this.Language].MachineCodes.Count > 0) {
-                num += 1u;
+                node_count += 1u;
             }
 			if (this.Desc[trg_n, this.Language].AlarmCodes.Count > 0) {
-                num += 1u;
+                node_count += 1u;
             }
-			if (flag) {
-                num += 1u;
+			if (user_level_used) {
+                node_count += 1u;
             }
 			// The release node is always present.
-			num += 1u;
+			node_count += 1u;
 			if (sd.UserLevel >= AppSet.WorkingRtInfoMinUl) {
-                num += 1u;
+                node_count += 1u;
             }
 			if (AppSet.WorkingRtcFormat != StatusDataRtcFormat.None) {
-                num += 1u;
+                node_count += 1u;
             }
 			if (AppSet.WorkingReadOemData && this.Desc[trg_n, this.Language].OemDataDesc.Count > 0) {
-                num += 1u;
+                node_count += 1u;
             }
 			if (AppSet.WorkingReadParInfoData && sd.UserLevel >= AppSet.WorkingParInfoDisplayMinUl) {
-                num += 1u;
+                node_count += 1u;
             }
 			// Nodes are recreated only when their count changes, so selection and expansion
 			// survive the periodic refresh.
-			if (parent.Nodes.Count != (int)((ulong)num))
+			if (parent.Nodes.Count != (int)((ulong)node_count))
 			{
 				parent.Nodes.Clear();
-				for (int j = 0; (ulong)((long)j) < (ulong)num; j++) {
+				for (int j = 0; (ulong)((long)j) < (ulong)node_count; j++) {
                     parent.Nodes.Add("");
                 }
 			}
-			int num2 = 0;
+			int node_ptr = 0;
 			if (this.Desc[trg_n, this.Language].MachineCodes.Count > 0)
 			{
-				stringBuilder.Length = 0;
-				stringBuilder.AppendFormat("Status = {0}", sd.MachineStatus);
+				sb.Length = 0;
+				sb.AppendFormat("Status = {0}", sd.MachineStatus);
 				if (this.Desc[trg_n, this.Language].MachineCodes.ContainsKey(sd.MachineStatus)) {
-                    stringBuilder.Append(" - " + this.Desc[trg_n, this.Language].MachineCodes[sd.MachineStatus]);
+                    sb.Append(" - " + this.Desc[trg_n, this.Language].MachineCodes[sd.MachineStatus]);
                 }
-				parent.Nodes[num2].Text = stringBuilder.ToString();
-				parent.Nodes[num2].ImageIndex = (parent.Nodes[num2].SelectedImageIndex = 0);
-				num2++;
+				parent.Nodes[node_ptr].Text = sb.ToString();
+				parent.Nodes[node_ptr].ImageIndex = (parent.Nodes[node_ptr].SelectedImageIndex = 0);
+				node_ptr++;
 			}
 			if (this.Desc[trg_n, this.Language].AlarmCodes.Count > 0)
 			{
-				stringBuilder.Length = 0;
-				bool flag2 = false;
+				sb.Length = 0;
+				bool as_hex = false;
 				if (this.Desc[trg_n, this.Language].AlarmCodesHex.ContainsKey(sd.AlarmCode)) {
-                    flag2 = this.Desc[trg_n, this.Language].AlarmCodesHex[sd.AlarmCode];
+                    as_hex = this.Desc[trg_n, this.Language].AlarmCodesHex[sd.AlarmCode];
                 }
-				if (flag2) {
-                    stringBuilder.AppendFormat("Alarm = {0:X}h", sd.AlarmCode);
+				if (as_hex) {
+                    sb.AppendFormat("Alarm = {0:X}h", sd.AlarmCode);
                 } else {
-                    stringBuilder.AppendFormat("Alarm = {0}", sd.AlarmCode);
+                    sb.AppendFormat("Alarm = {0}", sd.AlarmCode);
                 }
 				if (this.Desc[trg_n, this.Language].AlarmCodes.ContainsKey(sd.AlarmCode)) {
-                    stringBuilder.Append(" - " + this.Desc[trg_n, this.Language].AlarmCodes[sd.AlarmCode]);
+                    sb.Append(" - " + this.Desc[trg_n, this.Language].AlarmCodes[sd.AlarmCode]);
                 }
-				parent.Nodes[num2].Text = stringBuilder.ToString();
-				parent.Nodes[num2].ImageIndex = (parent.Nodes[num2].SelectedImageIndex = 5);
-				num2++;
+				parent.Nodes[node_ptr].Text = sb.ToString();
+				parent.Nodes[node_ptr].ImageIndex = (parent.Nodes[node_ptr].SelectedImageIndex = 5);
+				node_ptr++;
 			}
-			if (flag)
+			if (user_level_used)
 			{
-				stringBuilder.Length = 0;
-				string text2 = this.Desc[trg_n, this.Language].UserLevelNames[(int)sd.UserLevel];
-				if (string.IsNullOrEmpty(text2)) {
-                    text2 = string.Format("No name (UL{0})", sd.UserLevel);
+				sb.Length = 0;
+				string ul = this.Desc[trg_n, this.Language].UserLevelNames[(int)sd.UserLevel];
+				if (string.IsNullOrEmpty(ul)) {
+                    ul = string.Format("No name (UL{0})", sd.UserLevel);
                 }
-				stringBuilder.AppendFormat("UserLevel = {0}", text2);
-				parent.Nodes[num2].Text = stringBuilder.ToString();
-				parent.Nodes[num2].ImageIndex = (parent.Nodes[num2].SelectedImageIndex = 7);
-				num2++;
+				sb.AppendFormat("UserLevel = {0}", ul);
+				parent.Nodes[node_ptr].Text = sb.ToString();
+				parent.Nodes[node_ptr].ImageIndex = (parent.Nodes[node_ptr].SelectedImageIndex = 7);
+				node_ptr++;
 			}
-			stringBuilder.Length = 0;
+			sb.Length = 0;
 			ushort aplRel = Net.Targets[trg_n].ConfData.AplRel;
 			uint aplRepo = Net.Targets[trg_n].ConfData.AplRepo;
 			uint aplCrc = Net.Targets[trg_n].ConfData.AplCrc;
@@ -1113,10 +1113,10 @@ public class StatusViewer2 : Viewer2 {
 			switch (Net.Targets[trg_n].Settings.VersionFmt)
 			{
 			case Target.VersionFormat.DEC1000:
-				stringBuilder.AppendFormat("Release: V{0}.{1:d3}", aplRel / 1000, aplRel % 1000);
+				sb.AppendFormat("Release: V{0}.{1:d3}", aplRel / 1000, aplRel % 1000);
 				break;
 			case Target.VersionFormat.HEX8BIT:
-				stringBuilder.AppendFormat("Release: V{0}.{1:d3}", aplRel >> 8 & 255, aplRel & 255);
+				sb.AppendFormat("Release: V{0}.{1:d3}", aplRel >> 8 & 255, aplRel & 255);
 				break;
 			}
 			switch (Net.Targets[trg_n].Settings.RepoFmt)
@@ -1124,105 +1124,105 @@ public class StatusViewer2 : Viewer2 {
 			case Target.RepoFormat.SVN:
 				if (sd.UserLevel >= AppSet.WorkingRtInfoMinUl)
 				{
-					stringBuilder.AppendFormat(".{0}", aplRepo);
-					stringBuilder.AppendFormat(" - 0x{0:X4}", aplCrc);
+					sb.AppendFormat(".{0}", aplRepo);
+					sb.AppendFormat(" - 0x{0:X4}", aplCrc);
 				}
 				if (Net.Targets[trg_n].LocalIdValid && !string.IsNullOrEmpty(apl_ID)) {
-                    stringBuilder.AppendFormat(" - {0}", apl_ID);
+                    sb.AppendFormat(" - {0}", apl_ID);
                 }
 				break;
 			case Target.RepoFormat.GIT:
 				if (sd.UserLevel >= AppSet.WorkingRtInfoMinUl)
 				{
-					stringBuilder.AppendFormat(" - 0x{0:X4}", aplCrc);
+					sb.AppendFormat(" - 0x{0:X4}", aplCrc);
 					if (!string.IsNullOrEmpty(apl_ID)) {
-                        stringBuilder.AppendFormat(" - Branch: {0}", apl_ID);
+                        sb.AppendFormat(" - Branch: {0}", apl_ID);
                     }
-					stringBuilder.AppendFormat(" Sha: {0:X8} ", aplRepo);
+					sb.AppendFormat(" Sha: {0:X8} ", aplRepo);
 				}
 				break;
 			}
-			parent.Nodes[num2].Text = stringBuilder.ToString();
-			parent.Nodes[num2].ImageIndex = (parent.Nodes[num2].SelectedImageIndex = 0);
-			num2++;
+			parent.Nodes[node_ptr].Text = sb.ToString();
+			parent.Nodes[node_ptr].ImageIndex = (parent.Nodes[node_ptr].SelectedImageIndex = 0);
+			node_ptr++;
 			if (sd.UserLevel >= AppSet.WorkingRtInfoMinUl)
 			{
-				stringBuilder.Length = 0;
-				stringBuilder.AppendFormat("Tr={0}-'{1}'", sd.TracingStatus, this.Desc[trg_n, this.Language].TracingStatusNames[(int)sd.TracingStatus]);
-				parent.Nodes[num2].Text = stringBuilder.ToString();
-				parent.Nodes[num2].ImageIndex = (parent.Nodes[num2].SelectedImageIndex = 0);
-				num2++;
+				sb.Length = 0;
+				sb.AppendFormat("Tr={0}-'{1}'", sd.TracingStatus, this.Desc[trg_n, this.Language].TracingStatusNames[(int)sd.TracingStatus]);
+				parent.Nodes[node_ptr].Text = sb.ToString();
+				parent.Nodes[node_ptr].ImageIndex = (parent.Nodes[node_ptr].SelectedImageIndex = 0);
+				node_ptr++;
 			}
 			if (AppSet.WorkingRtcFormat != StatusDataRtcFormat.None)
 			{
-				stringBuilder.Length = 0;
-				stringBuilder.Append("Time: ");
+				sb.Length = 0;
+				sb.Append("Time: ");
 				switch (AppSet.WorkingRtcFormat)
 				{
 				case StatusDataRtcFormat.Ns_32bit:
-					stringBuilder.Append(StrUtils.Format_T64(Binutils.GetU64(target.RtcData.Data, 0u, false)));
+					sb.Append(StrUtils.Format_T64(Binutils.GetU64(target.RtcData.Data, 0u, false)));
 					break;
 				case StatusDataRtcFormat.Bin_16byte:
-					stringBuilder.Append(StrUtils.RtcPrint_Bin16byte(target.RtcData.Data));
+					sb.Append(StrUtils.RtcPrint_Bin16byte(target.RtcData.Data));
 					break;
 				case StatusDataRtcFormat.Bcd_16byte:
-					stringBuilder.Append(StrUtils.RtcPrint_Bcd16byte(target.RtcData.Data));
+					sb.Append(StrUtils.RtcPrint_Bcd16byte(target.RtcData.Data));
 					break;
 				default:
 					LOG.Warning(string.Format("Unable to read RTC format {0}", AppSet.WorkingRtcFormat));
 					break;
 				}
-				parent.Nodes[num2].Text = stringBuilder.ToString();
-				parent.Nodes[num2].ImageIndex = (parent.Nodes[num2].SelectedImageIndex = 8);
-				num2++;
+				parent.Nodes[node_ptr].Text = sb.ToString();
+				parent.Nodes[node_ptr].ImageIndex = (parent.Nodes[node_ptr].SelectedImageIndex = 8);
+				node_ptr++;
 			}
 			if (AppSet.WorkingReadOemData && this.Desc[trg_n, this.Language].OemDataDesc.Count > 0)
 			{
-				string text3 = StatusViewer2.FormatOem(Net, trg_n, this.Desc, this.Language, (int)sd.UserLevel);
-				parent.Nodes[num2].Text = text3;
-				parent.Nodes[num2].ImageIndex = (parent.Nodes[num2].SelectedImageIndex = 2);
-				num2++;
+				string oem_text = StatusViewer2.FormatOem(Net, trg_n, this.Desc, this.Language, (int)sd.UserLevel);
+				parent.Nodes[node_ptr].Text = oem_text;
+				parent.Nodes[node_ptr].ImageIndex = (parent.Nodes[node_ptr].SelectedImageIndex = 2);
+				node_ptr++;
 			}
 			if (AppSet.WorkingReadParInfoData && sd.UserLevel >= AppSet.WorkingParInfoDisplayMinUl)
 			{
-				int num3 = 0;
-				List<string> list = null;
+				int subnodes_cnt = 0;
+				List<string> parinfo_strings = null;
 				ParInfoDataType parInfoDataType = new ParInfoDataType(Net.Targets[trg_n].Settings.ParInfoDataLength);
 				if (parInfoDataType.ParseFromRawData(Net.Targets[trg_n].ParInfoData.Data))
 				{
-					list = parInfoDataType.ConvertToStringList(AppSet.Targets[trg_n].VersionFmt);
-					num3 = list.Count;
+					parinfo_strings = parInfoDataType.ConvertToStringList(AppSet.Targets[trg_n].VersionFmt);
+					subnodes_cnt = parinfo_strings.Count;
 				}
 				// Child nodes are recreated only when the number of parameter lines changes. Zero
 				// lines leaves no children.
-				if (parent.Nodes[num2].Nodes.Count != num3)
+				if (parent.Nodes[node_ptr].Nodes.Count != subnodes_cnt)
 				{
-					parent.Nodes[num2].Nodes.Clear();
-					if (num3 > 0)
+					parent.Nodes[node_ptr].Nodes.Clear();
+					if (subnodes_cnt > 0)
 					{
-						for (int k = 0; k < num3; k++)
+						for (int k = 0; k < subnodes_cnt; k++)
 						{
-							parent.Nodes[num2].Nodes.Add("");
+							parent.Nodes[node_ptr].Nodes.Add("");
 						}
 					}
 				}
-				stringBuilder.Length = 0;
-				if (parInfoDataType == null || list == null)
+				sb.Length = 0;
+				if (parInfoDataType == null || parinfo_strings == null)
 				{
-					stringBuilder.Append("Parameters: no additional info");
+					sb.Append("Parameters: no additional info");
 				}
 				else
 				{
-					stringBuilder.Append("Parameters ");
-					for (int l = 0; l < list.Count; l++)
+					sb.Append("Parameters ");
+					for (int l = 0; l < parinfo_strings.Count; l++)
 					{
-						parent.Nodes[num2].Nodes[l].Text = list[l];
-						parent.Nodes[num2].Nodes[l].ImageIndex = -1;
+						parent.Nodes[node_ptr].Nodes[l].Text = parinfo_strings[l];
+						parent.Nodes[node_ptr].Nodes[l].ImageIndex = -1;
 					}
 				}
-				parent.Nodes[num2].Text = stringBuilder.ToString();
-				parent.Nodes[num2].ImageIndex = (parent.Nodes[num2].SelectedImageIndex = 3);
-                num2++;
+				parent.Nodes[node_ptr].Text = sb.ToString();
+				parent.Nodes[node_ptr].ImageIndex = (parent.Nodes[node_ptr].SelectedImageIndex = 3);
+                node_ptr++;
             }
 			this.StatusTV.ExpandAll();
 			this.StatusTV.Invalidate();
@@ -1241,42 +1241,42 @@ public class StatusViewer2 : Viewer2 {
 		/// </summary>
 		public static string FormatOem(Target.Network Net, int trg_n, StatusDescription[,] Desc, int Language, int UserLevel)
 		{
-			StringBuilder stringBuilder = new StringBuilder("Oem: ");
-			bool flag = true;
+			StringBuilder sb = new StringBuilder("Oem: ");
+			bool notset = true;
 			if (Net.Targets[trg_n].OemData != null)
 			{
 				for (int i = 0; i < Net.Targets[trg_n].OemData.Data.Length; i++)
 				{
 					if ((int)Net.Targets[trg_n].OemData.Data[i] != 255)
 					{
-						flag = false;
+						notset = false;
 						break;
 					}
 				}
 			}
-			if (flag)
+			if (notset)
 			{
-				stringBuilder.Append("<Data Not Set>");
+				sb.Append("<Data Not Set>");
 			}
 			else
 			{
-				uint num = 0u;
+				uint bit_ptr = 0u;
 				List<BufferDataFormat> oemDataDesc = Desc[trg_n, Language].OemDataDesc;
 				for (int j = 0; j < oemDataDesc.Count; j++)
 				{
-					BufferDataFormat bufferDataFormat = oemDataDesc[j];
-					if (!bufferDataFormat.IsVoid() && UserLevel >= (long)((ulong)bufferDataFormat.DisplayUL))
+					BufferDataFormat fmt = oemDataDesc[j];
+					if (!fmt.IsVoid() && UserLevel >= (long)((ulong)fmt.DisplayUL))
 					{
-						stringBuilder.Append(bufferDataFormat.Header);
-						object value = bufferDataFormat.ExtractValue(Net.Targets[trg_n].OemData.Data, num);
-						stringBuilder.Append(bufferDataFormat.FormatValue(value));
+						sb.Append(fmt.Header);
+						object value = fmt.ExtractValue(Net.Targets[trg_n].OemData.Data, bit_ptr);
+						sb.Append(fmt.FormatValue(value));
 					}
 					// The bit offset advances even for hidden or void fields, keeping the
 					// following fields aligned.
-					num += bufferDataFormat.BitSize();
+					bit_ptr += fmt.BitSize();
 				}
 			}
-			return stringBuilder.ToString();
+			return sb.ToString();
 		}
 		private void DumpButton_Click(object sender, EventArgs e)
 		{
