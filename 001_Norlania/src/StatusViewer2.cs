@@ -1393,99 +1393,99 @@ public class StatusViewer2 : Viewer2 {
 			OperationWaitDialog wait = this.ShowWaitDialog("NV memory dump", "Non volatile memory dump in progress...", "Please wait...");
 			Task.Run(delegate
 			{
-				StringBuilder stringBuilder = new StringBuilder();
+				StringBuilder summary = new StringBuilder();
 				for (int k = 0; k < dump_trgs.Count; k++)
 				{
-					Target.Target target2 = Net.Targets[dump_trgs[k]];
-					Target.Settings settings2 = AppSet.Targets[dump_trgs[k]];
-					string text = dump_files[k];
-					uint dataFlashStart = settings2.DataFlashStart;
-					uint dataFlashEnd = settings2.DataFlashEnd;
+					Target.Target target = Net.Targets[dump_trgs[k]];
+					Target.Settings settings = AppSet.Targets[dump_trgs[k]];
+					string fn = dump_files[k];
+					uint dataFlashStart = settings.DataFlashStart;
+					uint dataFlashEnd = settings.DataFlashEnd;
 					StreamWriter streamWriter = null;
 					try
 					{
 						DateTime now = DateTime.Now;
-						streamWriter = new StreamWriter(text);
+						streamWriter = new StreamWriter(fn);
 						streamWriter.WriteLine("# NV Memory dump 0x{0:X8}-0x{1:X8}", dataFlashStart, dataFlashEnd);
 						streamWriter.WriteLine("# NorlaniaVersion {0}", Application.ProductVersion);
 						streamWriter.WriteLine("# Download on date {0}", DateTime.Now);
-						streamWriter.WriteLine("# {0} V{1} rev.{2}", target2.Name, target2.ConfData.AplRel, target2.ConfData.AplRepo);
+						streamWriter.WriteLine("# {0} V{1} rev.{2}", target.Name, target.ConfData.AplRel, target.ConfData.AplRepo);
 						if (!Com3Obj.IsConnected())
 						{
 							streamWriter.WriteLine("# WARNING, dump made offline!!");
 						}
 						streamWriter.WriteLine("");
-						ushort num = (ushort)settings2.DataFlashN;
-						byte[] array = new byte[(int)num];
-						for (int l = 0; l < (int)num; l++) {
-                            array[l] = 255;
+						ushort packet_size = (ushort)settings.DataFlashN;
+						byte[] data = new byte[(int)packet_size];
+						for (int l = 0; l < (int)packet_size; l++) {
+                            data[l] = 255;
                         }
-						int num2 = -1;
-						for (uint num3 = dataFlashStart; num3 < dataFlashEnd; num3 += (uint)num)
+						int last_perc = -1;
+						for (uint addr = dataFlashStart; addr < dataFlashEnd; addr += (uint)packet_size)
 						{
 							ReplyResult replyResult = ReplyResult.OK;
 							// Shortens the last block so the read stops at DataFlashEnd.
-							if (num3 + (uint)num - 1u > dataFlashEnd) {
-                                num = (ushort)(dataFlashEnd - num3 + 1u);
+							if (addr + (uint)packet_size - 1u > dataFlashEnd) {
+                                packet_size = (ushort)(dataFlashEnd - addr + 1u);
                             }
-							if (target2.Connected)
+							if (target.Connected)
 							{
-								replyResult = Com3Obj.ExecLockedEx<ReplyResult>((ComV3 com) => target2.NvDump(com, num3, num, array), () => { return ReplyResult.OK; });
+								replyResult = Com3Obj.ExecLockedEx<ReplyResult>((ComV3 com) => target.NvDump(com, addr, packet_size, data), () => { return ReplyResult.OK; });
 							}
 							if (replyResult != ReplyResult.OK)
 							{
-								LOG.Error(string.Format("{0} - Error while dumping Nv memory ({1})", target2.Name, replyResult));
+								LOG.Error(string.Format("{0} - Error while dumping Nv memory ({1})", target.Name, replyResult));
 								streamWriter.Close();
-								this.ReportOperationError(wait, string.Format("{0}: cannot download data @ 0x{1:x8}", target2.Name, num3), target2.Name + " flash data download error", string.Format("Cannot downloading data @ 0x{0:x8}", num3));
+								this.ReportOperationError(wait, string.Format("{0}: cannot download data @ 0x{1:x8}", target.Name, addr), target.Name + " flash data download error", string.Format("Cannot downloading data @ 0x{0:x8}", addr));
 								return;
 							}
-							for (int m = 0; m < (int)num; m++)
+							for (int m = 0; m < (int)packet_size; m++)
 							{
 								// Each output line holds 16 bytes: an eight-digit hex address,
 								// then four groups of four bytes. ReadDumpFile expects exactly
 								// this layout.
 								if (m % 16 == 0) {
-                                    streamWriter.Write("{0:x8} -", num3 + (uint)m);
+                                    streamWriter.Write("{0:x8} -", addr + (uint)m);
                                 }
 								if (m % 4 == 0) {
                                     streamWriter.Write(" ");
                                 }
-								streamWriter.Write("{0:X2}", array[m]);
+								streamWriter.Write("{0:X2}", data[m]);
 								if (m % 16 == 15) {
                                     streamWriter.WriteLine();
                                 }
 							}
 							// Percent is the offset into the range. Halfway through 0x0000-0x1000
 							// gives 50. The wait dialog is only updated when the value changes.
-							int num4 = (int)((double)(num3 - dataFlashStart) / (double)(dataFlashEnd - dataFlashStart) * 100.0);
-							if (num4 != num2)
+							int perc = (int)((double)(addr - dataFlashStart) / (double)(dataFlashEnd - dataFlashStart) * 100.0);
+							if (perc != last_perc)
 							{
-								LOG.Info(string.Format("{0} - Dump nv data {1}%", target2.Name, num4));
-								this.UpdateWaitProgress(wait, k, dump_trgs.Count, num4, string.Format("{0} - {1}%", target2.Name, num4));
+								LOG.Info(string.Format("{0} - Dump nv data {1}%", target.Name, perc));
+								this.UpdateWaitProgress(wait, k, dump_trgs.Count, perc, string.Format("{0} - {1}%", target.Name, perc));
 							}
-							num2 = num4;
+							last_perc = perc;
 						}
 						streamWriter.Close();
 						TimeSpan timeSpan = DateTime.Now - now;
 						LOG.Info(string.Format("{0} NvDump (0x{1:X}-0x{2:X}) -> {3} ({4}ms)", new object[]
 						{
-							target2.Name,
+							target.Name,
 							dataFlashStart,
 							dataFlashEnd,
-							text,
+							fn,
 							(int)timeSpan.TotalMilliseconds
 						}));
-						stringBuilder.AppendLine(string.Format("{0} 0x{1:X}..0x{2:X} -> {3}", new object[]
+						summary.AppendLine(string.Format("{0} 0x{1:X}..0x{2:X} -> {3}", new object[]
 						{
-							target2.Name,
+							target.Name,
 							dataFlashStart,
 							dataFlashEnd,
-							text
+							fn
 						}));
 					}
 					catch (Exception exception)
 					{
-						LOG.Error(target2.Name + " - Nv dump failed", exception);
+						LOG.Error(target.Name + " - Nv dump failed", exception);
 						try
 						{
 							if (streamWriter != null) {
@@ -1495,11 +1495,11 @@ public class StatusViewer2 : Viewer2 {
 						catch
 						{
 						}
-						this.ReportOperationError(wait, target2.Name + ": dump failed (" + exception.Message + ")", target2.Name + " flash data download error", "Nv dump failed\r\n" + exception.Message);
+						this.ReportOperationError(wait, target.Name + ": dump failed (" + exception.Message + ")", target.Name + " flash data download error", "Nv dump failed\r\n" + exception.Message);
 						return;
 					}
 				}
-				this.ReportOperationDone(wait, "Operation completed", "Download OK", string.Format("Download from data flash completed\r\n{0}", stringBuilder));
+				this.ReportOperationDone(wait, "Operation completed", "Download OK", string.Format("Download from data flash completed\r\n{0}", summary));
 			});
 		}
 		private void HandleStartFormatRequest()
@@ -1525,9 +1525,9 @@ public class StatusViewer2 : Viewer2 {
 						Target.Settings settings = AppSet.Targets[i];
 						if (settings.DataFlashStart != settings.DataFlashEnd)
 						{
-							byte data1;
-							byte data2;
-							ReplyResult replyResult = Com3Obj.ExecLockedEx<ReplyResult>((ComV3 com) => Net.Targets[i].NvCmd(com, Target.Target.NvCmdType.FORMAT, out data1, out data2), () => { return ReplyResult.OK; });
+							byte stat;
+							byte prog;
+							ReplyResult replyResult = Com3Obj.ExecLockedEx<ReplyResult>((ComV3 com) => Net.Targets[i].NvCmd(com, Target.Target.NvCmdType.FORMAT, out stat, out prog), () => { return ReplyResult.OK; });
 							if (replyResult != ReplyResult.OK)
 							{
 								LOG.Error(string.Format("{0} - Unable to start format ({1}), aborting", Net.Targets[i].Name, replyResult));
@@ -1537,107 +1537,107 @@ public class StatusViewer2 : Viewer2 {
 							LOG.Info(Net.Targets[i].Name + " - Data flash ERASE START");
 						}
 					}
-					uint num = 0u;
-					uint num2 = AppSet.WorkingDataFlashEraseTimeout * 1000u;
-					bool flag = false;
-					bool flag2 = false;
+					uint time = 0u;
+					uint timeout = AppSet.WorkingDataFlashEraseTimeout * 1000u;
+					bool error = false;
+					bool timed_out = false;
 					// Phase 2 polls every 250 ms until no target reports status 1 (in progress), a
 					// query fails, or the WorkingDataFlashEraseTimeout in seconds runs out. Status
 					// 3 marks an error. The progress shown is the lowest percentage across
 					// targets.
 					while (true)
 					{
-						bool flag3 = true;
-						int num3 = 100;
-						StringBuilder stringBuilder = new StringBuilder();
+						bool done = true;
+						int min_prog = 100;
+						StringBuilder status_text = new StringBuilder();
 						for (int j = 0; j < Net.Targets.Length; j++)
 						{
-							Target.Settings settings2 = AppSet.Targets[j];
-							if (settings2.DataFlashStart != settings2.DataFlashEnd)
+							Target.Settings settings = AppSet.Targets[j];
+							if (settings.DataFlashStart != settings.DataFlashEnd)
 							{
-								byte data1 = 0;
-								byte data2 = 0;
-								ReplyResult replyResult = Com3Obj.ExecLockedEx<ReplyResult>((ComV3 com) => Net.Targets[j].NvCmd(com, Target.Target.NvCmdType.QUERY_STATUS, out data1, out data2), () => { return ReplyResult.OK; });
+								byte stat = 0;
+								byte prog = 0;
+								ReplyResult replyResult = Com3Obj.ExecLockedEx<ReplyResult>((ComV3 com) => Net.Targets[j].NvCmd(com, Target.Target.NvCmdType.QUERY_STATUS, out stat, out prog), () => { return ReplyResult.OK; });
 								if (replyResult != ReplyResult.OK)
 								{
 									LOG.Error(string.Format("{0} - Unable to query format status ({1}), aborting", Net.Targets[j].Name, replyResult));
-									flag = true;
-									flag3 = true;
+									error = true;
+									done = true;
 									break;
 								}
-								if (data1 == 1)
+								if (stat == 1)
 								{
-									flag3 = false;
-									LOG.Info(string.Format("{0} - Data flash ERASE progress {1}%", Net.Targets[j].Name, data2));
-									if ((int)data2 < num3) {
-                                        num3 = (int)data2;
+									done = false;
+									LOG.Info(string.Format("{0} - Data flash ERASE progress {1}%", Net.Targets[j].Name, prog));
+									if ((int)prog < min_prog) {
+                                        min_prog = (int)prog;
                                     }
-									stringBuilder.Append(string.Format("{0} {1}%   ", Net.Targets[j].Name, data2));
+									status_text.Append(string.Format("{0} {1}%   ", Net.Targets[j].Name, prog));
 								}
 								else {
-                                    stringBuilder.Append(Net.Targets[j].Name + " " + ((data1 == 3) ? "error" : "done") + "   ");
+                                    status_text.Append(Net.Targets[j].Name + " " + ((stat == 3) ? "error" : "done") + "   ");
                                 }
-								if (data1 == 3) {
-                                    flag = true;
+								if (stat == 3) {
+                                    error = true;
                                 }
 							}
 						}
 						if (wait != null) {
-                            wait.SetProgress(num3, stringBuilder.ToString().TrimEnd(new char[0]));
+                            wait.SetProgress(min_prog, status_text.ToString().TrimEnd(new char[0]));
                         }
-						if (flag3)
+						if (done)
 						{
 							break;
 						}
 						Thread.Sleep(250);
-						num += 250u;
-						if (num >= num2)
+						time += 250u;
+						if (time >= timeout)
 						{
 							LOG.Warning("Data flash format timeout, try to clear FORMAT status");
-							flag2 = true;
+							timed_out = true;
                             break;
                         }
 					}
 					// Phase 3 sends CLEAR_STATUS to every target, even after an error or a
 					// timeout.
-					bool flag4 = true;
+					bool all_status_cleared = true;
 					for (int k = 0; k < Net.Targets.Length; k++)
 					{
-						Target.Settings settings3 = AppSet.Targets[k];
-						if (settings3.DataFlashStart != settings3.DataFlashEnd)
+						Target.Settings settings = AppSet.Targets[k];
+						if (settings.DataFlashStart != settings.DataFlashEnd)
 						{
-							byte data1 = 0;
-							byte data2 = 0;
-							ReplyResult replyResult = Com3Obj.ExecLockedEx<ReplyResult>((ComV3 com) => Net.Targets[k].NvCmd(com, Target.Target.NvCmdType.CLEAR_STATUS, out data1, out data2), () => { return ReplyResult.OK; });
+							byte stat = 0;
+							byte prog = 0;
+							ReplyResult replyResult = Com3Obj.ExecLockedEx<ReplyResult>((ComV3 com) => Net.Targets[k].NvCmd(com, Target.Target.NvCmdType.CLEAR_STATUS, out stat, out prog), () => { return ReplyResult.OK; });
 							if (replyResult != ReplyResult.OK)
 							{
 								LOG.Error(string.Format("{0} - Data flash ERASE: unable to clear status (Err={1})", Net.Targets[k].Name, replyResult));
-								flag4 = false;
+								all_status_cleared = false;
 							}
 							else {
-                                LOG.Info(string.Format("{0} - Data flash ERASE completed ({1}s)", Net.Targets[k].Name, num / 1000u));
+                                LOG.Info(string.Format("{0} - Data flash ERASE completed ({1}s)", Net.Targets[k].Name, time / 1000u));
                             }
 						}
 					}
-					string outcome = flag ? "error" : (flag2 ? "timeout" : "completed");
-					bool ok = flag4 && !flag && !flag2;
+					string outcome = error ? "error" : (timed_out ? "timeout" : "completed");
+					bool ok = all_status_cleared && !error && !timed_out;
 					if (wait != null)
 					{
-						wait.SetResult(string.Format("Data flash format {0} ({1}s){2}", outcome, num / 1000u, flag4 ? "" : " - status not cleared"), ok);
+						wait.SetResult(string.Format("Data flash format {0} ({1}s){2}", outcome, time / 1000u, all_status_cleared ? "" : " - status not cleared"), ok);
 						return;
 					}
 					ControlUtils.InvokeIfReq(this, delegate
 					{
-						string text = string.Format("Data flash format {0} ({1}s)\r\n{2}", outcome, num / 1000u, flag4 ? "" : "Status not cleared (see log for details)");
+						string msg = string.Format("Data flash format {0} ({1}s)\r\n{2}", outcome, time / 1000u, all_status_cleared ? "" : "Status not cleared (see log for details)");
 						MessageBoxIcon icon;
 						if (ok) {
 							icon = MessageBoxIcon.Asterisk;
-                        } else if (flag) {
+                        } else if (error) {
 							icon = MessageBoxIcon.Hand;
                         } else {
                             icon = MessageBoxIcon.Exclamation;
                         }
-						MessageBox.Show(text, "Data flash ERASE", MessageBoxButtons.OK, icon);
+						MessageBox.Show(msg, "Data flash ERASE", MessageBoxButtons.OK, icon);
 					});
 				}
 				catch (Exception exception)
