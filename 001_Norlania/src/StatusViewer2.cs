@@ -1682,17 +1682,17 @@ public class StatusViewer2 : Viewer2 {
                         break;
                     }
 					LOG.Info(target.Name + " - Opening NV file '" + openFileDialog.FileName + "'");
-					uint num;
-					uint num2;
-					byte[] array = this.ReadDumpFile(openFileDialog.FileName, target.Name, out num, out num2);
-					if (array != null)
+					uint startAdd;
+					uint endAdd;
+					byte[] memory = this.ReadDumpFile(openFileDialog.FileName, target.Name, out startAdd, out endAdd);
+					if (memory != null)
 					{
 						LOG.Info(target.Name + " - Nv file '" + openFileDialog.FileName + "' loaded");
 						rst_trgs.Add(i);
 						rst_files.Add(openFileDialog.FileName);
-						rst_data.Add(array);
-						rst_start.Add(num);
-						rst_end.Add(num2);
+						rst_data.Add(memory);
+						rst_start.Add(startAdd);
+						rst_end.Add(endAdd);
 					}
 				}
 			}
@@ -1705,60 +1705,60 @@ public class StatusViewer2 : Viewer2 {
 				for (int k = 0; k < rst_trgs.Count; k++)
 				{
 					int index = rst_trgs[k];
-					Target.Target target2 = Net.Targets[index];
-					Target.Settings settings2 = AppSet.Targets[index];
-					byte[] array2 = rst_data[k];
-					uint num3 = rst_start[k];
-					uint num4 = rst_end[k];
+					Target.Target target = Net.Targets[index];
+					Target.Settings settings = AppSet.Targets[index];
+					byte[] memory = rst_data[k];
+					uint startAdd = rst_start[k];
+					uint endAdd = rst_end[k];
 					try
 					{
-						ushort num5 = (ushort)settings2.DataFlashN;
-						byte[] temp_buffer = new byte[(int)num5];
-						int num6 = -1;
-						for (uint num7 = 0u; (ulong)num7 < (ulong)((long)array2.Length); num7 += (uint)num5)
+						ushort packet_size = (ushort)settings.DataFlashN;
+						byte[] temp_buffer = new byte[(int)packet_size];
+						int last_perc = -1;
+						for (uint currentAdd = 0u; (ulong)currentAdd < (ulong)((long)memory.Length); currentAdd += (uint)packet_size)
 						{
 							// Shortens the final block so the write stops at the inclusive end
 							// address read from the file.
-							if (num7 + num5 - 1u > num4) {
-                                num5 = (ushort)(num4 - num7 + 1u);
+							if (currentAdd + packet_size - 1u > endAdd) {
+                                packet_size = (ushort)(endAdd - currentAdd + 1u);
                             }
-							Array.Copy(array2, num7, temp_buffer, 0L, (long)((ulong)num5));
+							Array.Copy(memory, currentAdd, temp_buffer, 0L, (long)((ulong)packet_size));
 							// Blocks that are entirely 0xFF are not sent. They are taken as
 							// already erased, because gaps in the file image were also filled with
 							// 0xFF.
-							bool flag = true;
-							for (int l = 0; l < (int)num5; l++)
+							bool empty = true;
+							for (int l = 0; l < (int)packet_size; l++)
 							{
 								if ((int)temp_buffer[l] != 255)
 								{
-									flag = false;
+									empty = false;
 									break;
 								}
 							}
-							if (!flag)
+							if (!empty)
 							{
-								ReplyResult replyResult = Com3Obj.ExecLockedEx<ReplyResult>((ComV3 com) => target2.NvRestore(com, num7, num5, temp_buffer), () => { return ReplyResult.OK; });
+								ReplyResult replyResult = Com3Obj.ExecLockedEx<ReplyResult>((ComV3 com) => target.NvRestore(com, currentAdd, packet_size, temp_buffer), () => { return ReplyResult.OK; });
 								if (replyResult != ReplyResult.OK)
 								{
-									LOG.Error(string.Format("{0} - Error restoring Nv flash @0x{1:X} ({2})", target2.Name, num7, replyResult));
-									this.ReportOperationError(wait, string.Format("{0}: restore error @0x{1:X} ({2})", target2.Name, num7, replyResult), target2.Name + " restore error", string.Format("Error restoring Nv flash @0x{0:X} ({1})", num7, replyResult));
+									LOG.Error(string.Format("{0} - Error restoring Nv flash @0x{1:X} ({2})", target.Name, currentAdd, replyResult));
+									this.ReportOperationError(wait, string.Format("{0}: restore error @0x{1:X} ({2})", target.Name, currentAdd, replyResult), target.Name + " restore error", string.Format("Error restoring Nv flash @0x{0:X} ({1})", currentAdd, replyResult));
 									return;
 								}
-								int num8 = (int)((double)(num7 - num3) / (double)(num4 - num3) * 100.0);
-								if (num8 != num6)
+								int perc = (int)((double)(currentAdd - startAdd) / (double)(endAdd - startAdd) * 100.0);
+								if (perc != last_perc)
 								{
-									LOG.Info(string.Format("{0} - Restore Nv data {1}%", target2.Name, num8));
-									this.UpdateWaitProgress(wait, k, rst_trgs.Count, num8, string.Format("{0} - {1}%", target2.Name, num8));
+									LOG.Info(string.Format("{0} - Restore Nv data {1}%", target.Name, perc));
+									this.UpdateWaitProgress(wait, k, rst_trgs.Count, perc, string.Format("{0} - {1}%", target.Name, perc));
 								}
-								num6 = num8;
+								last_perc = perc;
 							}
 						}
-						LOG.Info(target2.Name + " - Nv restore from '" + rst_files[k] + "' done");
+						LOG.Info(target.Name + " - Nv restore from '" + rst_files[k] + "' done");
 					}
 					catch (Exception exception)
 					{
-						LOG.Error(target2.Name + " - Nv restore failed", exception);
-						this.ReportOperationError(wait, target2.Name + ": restore failed (" + exception.Message + ")", target2.Name + " restore error", "Nv restore failed\r\n" + exception.Message);
+						LOG.Error(target.Name + " - Nv restore failed", exception);
+						this.ReportOperationError(wait, target.Name + ": restore failed (" + exception.Message + ")", target.Name + " restore error", "Nv restore failed\r\n" + exception.Message);
 						return;
 					}
 				}
@@ -1818,82 +1818,82 @@ public class StatusViewer2 : Viewer2 {
 				MessageBox.Show("Unable to open file " + filename, "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 				return null;
 			}
-			uint num = 0u;
-			List<StatusViewer2.NvDataChunk> list = new List<StatusViewer2.NvDataChunk>();
+			uint line_no = 0u;
+			List<StatusViewer2.NvDataChunk> chunks = new List<StatusViewer2.NvDataChunk>();
 			for (;;)
 			{
-				string text = streamReader.ReadLine();
-				if (text == null) {
+				string line = streamReader.ReadLine();
+				if (line == null) {
                     break;
                 }
-				num += 1u;
+				line_no += 1u;
 				// Lines starting with '#' are header comments, and lines shorter than an
 				// eight-digit address are skipped.
-				if (text.Length >= 8 && text[0] != '#')
+				if (line.Length >= 8 && line[0] != '#')
 				{
 					// A line such as "0000ff00 - 11223344 55667788" splits on ' ' and '-' into the
 					// address, two empty fields and then the data words. That is why three fields
 					// are dropped from the count and each remaining field holds four bytes.
-					string[] array = text.Split(new char[]
+					string[] fields = line.Split(new char[]
 					{
 						' ',
 						'-'
 					});
-					StatusViewer2.NvDataChunk nvDataChunk = new StatusViewer2.NvDataChunk((uint)((array.Length - 3) * 4));
-					if (!uint.TryParse(array[0], NumberStyles.HexNumber, null, out nvDataChunk.Address))
+					StatusViewer2.NvDataChunk chunk = new StatusViewer2.NvDataChunk((uint)((fields.Length - 3) * 4));
+					if (!uint.TryParse(fields[0], NumberStyles.HexNumber, null, out chunk.Address))
 					{
-						LOG.Error(string.Format("{0} - Error in '{1}' @line {2}: unable to parse address", t_name, filename, num));
+						LOG.Error(string.Format("{0} - Error in '{1}' @line {2}: unable to parse address", t_name, filename, line_no));
 						return null;
 					}
-					for (int i = 0; i < array.Length - 3; i++)
+					for (int i = 0; i < fields.Length - 3; i++)
 					{
-						uint num2;
-						if (!uint.TryParse(array[i + 3], NumberStyles.HexNumber, null, out num2))
+						uint word;
+						if (!uint.TryParse(fields[i + 3], NumberStyles.HexNumber, null, out word))
 						{
 							LOG.Error(string.Format("{0} - Error in '{1}' @line {2}: unable to parse data field n.{3}", new object[]
 							{
 								t_name,
 								filename,
-								num,
+								line_no,
 								i + 1
 							}));
 							return null;
 						}
 						// Each hex word is unpacked big-endian, so "11223344" becomes 11 22 33 44,
 						// the same order in which the dump printed the bytes.
-						nvDataChunk.Data[i * 4] = (byte)(num2 >> 24 & 255u);
-						nvDataChunk.Data[i * 4 + 1] = (byte)(num2 >> 16 & 255u);
-						nvDataChunk.Data[i * 4 + 2] = (byte)(num2 >> 8 & 255u);
-						nvDataChunk.Data[i * 4 + 3] = (byte)(num2 & 255u);
+						chunk.Data[i * 4] = (byte)(word >> 24 & 255u);
+						chunk.Data[i * 4 + 1] = (byte)(word >> 16 & 255u);
+						chunk.Data[i * 4 + 2] = (byte)(word >> 8 & 255u);
+						chunk.Data[i * 4 + 3] = (byte)(word & 255u);
 					}
-					list.Add(nvDataChunk);
+					chunks.Add(chunk);
 				}
 			}
 			streamReader.Close();
-			if (list.Count == 0)
+			if (chunks.Count == 0)
 			{
 				LOG.Error(string.Format("{0} - No data found in '{1}'", t_name, filename));
 				return null;
 			}
-			start_address = list[0].Address;
-			StatusViewer2.NvDataChunk nvDataChunk2 = list[list.Count - 1];
+			start_address = chunks[0].Address;
+			StatusViewer2.NvDataChunk last = chunks[chunks.Count - 1];
 			// The end address is inclusive. A last chunk at 0x100 with 16 bytes gives an end of
 			// 0x10F.
-			end_address = (uint)((ulong)nvDataChunk2.Address + (ulong)((long)nvDataChunk2.Data.Length) - 1UL);
+			end_address = (uint)((ulong)last.Address + (ulong)((long)last.Data.Length) - 1UL);
 			// The image starts at address zero rather than at start_address, so its length is
 			// end_address + 1. Gaps between chunks stay 0xFF.
-			byte[] array2 = new byte[(int)end_address + 1];
-			for (int j = 0; j < array2.Length; j++) {
-                array2[j] = 255;
+			byte[] flashdump = new byte[(int)end_address + 1];
+			for (int j = 0; j < flashdump.Length; j++) {
+                flashdump[j] = 255;
             }
-			for (int k = 0; k < list.Count; k++)
+			for (int k = 0; k < chunks.Count; k++)
 			{
-				StatusViewer2.NvDataChunk nvDataChunk3 = list[k];
-				for (int l = 0; l < nvDataChunk3.Data.Length; l++) {
-                    array2[(int)((ulong)nvDataChunk3.Address + (ulong)((long)l))] = nvDataChunk3.Data[l];
+				StatusViewer2.NvDataChunk chunk = chunks[k];
+				for (int l = 0; l < chunk.Data.Length; l++) {
+                    flashdump[(int)((ulong)chunk.Address + (ulong)((long)l))] = chunk.Data[l];
                 }
 			}
-			return array2;
+			return flashdump;
 		}
 		private void HandleClearRtInfoRequest()
 		{
