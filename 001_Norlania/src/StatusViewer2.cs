@@ -786,7 +786,7 @@ public class StatusViewer2 : Viewer2 {
 				{
 					BufferDataFormat fmt = this.Desc[i, this.Language].StatusDataDesc[j];
 					// Visibility follows target 0's user level for every target's fields.
-					if (!fmt.IsVoid() && st.UserLevel >= (long)((ulong)fmt.DisplayUL)) {
+					if (!fmt.IsVoid() && st.UserLevel >= fmt.DisplayUL) {
                         row_cnt++;
                     }
 				}
@@ -800,7 +800,7 @@ public class StatusViewer2 : Viewer2 {
 					for (int l = 0; l < this.Desc[k, this.Language].StatusDataDesc.Count; l++)
 					{
 						BufferDataFormat fmt = this.Desc[k, this.Language].StatusDataDesc[l];
-						if (!fmt.IsVoid() && st.UserLevel >= (long)((ulong)fmt.DisplayUL))
+						if (!fmt.IsVoid() && st.UserLevel >= fmt.DisplayUL)
 						{
 							object value = fmt.ExtractValue(snap[k].Data, bit_ptr);
 							this.StatusDataGrid.Rows.Add(new object[]
@@ -824,7 +824,7 @@ public class StatusViewer2 : Viewer2 {
 					for (int n = 0; n < this.Desc[m, this.Language].StatusDataDesc.Count; n++)
 					{
 						BufferDataFormat fmt = this.Desc[m, this.Language].StatusDataDesc[n];
-						if (!fmt.IsVoid() && st.UserLevel >= (long)((ulong)fmt.DisplayUL))
+						if (!fmt.IsVoid() && st.UserLevel >= fmt.DisplayUL)
 						{
 							object value = fmt.ExtractValue(snap[m].Data, bit_ptr);
 							this.StatusDataGrid.Rows[row_ptr].Cells[1].Value = fmt.FormatValue(value);
@@ -863,7 +863,7 @@ public class StatusViewer2 : Viewer2 {
 					if (Com3Obj.IsConnected() && !Com3Obj.IsBusy())
 					{
 						uint n = 0u;
-						while ((ulong)n < (ulong)((long)Net.Targets.Length))
+						while (n < Net.Targets.Length)
 						{
 							uint cnt = (uint)AppSet.Targets[(int)n].TaskNames.Length;
 							ComV3.TaskRtInfo[] target_rt = new ComV3.TaskRtInfo[(int)cnt];
@@ -877,7 +877,7 @@ public class StatusViewer2 : Viewer2 {
 								poll_ok = false;
 								break;
 							}
-							Array.Copy(target_rt, 0L, all_rt, (long)((ulong)all_idx), (long)((ulong)cnt));
+							Array.Copy(target_rt, 0L, all_rt, all_idx, cnt);
 							all_idx += cnt;
 							n += 1u;
 						}
@@ -963,10 +963,10 @@ public class StatusViewer2 : Viewer2 {
 				// Status and user level, plus one node for the release when the local version is
 				// valid.
 				node_count = (uint)(2 + (localVersionValid ? 1 : 0));
-				if (parent.Nodes.Count != (int)((ulong)node_count))
+				if (parent.Nodes.Count != (int)node_count)
 				{
 					parent.Nodes.Clear();
-					for (int i = 0; (long)i < (long)((ulong)node_count); i++) {
+					for (int i = 0; i < node_count; i++) {
                         parent.Nodes.Add("");
                     }
 				}
@@ -1055,10 +1055,10 @@ public class StatusViewer2 : Viewer2 {
             }
 			// Nodes are recreated only when their count changes, so selection and expansion
 			// survive the periodic refresh.
-			if (parent.Nodes.Count != (int)((ulong)node_count))
+			if (parent.Nodes.Count != (int)node_count)
 			{
 				parent.Nodes.Clear();
-				for (int j = 0; (ulong)((long)j) < (ulong)node_count; j++) {
+				for (int j = 0; j < node_count; j++) {
                     parent.Nodes.Add("");
                 }
 			}
@@ -1265,7 +1265,7 @@ public class StatusViewer2 : Viewer2 {
 				for (int j = 0; j < oemDataDesc.Count; j++)
 				{
 					BufferDataFormat fmt = oemDataDesc[j];
-					if (!fmt.IsVoid() && UserLevel >= (long)((ulong)fmt.DisplayUL))
+					if (!fmt.IsVoid() && UserLevel >= fmt.DisplayUL)
 					{
 						sb.Append(fmt.Header);
 						object value = fmt.ExtractValue(Net.Targets[trg_n].OemData.Data, bit_ptr);
@@ -1715,14 +1715,14 @@ public class StatusViewer2 : Viewer2 {
 						ushort packet_size = (ushort)settings.DataFlashN;
 						byte[] temp_buffer = new byte[(int)packet_size];
 						int last_perc = -1;
-						for (uint currentAdd = 0u; (ulong)currentAdd < (ulong)((long)memory.Length); currentAdd += (uint)packet_size)
+						for (uint currentAdd = 0u; currentAdd < memory.Length; currentAdd += (uint)packet_size)
 						{
 							// Shortens the final block so the write stops at the inclusive end
 							// address read from the file.
 							if (currentAdd + packet_size - 1u > endAdd) {
                                 packet_size = (ushort)(endAdd - currentAdd + 1u);
                             }
-							Array.Copy(memory, currentAdd, temp_buffer, 0L, (long)((ulong)packet_size));
+							Array.Copy(memory, currentAdd, temp_buffer, 0L, packet_size);
 							// Blocks that are entirely 0xFF are not sent. They are taken as
 							// already erased, because gaps in the file image were also filled with
 							// 0xFF.
@@ -1879,7 +1879,7 @@ public class StatusViewer2 : Viewer2 {
 			StatusViewer2.NvDataChunk last = chunks[chunks.Count - 1];
 			// The end address is inclusive. A last chunk at 0x100 with 16 bytes gives an end of
 			// 0x10F.
-			end_address = (uint)((ulong)last.Address + (ulong)((long)last.Data.Length) - 1UL);
+			end_address = (uint)(last.Address + last.Data.Length - 1);
 			// The image starts at address zero rather than at start_address, so its length is
 			// end_address + 1. Gaps between chunks stay 0xFF.
 			byte[] flashdump = new byte[(int)end_address + 1];
@@ -1890,7 +1890,7 @@ public class StatusViewer2 : Viewer2 {
 			{
 				StatusViewer2.NvDataChunk chunk = chunks[k];
 				for (int l = 0; l < chunk.Data.Length; l++) {
-                    flashdump[(int)((ulong)chunk.Address + (ulong)((long)l))] = chunk.Data[l];
+                    flashdump[(int)(chunk.Address + l)] = chunk.Data[l];
                 }
 			}
 			return flashdump;
