@@ -85,7 +85,7 @@ public class StatusViewer2 : Viewer2 {
 			};
             this.StatusTV.ShowPlusMinus = false;
 			this.StatusTV.Font = SystemFonts.MessageBoxFont;
-			this.StatusTV.ItemHeight = (int)((double)this.StatusTV.ItemHeight * 1.5);
+			this.StatusTV.ItemHeight = (int)(this.StatusTV.ItemHeight * 1.5);
 			this.SetRtcMenuItem.Visible = false;
 			for (int i = 0; i < Net.Targets.Length; i++)
 			{
@@ -939,7 +939,7 @@ public class StatusViewer2 : Viewer2 {
 								perc = 100.0 * len / period;
 								cells[3].Value = string.Format("{0}  ({1}%)", StrUtils.D2TimeLowRes(len), (int)perc);
 							}
-							perc = 100.0 * (double)all_rt[row_ptr].StackUsage / (double)all_rt[row_ptr].StackSize;
+							perc = 100.0 * all_rt[row_ptr].StackUsage / all_rt[row_ptr].StackSize;
 							cells[4].Value = string.Format("{0} / {1} ({2}%)", all_rt[row_ptr].StackUsage, all_rt[row_ptr].StackSize, (int)perc);
 							row_ptr++;
 						}
@@ -974,7 +974,7 @@ public class StatusViewer2 : Viewer2 {
 				offline_node.Text = "TARGET OFFLINE";
 				offline_node.ImageIndex = (offline_node.SelectedImageIndex = 1);
 				TreeNode ul_node = parent.Nodes[1];
-				string ul = this.Desc[trg_n, this.Language].UserLevelNames[(int)sd.UserLevel];
+				string ul = this.Desc[trg_n, this.Language].UserLevelNames[sd.UserLevel];
 				ul_node.Text = "UserLevel = " + ul;
 				ul_node.ImageIndex = (ul_node.SelectedImageIndex = 7);
 				sb.Length = 0;
@@ -1096,7 +1096,7 @@ public class StatusViewer2 : Viewer2 {
 			if (user_level_used)
 			{
 				sb.Length = 0;
-				string ul = this.Desc[trg_n, this.Language].UserLevelNames[(int)sd.UserLevel];
+				string ul = this.Desc[trg_n, this.Language].UserLevelNames[sd.UserLevel];
 				if (string.IsNullOrEmpty(ul)) {
                     ul = string.Format("No name (UL{0})", sd.UserLevel);
                 }
@@ -1178,7 +1178,7 @@ public class StatusViewer2 : Viewer2 {
 			}
 			if (AppSet.WorkingReadOemData && this.Desc[trg_n, this.Language].OemDataDesc.Count > 0)
 			{
-				string oem_text = StatusViewer2.FormatOem(Net, trg_n, this.Desc, this.Language, (int)sd.UserLevel);
+				string oem_text = StatusViewer2.FormatOem(Net, trg_n, this.Desc, this.Language, sd.UserLevel);
 				parent.Nodes[node_ptr].Text = oem_text;
 				parent.Nodes[node_ptr].ImageIndex = (parent.Nodes[node_ptr].SelectedImageIndex = 2);
 				node_ptr++;
@@ -1247,7 +1247,7 @@ public class StatusViewer2 : Viewer2 {
 			{
 				for (int i = 0; i < Net.Targets[trg_n].OemData.Data.Length; i++)
 				{
-					if ((int)Net.Targets[trg_n].OemData.Data[i] != 255)
+					if (Net.Targets[trg_n].OemData.Data[i] != 255)
 					{
 						notset = false;
 						break;
@@ -1416,16 +1416,16 @@ public class StatusViewer2 : Viewer2 {
 						}
 						streamWriter.WriteLine("");
 						ushort packet_size = (ushort)settings.DataFlashN;
-						byte[] data = new byte[(int)packet_size];
-						for (int l = 0; l < (int)packet_size; l++) {
+						byte[] data = new byte[packet_size];
+						for (int l = 0; l < packet_size; l++) {
                             data[l] = 255;
                         }
 						int last_perc = -1;
-						for (uint addr = dataFlashStart; addr < dataFlashEnd; addr += (uint)packet_size)
+						for (uint addr = dataFlashStart; addr < dataFlashEnd; addr += packet_size)
 						{
 							ReplyResult replyResult = ReplyResult.OK;
 							// Shortens the last block so the read stops at DataFlashEnd.
-							if (addr + (uint)packet_size - 1u > dataFlashEnd) {
+							if (addr + packet_size - 1u > dataFlashEnd) {
                                 packet_size = (ushort)(dataFlashEnd - addr + 1u);
                             }
 							if (target.Connected)
@@ -1439,7 +1439,7 @@ public class StatusViewer2 : Viewer2 {
 								this.ReportOperationError(wait, string.Format("{0}: cannot download data @ 0x{1:x8}", target.Name, addr), target.Name + " flash data download error", string.Format("Cannot downloading data @ 0x{0:x8}", addr));
 								return;
 							}
-							for (int m = 0; m < (int)packet_size; m++)
+							for (int m = 0; m < packet_size; m++)
 							{
 								// Each output line holds 16 bytes: an eight-digit hex address,
 								// then four groups of four bytes. ReadDumpFile expects exactly
@@ -1569,8 +1569,8 @@ public class StatusViewer2 : Viewer2 {
 								{
 									done = false;
 									LOG.Info(string.Format("{0} - Data flash ERASE progress {1}%", Net.Targets[j].Name, prog));
-									if ((int)prog < min_prog) {
-                                        min_prog = (int)prog;
+									if (prog < min_prog) {
+                                        min_prog = prog;
                                     }
 									status_text.Append(string.Format("{0} {1}%   ", Net.Targets[j].Name, prog));
 								}
@@ -1713,9 +1713,9 @@ public class StatusViewer2 : Viewer2 {
 					try
 					{
 						ushort packet_size = (ushort)settings.DataFlashN;
-						byte[] temp_buffer = new byte[(int)packet_size];
+						byte[] temp_buffer = new byte[packet_size];
 						int last_perc = -1;
-						for (uint currentAdd = 0u; currentAdd < memory.Length; currentAdd += (uint)packet_size)
+						for (uint currentAdd = 0u; currentAdd < memory.Length; currentAdd += packet_size)
 						{
 							// Shortens the final block so the write stops at the inclusive end
 							// address read from the file.
@@ -1727,9 +1727,9 @@ public class StatusViewer2 : Viewer2 {
 							// already erased, because gaps in the file image were also filled with
 							// 0xFF.
 							bool empty = true;
-							for (int l = 0; l < (int)packet_size; l++)
+							for (int l = 0; l < packet_size; l++)
 							{
-								if ((int)temp_buffer[l] != 255)
+								if (temp_buffer[l] != 255)
 								{
 									empty = false;
 									break;
