@@ -85,7 +85,7 @@ public class StatusViewer2 : Viewer2 {
 			};
             this.StatusTV.ShowPlusMinus = false;
 			this.StatusTV.Font = SystemFonts.MessageBoxFont;
-			this.StatusTV.ItemHeight = (int)((double)this.StatusTV.ItemHeight * 1.5);
+			this.StatusTV.ItemHeight = (int)(this.StatusTV.ItemHeight * 1.5);
 			this.SetRtcMenuItem.Visible = false;
 			for (int i = 0; i < Net.Targets.Length; i++)
 			{
@@ -575,32 +575,30 @@ public class StatusViewer2 : Viewer2 {
 		/// </summary>
 		private void RefreshGui()
 		{
-			TargetStatus2Data[] array = new TargetStatus2Data[Net.Targets.Length];
-			for (int i = 0; i < array.Length; i++)
+			TargetStatus2Data[] snap = new TargetStatus2Data[Net.Targets.Length];
+			for (int i = 0; i < snap.Length; i++)
 			{
-				array[i] = Net.Targets[i].StatusData.Clone();
+				snap[i] = Net.Targets[i].StatusData.Clone();
 			}
 			for (int j = 0; j < Net.Targets.Length; j++)
 			{
-				this.RefreshTargetStatusGui(this.StatusTV.Nodes[j], j, array[j]);
+				this.RefreshTargetStatusGui(this.StatusTV.Nodes[j], j, snap[j]);
 			}
 			if (this.StatusTV.SelectedNode == null)
 			{
 				this.StatusTV.SelectedNode = this.StatusTV.Nodes[0];
 			}
-            TargetStatus2Data targetStatus2Data = array[0];
-            bool flag = false;
-            bool flag2 = false;
-            // Each group button is shown only if at least one of its items is visible. flag
-            // collects the Data Flash items, flag2 the status-grid context menu, and flag3 the
-            // Utility items.
-            if (targetStatus2Data.UserLevel >= AppSet.WorkingStatusPresetMinUl)
+            TargetStatus2Data st = snap[0];
+            bool flash_visible = false;
+            bool context_visible = false;
+            // Each group button is shown only if at least one of its items is visible.
+            if (st.UserLevel >= AppSet.WorkingStatusPresetMinUl)
             {
                 this.StatusPresetButton.Visible = true;
                 this.StatusPresetToolBtn.Visible = true;
                 this.loadFromFileToolStripMenuItem.Visible = true;
-                flag2 = true;
-                flag = true;
+                context_visible = true;
+                flash_visible = true;
             }
             else
             {
@@ -608,56 +606,56 @@ public class StatusViewer2 : Viewer2 {
                 this.StatusPresetToolBtn.Visible = false;
                 this.loadFromFileToolStripMenuItem.Visible = false;
             }
-            if (targetStatus2Data.UserLevel >= AppSet.WorkingStatusSaveMinUl)
+            if (st.UserLevel >= AppSet.WorkingStatusSaveMinUl)
             {
                 this.saveToFileToolStripMenuItem.Visible = true;
-                flag2 = true;
+                context_visible = true;
             }
             else
             {
                 this.saveToFileToolStripMenuItem.Visible = false;
             }
             // OEM preset also requires target 0's description to define OEM fields.
-            if (targetStatus2Data.UserLevel >= AppSet.WorkingOemPresetMinUl && Desc[0, Language].OemDataDesc.Count > 0)
+            if (st.UserLevel >= AppSet.WorkingOemPresetMinUl && Desc[0, Language].OemDataDesc.Count > 0)
             {
                 this.OemPresetToolBtn.Visible = true;
-                flag = true;
+                flash_visible = true;
             }
             else
             {
                 this.OemPresetToolBtn.Visible = false;
             }
-            if (targetStatus2Data.UserLevel >= AppSet.WorkingStatusDumpMinUl)
+            if (st.UserLevel >= AppSet.WorkingStatusDumpMinUl)
             {
                 this.DumpButton.Visible = true;
-                flag = true;
+                flash_visible = true;
             }
             else
             {
                 this.DumpButton.Visible = false;
             }
-            if (targetStatus2Data.UserLevel >= AppSet.WorkingStatusRestoreMinUl)
+            if (st.UserLevel >= AppSet.WorkingStatusRestoreMinUl)
             {
                 this.RestoreButton.Visible = true;
-                flag = true;
+                flash_visible = true;
             }
             else
             {
                 this.RestoreButton.Visible = false;
             }
-            if (targetStatus2Data.UserLevel >= AppSet.WorkingStatusFormatMinUl)
+            if (st.UserLevel >= AppSet.WorkingStatusFormatMinUl)
             {
                 this.DataFlashSeparator.Visible = true;
                 this.FormatButton.Visible = true;
-                flag = true;
+                flash_visible = true;
             }
             else
             {
                 this.DataFlashSeparator.Visible = false;
                 this.FormatButton.Visible = false;
             }
-            this.DataFlashButton.Visible = flag;
-            if (flag2)
+            this.DataFlashButton.Visible = flash_visible;
+            if (context_visible)
             {
                 this.StatusDataGrid.ContextMenuStrip = this.StatusMenuStrip;
             }
@@ -665,52 +663,52 @@ public class StatusViewer2 : Viewer2 {
             {
                 this.StatusDataGrid.ContextMenuStrip = null;
             }
-            bool flag3 = false;
+            bool util_visible = false;
             if (AppSet.WorkingRtcFormat != StatusDataRtcFormat.None)
             {
-                if (targetStatus2Data.UserLevel >= AppSet.WorkingRtcSetMinUl)
+                if (st.UserLevel >= AppSet.WorkingRtcSetMinUl)
                 {
                     this.SetRtcMenuItem.Visible = true;
-                    flag3 = true;
+                    util_visible = true;
                 }
             }
             else
             {
                 this.SetRtcMenuItem.Visible = false;
             }
-            if (targetStatus2Data.UserLevel >= AppSet.WorkingStatusClrInfoMinUl)
+            if (st.UserLevel >= AppSet.WorkingStatusClrInfoMinUl)
             {
                 this.ClearRtInfoButton.Visible = true;
-                flag3 = true;
+                util_visible = true;
             }
             else
             {
                 this.ClearRtInfoButton.Visible = false;
             }
-            if (targetStatus2Data.UserLevel >= AppSet.WorkingStatusRebootMinUl)
+            if (st.UserLevel >= AppSet.WorkingStatusRebootMinUl)
             {
                 this.RebootButton.Visible = true;
                 this.UtilSeparator.Visible = true;
-                flag3 = true;
+                util_visible = true;
             }
             else
             {
                 this.UtilSeparator.Visible = false;
                 this.RebootButton.Visible = false;
             }
-            if (targetStatus2Data.UserLevel >= AppSet.WorkingStatusGoBtlMinUl)
+            if (st.UserLevel >= AppSet.WorkingStatusGoBtlMinUl)
             {
                 this.GoBtlButton.Visible = true;
-                flag3 = true;
+                util_visible = true;
             }
             else
             {
                 this.GoBtlButton.Visible = false;
             }
-            this.UtilButton.Visible = flag3;
+            this.UtilButton.Visible = util_visible;
 			// Hiding or showing the task panel changes the available height, so the splitters are
 			// refitted.
-			if (targetStatus2Data.UserLevel < AppSet.WorkingRtInfoMinUl)
+			if (st.UserLevel < AppSet.WorkingRtInfoMinUl)
 			{
                 if (!this.VertSplit.Panel2Collapsed) {
                     this.SetupSplitters = 3;
@@ -727,8 +725,8 @@ public class StatusViewer2 : Viewer2 {
 			}
 			// Counts the nodes under the first target only. A change in that count triggers a
 			// refit.
-			int num = this.NodeCount(this.StatusTV.Nodes[0]);
-			if (num != this.FittedNodeCount) {
+			int nodecnt = this.NodeCount(this.StatusTV.Nodes[0]);
+			if (nodecnt != this.FittedNodeCount) {
                 this.SetupSplitters = 3;
             }
 			// SetupSplitters allows up to three fitting passes, run only when the splitter has
@@ -736,16 +734,16 @@ public class StatusViewer2 : Viewer2 {
 			if (this.SetupSplitters > 0 && ControlUtils.HasSplitterRoom(this.VertSplit))
 			{
 				if (!this.VertSplit.Panel2Collapsed) {
-                    int num2 = this.TaskView.PreferredSize.Height;
+                    int tasktbl_h = this.TaskView.PreferredSize.Height;
                     // The task panel is sized to its preferred height, and the status area gets
                     // the rest.
-                    ControlUtils.SetSplitterDistance(this.VertSplit, this.VertSplit.Height - num2);
+                    ControlUtils.SetSplitterDistance(this.VertSplit, this.VertSplit.Height - tasktbl_h);
                 }
-                ControlUtils.SetSplitterDistance(this.HorizSplit, this.StatusTreeHeight(num));
-				this.FittedNodeCount = num;
+                ControlUtils.SetSplitterDistance(this.HorizSplit, this.StatusTreeHeight(nodecnt));
+				this.FittedNodeCount = nodecnt;
                 this.SetupSplitters--;
             }
-			this.RefreshStatusDataTreeView(array);
+			this.RefreshStatusDataTreeView(snap);
 		}
 		/// <summary>
 		/// Tree height is one item per node plus one. With ItemHeight 20 and 5 nodes that gives
@@ -753,26 +751,26 @@ public class StatusViewer2 : Viewer2 {
 		/// </summary>
 		private int StatusTreeHeight(int node_count)
 		{
-			int i = this.StatusTV.ItemHeight * (node_count + 1);
+			int h = this.StatusTV.ItemHeight * (node_count + 1);
 			if (!this.HorizSplit.Panel2Collapsed)
 			{
-				int num = this.HorizSplit.Height * 2 / 3;
-				if (i > num) {
-					i = num;
+				int max_h = this.HorizSplit.Height * 2 / 3;
+				if (h > max_h) {
+					h = max_h;
 				}
 			}
-			return i;
+			return h;
 		}
 		/// <summary>
 		/// Counts n and all of its descendants, so a leaf returns 1.
 		/// </summary>
 		private int NodeCount(TreeNode n)
 		{
-			int num = 1;
+			int count = 1;
 			for (int i = 0; i < n.Nodes.Count; i++) {
-				num += this.NodeCount(n.Nodes[i]);
+				count += this.NodeCount(n.Nodes[i]);
 			}
-			return num;
+			return count;
 		}
 		/// <summary>
 		/// Rows are rebuilt only when the number of visible fields changes. Otherwise only the
@@ -780,64 +778,64 @@ public class StatusViewer2 : Viewer2 {
 		/// </summary>
 		private void RefreshStatusDataTreeView(TargetStatus2Data[] snap)
 		{
-			TargetStatus2Data targetStatus2Data = snap[0];
-			int num = 0;
+			TargetStatus2Data st = snap[0];
+			int row_cnt = 0;
 			for (int i = 0; i < Net.Targets.Length; i++)
 			{
 				for (int j = 0; j < this.Desc[i, this.Language].StatusDataDesc.Count; j++)
 				{
-					BufferDataFormat bufferDataFormat = this.Desc[i, this.Language].StatusDataDesc[j];
+					BufferDataFormat fmt = this.Desc[i, this.Language].StatusDataDesc[j];
 					// Visibility follows target 0's user level for every target's fields.
-					if (!bufferDataFormat.IsVoid() && targetStatus2Data.UserLevel >= (long)((ulong)bufferDataFormat.DisplayUL)) {
-                        num++;
+					if (!fmt.IsVoid() && st.UserLevel >= fmt.DisplayUL) {
+                        row_cnt++;
                     }
 				}
 			}
-			if (this.StatusDataGrid.Rows.Count != num)
+			if (this.StatusDataGrid.Rows.Count != row_cnt)
 			{
 				this.StatusDataGrid.Rows.Clear();
 				for (int k = 0; k < Net.Targets.Length; k++)
 				{
-					uint num2 = 0u;
+					uint bit_ptr = 0u;
 					for (int l = 0; l < this.Desc[k, this.Language].StatusDataDesc.Count; l++)
 					{
-						BufferDataFormat bufferDataFormat2 = this.Desc[k, this.Language].StatusDataDesc[l];
-						if (!bufferDataFormat2.IsVoid() && targetStatus2Data.UserLevel >= (long)((ulong)bufferDataFormat2.DisplayUL))
+						BufferDataFormat fmt = this.Desc[k, this.Language].StatusDataDesc[l];
+						if (!fmt.IsVoid() && st.UserLevel >= fmt.DisplayUL)
 						{
-							object value = bufferDataFormat2.ExtractValue(snap[k].Data, num2);
+							object value = fmt.ExtractValue(snap[k].Data, bit_ptr);
 							this.StatusDataGrid.Rows.Add(new object[]
 							{
-								bufferDataFormat2.Name,
-								bufferDataFormat2.FormatValue(value)
+								fmt.Name,
+								fmt.FormatValue(value)
 							});
 						}
 						// The bit offset advances for every field, including void and hidden ones,
 						// so later fields still line up with the raw data.
-						num2 += bufferDataFormat2.BitSize();
+						bit_ptr += fmt.BitSize();
 					}
 				}
 			}
 			else
 			{
-				int num3 = 0;
+				int row_ptr = 0;
 				for (int m = 0; m < Net.Targets.Length; m++)
 				{
-					uint num4 = 0u;
+					uint bit_ptr = 0u;
 					for (int n = 0; n < this.Desc[m, this.Language].StatusDataDesc.Count; n++)
 					{
-						BufferDataFormat bufferDataFormat3 = this.Desc[m, this.Language].StatusDataDesc[n];
-						if (!bufferDataFormat3.IsVoid() && targetStatus2Data.UserLevel >= (long)((ulong)bufferDataFormat3.DisplayUL))
+						BufferDataFormat fmt = this.Desc[m, this.Language].StatusDataDesc[n];
+						if (!fmt.IsVoid() && st.UserLevel >= fmt.DisplayUL)
 						{
-							object value2 = bufferDataFormat3.ExtractValue(snap[m].Data, num4);
-							this.StatusDataGrid.Rows[num3].Cells[1].Value = bufferDataFormat3.FormatValue(value2);
-							num3++;
+							object value = fmt.ExtractValue(snap[m].Data, bit_ptr);
+							this.StatusDataGrid.Rows[row_ptr].Cells[1].Value = fmt.FormatValue(value);
+							row_ptr++;
 						}
-						num4 += bufferDataFormat3.BitSize();
+						bit_ptr += fmt.BitSize();
 					}
 				}
 			}
             // The grid pane is collapsed when no field is visible at the current user level.
-            this.HorizSplit.Panel2Collapsed = (num == 0);
+            this.HorizSplit.Panel2Collapsed = (row_cnt == 0);
 		}
 		/// <summary>
 		/// Polls per-task timing on a worker task and writes the cells back on the UI thread. The
@@ -846,104 +844,104 @@ public class StatusViewer2 : Viewer2 {
 		/// </summary>
 		private void RefreshTaskInfo()
 		{
-			int num = 0;
+			int task_cnt = 0;
 			for (int i = 0; i < Net.Targets.Length; i++) {
-                num += AppSet.Targets[i].TaskNames.Length;
+                task_cnt += AppSet.Targets[i].TaskNames.Length;
             }
 			// Rows follow the constructor's order: targets in sequence, then tasks within each
 			// target. all_idx is the running row offset.
-			ComV3.TaskRtInfo[] all_rt = new ComV3.TaskRtInfo[num];
+			ComV3.TaskRtInfo[] all_rt = new ComV3.TaskRtInfo[task_cnt];
 			for (int j = 0; j < all_rt.Length; j++) {
                 all_rt[j] = new ComV3.TaskRtInfo();
             }
 			uint all_idx = 0u;
 			Task.Run(delegate
 			{
-				bool flag = true;
+				bool poll_ok = true;
 				try
 				{
 					if (Com3Obj.IsConnected() && !Com3Obj.IsBusy())
 					{
-						uint num2 = 0u;
-						while ((ulong)num2 < (ulong)((long)Net.Targets.Length))
+						uint n = 0u;
+						while (n < Net.Targets.Length)
 						{
-							uint num3 = (uint)AppSet.Targets[(int)num2].TaskNames.Length;
-							ComV3.TaskRtInfo[] target_rt = new ComV3.TaskRtInfo[(int)num3];
+							uint cnt = (uint)AppSet.Targets[(int)n].TaskNames.Length;
+							ComV3.TaskRtInfo[] target_rt = new ComV3.TaskRtInfo[(int)cnt];
 							for (int k = 0; k < target_rt.Length; k++)
 								target_rt[k] = new ComV3.TaskRtInfo();
-							Target.Target target = Net.Targets[(int)num2];
-							ReplyResult replyResult = Com3Obj.ExecLockedEx<ReplyResult>((ComV3 com) => (!AppSet.WorkingUseRtInfo2) ? target.TargetRtInfo(com, 0, (byte)num3, target_rt) : target.TargetRtInfo2(com, 0, (byte)num3, target_rt), () => { return ReplyResult.OK; });
+							Target.Target target = Net.Targets[(int)n];
+							ReplyResult replyResult = Com3Obj.ExecLockedEx<ReplyResult>((ComV3 com) => (!AppSet.WorkingUseRtInfo2) ? target.TargetRtInfo(com, 0, (byte)cnt, target_rt) : target.TargetRtInfo2(com, 0, (byte)cnt, target_rt), () => { return ReplyResult.OK; });
 							if (replyResult != ReplyResult.OK)
 							{
 								LOG.Error(string.Format("Error while polling RTInfo for {0} ({1})", target.Name, replyResult));
-								flag = false;
+								poll_ok = false;
 								break;
 							}
-							Array.Copy(target_rt, 0L, all_rt, (long)((ulong)all_idx), (long)((ulong)num3));
-							all_idx += num3;
-							num2 += 1u;
+							Array.Copy(target_rt, 0L, all_rt, all_idx, cnt);
+							all_idx += cnt;
+							n += 1u;
 						}
 					}
 					else
-						flag = false;
+						poll_ok = false;
 				}
 				catch (Exception exception)
 				{
 					LOG.Error("RTInfo polling failed", exception);
-					flag = false;
+					poll_ok = false;
 				}
-				if (!flag)
+				if (!poll_ok)
 				{
 					return;
 				}
 				ControlUtils.InvokeIfReq(this, delegate
 				{
-					int num4 = 0;
+					int row_ptr = 0;
 					for (int l = 0; l < AppSet.Targets.Length; l++)
 					{
 						Target.Settings settings = AppSet.Targets[l];
-						int num5 = settings.TaskNames.Length;
-						for (int m = 0; m < num5; m++)
+						int cnt = settings.TaskNames.Length;
+						for (int m = 0; m < cnt; m++)
 						{
-							DataGridViewCellCollection cells = this.TaskView.Rows[num4].Cells;
-							double num8;
-							double num7 = Math.Abs(settings.TaskDeadlines[m]);
+							DataGridViewCellCollection cells = this.TaskView.Rows[row_ptr].Cells;
+							double perc;
+							double period = Math.Abs(settings.TaskDeadlines[m]);
 							if (AppSet.WorkingUseRtInfo2)
 							{
 								// With RtInfo2 the period comes from the target in timer ticks and
 								// replaces the configured deadline. Ticks divided by TaskTimerFreq
 								// give seconds.
-								num7 = all_rt[num4].TaskPeriod / settings.TaskTimerFreq;
-								cells[1].Value = this.FormatTaskPeriod(num7);
+								period = all_rt[row_ptr].TaskPeriod / settings.TaskTimerFreq;
+								cells[1].Value = this.FormatTaskPeriod(period);
 							}
 							// A zero period shows raw times without a percentage, which avoids
 							// division by zero.
-							bool flag2 = num7 < double.Epsilon;
-							double value = all_rt[num4].TaskLastLen / settings.TaskTimerFreq;
-							if (flag2)
+							bool skipRatio = period < double.Epsilon;
+							double len = all_rt[row_ptr].TaskLastLen / settings.TaskTimerFreq;
+							if (skipRatio)
 							{
-								cells[2].Value = StrUtils.D2TimeLowRes(value);
+								cells[2].Value = StrUtils.D2TimeLowRes(len);
 							}
 							else
 							{
 								// Load as a percent of the period: a 2 ms run in a 10 ms period
 								// shows 20%.
-								num8 = 100.0 * value / num7;
-								cells[2].Value = string.Format("{0}  ({1}%)", StrUtils.D2TimeLowRes(value), (int)num8);
+								perc = 100.0 * len / period;
+								cells[2].Value = string.Format("{0}  ({1}%)", StrUtils.D2TimeLowRes(len), (int)perc);
 							}
-							value = all_rt[num4].TaskMaxLen / settings.TaskTimerFreq;
-							if (flag2)
+							len = all_rt[row_ptr].TaskMaxLen / settings.TaskTimerFreq;
+							if (skipRatio)
 							{
-								cells[3].Value = StrUtils.D2TimeLowRes(value);
+								cells[3].Value = StrUtils.D2TimeLowRes(len);
 							}
 							else
 							{
-								num8 = 100.0 * value / num7;
-								cells[3].Value = string.Format("{0}  ({1}%)", StrUtils.D2TimeLowRes(value), (int)num8);
+								perc = 100.0 * len / period;
+								cells[3].Value = string.Format("{0}  ({1}%)", StrUtils.D2TimeLowRes(len), (int)perc);
 							}
-							num8 = 100.0 * (double)all_rt[num4].StackUsage / (double)all_rt[num4].StackSize;
-							cells[4].Value = string.Format("{0} / {1} ({2}%)", all_rt[num4].StackUsage, all_rt[num4].StackSize, (int)num8);
-							num4++;
+							perc = 100.0 * all_rt[row_ptr].StackUsage / all_rt[row_ptr].StackSize;
+							cells[4].Value = string.Format("{0} / {1} ({2}%)", all_rt[row_ptr].StackUsage, all_rt[row_ptr].StackSize, (int)perc);
+							row_ptr++;
 						}
 					}
 				});
@@ -957,29 +955,29 @@ public class StatusViewer2 : Viewer2 {
 		private void RefreshTargetStatusGui(TreeNode parent, int trg_n, TargetStatus2Data sd)
 		{
 			Target.Target target = Net.Targets[trg_n];
-			StringBuilder stringBuilder = new StringBuilder();
-			uint num;
+			StringBuilder sb = new StringBuilder();
+			uint node_count;
 			if (!target.Connected)
 			{
 				bool localVersionValid = target.LocalVersionValid;
 				// Status and user level, plus one node for the release when the local version is
 				// valid.
-				num = (uint)(2 + (localVersionValid ? 1 : 0));
-				if (parent.Nodes.Count != (int)((ulong)num))
+				node_count = (uint)(2 + (localVersionValid ? 1 : 0));
+				if (parent.Nodes.Count != (int)node_count)
 				{
 					parent.Nodes.Clear();
-					for (int i = 0; (long)i < (long)((ulong)num); i++) {
+					for (int i = 0; i < node_count; i++) {
                         parent.Nodes.Add("");
                     }
 				}
-				TreeNode treeNode = parent.Nodes[0];
-				treeNode.Text = "TARGET OFFLINE";
-				treeNode.ImageIndex = (treeNode.SelectedImageIndex = 1);
-				TreeNode treeNode2 = parent.Nodes[1];
-				string text = this.Desc[trg_n, this.Language].UserLevelNames[(int)sd.UserLevel];
-				treeNode2.Text = "UserLevel = " + text;
-				treeNode2.ImageIndex = (treeNode2.SelectedImageIndex = 7);
-				stringBuilder.Length = 0;
+				TreeNode offline_node = parent.Nodes[0];
+				offline_node.Text = "TARGET OFFLINE";
+				offline_node.ImageIndex = (offline_node.SelectedImageIndex = 1);
+				TreeNode ul_node = parent.Nodes[1];
+				string ul = this.Desc[trg_n, this.Language].UserLevelNames[sd.UserLevel];
+				ul_node.Text = "UserLevel = " + ul;
+				ul_node.ImageIndex = (ul_node.SelectedImageIndex = 7);
+				sb.Length = 0;
 				if (localVersionValid)
 				{
 					ushort localVersion = Net.Targets[trg_n].LocalVersion;
@@ -991,10 +989,10 @@ public class StatusViewer2 : Viewer2 {
 					case Target.VersionFormat.DEC1000:
 						// DEC1000 splits the value by thousands: 1234 shows as V1.234. HEX8BIT
 						// splits it by bytes: 0x0102 shows as V1.002.
-						stringBuilder.AppendFormat("Release: V{0}.{1:d3}", localVersion / 1000, localVersion % 1000);
+						sb.AppendFormat("Release: V{0}.{1:d3}", localVersion / 1000, localVersion % 1000);
 						break;
 					case Target.VersionFormat.HEX8BIT:
-						stringBuilder.AppendFormat("Release: V{0}.{1:d3}", localVersion >> 8 & 255, localVersion & 255);
+						sb.AppendFormat("Release: V{0}.{1:d3}", localVersion >> 8 & 255, localVersion & 255);
 						break;
 					}
 					switch (Net.Targets[trg_n].Settings.RepoFmt)
@@ -1003,111 +1001,111 @@ public class StatusViewer2 : Viewer2 {
 						if (sd.UserLevel >= AppSet.WorkingRtInfoMinUl)
 						{
 							if (Net.Targets[trg_n].LocalRepoValid) {
-                                stringBuilder.AppendFormat(".{0}", localRepo);
+                                sb.AppendFormat(".{0}", localRepo);
                             }
-							stringBuilder.AppendFormat(" - 0x{0:X4}", localCrc);
+							sb.AppendFormat(" - 0x{0:X4}", localCrc);
 						}
 						if (Net.Targets[trg_n].LocalIdValid && !string.IsNullOrEmpty(localId)) {
-                            stringBuilder.AppendFormat(" - {0}", localId);
+                            sb.AppendFormat(" - {0}", localId);
                         }
 						break;
 					case Target.RepoFormat.GIT:
 						if (sd.UserLevel >= AppSet.WorkingRtInfoMinUl)
 						{
-							stringBuilder.AppendFormat(" - 0x{0:X4}", localCrc);
+							sb.AppendFormat(" - 0x{0:X4}", localCrc);
 							if (Net.Targets[trg_n].LocalIdValid && !string.IsNullOrEmpty(localId)) {
-                                stringBuilder.AppendFormat(" - Branch: {0}", localId);
+                                sb.AppendFormat(" - Branch: {0}", localId);
                             }
 							if (Net.Targets[trg_n].LocalRepoValid) {
-                                stringBuilder.AppendFormat(" Sha: {0:X8} ", localRepo);
+                                sb.AppendFormat(" Sha: {0:X8} ", localRepo);
                             }
 						}
 						break;
 					}
-					parent.Nodes[2].Text = stringBuilder.ToString();
+					parent.Nodes[2].Text = sb.ToString();
 					parent.Nodes[2].ImageIndex = (parent.Nodes[2].SelectedImageIndex = 0);
 				}
 				this.StatusTV.ExpandAll();
 				return;
 			}
-            num = 0u;
-			bool flag = this.Desc[trg_n, this.Language].ShowUserLevel();
+            node_count = 0u;
+			bool user_level_used = this.Desc[trg_n, this.Language].ShowUserLevel();
 			if (this.Desc[trg_n, this.Language].MachineCodes.Count > 0) {
-                num += 1u;
+                node_count += 1u;
             }
 			if (this.Desc[trg_n, this.Language].AlarmCodes.Count > 0) {
-                num += 1u;
+                node_count += 1u;
             }
-			if (flag) {
-                num += 1u;
+			if (user_level_used) {
+                node_count += 1u;
             }
 			// The release node is always present.
-			num += 1u;
+			node_count += 1u;
 			if (sd.UserLevel >= AppSet.WorkingRtInfoMinUl) {
-                num += 1u;
+                node_count += 1u;
             }
 			if (AppSet.WorkingRtcFormat != StatusDataRtcFormat.None) {
-                num += 1u;
+                node_count += 1u;
             }
 			if (AppSet.WorkingReadOemData && this.Desc[trg_n, this.Language].OemDataDesc.Count > 0) {
-                num += 1u;
+                node_count += 1u;
             }
 			if (AppSet.WorkingReadParInfoData && sd.UserLevel >= AppSet.WorkingParInfoDisplayMinUl) {
-                num += 1u;
+                node_count += 1u;
             }
 			// Nodes are recreated only when their count changes, so selection and expansion
 			// survive the periodic refresh.
-			if (parent.Nodes.Count != (int)((ulong)num))
+			if (parent.Nodes.Count != (int)node_count)
 			{
 				parent.Nodes.Clear();
-				for (int j = 0; (ulong)((long)j) < (ulong)num; j++) {
+				for (int j = 0; j < node_count; j++) {
                     parent.Nodes.Add("");
                 }
 			}
-			int num2 = 0;
+			int node_ptr = 0;
 			if (this.Desc[trg_n, this.Language].MachineCodes.Count > 0)
 			{
-				stringBuilder.Length = 0;
-				stringBuilder.AppendFormat("Status = {0}", sd.MachineStatus);
+				sb.Length = 0;
+				sb.AppendFormat("Status = {0}", sd.MachineStatus);
 				if (this.Desc[trg_n, this.Language].MachineCodes.ContainsKey(sd.MachineStatus)) {
-                    stringBuilder.Append(" - " + this.Desc[trg_n, this.Language].MachineCodes[sd.MachineStatus]);
+                    sb.Append(" - " + this.Desc[trg_n, this.Language].MachineCodes[sd.MachineStatus]);
                 }
-				parent.Nodes[num2].Text = stringBuilder.ToString();
-				parent.Nodes[num2].ImageIndex = (parent.Nodes[num2].SelectedImageIndex = 0);
-				num2++;
+				parent.Nodes[node_ptr].Text = sb.ToString();
+				parent.Nodes[node_ptr].ImageIndex = (parent.Nodes[node_ptr].SelectedImageIndex = 0);
+				node_ptr++;
 			}
 			if (this.Desc[trg_n, this.Language].AlarmCodes.Count > 0)
 			{
-				stringBuilder.Length = 0;
-				bool flag2 = false;
+				sb.Length = 0;
+				bool as_hex = false;
 				if (this.Desc[trg_n, this.Language].AlarmCodesHex.ContainsKey(sd.AlarmCode)) {
-                    flag2 = this.Desc[trg_n, this.Language].AlarmCodesHex[sd.AlarmCode];
+                    as_hex = this.Desc[trg_n, this.Language].AlarmCodesHex[sd.AlarmCode];
                 }
-				if (flag2) {
-                    stringBuilder.AppendFormat("Alarm = {0:X}h", sd.AlarmCode);
+				if (as_hex) {
+                    sb.AppendFormat("Alarm = {0:X}h", sd.AlarmCode);
                 } else {
-                    stringBuilder.AppendFormat("Alarm = {0}", sd.AlarmCode);
+                    sb.AppendFormat("Alarm = {0}", sd.AlarmCode);
                 }
 				if (this.Desc[trg_n, this.Language].AlarmCodes.ContainsKey(sd.AlarmCode)) {
-                    stringBuilder.Append(" - " + this.Desc[trg_n, this.Language].AlarmCodes[sd.AlarmCode]);
+                    sb.Append(" - " + this.Desc[trg_n, this.Language].AlarmCodes[sd.AlarmCode]);
                 }
-				parent.Nodes[num2].Text = stringBuilder.ToString();
-				parent.Nodes[num2].ImageIndex = (parent.Nodes[num2].SelectedImageIndex = 5);
-				num2++;
+				parent.Nodes[node_ptr].Text = sb.ToString();
+				parent.Nodes[node_ptr].ImageIndex = (parent.Nodes[node_ptr].SelectedImageIndex = 5);
+				node_ptr++;
 			}
-			if (flag)
+			if (user_level_used)
 			{
-				stringBuilder.Length = 0;
-				string text2 = this.Desc[trg_n, this.Language].UserLevelNames[(int)sd.UserLevel];
-				if (string.IsNullOrEmpty(text2)) {
-                    text2 = string.Format("No name (UL{0})", sd.UserLevel);
+				sb.Length = 0;
+				string ul = this.Desc[trg_n, this.Language].UserLevelNames[sd.UserLevel];
+				if (string.IsNullOrEmpty(ul)) {
+                    ul = string.Format("No name (UL{0})", sd.UserLevel);
                 }
-				stringBuilder.AppendFormat("UserLevel = {0}", text2);
-				parent.Nodes[num2].Text = stringBuilder.ToString();
-				parent.Nodes[num2].ImageIndex = (parent.Nodes[num2].SelectedImageIndex = 7);
-				num2++;
+				sb.AppendFormat("UserLevel = {0}", ul);
+				parent.Nodes[node_ptr].Text = sb.ToString();
+				parent.Nodes[node_ptr].ImageIndex = (parent.Nodes[node_ptr].SelectedImageIndex = 7);
+				node_ptr++;
 			}
-			stringBuilder.Length = 0;
+			sb.Length = 0;
 			ushort aplRel = Net.Targets[trg_n].ConfData.AplRel;
 			uint aplRepo = Net.Targets[trg_n].ConfData.AplRepo;
 			uint aplCrc = Net.Targets[trg_n].ConfData.AplCrc;
@@ -1115,10 +1113,10 @@ public class StatusViewer2 : Viewer2 {
 			switch (Net.Targets[trg_n].Settings.VersionFmt)
 			{
 			case Target.VersionFormat.DEC1000:
-				stringBuilder.AppendFormat("Release: V{0}.{1:d3}", aplRel / 1000, aplRel % 1000);
+				sb.AppendFormat("Release: V{0}.{1:d3}", aplRel / 1000, aplRel % 1000);
 				break;
 			case Target.VersionFormat.HEX8BIT:
-				stringBuilder.AppendFormat("Release: V{0}.{1:d3}", aplRel >> 8 & 255, aplRel & 255);
+				sb.AppendFormat("Release: V{0}.{1:d3}", aplRel >> 8 & 255, aplRel & 255);
 				break;
 			}
 			switch (Net.Targets[trg_n].Settings.RepoFmt)
@@ -1126,105 +1124,105 @@ public class StatusViewer2 : Viewer2 {
 			case Target.RepoFormat.SVN:
 				if (sd.UserLevel >= AppSet.WorkingRtInfoMinUl)
 				{
-					stringBuilder.AppendFormat(".{0}", aplRepo);
-					stringBuilder.AppendFormat(" - 0x{0:X4}", aplCrc);
+					sb.AppendFormat(".{0}", aplRepo);
+					sb.AppendFormat(" - 0x{0:X4}", aplCrc);
 				}
 				if (Net.Targets[trg_n].LocalIdValid && !string.IsNullOrEmpty(apl_ID)) {
-                    stringBuilder.AppendFormat(" - {0}", apl_ID);
+                    sb.AppendFormat(" - {0}", apl_ID);
                 }
 				break;
 			case Target.RepoFormat.GIT:
 				if (sd.UserLevel >= AppSet.WorkingRtInfoMinUl)
 				{
-					stringBuilder.AppendFormat(" - 0x{0:X4}", aplCrc);
+					sb.AppendFormat(" - 0x{0:X4}", aplCrc);
 					if (!string.IsNullOrEmpty(apl_ID)) {
-                        stringBuilder.AppendFormat(" - Branch: {0}", apl_ID);
+                        sb.AppendFormat(" - Branch: {0}", apl_ID);
                     }
-					stringBuilder.AppendFormat(" Sha: {0:X8} ", aplRepo);
+					sb.AppendFormat(" Sha: {0:X8} ", aplRepo);
 				}
 				break;
 			}
-			parent.Nodes[num2].Text = stringBuilder.ToString();
-			parent.Nodes[num2].ImageIndex = (parent.Nodes[num2].SelectedImageIndex = 0);
-			num2++;
+			parent.Nodes[node_ptr].Text = sb.ToString();
+			parent.Nodes[node_ptr].ImageIndex = (parent.Nodes[node_ptr].SelectedImageIndex = 0);
+			node_ptr++;
 			if (sd.UserLevel >= AppSet.WorkingRtInfoMinUl)
 			{
-				stringBuilder.Length = 0;
-				stringBuilder.AppendFormat("Tr={0}-'{1}'", sd.TracingStatus, this.Desc[trg_n, this.Language].TracingStatusNames[(int)sd.TracingStatus]);
-				parent.Nodes[num2].Text = stringBuilder.ToString();
-				parent.Nodes[num2].ImageIndex = (parent.Nodes[num2].SelectedImageIndex = 0);
-				num2++;
+				sb.Length = 0;
+				sb.AppendFormat("Tr={0}-'{1}'", sd.TracingStatus, this.Desc[trg_n, this.Language].TracingStatusNames[(int)sd.TracingStatus]);
+				parent.Nodes[node_ptr].Text = sb.ToString();
+				parent.Nodes[node_ptr].ImageIndex = (parent.Nodes[node_ptr].SelectedImageIndex = 0);
+				node_ptr++;
 			}
 			if (AppSet.WorkingRtcFormat != StatusDataRtcFormat.None)
 			{
-				stringBuilder.Length = 0;
-				stringBuilder.Append("Time: ");
+				sb.Length = 0;
+				sb.Append("Time: ");
 				switch (AppSet.WorkingRtcFormat)
 				{
 				case StatusDataRtcFormat.Ns_32bit:
-					stringBuilder.Append(StrUtils.Format_T64(Binutils.GetU64(target.RtcData.Data, 0u, false)));
+					sb.Append(StrUtils.Format_T64(Binutils.GetU64(target.RtcData.Data, 0u, false)));
 					break;
 				case StatusDataRtcFormat.Bin_16byte:
-					stringBuilder.Append(StrUtils.RtcPrint_Bin16byte(target.RtcData.Data));
+					sb.Append(StrUtils.RtcPrint_Bin16byte(target.RtcData.Data));
 					break;
 				case StatusDataRtcFormat.Bcd_16byte:
-					stringBuilder.Append(StrUtils.RtcPrint_Bcd16byte(target.RtcData.Data));
+					sb.Append(StrUtils.RtcPrint_Bcd16byte(target.RtcData.Data));
 					break;
 				default:
 					LOG.Warning(string.Format("Unable to read RTC format {0}", AppSet.WorkingRtcFormat));
 					break;
 				}
-				parent.Nodes[num2].Text = stringBuilder.ToString();
-				parent.Nodes[num2].ImageIndex = (parent.Nodes[num2].SelectedImageIndex = 8);
-				num2++;
+				parent.Nodes[node_ptr].Text = sb.ToString();
+				parent.Nodes[node_ptr].ImageIndex = (parent.Nodes[node_ptr].SelectedImageIndex = 8);
+				node_ptr++;
 			}
 			if (AppSet.WorkingReadOemData && this.Desc[trg_n, this.Language].OemDataDesc.Count > 0)
 			{
-				string text3 = StatusViewer2.FormatOem(Net, trg_n, this.Desc, this.Language, (int)sd.UserLevel);
-				parent.Nodes[num2].Text = text3;
-				parent.Nodes[num2].ImageIndex = (parent.Nodes[num2].SelectedImageIndex = 2);
-				num2++;
+				string oem_text = StatusViewer2.FormatOem(Net, trg_n, this.Desc, this.Language, sd.UserLevel);
+				parent.Nodes[node_ptr].Text = oem_text;
+				parent.Nodes[node_ptr].ImageIndex = (parent.Nodes[node_ptr].SelectedImageIndex = 2);
+				node_ptr++;
 			}
 			if (AppSet.WorkingReadParInfoData && sd.UserLevel >= AppSet.WorkingParInfoDisplayMinUl)
 			{
-				int num3 = 0;
-				List<string> list = null;
+				int subnodes_cnt = 0;
+				List<string> parinfo_strings = null;
 				ParInfoDataType parInfoDataType = new ParInfoDataType(Net.Targets[trg_n].Settings.ParInfoDataLength);
 				if (parInfoDataType.ParseFromRawData(Net.Targets[trg_n].ParInfoData.Data))
 				{
-					list = parInfoDataType.ConvertToStringList(AppSet.Targets[trg_n].VersionFmt);
-					num3 = list.Count;
+					parinfo_strings = parInfoDataType.ConvertToStringList(AppSet.Targets[trg_n].VersionFmt);
+					subnodes_cnt = parinfo_strings.Count;
 				}
 				// Child nodes are recreated only when the number of parameter lines changes. Zero
 				// lines leaves no children.
-				if (parent.Nodes[num2].Nodes.Count != num3)
+				if (parent.Nodes[node_ptr].Nodes.Count != subnodes_cnt)
 				{
-					parent.Nodes[num2].Nodes.Clear();
-					if (num3 > 0)
+					parent.Nodes[node_ptr].Nodes.Clear();
+					if (subnodes_cnt > 0)
 					{
-						for (int k = 0; k < num3; k++)
+						for (int k = 0; k < subnodes_cnt; k++)
 						{
-							parent.Nodes[num2].Nodes.Add("");
+							parent.Nodes[node_ptr].Nodes.Add("");
 						}
 					}
 				}
-				stringBuilder.Length = 0;
-				if (parInfoDataType == null || list == null)
+				sb.Length = 0;
+				if (parInfoDataType == null || parinfo_strings == null)
 				{
-					stringBuilder.Append("Parameters: no additional info");
+					sb.Append("Parameters: no additional info");
 				}
 				else
 				{
-					stringBuilder.Append("Parameters ");
-					for (int l = 0; l < list.Count; l++)
+					sb.Append("Parameters ");
+					for (int l = 0; l < parinfo_strings.Count; l++)
 					{
-						parent.Nodes[num2].Nodes[l].Text = list[l];
-						parent.Nodes[num2].Nodes[l].ImageIndex = -1;
+						parent.Nodes[node_ptr].Nodes[l].Text = parinfo_strings[l];
+						parent.Nodes[node_ptr].Nodes[l].ImageIndex = -1;
 					}
 				}
-				parent.Nodes[num2].Text = stringBuilder.ToString();
-				parent.Nodes[num2].ImageIndex = (parent.Nodes[num2].SelectedImageIndex = 3);
-                num2++;
+				parent.Nodes[node_ptr].Text = sb.ToString();
+				parent.Nodes[node_ptr].ImageIndex = (parent.Nodes[node_ptr].SelectedImageIndex = 3);
+                node_ptr++;
             }
 			this.StatusTV.ExpandAll();
 			this.StatusTV.Invalidate();
@@ -1243,42 +1241,42 @@ public class StatusViewer2 : Viewer2 {
 		/// </summary>
 		public static string FormatOem(Target.Network Net, int trg_n, StatusDescription[,] Desc, int Language, int UserLevel)
 		{
-			StringBuilder stringBuilder = new StringBuilder("Oem: ");
-			bool flag = true;
+			StringBuilder sb = new StringBuilder("Oem: ");
+			bool notset = true;
 			if (Net.Targets[trg_n].OemData != null)
 			{
 				for (int i = 0; i < Net.Targets[trg_n].OemData.Data.Length; i++)
 				{
-					if ((int)Net.Targets[trg_n].OemData.Data[i] != 255)
+					if (Net.Targets[trg_n].OemData.Data[i] != 255)
 					{
-						flag = false;
+						notset = false;
 						break;
 					}
 				}
 			}
-			if (flag)
+			if (notset)
 			{
-				stringBuilder.Append("<Data Not Set>");
+				sb.Append("<Data Not Set>");
 			}
 			else
 			{
-				uint num = 0u;
+				uint bit_ptr = 0u;
 				List<BufferDataFormat> oemDataDesc = Desc[trg_n, Language].OemDataDesc;
 				for (int j = 0; j < oemDataDesc.Count; j++)
 				{
-					BufferDataFormat bufferDataFormat = oemDataDesc[j];
-					if (!bufferDataFormat.IsVoid() && UserLevel >= (long)((ulong)bufferDataFormat.DisplayUL))
+					BufferDataFormat fmt = oemDataDesc[j];
+					if (!fmt.IsVoid() && UserLevel >= fmt.DisplayUL)
 					{
-						stringBuilder.Append(bufferDataFormat.Header);
-						object value = bufferDataFormat.ExtractValue(Net.Targets[trg_n].OemData.Data, num);
-						stringBuilder.Append(bufferDataFormat.FormatValue(value));
+						sb.Append(fmt.Header);
+						object value = fmt.ExtractValue(Net.Targets[trg_n].OemData.Data, bit_ptr);
+						sb.Append(fmt.FormatValue(value));
 					}
 					// The bit offset advances even for hidden or void fields, keeping the
 					// following fields aligned.
-					num += bufferDataFormat.BitSize();
+					bit_ptr += fmt.BitSize();
 				}
 			}
-			return stringBuilder.ToString();
+			return sb.ToString();
 		}
 		private void DumpButton_Click(object sender, EventArgs e)
 		{
@@ -1395,99 +1393,99 @@ public class StatusViewer2 : Viewer2 {
 			OperationWaitDialog wait = this.ShowWaitDialog("NV memory dump", "Non volatile memory dump in progress...", "Please wait...");
 			Task.Run(delegate
 			{
-				StringBuilder stringBuilder = new StringBuilder();
+				StringBuilder summary = new StringBuilder();
 				for (int k = 0; k < dump_trgs.Count; k++)
 				{
-					Target.Target target2 = Net.Targets[dump_trgs[k]];
-					Target.Settings settings2 = AppSet.Targets[dump_trgs[k]];
-					string text = dump_files[k];
-					uint dataFlashStart = settings2.DataFlashStart;
-					uint dataFlashEnd = settings2.DataFlashEnd;
+					Target.Target target = Net.Targets[dump_trgs[k]];
+					Target.Settings settings = AppSet.Targets[dump_trgs[k]];
+					string fn = dump_files[k];
+					uint dataFlashStart = settings.DataFlashStart;
+					uint dataFlashEnd = settings.DataFlashEnd;
 					StreamWriter streamWriter = null;
 					try
 					{
 						DateTime now = DateTime.Now;
-						streamWriter = new StreamWriter(text);
+						streamWriter = new StreamWriter(fn);
 						streamWriter.WriteLine("# NV Memory dump 0x{0:X8}-0x{1:X8}", dataFlashStart, dataFlashEnd);
 						streamWriter.WriteLine("# NorlaniaVersion {0}", Application.ProductVersion);
 						streamWriter.WriteLine("# Download on date {0}", DateTime.Now);
-						streamWriter.WriteLine("# {0} V{1} rev.{2}", target2.Name, target2.ConfData.AplRel, target2.ConfData.AplRepo);
+						streamWriter.WriteLine("# {0} V{1} rev.{2}", target.Name, target.ConfData.AplRel, target.ConfData.AplRepo);
 						if (!Com3Obj.IsConnected())
 						{
 							streamWriter.WriteLine("# WARNING, dump made offline!!");
 						}
 						streamWriter.WriteLine("");
-						ushort num = (ushort)settings2.DataFlashN;
-						byte[] array = new byte[(int)num];
-						for (int l = 0; l < (int)num; l++) {
-                            array[l] = 255;
+						ushort packet_size = (ushort)settings.DataFlashN;
+						byte[] data = new byte[packet_size];
+						for (int l = 0; l < packet_size; l++) {
+                            data[l] = 255;
                         }
-						int num2 = -1;
-						for (uint num3 = dataFlashStart; num3 < dataFlashEnd; num3 += (uint)num)
+						int last_perc = -1;
+						for (uint addr = dataFlashStart; addr < dataFlashEnd; addr += packet_size)
 						{
 							ReplyResult replyResult = ReplyResult.OK;
 							// Shortens the last block so the read stops at DataFlashEnd.
-							if (num3 + (uint)num - 1u > dataFlashEnd) {
-                                num = (ushort)(dataFlashEnd - num3 + 1u);
+							if (addr + packet_size - 1u > dataFlashEnd) {
+                                packet_size = (ushort)(dataFlashEnd - addr + 1u);
                             }
-							if (target2.Connected)
+							if (target.Connected)
 							{
-								replyResult = Com3Obj.ExecLockedEx<ReplyResult>((ComV3 com) => target2.NvDump(com, num3, num, array), () => { return ReplyResult.OK; });
+								replyResult = Com3Obj.ExecLockedEx<ReplyResult>((ComV3 com) => target.NvDump(com, addr, packet_size, data), () => { return ReplyResult.OK; });
 							}
 							if (replyResult != ReplyResult.OK)
 							{
-								LOG.Error(string.Format("{0} - Error while dumping Nv memory ({1})", target2.Name, replyResult));
+								LOG.Error(string.Format("{0} - Error while dumping Nv memory ({1})", target.Name, replyResult));
 								streamWriter.Close();
-								this.ReportOperationError(wait, string.Format("{0}: cannot download data @ 0x{1:x8}", target2.Name, num3), target2.Name + " flash data download error", string.Format("Cannot downloading data @ 0x{0:x8}", num3));
+								this.ReportOperationError(wait, string.Format("{0}: cannot download data @ 0x{1:x8}", target.Name, addr), target.Name + " flash data download error", string.Format("Cannot downloading data @ 0x{0:x8}", addr));
 								return;
 							}
-							for (int m = 0; m < (int)num; m++)
+							for (int m = 0; m < packet_size; m++)
 							{
 								// Each output line holds 16 bytes: an eight-digit hex address,
 								// then four groups of four bytes. ReadDumpFile expects exactly
 								// this layout.
 								if (m % 16 == 0) {
-                                    streamWriter.Write("{0:x8} -", num3 + (uint)m);
+                                    streamWriter.Write("{0:x8} -", addr + (uint)m);
                                 }
 								if (m % 4 == 0) {
                                     streamWriter.Write(" ");
                                 }
-								streamWriter.Write("{0:X2}", array[m]);
+								streamWriter.Write("{0:X2}", data[m]);
 								if (m % 16 == 15) {
                                     streamWriter.WriteLine();
                                 }
 							}
 							// Percent is the offset into the range. Halfway through 0x0000-0x1000
 							// gives 50. The wait dialog is only updated when the value changes.
-							int num4 = (int)((double)(num3 - dataFlashStart) / (double)(dataFlashEnd - dataFlashStart) * 100.0);
-							if (num4 != num2)
+							int perc = (int)((double)(addr - dataFlashStart) / (double)(dataFlashEnd - dataFlashStart) * 100.0);
+							if (perc != last_perc)
 							{
-								LOG.Info(string.Format("{0} - Dump nv data {1}%", target2.Name, num4));
-								this.UpdateWaitProgress(wait, k, dump_trgs.Count, num4, string.Format("{0} - {1}%", target2.Name, num4));
+								LOG.Info(string.Format("{0} - Dump nv data {1}%", target.Name, perc));
+								this.UpdateWaitProgress(wait, k, dump_trgs.Count, perc, string.Format("{0} - {1}%", target.Name, perc));
 							}
-							num2 = num4;
+							last_perc = perc;
 						}
 						streamWriter.Close();
 						TimeSpan timeSpan = DateTime.Now - now;
 						LOG.Info(string.Format("{0} NvDump (0x{1:X}-0x{2:X}) -> {3} ({4}ms)", new object[]
 						{
-							target2.Name,
+							target.Name,
 							dataFlashStart,
 							dataFlashEnd,
-							text,
+							fn,
 							(int)timeSpan.TotalMilliseconds
 						}));
-						stringBuilder.AppendLine(string.Format("{0} 0x{1:X}..0x{2:X} -> {3}", new object[]
+						summary.AppendLine(string.Format("{0} 0x{1:X}..0x{2:X} -> {3}", new object[]
 						{
-							target2.Name,
+							target.Name,
 							dataFlashStart,
 							dataFlashEnd,
-							text
+							fn
 						}));
 					}
 					catch (Exception exception)
 					{
-						LOG.Error(target2.Name + " - Nv dump failed", exception);
+						LOG.Error(target.Name + " - Nv dump failed", exception);
 						try
 						{
 							if (streamWriter != null) {
@@ -1497,11 +1495,11 @@ public class StatusViewer2 : Viewer2 {
 						catch
 						{
 						}
-						this.ReportOperationError(wait, target2.Name + ": dump failed (" + exception.Message + ")", target2.Name + " flash data download error", "Nv dump failed\r\n" + exception.Message);
+						this.ReportOperationError(wait, target.Name + ": dump failed (" + exception.Message + ")", target.Name + " flash data download error", "Nv dump failed\r\n" + exception.Message);
 						return;
 					}
 				}
-				this.ReportOperationDone(wait, "Operation completed", "Download OK", string.Format("Download from data flash completed\r\n{0}", stringBuilder));
+				this.ReportOperationDone(wait, "Operation completed", "Download OK", string.Format("Download from data flash completed\r\n{0}", summary));
 			});
 		}
 		private void HandleStartFormatRequest()
@@ -1527,9 +1525,9 @@ public class StatusViewer2 : Viewer2 {
 						Target.Settings settings = AppSet.Targets[i];
 						if (settings.DataFlashStart != settings.DataFlashEnd)
 						{
-							byte data1;
-							byte data2;
-							ReplyResult replyResult = Com3Obj.ExecLockedEx<ReplyResult>((ComV3 com) => Net.Targets[i].NvCmd(com, Target.Target.NvCmdType.FORMAT, out data1, out data2), () => { return ReplyResult.OK; });
+							byte stat;
+							byte prog;
+							ReplyResult replyResult = Com3Obj.ExecLockedEx<ReplyResult>((ComV3 com) => Net.Targets[i].NvCmd(com, Target.Target.NvCmdType.FORMAT, out stat, out prog), () => { return ReplyResult.OK; });
 							if (replyResult != ReplyResult.OK)
 							{
 								LOG.Error(string.Format("{0} - Unable to start format ({1}), aborting", Net.Targets[i].Name, replyResult));
@@ -1539,107 +1537,107 @@ public class StatusViewer2 : Viewer2 {
 							LOG.Info(Net.Targets[i].Name + " - Data flash ERASE START");
 						}
 					}
-					uint num = 0u;
-					uint num2 = AppSet.WorkingDataFlashEraseTimeout * 1000u;
-					bool flag = false;
-					bool flag2 = false;
+					uint time = 0u;
+					uint timeout = AppSet.WorkingDataFlashEraseTimeout * 1000u;
+					bool error = false;
+					bool timed_out = false;
 					// Phase 2 polls every 250 ms until no target reports status 1 (in progress), a
 					// query fails, or the WorkingDataFlashEraseTimeout in seconds runs out. Status
 					// 3 marks an error. The progress shown is the lowest percentage across
 					// targets.
 					while (true)
 					{
-						bool flag3 = true;
-						int num3 = 100;
-						StringBuilder stringBuilder = new StringBuilder();
+						bool done = true;
+						int min_prog = 100;
+						StringBuilder status_text = new StringBuilder();
 						for (int j = 0; j < Net.Targets.Length; j++)
 						{
-							Target.Settings settings2 = AppSet.Targets[j];
-							if (settings2.DataFlashStart != settings2.DataFlashEnd)
+							Target.Settings settings = AppSet.Targets[j];
+							if (settings.DataFlashStart != settings.DataFlashEnd)
 							{
-								byte data1 = 0;
-								byte data2 = 0;
-								ReplyResult replyResult = Com3Obj.ExecLockedEx<ReplyResult>((ComV3 com) => Net.Targets[j].NvCmd(com, Target.Target.NvCmdType.QUERY_STATUS, out data1, out data2), () => { return ReplyResult.OK; });
+								byte stat = 0;
+								byte prog = 0;
+								ReplyResult replyResult = Com3Obj.ExecLockedEx<ReplyResult>((ComV3 com) => Net.Targets[j].NvCmd(com, Target.Target.NvCmdType.QUERY_STATUS, out stat, out prog), () => { return ReplyResult.OK; });
 								if (replyResult != ReplyResult.OK)
 								{
 									LOG.Error(string.Format("{0} - Unable to query format status ({1}), aborting", Net.Targets[j].Name, replyResult));
-									flag = true;
-									flag3 = true;
+									error = true;
+									done = true;
 									break;
 								}
-								if (data1 == 1)
+								if (stat == 1)
 								{
-									flag3 = false;
-									LOG.Info(string.Format("{0} - Data flash ERASE progress {1}%", Net.Targets[j].Name, data2));
-									if ((int)data2 < num3) {
-                                        num3 = (int)data2;
+									done = false;
+									LOG.Info(string.Format("{0} - Data flash ERASE progress {1}%", Net.Targets[j].Name, prog));
+									if (prog < min_prog) {
+                                        min_prog = prog;
                                     }
-									stringBuilder.Append(string.Format("{0} {1}%   ", Net.Targets[j].Name, data2));
+									status_text.Append(string.Format("{0} {1}%   ", Net.Targets[j].Name, prog));
 								}
 								else {
-                                    stringBuilder.Append(Net.Targets[j].Name + " " + ((data1 == 3) ? "error" : "done") + "   ");
+                                    status_text.Append(Net.Targets[j].Name + " " + ((stat == 3) ? "error" : "done") + "   ");
                                 }
-								if (data1 == 3) {
-                                    flag = true;
+								if (stat == 3) {
+                                    error = true;
                                 }
 							}
 						}
 						if (wait != null) {
-                            wait.SetProgress(num3, stringBuilder.ToString().TrimEnd(new char[0]));
+                            wait.SetProgress(min_prog, status_text.ToString().TrimEnd(new char[0]));
                         }
-						if (flag3)
+						if (done)
 						{
 							break;
 						}
 						Thread.Sleep(250);
-						num += 250u;
-						if (num >= num2)
+						time += 250u;
+						if (time >= timeout)
 						{
 							LOG.Warning("Data flash format timeout, try to clear FORMAT status");
-							flag2 = true;
+							timed_out = true;
                             break;
                         }
 					}
 					// Phase 3 sends CLEAR_STATUS to every target, even after an error or a
 					// timeout.
-					bool flag4 = true;
+					bool all_status_cleared = true;
 					for (int k = 0; k < Net.Targets.Length; k++)
 					{
-						Target.Settings settings3 = AppSet.Targets[k];
-						if (settings3.DataFlashStart != settings3.DataFlashEnd)
+						Target.Settings settings = AppSet.Targets[k];
+						if (settings.DataFlashStart != settings.DataFlashEnd)
 						{
-							byte data1 = 0;
-							byte data2 = 0;
-							ReplyResult replyResult = Com3Obj.ExecLockedEx<ReplyResult>((ComV3 com) => Net.Targets[k].NvCmd(com, Target.Target.NvCmdType.CLEAR_STATUS, out data1, out data2), () => { return ReplyResult.OK; });
+							byte stat = 0;
+							byte prog = 0;
+							ReplyResult replyResult = Com3Obj.ExecLockedEx<ReplyResult>((ComV3 com) => Net.Targets[k].NvCmd(com, Target.Target.NvCmdType.CLEAR_STATUS, out stat, out prog), () => { return ReplyResult.OK; });
 							if (replyResult != ReplyResult.OK)
 							{
 								LOG.Error(string.Format("{0} - Data flash ERASE: unable to clear status (Err={1})", Net.Targets[k].Name, replyResult));
-								flag4 = false;
+								all_status_cleared = false;
 							}
 							else {
-                                LOG.Info(string.Format("{0} - Data flash ERASE completed ({1}s)", Net.Targets[k].Name, num / 1000u));
+                                LOG.Info(string.Format("{0} - Data flash ERASE completed ({1}s)", Net.Targets[k].Name, time / 1000u));
                             }
 						}
 					}
-					string outcome = flag ? "error" : (flag2 ? "timeout" : "completed");
-					bool ok = flag4 && !flag && !flag2;
+					string outcome = error ? "error" : (timed_out ? "timeout" : "completed");
+					bool ok = all_status_cleared && !error && !timed_out;
 					if (wait != null)
 					{
-						wait.SetResult(string.Format("Data flash format {0} ({1}s){2}", outcome, num / 1000u, flag4 ? "" : " - status not cleared"), ok);
+						wait.SetResult(string.Format("Data flash format {0} ({1}s){2}", outcome, time / 1000u, all_status_cleared ? "" : " - status not cleared"), ok);
 						return;
 					}
 					ControlUtils.InvokeIfReq(this, delegate
 					{
-						string text = string.Format("Data flash format {0} ({1}s)\r\n{2}", outcome, num / 1000u, flag4 ? "" : "Status not cleared (see log for details)");
+						string msg = string.Format("Data flash format {0} ({1}s)\r\n{2}", outcome, time / 1000u, all_status_cleared ? "" : "Status not cleared (see log for details)");
 						MessageBoxIcon icon;
 						if (ok) {
 							icon = MessageBoxIcon.Asterisk;
-                        } else if (flag) {
+                        } else if (error) {
 							icon = MessageBoxIcon.Hand;
                         } else {
                             icon = MessageBoxIcon.Exclamation;
                         }
-						MessageBox.Show(text, "Data flash ERASE", MessageBoxButtons.OK, icon);
+						MessageBox.Show(msg, "Data flash ERASE", MessageBoxButtons.OK, icon);
 					});
 				}
 				catch (Exception exception)
@@ -1684,17 +1682,17 @@ public class StatusViewer2 : Viewer2 {
                         break;
                     }
 					LOG.Info(target.Name + " - Opening NV file '" + openFileDialog.FileName + "'");
-					uint num;
-					uint num2;
-					byte[] array = this.ReadDumpFile(openFileDialog.FileName, target.Name, out num, out num2);
-					if (array != null)
+					uint startAdd;
+					uint endAdd;
+					byte[] memory = this.ReadDumpFile(openFileDialog.FileName, target.Name, out startAdd, out endAdd);
+					if (memory != null)
 					{
 						LOG.Info(target.Name + " - Nv file '" + openFileDialog.FileName + "' loaded");
 						rst_trgs.Add(i);
 						rst_files.Add(openFileDialog.FileName);
-						rst_data.Add(array);
-						rst_start.Add(num);
-						rst_end.Add(num2);
+						rst_data.Add(memory);
+						rst_start.Add(startAdd);
+						rst_end.Add(endAdd);
 					}
 				}
 			}
@@ -1707,60 +1705,60 @@ public class StatusViewer2 : Viewer2 {
 				for (int k = 0; k < rst_trgs.Count; k++)
 				{
 					int index = rst_trgs[k];
-					Target.Target target2 = Net.Targets[index];
-					Target.Settings settings2 = AppSet.Targets[index];
-					byte[] array2 = rst_data[k];
-					uint num3 = rst_start[k];
-					uint num4 = rst_end[k];
+					Target.Target target = Net.Targets[index];
+					Target.Settings settings = AppSet.Targets[index];
+					byte[] memory = rst_data[k];
+					uint startAdd = rst_start[k];
+					uint endAdd = rst_end[k];
 					try
 					{
-						ushort num5 = (ushort)settings2.DataFlashN;
-						byte[] temp_buffer = new byte[(int)num5];
-						int num6 = -1;
-						for (uint num7 = 0u; (ulong)num7 < (ulong)((long)array2.Length); num7 += (uint)num5)
+						ushort packet_size = (ushort)settings.DataFlashN;
+						byte[] temp_buffer = new byte[packet_size];
+						int last_perc = -1;
+						for (uint currentAdd = 0u; currentAdd < memory.Length; currentAdd += packet_size)
 						{
 							// Shortens the final block so the write stops at the inclusive end
 							// address read from the file.
-							if (num7 + num5 - 1u > num4) {
-                                num5 = (ushort)(num4 - num7 + 1u);
+							if (currentAdd + packet_size - 1u > endAdd) {
+                                packet_size = (ushort)(endAdd - currentAdd + 1u);
                             }
-							Array.Copy(array2, num7, temp_buffer, 0L, (long)((ulong)num5));
+							Array.Copy(memory, currentAdd, temp_buffer, 0L, packet_size);
 							// Blocks that are entirely 0xFF are not sent. They are taken as
 							// already erased, because gaps in the file image were also filled with
 							// 0xFF.
-							bool flag = true;
-							for (int l = 0; l < (int)num5; l++)
+							bool empty = true;
+							for (int l = 0; l < packet_size; l++)
 							{
-								if ((int)temp_buffer[l] != 255)
+								if (temp_buffer[l] != 255)
 								{
-									flag = false;
+									empty = false;
 									break;
 								}
 							}
-							if (!flag)
+							if (!empty)
 							{
-								ReplyResult replyResult = Com3Obj.ExecLockedEx<ReplyResult>((ComV3 com) => target2.NvRestore(com, num7, num5, temp_buffer), () => { return ReplyResult.OK; });
+								ReplyResult replyResult = Com3Obj.ExecLockedEx<ReplyResult>((ComV3 com) => target.NvRestore(com, currentAdd, packet_size, temp_buffer), () => { return ReplyResult.OK; });
 								if (replyResult != ReplyResult.OK)
 								{
-									LOG.Error(string.Format("{0} - Error restoring Nv flash @0x{1:X} ({2})", target2.Name, num7, replyResult));
-									this.ReportOperationError(wait, string.Format("{0}: restore error @0x{1:X} ({2})", target2.Name, num7, replyResult), target2.Name + " restore error", string.Format("Error restoring Nv flash @0x{0:X} ({1})", num7, replyResult));
+									LOG.Error(string.Format("{0} - Error restoring Nv flash @0x{1:X} ({2})", target.Name, currentAdd, replyResult));
+									this.ReportOperationError(wait, string.Format("{0}: restore error @0x{1:X} ({2})", target.Name, currentAdd, replyResult), target.Name + " restore error", string.Format("Error restoring Nv flash @0x{0:X} ({1})", currentAdd, replyResult));
 									return;
 								}
-								int num8 = (int)((double)(num7 - num3) / (double)(num4 - num3) * 100.0);
-								if (num8 != num6)
+								int perc = (int)((double)(currentAdd - startAdd) / (double)(endAdd - startAdd) * 100.0);
+								if (perc != last_perc)
 								{
-									LOG.Info(string.Format("{0} - Restore Nv data {1}%", target2.Name, num8));
-									this.UpdateWaitProgress(wait, k, rst_trgs.Count, num8, string.Format("{0} - {1}%", target2.Name, num8));
+									LOG.Info(string.Format("{0} - Restore Nv data {1}%", target.Name, perc));
+									this.UpdateWaitProgress(wait, k, rst_trgs.Count, perc, string.Format("{0} - {1}%", target.Name, perc));
 								}
-								num6 = num8;
+								last_perc = perc;
 							}
 						}
-						LOG.Info(target2.Name + " - Nv restore from '" + rst_files[k] + "' done");
+						LOG.Info(target.Name + " - Nv restore from '" + rst_files[k] + "' done");
 					}
 					catch (Exception exception)
 					{
-						LOG.Error(target2.Name + " - Nv restore failed", exception);
-						this.ReportOperationError(wait, target2.Name + ": restore failed (" + exception.Message + ")", target2.Name + " restore error", "Nv restore failed\r\n" + exception.Message);
+						LOG.Error(target.Name + " - Nv restore failed", exception);
+						this.ReportOperationError(wait, target.Name + ": restore failed (" + exception.Message + ")", target.Name + " restore error", "Nv restore failed\r\n" + exception.Message);
 						return;
 					}
 				}
@@ -1820,82 +1818,82 @@ public class StatusViewer2 : Viewer2 {
 				MessageBox.Show("Unable to open file " + filename, "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 				return null;
 			}
-			uint num = 0u;
-			List<StatusViewer2.NvDataChunk> list = new List<StatusViewer2.NvDataChunk>();
+			uint line_no = 0u;
+			List<StatusViewer2.NvDataChunk> chunks = new List<StatusViewer2.NvDataChunk>();
 			for (;;)
 			{
-				string text = streamReader.ReadLine();
-				if (text == null) {
+				string line = streamReader.ReadLine();
+				if (line == null) {
                     break;
                 }
-				num += 1u;
+				line_no += 1u;
 				// Lines starting with '#' are header comments, and lines shorter than an
 				// eight-digit address are skipped.
-				if (text.Length >= 8 && text[0] != '#')
+				if (line.Length >= 8 && line[0] != '#')
 				{
 					// A line such as "0000ff00 - 11223344 55667788" splits on ' ' and '-' into the
 					// address, two empty fields and then the data words. That is why three fields
 					// are dropped from the count and each remaining field holds four bytes.
-					string[] array = text.Split(new char[]
+					string[] fields = line.Split(new char[]
 					{
 						' ',
 						'-'
 					});
-					StatusViewer2.NvDataChunk nvDataChunk = new StatusViewer2.NvDataChunk((uint)((array.Length - 3) * 4));
-					if (!uint.TryParse(array[0], NumberStyles.HexNumber, null, out nvDataChunk.Address))
+					StatusViewer2.NvDataChunk chunk = new StatusViewer2.NvDataChunk((uint)((fields.Length - 3) * 4));
+					if (!uint.TryParse(fields[0], NumberStyles.HexNumber, null, out chunk.Address))
 					{
-						LOG.Error(string.Format("{0} - Error in '{1}' @line {2}: unable to parse address", t_name, filename, num));
+						LOG.Error(string.Format("{0} - Error in '{1}' @line {2}: unable to parse address", t_name, filename, line_no));
 						return null;
 					}
-					for (int i = 0; i < array.Length - 3; i++)
+					for (int i = 0; i < fields.Length - 3; i++)
 					{
-						uint num2;
-						if (!uint.TryParse(array[i + 3], NumberStyles.HexNumber, null, out num2))
+						uint word;
+						if (!uint.TryParse(fields[i + 3], NumberStyles.HexNumber, null, out word))
 						{
 							LOG.Error(string.Format("{0} - Error in '{1}' @line {2}: unable to parse data field n.{3}", new object[]
 							{
 								t_name,
 								filename,
-								num,
+								line_no,
 								i + 1
 							}));
 							return null;
 						}
 						// Each hex word is unpacked big-endian, so "11223344" becomes 11 22 33 44,
 						// the same order in which the dump printed the bytes.
-						nvDataChunk.Data[i * 4] = (byte)(num2 >> 24 & 255u);
-						nvDataChunk.Data[i * 4 + 1] = (byte)(num2 >> 16 & 255u);
-						nvDataChunk.Data[i * 4 + 2] = (byte)(num2 >> 8 & 255u);
-						nvDataChunk.Data[i * 4 + 3] = (byte)(num2 & 255u);
+						chunk.Data[i * 4] = (byte)(word >> 24 & 255u);
+						chunk.Data[i * 4 + 1] = (byte)(word >> 16 & 255u);
+						chunk.Data[i * 4 + 2] = (byte)(word >> 8 & 255u);
+						chunk.Data[i * 4 + 3] = (byte)(word & 255u);
 					}
-					list.Add(nvDataChunk);
+					chunks.Add(chunk);
 				}
 			}
 			streamReader.Close();
-			if (list.Count == 0)
+			if (chunks.Count == 0)
 			{
 				LOG.Error(string.Format("{0} - No data found in '{1}'", t_name, filename));
 				return null;
 			}
-			start_address = list[0].Address;
-			StatusViewer2.NvDataChunk nvDataChunk2 = list[list.Count - 1];
+			start_address = chunks[0].Address;
+			StatusViewer2.NvDataChunk last = chunks[chunks.Count - 1];
 			// The end address is inclusive. A last chunk at 0x100 with 16 bytes gives an end of
 			// 0x10F.
-			end_address = (uint)((ulong)nvDataChunk2.Address + (ulong)((long)nvDataChunk2.Data.Length) - 1UL);
+			end_address = (uint)(last.Address + last.Data.Length - 1);
 			// The image starts at address zero rather than at start_address, so its length is
 			// end_address + 1. Gaps between chunks stay 0xFF.
-			byte[] array2 = new byte[(int)end_address + 1];
-			for (int j = 0; j < array2.Length; j++) {
-                array2[j] = 255;
+			byte[] flashdump = new byte[(int)end_address + 1];
+			for (int j = 0; j < flashdump.Length; j++) {
+                flashdump[j] = 255;
             }
-			for (int k = 0; k < list.Count; k++)
+			for (int k = 0; k < chunks.Count; k++)
 			{
-				StatusViewer2.NvDataChunk nvDataChunk3 = list[k];
-				for (int l = 0; l < nvDataChunk3.Data.Length; l++) {
-                    array2[(int)((ulong)nvDataChunk3.Address + (ulong)((long)l))] = nvDataChunk3.Data[l];
+				StatusViewer2.NvDataChunk chunk = chunks[k];
+				for (int l = 0; l < chunk.Data.Length; l++) {
+                    flashdump[(int)(chunk.Address + l)] = chunk.Data[l];
                 }
 			}
-			return array2;
+			return flashdump;
 		}
 		private void HandleClearRtInfoRequest()
 		{
