@@ -146,8 +146,8 @@ public class UserVarDesc {
 
     public readonly string MeasureUnit; // only numeric
     /// <summary>
-    /// Size is never assigned in this file, so it stays 0. The formatting and parsing branches then
-    /// take their fall-through cases, treating the value as 64 bits.
+    /// Size in bytes, from the optional Size attribute of a Numeric variable. Without it Size stays
+    /// 0 and the formatting and parsing branches take their fall-through cases.
     /// </summary>
     public readonly byte Size;
     public readonly ushort Number;
@@ -212,6 +212,10 @@ public class UserVarDesc {
             // optional
             if (el.Attribute("KScale") != null)
                 KScale = StrUtils.ParseDouble((string)el.Attribute("KScale"));
+
+            // optional
+            if (el.Attribute("Size") != null)
+                Size = byte.Parse((string)el.Attribute("Size"));
             break;
     
         case DisplayKind.List:

@@ -190,5 +190,14 @@ namespace Norlania.Tests
         {
             Assert.Equal(ReplyResult.ERROR_TRACINGSETUP_VALUES, Setup(5000, new[] { Field("counter") }, (uint)0));
         }
+
+        [Fact]
+        public void SignedSixteenBitUserVariableShowsItsSign()
+        {
+            string file = Path.Combine(Dir, "UserVars.xml");
+            File.WriteAllText(file, "<UserVarDescList><UserVar Name=\"torque\" Kind=\"Numeric\" Number=\"1\" NumericMode=\"Signed\" Size=\"2\"/></UserVarDescList>");
+            UserVarDescList list = new UserVarDescList(file, 0, false);
+            Assert.Equal("-2", list.FindByName("torque").FormatValue(0xFFFE));
+        }
     }
 }
