@@ -459,7 +459,7 @@ namespace Norlania
                 col_Name.Format.Alignment = ParagraphAlignment.Left;
                 var col_Value = table.AddColumn();
                 col_Value.Format.Alignment = ParagraphAlignment.Left;
-                // Widest measured text per column, in points; used below to size the name column.
+                // Widest measured text per column, in millimetres; used below to size the name column.
                 var max_strlen_px = new double[ParamDGV.ColumnCount];
 
                 var tm = new TextMeasurement(doc.Styles["Normal"].Font);
@@ -484,7 +484,7 @@ namespace Norlania
                         groupstring = grid_row.Cells[ncol].Value.ToString();
                         pdf_cell.AddParagraph(groupstring);
                         // measure string - display on x
-                        double strlen_px = tm.MeasureString(groupstring, UnitType.Point).Width;
+                        double strlen_px = tm.MeasureString(groupstring, UnitType.Millimeter).Width;
                         if (max_strlen_px[ncol] < strlen_px) max_strlen_px[ncol] = strlen_px;
                     }
                 }
@@ -494,9 +494,9 @@ namespace Norlania
                 // the table by one row, so the box covers the header plus all data rows except the
                 // last.
                 table.SetEdge(0, 0, 2, ParamDGV.Rows.Count, Edge.Box, BorderStyle.Single, 1.5, Colors.Black);
-                // The width in points is passed to FromMillimeter, so the name column comes out
-                // wider than the text; for example a 40 pt name gives a 45 mm column. The value
-                // column takes the rest of the printable width, e.g. 180 - 45 = 135 mm.
+                // The name column is its widest text plus 5 mm; for example a 40 mm name gives a
+                // 45 mm column. The value column takes the rest of the printable width, e.g.
+                // 180 - 45 = 135 mm.
                 col_Name.Width = Unit.FromMillimeter(max_strlen_px[0]+5);
                 col_Value.Width = Unit.FromMillimeter(x.Millimeter - col_Name.Width.Millimeter);
 
