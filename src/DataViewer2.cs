@@ -191,10 +191,17 @@ public partial class DataViewer2 : Viewer2, IDataViewer {
             DataSetting vs2 = new DataSetting();
             vsd.GetSettings(vs2);
 
-            // Check if there's already a name with that name
+            // Check if there's already a variable with that symbol or name
             for (int i = 0; i < Data[vs.TargetN].Count; i++) {
-                if (vs2.Field.GetName() == Data[vs.TargetN][i].Field.GetName())
+                if (Data[vs.TargetN][i] == vs)
                     continue; // It's myself
+
+                if (vs2.Field.GetName() == Data[vs.TargetN][i].Field.GetName()) {
+                    MessageBox.Show("Another variable exists for symbol '" + vs2.Field.GetName() + "'. \r\n" +
+                        "Symbol change IGNORED", "Duplicate variable", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    LOG.Warning("Dataview " + FullFileName + ": warning, duplicate field '" + vs2.Field.GetName() + "' - edit stop");
+                    return;
+                }
 
                 if (vs2.VarName(false) == Data[vs.TargetN][i].VarName(false)) {
                     MessageBox.Show("Another variable has name '" + vs2.VarName(false) + "'. \r\n" +
@@ -482,11 +489,15 @@ public partial class DataViewer2 : Viewer2, IDataViewer {
                 MessageBox.Show("Unable to overwrite existing workspace\r\nPlease choose a different name or try modifing existing workspace", "Saving error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 SaveWksAsButton_Click(null, null);
             } else if (Path.GetFullPath(fname) == FullFileName) {
-                SaveWorkspace(fname);
+                SaveWksButton_Click(null, null);
             } else {
                 DataListViewer2 dlw = (DataListViewer2)ViewerNode.Parent.Tag;
-                SaveWorkspace(fname);
-                dlw.OpenWks(fname);
+                try {
+                    SaveWorkspace(fname);
+                    dlw.OpenWks(fname);
+                } catch (Exception ex) {
+                    MessageBox.Show("Unable to save workspace " + fname + "\r\n" + ex.Message, "Save problem", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
             }
         }
     }
@@ -1406,13 +1417,12 @@ public partial class DataViewer2 : Viewer2, IDataViewer {
                 throw new XmlException("Error: node is not a Target");
 
             // The target number is the text after the 6-letter "Target" prefix. For example,
-            // "Target2" gives 2. The symbol table is chosen by the element's position.
+            // "Target2" gives 2. The symbol table is that target's.
             int target_n = Int32.Parse(vt.Name.LocalName.Substring(6));
-            ISymbolTable sym_table = Net.Targets[t].SymTable;
 
             foreach (var xe in vt.Elements("VarSettings")) {
                 if (AppSet.ProjectFuseTargets || target_n == TargetN) {
-                    var vs = DataSetting.LoadFromXml(xe, sym_table);
+                    var vs = DataSetting.LoadFromXml(xe, Net.Targets[target_n].SymTable);
                     // A variable whose symbol cannot be resolved is skipped and logged. It is not
                     // inserted.
                     if (vs.Field != null)
@@ -1442,7 +1452,7 @@ public partial class DataViewer2 : Viewer2, IDataViewer {
                 xr.Read(); xr.Read(); // then to 'Trace' and its settings
                 var ts = new TracingSettings(0);
                 ts.LoadXml(xr, Data);
-                Traces[t].LoadSettings(ts);
+                Traces[Int32.Parse(vt.Name.LocalName.Substring(6))].LoadSettings(ts);
             }
         }
 
@@ -1455,7 +1465,7 @@ public partial class DataViewer2 : Viewer2, IDataViewer {
         if (loggers != null && AppSet.WorkingEnLogger && Loggers != null) {
             var xloggers = loggers.Elements().ToList();
             for (int t = 0; t < Net.Targets.Length && t < xloggers.Count; t++) {
-                Loggers[t].LoadFromXml(xloggers[t]);
+                Loggers[Int32.Parse(xloggers[t].Name.LocalName.Substring(6))].LoadFromXml(xloggers[t]);
             }
         }
 
@@ -1648,7 +1658,7 @@ public partial class DataViewer2 : Viewer2, IDataViewer {
         if (v.Loggers != null && m.Loggers != null) {
             var xloggers = m.Loggers.Elements().ToList();
             for (int t = 0; t < v.Loggers.Length && t < xloggers.Count; t++)
-                v.Loggers[t]?.LoadFromXml(xloggers[t]);
+                v.Loggers[Int32.Parse(xloggers[t].Name.LocalName.Substring(6))]?.LoadFromXml(xloggers[t]);
         }
         if (v.AppSet.WorkingUseRtTracing)
             v.HideVarButton.Checked = m.HideVars;

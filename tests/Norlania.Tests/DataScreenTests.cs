@@ -110,6 +110,24 @@ namespace Norlania.Tests
             foreach (T f in Application.OpenForms.OfType<T>().ToList()) f.Dispose();
         }
 
+        /// <summary> Runs act; each modal window it opens is handed to answer (which closes it); their titles </summary>
+        private static System.Collections.Generic.List<string> Modal(Action<Form> answer, Action act)
+        {
+            var titles = new System.Collections.Generic.List<string>();
+            var before = Application.OpenForms.Cast<Form>().ToList();
+            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += (s, e) => {
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(x => x.Modal && x.Visible && !before.Contains(x)).ToList()) {
+                    titles.Add(f.Text);
+                    answer(f);
+                }
+            };
+            timer.Start();
+            act();
+            timer.Dispose();
+            return titles;
+        }
+
         private DataGridView Table { get { return Get<DataGridView>(V, "DataTable"); } }
 
         private string Value(string name)
@@ -162,6 +180,35 @@ namespace Norlania.Tests
                 d.Controls[0].Controls.OfType<TextBox>().First().Text = "no_such_var";
                 Assert.False(d.ResolveSymbol());
             }
+        }
+
+        /// <summary> Edits the row of name through the variable dialog, typing symbol and new name; the titles of the windows shown </summary>
+        private System.Collections.Generic.List<string> Edit(string name, string symbol, string new_name)
+        {
+            Table.ClearSelection();
+            Table.Rows.Cast<DataGridViewRow>().First(r => (string)r.Cells[0].Value == name).Selected = true;
+            return Modal(f => {
+                if (f is DataSettingDialog) {
+                    Get<TextBox>(f, "SymbolTB").Text = symbol;
+                    Get<TextBox>(f, "NameTB").Text = new_name;
+                    ((Button)f.AcceptButton).PerformClick();
+                } else f.DialogResult = DialogResult.OK;
+            }, () => Call(V, "EditButton_Click", null, EventArgs.Empty));
+        }
+
+        [Fact]
+        public void EditedVariableTakesANewSymbolUnderItsNameButNotAnotherVariablesSymbol()
+        {
+            DataSetting cur = (DataSetting)Table.Rows[4].Tag;
+            Assert.Equal("Current 1", cur.VarName(false));
+            // the symbol of offset, under a name of its own: refused, the variable stays as it was
+            Assert.Contains("Duplicate variable", Edit("Current 1", "offset", "Offset 2"));
+            Assert.Equal("motors[1].current", cur.Field.GetName());
+            Assert.Equal("Current 1", cur.VarName(false));
+            // another symbol under the same name: taken, with no message
+            Assert.Equal(new[] { "Edit variable" }, Edit("Current 1", "motors[0].current", "Current 1"));
+            Assert.Equal("motors[0].current", cur.Field.GetName());
+            Assert.Equal("Current 1", cur.VarName(false));
         }
 
         [Fact]
@@ -369,6 +416,29 @@ namespace Norlania.Tests
             Assert.Same(viewers[1], list.ViewerNode.Nodes[1].Tag);
             list.Dispose();
             viewers.ForEach(v => v.Dispose());
+        }
+
+        [Fact]
+        public void SaveAsToANewNameThatCannotBeWrittenSaysSo()
+        {
+            var viewers = new System.Collections.Generic.List<DataViewer2>();
+            DataListViewer2 list = new DataListViewer2(Root, viewers);
+            list.ViewerNode = Tree.Nodes.Add("Data");
+            list.OpenWks(Path.Combine(Dir, "data", "Sample.bw3"));
+            DataViewer2 v = viewers.Single();
+            // the variables' CSV goes beside the new workspace, where a folder of its name stands
+            Get<DataViewerSaveOpt>(v, "SaveOpt").SaveCsv = true;
+            Directory.CreateDirectory(Path.Combine(Dir, "data", "New_var.csv"));
+            var titles = Modal(f => {
+                if (f.Text == "Save workspace ...") {
+                    f.Controls.OfType<ComboBox>().First(c => c.Text == "Sample.bw3").Text = "New.bw3";
+                    f.Controls.OfType<Button>().First(b => b.Text == "Save").PerformClick();
+                } else f.DialogResult = DialogResult.OK;
+            }, () => Call(v, "SaveWksAsButton_Click", null, EventArgs.Empty));
+            Assert.Equal(new[] { "Save workspace ...", "Save problem" }, titles);
+            Assert.Single(viewers);
+            list.Dispose();
+            v.Dispose();
         }
 
         [Fact]
