@@ -64,9 +64,8 @@ namespace Norlania {
 
             Text = "Preset status data ...";
 
-            // Every target in a fused project starts from a clone of the selected target's buffer,
-            // not its own.
-            this.TS2Data[tn] = this.Net.Targets[this.TargetN].StatusData.Clone();
+            // Every target starts from a clone of its own buffer.
+            this.TS2Data[tn] = this.Net.Targets[tn].StatusData.Clone();
             this.DataDesc[tn] = desc[tn, lang].StatusDataDesc;
             if (nsd != null) {
               // rewrite status with user modified data
@@ -77,7 +76,7 @@ namespace Norlania {
 
             Text = "Preset oem data ...";
 
-            this.TS2Data[tn] = this.Net.Targets[this.TargetN].OemData.Clone();
+            this.TS2Data[tn] = this.Net.Targets[tn].OemData.Clone();
             this.DataDesc[tn] = desc[tn, lang].OemDataDesc;
           } else {
             // Only status and OEM data can be preset.
@@ -228,9 +227,8 @@ namespace Norlania {
             uint bit_pos = 0;
             for (int n = 0; n < this.DataDesc[tn].Count; n++) {
               BufferDataFormat fmt = this.DataDesc[tn][n];
-              // Visibility here uses the selected target's user level for every target, whereas
-              // the constructor uses each clone's own.
-              if (!(fmt.IsVoid()) && ts2dat.UserLevel >= fmt.DisplayUL) {
+              // Visibility here uses each clone's own user level, as the constructor does.
+              if (!(fmt.IsVoid()) && this.TS2Data[tn].UserLevel >= fmt.DisplayUL) {
                 // Rows are read back in the order they were added, so this walk must skip exactly
                 // the same fields as the constructor; the index runs on across targets.
                 String txt = (String)this.StatusDataGrid.Rows[row].Cells[1].Value;

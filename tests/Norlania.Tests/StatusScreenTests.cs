@@ -135,6 +135,115 @@ namespace Norlania.Tests
         }
 
         [Fact]
+        public void OemPresetShowsTheRowsOfTheLevelTheOemDataWasReadAt()
+        {
+            // connected at BASIC (the OEM data read then), the level is raised on the target: the
+            // preset lists Serial number and Hardware, not Options (shown from SERVICE)
+            T.UserLevel = 0;
+            Assert.True(Net.Connect(Com).IsConnected());
+            T.UserLevel = 3;
+            Refresh();
+            List<Form> before = Application.OpenForms.Cast<Form>().ToList();
+            List<string> boxes = new List<string>();
+            string[] rows = null;
+            System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer { Interval = 50 };
+            answer.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(x => !before.Contains(x) && x.Visible).ToList())
+                {
+                    before.Add(f);
+                    if (f is StatusPresetForm)
+                    {
+                        DataGridView g = (DataGridView)f.Controls.Find("StatusDataGrid", true)[0];
+                        rows = g.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[0].Value).ToArray();
+                        g.Rows[1].Cells[1].Value = "7";
+                        ((Button)f.AcceptButton).PerformClick();
+                    }
+                    else
+                    {
+                        boxes.Add(f.Text);
+                        f.DialogResult = DialogResult.OK;
+                    }
+                }
+            };
+            answer.Start();
+            ((ToolStripSplitButton)V.ViewerToolBar.Items["DataFlashButton"]).DropDownItems["OemPresetToolBtn"].PerformClick();
+            WaitFor(() => boxes.Count > 0);
+            answer.Dispose();
+            Assert.Equal(new[] { "Preset done" }, boxes);
+            Assert.Equal(new[] { "Serial number", "Hardware" }, rows);
+            Assert.Equal(7, T.OemData[5]);
+        }
+
+        [Fact]
+        public void PresetOfFusedTargetsKeepsEachTargetsOwnData()
+        {
+            // a second target at address 2, fused with the first (the default); the sample's update
+            // file holds one target, so the project names none
+            string text = File.ReadAllText(Path.Combine(Dir, "Application.ini"));
+            string t1 = text.Substring(text.IndexOf("[Target1]"), text.IndexOf("[Hil]") - text.IndexOf("[Target1]"));
+            string ini = Path.Combine(Dir, "Fused.ini");
+            File.WriteAllText(ini, text.Replace("TargetNumber=1", "TargetNumber=2").Replace("UpdateFile=sample.spkg", "")
+                .Replace("[Hil]", t1.Replace("[Target1]", "[Target2]").Replace("Name=Sim1", "Name=Sim2").Replace("SerialAddress=1", "SerialAddress=2") + "[Hil]"));
+            using (sim::TargetSim.Simulator sim2 = new sim::TargetSim.Simulator(ini, 0))
+            {
+                File.WriteAllText(ini, File.ReadAllText(ini).Replace("Port=" + Sim.Port, "Port=" + sim2.Port));
+                sim::TargetSim.SimTarget a = sim2.Targets[1], b = sim2.Targets[2];
+                a.UserLevel = b.UserLevel = 2;
+                a.StatusData[5] = 100; // Setpoint 10.0
+                b.StatusData[5] = 200; // Setpoint 20.0
+                b.StatusData[6] = 1;   // Mode Run
+                AppSettings set = new AppSettings(ini);
+                Target.Network net = new Target.Network("Fused", set, false);
+                ChannelSelector.Params par = new ChannelSelector.Params();
+                par.SelectedMedium = ChannelSelector.Params.Medium.Udp;
+                par.UdpAddress = IPAddress.Loopback;
+                ComV3 com = net.CreateComV3(par, false);
+                Assert.True(net.Connect(com).IsConnected());
+                Com3Obj.Initialize(com);
+                StatusDescription d = StatusDescription.LoadFromXml(Path.Combine(Dir, "StatusDescription.xml"), null, false);
+                MainForm2 root = new MainForm2(set, false, false);
+                root.Net = net;
+                StatusViewer2 v = new StatusViewer2(root, new StatusDescription[,] { { d }, { d } }, 0);
+                foreach (Target.Target tg in net.Targets) Assert.Equal(ReplyResult.OK, tg.StatusRefresh(com, 0, 32, StatusDataFormat.StatusData));
+                v.ComChanged(true);
+
+                List<Form> before = Application.OpenForms.Cast<Form>().ToList();
+                List<string> boxes = new List<string>();
+                string[] shown = null;
+                System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer { Interval = 50 };
+                answer.Tick += delegate
+                {
+                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(x => !before.Contains(x) && x.Visible).ToList())
+                    {
+                        before.Add(f);
+                        if (f is StatusPresetForm)
+                        {
+                            DataGridView g = (DataGridView)f.Controls.Find("StatusDataGrid", true)[0];
+                            List<DataGridViewRow> setpoints = g.Rows.Cast<DataGridViewRow>().Where(r => (string)r.Cells[0].Value == "Setpoint").ToList();
+                            shown = setpoints.Select(r => (string)r.Cells[1].Value).ToArray();
+                            setpoints[0].Cells[1].Value = "12.5";
+                            ((Button)f.AcceptButton).PerformClick();
+                        }
+                        else
+                        {
+                            boxes.Add(f.Text);
+                            f.DialogResult = DialogResult.OK;
+                        }
+                    }
+                };
+                answer.Start();
+                ((ToolStripSplitButton)v.ViewerToolBar.Items["DataFlashButton"]).DropDownItems["StatusPresetToolBtn"].PerformClick();
+                WaitFor(() => boxes.Count == 2);
+                answer.Dispose();
+                Assert.Equal(new[] { "10.0", "20.0" }, shown);
+                Assert.Equal(new[] { "Preset done", "Preset done" }, boxes);
+                Assert.Equal(125, a.StatusData[5]);
+                Assert.Equal(new byte[] { 200, 1 }, new[] { b.StatusData[5], b.StatusData[6] });
+            }
+        }
+
+        [Fact]
         public void ClearRtInfoThroughTheUtilityMenu()
         {
             // the task poll that the opening started ends first: a poll after the clear raises the maximum again
