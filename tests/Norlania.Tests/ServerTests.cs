@@ -189,5 +189,25 @@ namespace Norlania.Tests
                 Assert.Null(r.ReadLine());
             }
         }
+
+        [Fact]
+        public void TcpServerServesTheNextClientAfterTheFirstLeaves()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+
+            new MainTcpServer(Set, false, (ushort)port).Execute();
+            for (int n = 0; n < 2; n++)
+                using (TcpClient c = new TcpClient("127.0.0.1", port) { ReceiveTimeout = 5000 })
+                using (StreamReader r = new StreamReader(c.GetStream()))
+                using (StreamWriter w = new StreamWriter(c.GetStream()) { AutoFlush = true })
+                {
+                    w.WriteLine(n == 0 ? "connect udp 127.0.0.1" : "get_status 0");
+                    Assert.StartsWith(n == 0 ? "<I> Connected Sim1=" : "<I> Status=", r.ReadLine());
+                    if (n == 1) w.WriteLine("quit");
+                }
+        }
     }
 }

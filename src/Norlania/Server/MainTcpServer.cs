@@ -210,9 +210,9 @@ namespace Norlania.Server
 
             // Start Listening at the specified port
             Listener.Start();
-            // A single thread accepts a single client; after that client leaves, nothing accepts
-            // another.
-            Thread Thread = new Thread(Service);
+            // A single thread serves one client at a time; after that client leaves, it accepts
+            // the next, until a command stops the server.
+            Thread Thread = new Thread(() => { do Service(); while (Data.Running); });
             Thread.Start();
             LOG.Info(String.Format("Server started, listening to port {0}", TcpPort));
         }
