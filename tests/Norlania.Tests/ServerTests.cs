@@ -209,5 +209,43 @@ namespace Norlania.Tests
                     if (n == 1) w.WriteLine("quit");
                 }
         }
+
+        [Fact]
+        public void PluginInASiblingFolderNamedLikeTheStartFolderIsNotLoaded()
+        {
+            string sibling = Dir + "-plugins";
+            Directory.CreateDirectory(sibling);
+            try
+            {
+                File.Copy(typeof(PluginCmd).Assembly.Location, Path.Combine(sibling, "Plugin.dll"));
+                string ini = Path.Combine(Dir, "Application.ini");
+                File.WriteAllText(ini, File.ReadAllText(ini).Replace("Name=Sim1", "Name=Sim1\nExtViewersDll=../" + Path.GetFileName(sibling) + "/Plugin.dll"));
+                AppSettings set = new AppSettings(ini);
+                Assert.Equal("Unknown command 'plugin_cmd'", Err(new MainServer(set, false), "plugin_cmd"));
+
+                TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                new MainTcpServer(set, false, (ushort)port).Execute();
+                using (TcpClient c = new TcpClient("127.0.0.1", port))
+                using (StreamReader r = new StreamReader(c.GetStream()))
+                using (StreamWriter w = new StreamWriter(c.GetStream()) { AutoFlush = true })
+                {
+                    w.WriteLine("plugin_cmd");
+                    w.WriteLine("quit");
+                    Assert.Equal("<E> Unknown command 'plugin_cmd'", r.ReadLine());
+                }
+            }
+            finally { Directory.Delete(sibling, true); }
+        }
+    }
+
+    /// <summary>
+    /// A server command as a plugin DLL brings it (ExtViewersDll); only the plugin tests load it.
+    /// </summary>
+    public class PluginCmd : AbstractCmd
+    {
+        public PluginCmd(Target.Network net, AppSettings set) : base("plugin_cmd", net, set) { }
     }
 }

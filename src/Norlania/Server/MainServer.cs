@@ -188,7 +188,7 @@ namespace Norlania.Server
                     // Plug-ins are taken only from .dll files resolved under the start directory;
                     // "..\\x.dll" resolving outside it is skipped.
                     if (!fullPath.StartsWith(
-                        System.IO.Path.GetFullPath(AppSet.StartPath),
+                        System.IO.Path.GetFullPath(AppSet.StartPath).TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar,
                         StringComparison.OrdinalIgnoreCase) ||
                         !fullPath.EndsWith(".dll", StringComparison.OrdinalIgnoreCase))
                     {

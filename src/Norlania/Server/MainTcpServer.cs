@@ -157,9 +157,9 @@ namespace Norlania.Server
                     // relative path cannot climb out of the start folder.
                     string fullPath = Path.GetFullPath(Path.Combine(AppSet.StartPath, fileDll));
 
-                    // This is a plain string-prefix test, so a sibling folder whose name starts
-                    // with the start folder's name also passes.
-                    if (!fullPath.StartsWith(Path.GetFullPath(AppSet.StartPath), StringComparison.OrdinalIgnoreCase) ||
+                    // The start folder is compared with its closing separator, so a sibling folder
+                    // whose name starts with the start folder's name does not pass.
+                    if (!fullPath.StartsWith(Path.GetFullPath(AppSet.StartPath).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase) ||
                          !fullPath.EndsWith(".dll", StringComparison.OrdinalIgnoreCase))
                     {
                         LOG.Error("Rejected plugin outside application directory or not a DLL: " + fullPath);
