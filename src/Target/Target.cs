@@ -2435,7 +2435,8 @@ namespace Target
         // read of variables by their IDs instead of their addresses
         static private ComV3.MemoryAccessSize[] VarSize = new ComV3.MemoryAccessSize[256];
         /// <summary>
-        /// Shared static buffers, capped at 256 ids per request.
+        /// Shared static buffers, capped at 256 ids per request. They are filled and read only
+        /// under ComLock.
         /// </summary>
         static private ushort[] VarId = new ushort[256];
         static private object[] VarValues = new object[256];
@@ -2457,15 +2458,15 @@ namespace Target
                 return ret;
             }
 
-            for (uint i = 0; i < n_id; i++)
-            {
-                VarId[i] = var_ids[i + first_id];
-                VarSize[i] = sizes[i + first_id];
-            }
-
             ComLock.Wait();
             try
             {
+                for (uint i = 0; i < n_id; i++)
+                {
+                    VarId[i] = var_ids[i + first_id];
+                    VarSize[i] = sizes[i + first_id];
+                }
+
                 for (int t = 0; t < com.Retries; t++)
                 {
                     com.VarRead_Request(this.Settings.SerialAddress, n_id, VarSize, VarId);

@@ -2,6 +2,7 @@ extern alias sim;
 using System;
 using System.IO;
 using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using Norlania;
 using Norlania.Com;
@@ -118,6 +119,29 @@ namespace Norlania.Tests
             object[] v = Read(gain, offset);
             Assert.Equal(3.75, Binutils.U64ToDouble((ulong)v[0]));
             Assert.Equal(-7, Binutils.S8FromU8((byte)v[1]));
+        }
+
+        [Fact]
+        public void ConcurrentVarReadsEachSendTheirOwnIds()
+        {
+            // a peer that leaves the requests unanswered: the first read retries while a second one waits for the link
+            using (UdpClient peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            using (ComV3 com = new ComV3(new MsgUdpChannel(IPAddress.Loopback, (ushort)((IPEndPoint)peer.Client.LocalEndPoint).Port, 500), 2, 64, 64, false))
+            {
+                ComV3.MemoryAccessSize[] sizes = { ComV3.MemoryAccessSize.u16 };
+                IPEndPoint from = new IPEndPoint(IPAddress.Any, 0);
+                peer.Client.ReceiveTimeout = 10000;
+                Thread first = new Thread(() => Tg.VarRead(com, new ushort[] { 1 }, sizes, new object[1], 0, 1));
+                first.Start();
+                byte[] request = peer.Receive(ref from);
+                Thread second = new Thread(() => Tg.VarRead(com, new ushort[] { 2 }, sizes, new object[1], 0, 1));
+                second.Start();
+                byte[] retry = peer.Receive(ref from);
+                first.Join();
+                second.Join();
+
+                Assert.Equal(request, retry);
+            }
         }
 
         private ReplyResult Setup(ushort pretrig, Symbol.Field[] ch, object trig_value)
