@@ -897,9 +897,10 @@ namespace Target
                 if (newDate != this.BinaryLastWriteTime)
                 {
                     LOG.Info("Binary date mismatch, refreshing binary image");
-                    // Reparsing replaces SymTable and MachineArch. DetectLocalVersion is not
-                    // called here, so the Local* values keep their earlier results.
+                    // Reparsing replaces SymTable and MachineArch; DetectLocalVersion then takes
+                    // the Local* values and the checksum from the new image.
                     ParseBinaryFile(fileName);
+                    DetectLocalVersion();
                     this.BinaryLastWriteTime = newDate;
                 }
 

@@ -82,6 +82,29 @@ namespace Norlania.Tests
         }
 
         [Fact]
+        public void BinaryRebuiltWhileTheToolRunsIsCheckedAtTheNextConnect()
+        {
+            Target.Network.ConnectResult res;
+            using (ComV3 com = Connect(out res))
+            {
+                Assert.True(res.IsConnected(), res.ErrDesc);
+
+                // rebuilt with another id in its flash image, while the target still runs the old one
+                string elf = Path.Combine(Dir, "sample.elf");
+                byte[] b = File.ReadAllBytes(elf);
+                int at = System.Text.Encoding.ASCII.GetString(b).IndexOf("SAMPLE1");
+                b[at + 6] = (byte)'2';
+                File.WriteAllBytes(elf, b);
+                File.SetLastWriteTime(elf, DateTime.Now.AddMinutes(-1));
+
+                Net.Targets[0].Disconnect();
+                res = Net.Connect(com);
+                Assert.Equal(Target.Network.ConnectResultCode.WrongCrc, res.Res);
+                Assert.Equal("SAMPLE2", Net.Targets[0].LocalId);
+            }
+        }
+
+        [Fact]
         public void WithComDebugTheNextConnectAfterADisconnectAppendsToTheDataDump()
         {
             string cwd = Environment.CurrentDirectory;
