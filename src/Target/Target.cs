@@ -925,9 +925,9 @@ namespace Target
                             if (exchRr != ReplyResult.OK)
                             {
                                 LOG.Error($"Unable to exchange keys, stop ({exchRr})");
-                                // The exchange error is returned, but connect_res stays OK, so
-                                // Connected is already true at this point.
-                                return exchRr;
+                                // Without a shared key the target is not connected.
+                                this.connect_res = exchRr;
+                                return connect_res;
                             }
                             com.ComputeSharedKey(Number, mcu_data);
                             break;
@@ -940,7 +940,8 @@ namespace Target
                             if (exchRr != ReplyResult.OK)
                             {
                                 LOG.Error($"Unable to exchange keys, stop ({exchRr})");
-                                return exchRr;
+                                this.connect_res = exchRr;
+                                return connect_res;
                             }
                             com.ComputeSharedKey(Number, mcu_data);
                             break;

@@ -3,6 +3,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using Norlania.Com;
 using Xunit;
@@ -131,6 +132,39 @@ namespace Norlania.Tests
             Set("Working", "ComCryptoMode=" + mode);
             AssertOnline(new ChannelSelector.Params { SelectedMedium = ChannelSelector.Params.Medium.Udp, UdpAddress = IPAddress.Loopback });
             Assert.NotNull(Sim.Targets[1].SessionKey);
+        }
+
+        [Fact]
+        public void FailedKeyExchangeLeavesTheTargetOffline()
+        {
+            // a target that leaves the key exchange unanswered: a peer before the stand-in drops it
+            Set("Working", "ComCryptoMode=AES128_DH");
+            using (UdpClient peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                Set("Udp", "Port=" + ((IPEndPoint)peer.Client.LocalEndPoint).Port);
+                new Thread(() =>
+                {
+                    IPEndPoint from = new IPEndPoint(IPAddress.Any, 0);
+                    try
+                    {
+                        for (;;)
+                        {
+                            byte[] q = peer.Receive(ref from), p = Sim.Answer(q);
+                            bool exchange = q[1] == ComV3.Func.TARGET_CMD && q[2] == (byte)Target.Target.TargetCmdType.EXCHANGE_KEYS_32;
+                            if (p != null && !exchange) peer.Send(p, p.Length, from);
+                        }
+                    }
+                    catch (SocketException) { }
+                    catch (ObjectDisposedException) { }
+                }) { IsBackground = true }.Start();
+                ComV3 com;
+                Target.Network.ConnectResult res = Connect(new ChannelSelector.Params { SelectedMedium = ChannelSelector.Params.Medium.Udp, UdpAddress = IPAddress.Loopback }, out com);
+                using (com)
+                {
+                    Assert.True(res.Error());
+                    Assert.False(Net.Targets[0].Connected);
+                }
+            }
         }
     }
 
