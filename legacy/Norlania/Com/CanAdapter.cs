@@ -21,6 +21,7 @@ namespace Norlania.Com
         /// </summary>
         public  bool        UseFd;
         uint                SendErrCnt;
+        const int           TxDoneTimeoutMs = 500;
 
         Ixxat.Vci4.IVciDevice            mDevice;
         Ixxat.Vci4.Bal.Can.ICanControl2  mCanCtl;
@@ -488,15 +489,16 @@ namespace Norlania.Com
             return;
         }
         /// <summary>
-        /// Returns only once the writer FIFO holds no queued messages, checking every millisecond.
-        /// There is no timeout, so this blocks for as long as frames stay queued.
+        /// Returns once the writer FIFO holds no queued messages, checking every millisecond, or
+        /// after TxDoneTimeoutMs while frames stay queued (cable unplugged, controller bus-off).
         /// </summary>
         public void WaitForTxDone()
         {   // waiting for all message is send
             switch (Type)
             {
                 case MsgCanFdAdapterType.IXXAT:
-                    while (mWriter.Capacity != mWriter.FreeCount)
+                    DateTime end = DateTime.Now.AddMilliseconds(TxDoneTimeoutMs);
+                    while ((mWriter.Capacity != mWriter.FreeCount) && (DateTime.Now < end))
                     {
                         Thread.Sleep(1);
                     }

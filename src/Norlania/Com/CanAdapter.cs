@@ -36,6 +36,11 @@ namespace Norlania.Com
         /// </summary>
         public bool UseFd, UseBrs;
         private uint SendErrCnt;
+        /// <summary>
+        /// Longest wait of WaitForTxDone: frames stay queued while the cable is unplugged or the
+        /// controller is bus-off.
+        /// </summary>
+        private const int TxDoneTimeoutMs = 500;
 
         /// <summary>
         /// An adapter type other than IXXAT or PEAK opens no hardware, and later calls then do
@@ -560,8 +565,9 @@ namespace Norlania.Com
             {
                 case MsgCanFdAdapterType.IXXAT:
                     // The transmit FIFO is empty when all its slots are free. It is polled every
-                    // millisecond. PEAK returns at once.
-                    while (mWriter.Capacity != mWriter.FreeCount)
+                    // millisecond, for at most TxDoneTimeoutMs. PEAK returns at once.
+                    DateTime end = DateTime.Now.AddMilliseconds(TxDoneTimeoutMs);
+                    while ((mWriter.Capacity != mWriter.FreeCount) && (DateTime.Now < end))
                     {
                         System.Threading.Thread.Sleep(1);
                     }
