@@ -897,9 +897,10 @@ namespace Target
                 if (newDate != this.BinaryLastWriteTime)
                 {
                     LOG.Info("Binary date mismatch, refreshing binary image");
-                    // Reparsing replaces SymTable and MachineArch. DetectLocalVersion is not
-                    // called here, so the Local* values keep their earlier results.
+                    // Reparsing replaces SymTable and MachineArch; DetectLocalVersion then takes
+                    // the Local* values and the checksum from the new image.
                     ParseBinaryFile(fileName);
+                    DetectLocalVersion();
                     this.BinaryLastWriteTime = newDate;
                 }
 
@@ -924,9 +925,9 @@ namespace Target
                             if (exchRr != ReplyResult.OK)
                             {
                                 LOG.Error($"Unable to exchange keys, stop ({exchRr})");
-                                // The exchange error is returned, but connect_res stays OK, so
-                                // Connected is already true at this point.
-                                return exchRr;
+                                // Without a shared key the target is not connected.
+                                this.connect_res = exchRr;
+                                return connect_res;
                             }
                             com.ComputeSharedKey(Number, mcu_data);
                             break;
@@ -939,7 +940,8 @@ namespace Target
                             if (exchRr != ReplyResult.OK)
                             {
                                 LOG.Error($"Unable to exchange keys, stop ({exchRr})");
-                                return exchRr;
+                                this.connect_res = exchRr;
+                                return connect_res;
                             }
                             com.ComputeSharedKey(Number, mcu_data);
                             break;
@@ -2435,7 +2437,8 @@ namespace Target
         // read of variables by their IDs instead of their addresses
         static private ComV3.MemoryAccessSize[] VarSize = new ComV3.MemoryAccessSize[256];
         /// <summary>
-        /// Shared static buffers, capped at 256 ids per request.
+        /// Shared static buffers, capped at 256 ids per request. They are filled and read only
+        /// under ComLock.
         /// </summary>
         static private ushort[] VarId = new ushort[256];
         static private object[] VarValues = new object[256];
@@ -2457,15 +2460,15 @@ namespace Target
                 return ret;
             }
 
-            for (uint i = 0; i < n_id; i++)
-            {
-                VarId[i] = var_ids[i + first_id];
-                VarSize[i] = sizes[i + first_id];
-            }
-
             ComLock.Wait();
             try
             {
+                for (uint i = 0; i < n_id; i++)
+                {
+                    VarId[i] = var_ids[i + first_id];
+                    VarSize[i] = sizes[i + first_id];
+                }
+
                 for (int t = 0; t < com.Retries; t++)
                 {
                     com.VarRead_Request(this.Settings.SerialAddress, n_id, VarSize, VarId);
