@@ -166,15 +166,20 @@ namespace Norlania.Tests
             Assert.Equal("list_cmd=dump\r\n", Ok(srv, "list_cmd 0 0 dump"));
         }
 
+        // A loopback TCP port that nothing listens on.
+        static int FreePort()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
         [Fact]
         public void TcpServerAnswersOneClientWithPrefixedReplies()
         {
-            int port;
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-
+            int port = FreePort();
             new MainTcpServer(Set, false, (ushort)port).Execute();
             using (TcpClient c = new TcpClient("127.0.0.1", port))
             using (StreamReader r = new StreamReader(c.GetStream()))
@@ -193,11 +198,7 @@ namespace Norlania.Tests
         [Fact]
         public void TcpServerServesTheNextClientAfterTheFirstLeaves()
         {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-
+            int port = FreePort();
             new MainTcpServer(Set, false, (ushort)port).Execute();
             for (int n = 0; n < 2; n++)
                 using (TcpClient c = new TcpClient("127.0.0.1", port) { ReceiveTimeout = 5000 })
@@ -223,10 +224,7 @@ namespace Norlania.Tests
                 AppSettings set = new AppSettings(ini);
                 Assert.Equal("Unknown command 'plugin_cmd'", Err(new MainServer(set, false), "plugin_cmd"));
 
-                TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
+                int port = FreePort();
                 new MainTcpServer(set, false, (ushort)port).Execute();
                 using (TcpClient c = new TcpClient("127.0.0.1", port))
                 using (StreamReader r = new StreamReader(c.GetStream()))

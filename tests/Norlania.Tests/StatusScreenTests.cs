@@ -143,34 +143,12 @@ namespace Norlania.Tests
             Assert.True(Net.Connect(Com).IsConnected());
             T.UserLevel = 3;
             Refresh();
-            List<Form> before = Application.OpenForms.Cast<Form>().ToList();
-            List<string> boxes = new List<string>();
             string[] rows = null;
-            System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer { Interval = 50 };
-            answer.Tick += delegate
+            Assert.Equal(new[] { "Preset done" }, Preset(V, "OemPresetToolBtn", 1, g =>
             {
-                foreach (Form f in Application.OpenForms.Cast<Form>().Where(x => !before.Contains(x) && x.Visible).ToList())
-                {
-                    before.Add(f);
-                    if (f is StatusPresetForm)
-                    {
-                        DataGridView g = (DataGridView)f.Controls.Find("StatusDataGrid", true)[0];
-                        rows = g.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[0].Value).ToArray();
-                        g.Rows[1].Cells[1].Value = "7";
-                        ((Button)f.AcceptButton).PerformClick();
-                    }
-                    else
-                    {
-                        boxes.Add(f.Text);
-                        f.DialogResult = DialogResult.OK;
-                    }
-                }
-            };
-            answer.Start();
-            ((ToolStripSplitButton)V.ViewerToolBar.Items["DataFlashButton"]).DropDownItems["OemPresetToolBtn"].PerformClick();
-            WaitFor(() => boxes.Count > 0);
-            answer.Dispose();
-            Assert.Equal(new[] { "Preset done" }, boxes);
+                rows = g.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[0].Value).ToArray();
+                g.Rows[1].Cells[1].Value = "7";
+            }));
             Assert.Equal(new[] { "Serial number", "Hardware" }, rows);
             Assert.Equal(7, T.OemData[5]);
         }
@@ -208,39 +186,49 @@ namespace Norlania.Tests
                 foreach (Target.Target tg in net.Targets) Assert.Equal(ReplyResult.OK, tg.StatusRefresh(com, 0, 32, StatusDataFormat.StatusData));
                 v.ComChanged(true);
 
-                List<Form> before = Application.OpenForms.Cast<Form>().ToList();
-                List<string> boxes = new List<string>();
                 string[] shown = null;
-                System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer { Interval = 50 };
-                answer.Tick += delegate
+                List<string> boxes = Preset(v, "StatusPresetToolBtn", 2, g =>
                 {
-                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(x => !before.Contains(x) && x.Visible).ToList())
-                    {
-                        before.Add(f);
-                        if (f is StatusPresetForm)
-                        {
-                            DataGridView g = (DataGridView)f.Controls.Find("StatusDataGrid", true)[0];
-                            List<DataGridViewRow> setpoints = g.Rows.Cast<DataGridViewRow>().Where(r => (string)r.Cells[0].Value == "Setpoint").ToList();
-                            shown = setpoints.Select(r => (string)r.Cells[1].Value).ToArray();
-                            setpoints[0].Cells[1].Value = "12.5";
-                            ((Button)f.AcceptButton).PerformClick();
-                        }
-                        else
-                        {
-                            boxes.Add(f.Text);
-                            f.DialogResult = DialogResult.OK;
-                        }
-                    }
-                };
-                answer.Start();
-                ((ToolStripSplitButton)v.ViewerToolBar.Items["DataFlashButton"]).DropDownItems["StatusPresetToolBtn"].PerformClick();
-                WaitFor(() => boxes.Count == 2);
-                answer.Dispose();
+                    List<DataGridViewRow> setpoints = g.Rows.Cast<DataGridViewRow>().Where(r => (string)r.Cells[0].Value == "Setpoint").ToList();
+                    shown = setpoints.Select(r => (string)r.Cells[1].Value).ToArray();
+                    setpoints[0].Cells[1].Value = "12.5";
+                });
                 Assert.Equal(new[] { "10.0", "20.0" }, shown);
                 Assert.Equal(new[] { "Preset done", "Preset done" }, boxes);
                 Assert.Equal(125, a.StatusData[5]);
                 Assert.Equal(new byte[] { 200, 1 }, new[] { b.StatusData[5], b.StatusData[6] });
             }
+        }
+
+        // Opens the preset from its button, lets edit change the grid and accepts it; returns the titles
+        // of the message boxes answered until count of them showed.
+        List<string> Preset(StatusViewer2 v, string button, int count, Action<DataGridView> edit)
+        {
+            List<Form> before = Application.OpenForms.Cast<Form>().ToList();
+            List<string> boxes = new List<string>();
+            System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer { Interval = 50 };
+            answer.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(x => !before.Contains(x) && x.Visible).ToList())
+                {
+                    before.Add(f);
+                    if (f is StatusPresetForm)
+                    {
+                        edit((DataGridView)f.Controls.Find("StatusDataGrid", true)[0]);
+                        ((Button)f.AcceptButton).PerformClick();
+                    }
+                    else
+                    {
+                        boxes.Add(f.Text);
+                        f.DialogResult = DialogResult.OK;
+                    }
+                }
+            };
+            answer.Start();
+            ((ToolStripSplitButton)v.ViewerToolBar.Items["DataFlashButton"]).DropDownItems[button].PerformClick();
+            WaitFor(() => boxes.Count == count);
+            answer.Dispose();
+            return boxes;
         }
 
         [Fact]
